@@ -1,0 +1,31 @@
+namespace QBFC13Lib
+{
+	/// <summary>
+	/// Name criterion for a list query, used together with MatchCriterion.
+	/// </summary>
+	[global::System.Runtime.InteropServices.TypeIdentifier]
+	[global::System.Runtime.InteropServices.Guid("DF330820-953C-4813-BAEC-F65DDBBFEB5B")]
+	[global::System.Runtime.InteropServices.ComImport]
+	public interface INameFilter : IQBBase
+	{
+		/// <summary>
+		/// Says how Name is compared with stored names; set it together with Name.
+		/// </summary>
+		IQBENMatchCriterionType MatchCriterion
+		{
+			[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
+			[global::System.Runtime.InteropServices.DispId(4)]
+			get;
+		}
+
+		/// <summary>
+		/// Text that MatchCriterion compares against.
+		/// </summary>
+		IQBStringType Name
+		{
+			[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
+			[global::System.Runtime.InteropServices.DispId(5)]
+			get;
+		}
+	}
+}

@@ -1,0 +1,21 @@
+namespace QBFC13Lib
+{
+	/// <summary>
+	/// Choice of price form for a line; this exposes a plain price.
+	/// </summary>
+	[global::System.Runtime.InteropServices.TypeIdentifier]
+	[global::System.Runtime.InteropServices.ComImport]
+	[global::System.Runtime.InteropServices.Guid("DF330153-953C-4813-BAEC-F65DDBBFEB5B")]
+	public interface IORPrice : IQBBase
+	{
+		/// <summary>
+		/// Reading this property selects the plain price branch.
+		/// </summary>
+		IQBPriceType Price
+		{
+			[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
+			[global::System.Runtime.InteropServices.DispId(4)]
+			get;
+		}
+	}
+}

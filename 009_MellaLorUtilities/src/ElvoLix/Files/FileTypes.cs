@@ -1,0 +1,90 @@
+using System;
+using MellaLor.Utilities.Services;
+
+namespace MellaLor.Utilities.ElvoLix.Files
+{
+    public enum DuplicacteFileOption
+    {
+        None,
+        NewVersion,
+        Rename,
+        Update
+    }
+
+    /// <summary>
+    /// Rename is 2, the same number as DuplicacteFileOption.Rename. The value 1 is not used here.
+    /// </summary>
+    public enum DuplicacteFolderOption
+    {
+        None,
+        Rename = 2,
+    }
+
+    /// <summary>
+    /// Numbering starts at 1, so the default value of 0 matches no named action.
+    /// </summary>
+    public enum FileAction
+    {
+        Upload = 1,
+        Attach = 2,
+        Copy = 3,
+        Move = 4
+    }
+
+    /// <summary>
+    /// Create is 0, so an unset value means Create.
+    /// </summary>
+    public enum FolderOption
+    {
+        Create = 0,
+        Copy = 1,
+        Move = 2
+    }
+
+    /// <summary>
+    /// The interface is disposable, so whoever creates the factory must dispose it.
+    /// </summary>
+    public interface IFolderContentFactory : IDisposable
+    {
+        FolderContentMetaData GetFolderContentMetaData(FolderMetaDataRequest request);
+
+        void ClearItem(string path);
+
+        void Clear();
+    }
+
+    public enum KeepAnnotationsType
+    {
+        /// <summary>
+        /// The type is unspecified.
+        /// </summary>
+        Unspecified = 0,
+
+        /// <summary>
+        /// Do not keep the annotations.
+        /// </summary>
+        DoNotKeep = 1,
+
+        /// <summary>
+        /// Keep the annotations.
+        /// </summary>
+        Keep = 2,
+    }
+
+    /// <summary>
+    /// what to do with the snapshot after successful upload 
+    /// </summary>
+    public enum UploadSnapshotAction
+    {
+        /// <summary>
+        /// remove the file after the snapshot has been uploaded.
+        /// </summary>
+        DeleteFileAfterSnapshot = 1,
+
+        /// <summary>
+        /// keep the snapshot as  a file after the snapshot has been uploaded.
+        /// </summary>
+        KeepFileAfterSnapshot = 2
+    }
+
+}

@@ -1,0 +1,13 @@
+namespace MellaLor.Utilities.ElvoLix.Notifications
+{
+    /// <summary>
+    /// NotAttempted is 0, so an unset value reads as NotAttempted.
+    /// </summary>
+    public enum ConnectionStatus
+    {
+        NotAttempted = 0,
+        NotConnected,
+        Connected,
+        Connecting,
+    }
+}

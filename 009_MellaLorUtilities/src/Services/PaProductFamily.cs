@@ -1,0 +1,12 @@
+namespace MellaLor.Utilities.Services
+{
+    /// <summary>
+    /// Unknown is 0, which is the value of an unset field.
+    /// </summary>
+    public enum PaProductFamily
+    {
+        Unknown = 0,
+        Orion,
+        SLWB
+    }
+}

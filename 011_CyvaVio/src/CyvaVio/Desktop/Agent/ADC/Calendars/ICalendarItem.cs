@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.IO;
+
+namespace CyvaVio.Desktop.Agent.ADC.Calendars
+{
+    /// <summary>
+    /// A parsed calendar item: its properties follow the given schema, and its stream holds the raw
+    /// content.
+    /// </summary>
+    public interface ICalendarItem
+    {
+        Dictionary<string, string> GetProperties(ICalendarCacheSchema schema);
+        Stream GetItemStream();
+    }
+}
