@@ -147,6 +147,7 @@ namespace CyvaVio.DesktopCosi.CosiCom
         {
             if (_disconnectedDialog == null)
             {
+                _disconnectedDialog = new Form { Text = "Disconnected" };
                 _disconnectedDialog.TopMost = true;
                 _disconnectedDialog.Closed += (s, ev) => _disconnectedDialog = null;
                 _disconnectedDialog.Location = new Point(Screen.PrimaryScreen.WorkingArea.Width - _disconnectedDialog.Width, Screen.PrimaryScreen.WorkingArea.Height - _disconnectedDialog.Height);

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using CyvaVio.DesktopCosi.Constants;
 using CyvaVio.DesktopCosi.Core;
 using CyvaVio.DesktopCosi.Properties;
 using CyvaVio.DesktopCosi.Exceptions;
