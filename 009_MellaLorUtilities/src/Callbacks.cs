@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MellaLor.Utilities.Caching;
 using MellaLor.Utilities.Jabber.Messages;
-using MellaLor.Utilities.Jabber.Messages.ProgressInformation;
 using MellaLor.Utilities.ElvoLix.Calendar;
 using MellaLor.Utilities.ElvoLix.Files;
 using MellaLor.Utilities.ElvoLix.Notifications;

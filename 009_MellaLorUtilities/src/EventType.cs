@@ -9,5 +9,6 @@ namespace MellaLor.Utilities
         Default = 1,
         DeadlineCalculator = 2,
         Task = 3,
+        ClientAppointment = 4,
     }
 }

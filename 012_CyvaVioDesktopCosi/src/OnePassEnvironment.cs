@@ -10,6 +10,11 @@ namespace CyvaVio.DesktopCosi
         /// The first member, so it is the default value.
         /// </summary>
         QA,
-        PROD
+        PROD,
+
+        // Other spellings used by callers.
+        Development = QA,
+        Production = PROD,
+        Live = PROD
     }
 }

@@ -6,6 +6,11 @@ namespace MellaLor.Utilities.Helpers
     public enum IOTypes
     {
         Folder = 0x01,
-        File = 0x02
+        File = 0x02,
+        // Other spellings used by callers.
+        Directory = Folder,
+        directory = Folder,
+        IOFolder = Folder,
+        IOFile = File
     }
 }

@@ -182,7 +182,7 @@ namespace MellaLor.Utilities.Helpers
             var windowsIdentity = System.Security.Principal.WindowsIdentity.GetCurrent();
             // With no Windows identity, the method returns without saving anything. The identity
             // is not used for anything else.
-            if (windowsIdentity == null || windowsIdentity.User == null)
+            if (windowsIdentity == null || (Environment.OSVersion.Platform == PlatformID.Win32NT && windowsIdentity.User == null))
                 return;
 
             var userConfigurationSection = GetUserConfigurationFile();

@@ -71,7 +71,7 @@ namespace MellaLor.Utilities.Helpers
 
         private static void BuildOutlookVersionInfo()
         {
-            using (var outlookAppKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\Outlook.exe"))
+            using (var outlookAppKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\Outlook.exe"))
             {
                 if (outlookAppKey != null)
                 {

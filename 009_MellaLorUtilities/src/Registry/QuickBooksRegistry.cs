@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using MellaLor.Win32.Common;
 using Microsoft.Win32;
 
 namespace MellaLor.Utilities.Registry

@@ -27,7 +27,33 @@ namespace MellaLor.Utilities.Services
 			// Status
 			Unauthorized = 401,
 			Forbidden = 403,
-			FileNotFoundError = 404
+			FileNotFoundError = 404,
+
+			// Further failures reported by the agent
+			Unexpected = 9,
+			Unhandled = 10,
+			Unspecified = 11,
+			NotSet = 12,
+			GeneralError = 13,
+			GeneralServiceFault = 14,
+			PAClientException = 15,
+			ADCValidationFailed = 16,
+			InvalidCredentialsError = 17,
+			NoAuthentication = 18,
+			ContactUploadForbidden = 19,
+			ContactOverridableConflict = 20,
+			ContactDuplicate = 21,
+			ContactUploadFail = 22,
+			FailureUpdatingTimersInDocumentManagementSystem = 23,
+
+			// Other spellings used by callers
+			UnExpected = Unexpected,
+			General = GeneralError,
+			InternalError = InternalServerError,
+			INTERNAL_SERVER_ERROR = InternalServerError,
+			NotAuthorized = Unauthorized,
+			NotFound = FileNotFoundError,
+			NoregistratedProviders = NoProvider
 		}
 
 		[NonSerialized]

@@ -11,7 +11,6 @@ using MellaLor.Utilities.ElvoLix.Notifications;
 using MellaLor.Utilities.ElvoLix.Resources;
 using MellaLor.Utilities.ElvoLix.TimeAndBilling;
 using MellaLor.Utilities.Jabber.Messages;
-using MellaLor.Utilities.Jabber.Messages.ProgressInformation;
 using MellaLor.Utilities.ElvoLix.ResourceMapping;
 
 namespace MellaLor.Utilities.Services

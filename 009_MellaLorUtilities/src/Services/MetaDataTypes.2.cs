@@ -6,7 +6,6 @@ using MellaLor.Utilities.ElvoLix.Notifications;
 using MellaLor.Utilities.ElvoLix.Resources;
 using MellaLor.Utilities.ElvoLix.TimeAndBilling;
 using MellaLor.Utilities.Jabber.Messages;
-using MellaLor.Utilities.Jabber.Messages.ProgressInformation;
 using MellaLor.Utilities.ElvoLix.ResourceMapping;
 
 namespace MellaLor.Utilities.Services
@@ -43,6 +42,42 @@ namespace MellaLor.Utilities.Services
         Matter_Client_Title = 0x8001,
 
         CalendarFolder = 0x10001,
+
+        None = 0,
+        /// <summary>
+        /// A flag bit: files in a folder whose type carries it are synchronised with the service.
+        /// </summary>
+        Sync = 0x20000,
+        Recent = 0x40000 | Folder | AllowDrop | Sync,
+        Document = StdFile,
+
+        /// <summary>
+        /// Further folder kinds are numbered in bits 22 and up (kind &lt;&lt; 22), so they never
+        /// collide with the flag bits below them.
+        /// </summary>
+        Backup = (1 << 22) | Folder,
+        VersionHistory = (2 << 22) | Folder,
+        MetaData = (3 << 22) | Folder,
+        CaseFolder = (4 << 22) | Folder | AllowDrop,
+        CaseBackupFolder = (5 << 22) | Folder,
+        IndividualTaxFolder = (6 << 22) | Folder | AllowDrop,
+        IndividualTaxBackupFolder = (7 << 22) | Folder,
+        BusinessTaxFolder = (8 << 22) | Folder | AllowDrop,
+        BusinessTaxBackupFolder = (9 << 22) | Folder,
+        ExchangeFolder = (10 << 22) | Folder | AllowDrop,
+        CaseAndTaxFolder = (11 << 22) | Folder | AllowDrop,
+        ApplicationFolder = (12 << 22) | Folder,
+        DAVOrionCaseFolder = (13 << 22) | Folder | AllowDrop,
+        DAVOrionDefaultFolder = (14 << 22) | Folder | AllowDrop,
+        DAVSafeBoxDefaultFolder = (15 << 22) | Folder | AllowDrop,
+        DAVOrionWorkSpaceFolder = (16 << 22) | Folder | AllowDrop,
+        DAVExpertExpertFolder = (17 << 22) | Folder | AllowDrop,
+        DAVOrionSafeBoxCategory = (18 << 22) | Folder,
+        DAVOrionGenericCaseFolder = (19 << 22) | Folder | AllowDrop,
+        DAVLitigationCaseFolder = (20 << 22) | Folder | AllowDrop,
+        DAVLitigationDefaultFolder = (21 << 22) | Folder | AllowDrop,
+        DAVOrionCaseDisabled = (22 << 22) | Folder,
+        DAVOrionCaseRoot = (23 << 22) | Folder,
 
     }
 }

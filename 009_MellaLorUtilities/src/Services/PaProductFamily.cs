@@ -7,6 +7,19 @@ namespace MellaLor.Utilities.Services
     {
         Unknown = 0,
         Orion,
-        SLWB
+        SLWB,
+        Concourse,
+        FIRMCENTRAL,
+        BluShield,
+        Carpe,
+        PracticeAdvisor,
+        Prism,
+
+        // Other spellings used by callers.
+        UNKNOWN = Unknown,
+        None = Unknown,
+        DAV = Orion,
+        WB = SLWB,
+        CONCOURSE = Concourse
     }
 }

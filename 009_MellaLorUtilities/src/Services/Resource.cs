@@ -103,7 +103,7 @@ namespace MellaLor.Utilities.Services
                 if (kvp.Key.IsCollection)
                 {
                     // Children are pushed in reverse so they pop in their original array order.
-                    var children = GetChildren(kvp.Key).Reverse();
+                    var children = Enumerable.Reverse(GetChildren(kvp.Key));
                     foreach (var child in children)
                     {
                         stack.Push(new KeyValuePair<Resource, Object>(child, userObject));

@@ -904,7 +904,7 @@ namespace MellaLor.SysTray.BusinessLogic
         {
             List<Activity> activityList = new List<Activity>();
 
-            ActivityGetResponse activityResponse = contentManagerService.GetActivities();
+            ActivitiesGetResponse activityResponse = contentManagerService.GetActivities();
             // The response list is copied into a new List, and the list created above is
             // discarded.
             activityList = activityResponse.List.ToList();

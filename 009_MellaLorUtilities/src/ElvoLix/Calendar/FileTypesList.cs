@@ -3,11 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using MellaLor.Utilities.EventManagement;
-using MellaLor.Utilities.EventManagement.Security;
 using MellaLor.Utilities.Extensions;
-using MellaLor.Utilities.ResourceMessaging;
-using MellaLor.Utilities.Services.Restful.Taxonomy;
 
 namespace MellaLor.Utilities.ElvoLix.Calendar
 {

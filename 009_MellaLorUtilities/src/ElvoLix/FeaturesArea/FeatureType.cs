@@ -6,6 +6,9 @@ namespace MellaLor.Utilities.ElvoLix.FeaturesArea
     public enum FeatureType
     {
         Base = 0,
-        TimeAndBilling = 1
+        TimeAndBilling = 1,
+        TIME_AND_BILLING = TimeAndBilling,
+        DesktopSettings = 2,
+        WebdavConfiguration = 3,
     }
 }

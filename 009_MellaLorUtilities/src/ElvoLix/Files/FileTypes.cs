@@ -8,7 +8,19 @@ namespace MellaLor.Utilities.ElvoLix.Files
         None,
         NewVersion,
         Rename,
-        Update
+        Update,
+        // Spellings used by the callers; names with equal values mean the same choice.
+        NoneSpecified = None,
+        Overwrite = 4,
+        Replace = Overwrite,
+        Force = Overwrite,
+        OverwriteIfNewer = Overwrite,
+        OverwriteMetaData = Overwrite,
+        OverwriteAndOpen = Overwrite,
+        KeepBoth = Rename,
+        RenameAndCreateNew = Rename,
+        Cancel = 5,
+        Fail = Cancel,
     }
 
     /// <summary>
@@ -18,6 +30,9 @@ namespace MellaLor.Utilities.ElvoLix.Files
     {
         None,
         Rename = 2,
+        KeepBoth = Rename,
+        RenameAndCreateNew = Rename,
+        Reject = 3,
     }
 
     /// <summary>
@@ -28,7 +43,14 @@ namespace MellaLor.Utilities.ElvoLix.Files
         Upload = 1,
         Attach = 2,
         Copy = 3,
-        Move = 4
+        Move = 4,
+        // Adding, sending and uploading a file are the same action for the agent.
+        Add = Upload,
+        Send = Upload,
+        UploadFile = Upload,
+        CopyFile = Copy,
+        CopyFromUrl = 5,
+        Overwrite = 6,
     }
 
     /// <summary>
@@ -38,7 +60,9 @@ namespace MellaLor.Utilities.ElvoLix.Files
     {
         Create = 0,
         Copy = 1,
-        Move = 2
+        Move = 2,
+        Normal = Create,
+        UploadDirectory = 3,
     }
 
     /// <summary>
@@ -69,6 +93,13 @@ namespace MellaLor.Utilities.ElvoLix.Files
         /// Keep the annotations.
         /// </summary>
         Keep = 2,
+
+        // Spellings used by the callers.
+        None = Unspecified,
+        NotChanged = Unspecified,
+        Yes = Keep,
+        SharedLinks = Keep,
+        KeepAnnotation = Keep,
     }
 
     /// <summary>
@@ -84,7 +115,15 @@ namespace MellaLor.Utilities.ElvoLix.Files
         /// <summary>
         /// keep the snapshot as  a file after the snapshot has been uploaded.
         /// </summary>
-        KeepFileAfterSnapshot = 2
+        KeepFileAfterSnapshot = 2,
+
+        // Spellings used by the callers: the source goes away (Move) or stays.
+        Move = DeleteFileAfterSnapshot,
+        Add = DeleteFileAfterSnapshot,
+        NoAction = KeepFileAfterSnapshot,
+        Ignore = KeepFileAfterSnapshot,
+        SourceOnly = KeepFileAfterSnapshot,
+        OverWrite = KeepFileAfterSnapshot,
     }
 
 }

@@ -8,5 +8,13 @@ namespace MellaLor.Utilities.ElvoLix.Notifications
         Reset = -1,
         AddOrUpdate = 0,
         Delete = 1,
+        /// <summary>
+        /// Items changed in the cache.
+        /// </summary>
+        Edit = 2,
+        /// <summary>
+        /// Items left the cache.
+        /// </summary>
+        OnlyRemove = 3,
     }
 }

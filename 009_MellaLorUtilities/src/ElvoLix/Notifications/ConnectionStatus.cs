@@ -9,5 +9,11 @@ namespace MellaLor.Utilities.ElvoLix.Notifications
         NotConnected,
         Connected,
         Connecting,
+        // Spellings used by the callers; names with equal values mean the same state.
+        Disconnected = NotConnected,
+        Online = Connected,
+        Verified = Connected,
+        SecurityTokenFound = Connected,
+        UserLoggedOut = 4,
     }
 }

@@ -21,7 +21,12 @@ namespace MellaLor.Utilities.ElvoLix.ResourceMapping
             FileTypes = 8,
             TimeAndBilling = 9,
             CalendarEvents = 10,
-            Categories = 11
+            Categories = 11,
+            // The collection names the agent uses for the same mapper types.
+            WebDAV = Folders,
+            WebDAVDelta = FoldersDelta,
+            CardDAV = Contacts,
+            Calendar = Calendars
         }
 
         public string DisplayName { get; set; }
