@@ -23,11 +23,25 @@ namespace IxtaRia
           string lpFilename);
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "WritePrivateProfileStringW", ExactSpelling = true)]
-        private static extern int WritePrivateProfileString(
+        private static extern int WritePrivateProfileStringNative(
           string lpAppName,
           string lpKeyName,
           string lpString,
           string lpFilename);
+
+        /// <summary>
+        /// Kernel32 on Windows; elsewhere (Mono on Linux) the managed IniFile makes the same change
+        /// to the file.
+        /// </summary>
+        private static int WritePrivateProfileString(string lpAppName, string lpKeyName, string lpString, string lpFilename)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return IniFile.Write(lpAppName, lpKeyName, lpString, lpFilename);
+            }
+
+            return WritePrivateProfileStringNative(lpAppName, lpKeyName, lpString, lpFilename);
+        }
 
         [DllImport("Shell32.dll", CharSet = CharSet.Unicode, EntryPoint = "SHGetSpecialFolderPath")]
         private static extern bool SHGetSpecialFolderPath(
@@ -48,7 +62,8 @@ namespace IxtaRia
         private static bool DisableWow64FsRedirection()
         {
             IntPtr lpWow64RedirectValue = IntPtr.Zero;
-            if (!Environment.Is64BitOperatingSystem)
+            // Outside Windows there is no WOW64 redirection either.
+            if (!Environment.Is64BitOperatingSystem || Environment.OSVersion.Platform != PlatformID.Win32NT)
             {
                 return true;
             }
@@ -290,6 +305,11 @@ namespace IxtaRia
             string defaultValue)
         {
             DisableWow64FsRedirection();
+
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return IniFile.Read(iniFile, category, key, defaultValue);
+            }
 
             // 1024-character buffer that the native call fills in place. Text after the first NUL
             // is dropped; longer values are cut off.

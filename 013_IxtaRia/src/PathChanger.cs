@@ -16,6 +16,40 @@ namespace IxtaRia
     {
         private const string PathVar = "Path";
         private const string RegKey = @"Software\Microsoft\Windows\CurrentVersion\App Paths\outlook.exe";
+        private const string MachineEnvironmentKey = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
+
+        /// <summary>
+        /// The machine Path. Mono on Linux neither reads nor writes machine variables, so there it
+        /// is read from and written to the key that holds them on Windows, in Mono's registry.
+        /// </summary>
+        private static string GetMachinePath()
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                return Environment.GetEnvironmentVariable(PathVar, EnvironmentVariableTarget.Machine);
+            }
+
+            using (var key = Registry.LocalMachine.OpenSubKey(MachineEnvironmentKey))
+            {
+                // Read unexpanded, as written back below (Mono's expansion cuts the text after
+                // the first variable).
+                return key?.GetValue(PathVar, null, RegistryValueOptions.DoNotExpandEnvironmentNames) as string;
+            }
+        }
+
+        private static void SetMachinePath(string updatedPath)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                Environment.SetEnvironmentVariable(PathVar, updatedPath, EnvironmentVariableTarget.Machine);
+                return;
+            }
+
+            using (var key = Registry.LocalMachine.CreateSubKey(MachineEnvironmentKey))
+            {
+                key.SetValue(PathVar, updatedPath, RegistryValueKind.ExpandString);
+            }
+        }
 
         /// <summary>
         /// Adds the DALNOBEX bin path to the 'PATH' environment variable, so that MSI target application 
@@ -27,14 +61,14 @@ namespace IxtaRia
             var subDirPath = SubDirPath(installDir);
             // A missing machine Path is treated as empty, which yields a value starting with a
             // semicolon.
-            var path = Environment.GetEnvironmentVariable(PathVar, EnvironmentVariableTarget.Machine) ?? "";
+            var path = GetMachinePath() ?? "";
 
             // Substring test, so an entry that merely contains subDirPath (for example a deeper
             // folder) also counts as present and nothing is added; the test is case-sensitive.
             if (!path.Contains(subDirPath))
             {
                 var updatedPath = path + ";" + subDirPath;
-                Environment.SetEnvironmentVariable(PathVar, updatedPath, EnvironmentVariableTarget.Machine);
+                SetMachinePath(updatedPath);
             }
         }
 
@@ -46,12 +80,12 @@ namespace IxtaRia
         public static void AddToPathDev(string installDir)
         {
             var subDirPath = SubDirPathDev(installDir);
-            var path = Environment.GetEnvironmentVariable(PathVar, EnvironmentVariableTarget.Machine) ?? "";
+            var path = GetMachinePath() ?? "";
 
             if (!path.Contains(subDirPath))
             {
                 var updatedPath = path + ";" + subDirPath;
-                Environment.SetEnvironmentVariable(PathVar, updatedPath, EnvironmentVariableTarget.Machine);
+                SetMachinePath(updatedPath);
             }
         }
 
@@ -82,7 +116,7 @@ namespace IxtaRia
         {
             var subDirPath = SubDirPath(installDir);
             // No change is written when the machine Path is unset.
-            var path = Environment.GetEnvironmentVariable(PathVar, EnvironmentVariableTarget.Machine);
+            var path = GetMachinePath();
 
             if (path != null)
             {
@@ -93,7 +127,7 @@ namespace IxtaRia
                 // Empty entries are kept, so a leading semicolon from AddToPath stays after
                 // removal.
                 var updatedPath = String.Join(";", updatedDirs);
-                Environment.SetEnvironmentVariable(PathVar, updatedPath, EnvironmentVariableTarget.Machine);
+                SetMachinePath(updatedPath);
             }
         }
 
@@ -104,7 +138,7 @@ namespace IxtaRia
         public static void RemoveFromPathDev(string installDir)
         {
             var subDirPath = SubDirPathDev(installDir);
-            var path = Environment.GetEnvironmentVariable(PathVar, EnvironmentVariableTarget.Machine);
+            var path = GetMachinePath();
 
             // No change is written when the machine Path is unset.
             if (path != null)
@@ -114,7 +148,7 @@ namespace IxtaRia
                 // case.
                 var updatedDirs = dirs.Where(dir => !dir.ToLower().Contains(subDirPath.ToLower())).ToArray();
                 var updatedPath = String.Join(";", updatedDirs);
-                Environment.SetEnvironmentVariable(PathVar, updatedPath, EnvironmentVariableTarget.Machine);
+                SetMachinePath(updatedPath);
             }
         }
 
