@@ -134,6 +134,7 @@ namespace MellaLor.Utilities.ElvoLix
 
         protected TResp SendPayload<TReq, TResp>(TReq request, int timeout)
         {
+            EnsureAuthority();
             IQ iq = CreateQuery();
             Payload.Set(request, iq);
             return Payload.Get<TResp>(Request(iq, timeout));
@@ -144,9 +145,21 @@ namespace MellaLor.Utilities.ElvoLix
         /// </summary>
         protected void SendPayload(object request, QueryCallback callback)
         {
+            EnsureAuthority();
             IQ iq = CreateQuery();
             Payload.Set(request, iq);
             Send(iq, callback, null);
+        }
+
+        /// <summary>
+        /// Waits up to AuthorityWait for the authority; TimeoutException when it does not come.
+        /// </summary>
+        protected void EnsureAuthority()
+        {
+            if (!WaitForAuthority(AuthorityWait))
+            {
+                throw new TimeoutException(string.Format("No {0} is available to answer the request.", Authority));
+            }
         }
 
         /// <summary>
@@ -154,11 +167,6 @@ namespace MellaLor.Utilities.ElvoLix
         /// </summary>
         protected IQ Request(IQ iq, int timeout)
         {
-            if (!WaitForAuthority(AuthorityWait))
-            {
-                throw new TimeoutException(string.Format("No {0} is available to answer the request.", Authority));
-            }
-
             IQ reply = null;
             // Not disposed: an answer that comes after the timeout may still set it.
             var answered = new ManualResetEvent(false);

@@ -28,16 +28,18 @@ namespace MellaLor.Utilities.Helpers
             });
         }
 
-        /// <summary>As NamedPipeServerSendMessage, but encodes and writes the text piece by piece.</summary>
-        public static Task NamedPipeServerSendMessageStream(string pipeId, string message, ILog logger)
+        /// <summary>As NamedPipeServerSendMessage, but serves the content of a stream (the agent's
+        /// calendar cache hands one over), copied piece by piece and then closed.</summary>
+        public static Task NamedPipeServerSendMessageStream(string pipeId, Stream message, ILog logger)
         {
             return Serve(pipeId, logger, stream =>
             {
-                using (var writer = new StreamWriter(stream, TextEncoding, ChunkSize, true))
+                if (message != null)
                 {
-                    var text = message ?? string.Empty;
-                    for (int offset = 0; offset < text.Length; offset += ChunkSize)
-                        writer.Write(text.Substring(offset, Math.Min(ChunkSize, text.Length - offset)));
+                    using (message)
+                    {
+                        message.CopyTo(stream, ChunkSize);
+                    }
                 }
             });
         }

@@ -77,9 +77,18 @@ namespace MellaLor.Utilities.Jabber.Messages
             {
                 var text = new StringBuilder();
                 var settings = new XmlWriterSettings { OmitXmlDeclaration = true, Encoding = Encoding.UTF8 };
-                using (XmlWriter writer = XmlWriter.Create(text, settings))
+                try
                 {
-                    GetSerializer(type).Serialize(writer, payload);
+                    using (XmlWriter writer = XmlWriter.Create(text, settings))
+                    {
+                        GetSerializer(type).Serialize(writer, payload);
+                    }
+                }
+                catch (InvalidOperationException ex)
+                {
+                    // e.g. an enum member holding a value its enum does not define (HttpStatusCode 0).
+                    throw new InvalidOperationException(string.Format("Payload {0} cannot be written: {1}",
+                        type.FullName, ex.GetBaseException().Message), ex);
                 }
 
                 using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
