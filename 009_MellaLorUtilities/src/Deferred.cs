@@ -261,8 +261,9 @@ namespace MellaLor.Utilities
                 wasCalled = Called;
                 if (!wasCalled)
                 {
-                    Called = true;
+                    // The result is stored before Called, as RunCallbacks of a linking deferred reads both without the lock.
                     _results = result;
+                    Called = true;
                 }
             }
             if (!wasCalled)
@@ -336,8 +337,12 @@ namespace MellaLor.Utilities
                     var stealable = _results as IDeferredLinkTarget<T>;
                     if (stealable != null)
                     {
-                        stealable.LinkTo(this);
+                        // Paused before linking, so an Unlink from another thread cannot come first;
+                        // the gate is let go first, as LinkTo may run the linked deferred's chain.
                         Pause();
+                        Monitor.Exit(_runGate);
+                        stealable.LinkTo(this);
+                        return;
                     }
                     Monitor.Exit(_runGate);
                     return;
@@ -420,7 +425,15 @@ namespace MellaLor.Utilities
         /// <param name="source"></param>
         public void LinkTo(IDeferredLinkSource<T> source)
         {
-            _linkedTo = source;
+            bool called;
+            lock (_callbacks)
+            {
+                _linkedTo = source;
+                called = Called;
+            }
+            // Finished meanwhile on another thread: run again so the result is handed back.
+            if (called)
+                RunCallbacks();
         }
 
         /// <summary>

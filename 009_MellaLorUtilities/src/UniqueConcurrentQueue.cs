@@ -16,6 +16,8 @@ namespace MellaLor.Utilities
         /// dictionary.
         /// </summary>
         private readonly ConcurrentDictionary<TKey, TimeStampedKeyValuePair> _queue = new ConcurrentDictionary<TKey,TimeStampedKeyValuePair>();
+        // DateTime.Now advances in coarse steps, so entries enqueued within one step are ordered by this count.
+        private long _sequence;
 
         public int Count
         {
@@ -36,7 +38,7 @@ namespace MellaLor.Utilities
             {
                 // Enqueuing an existing key replaces its value and gives it a new timestamp,
                 // moving it to the back of the queue.
-                _queue[key] = new TimeStampedKeyValuePair(key, item) { TimeStamp = DateTime.Now };
+                _queue[key] = new TimeStampedKeyValuePair(key, item) { TimeStamp = DateTime.Now, Sequence = ++_sequence };
             }
         }
 
@@ -56,8 +58,8 @@ namespace MellaLor.Utilities
             lock (_queue)
             {
                 // Each call copies and sorts all entries, so peek and dequeue cost grows with
-                // queue size; equal timestamps give no fixed order between them.
-                var pair = _queue.Values.ToList().OrderBy(x => x.TimeStamp).FirstOrDefault();
+                // queue size; equal timestamps keep the enqueue order (Sequence).
+                var pair = _queue.Values.ToList().OrderBy(x => x.TimeStamp).ThenBy(x => x.Sequence).FirstOrDefault();
                 if (pair == null)
                 {
                     result = false;
@@ -90,6 +92,7 @@ namespace MellaLor.Utilities
             public TValue Value { get; private set; }
             public TKey Key { get; private set; }
             public DateTime? TimeStamp { get; set; }
+            public long Sequence { get; set; }
         }
     }
 }

@@ -10,7 +10,7 @@ namespace MellaLor.Utilities.Helpers
     /// File system helpers shared by all parts. The Try* methods log and return false instead of
     /// throwing.
     /// </summary>
-    public static class WindowsOSHelper
+    public class WindowsOSHelper
     {
         /// <summary>Windows file times start in 1601; earlier dates (and unknown ones) are shown as this.</summary>
         public static readonly DateTime MinimumIODateTime = new DateTime(1601, 1, 2);

@@ -41,7 +41,8 @@ namespace MellaLor.Utilities.Registry
                         {
                             if (productKey == null)
                                 continue;
-                            var product = ReadProduct(id, productKey);
+                            // The Mono registry hands key names back in lower case; product IDs are upper case (CentralSignon sends them so).
+                            var product = ReadProduct(id.ToUpperInvariant(), productKey);
                             if (!products.ContainsKey(product.ProductFamily))
                                 products.Add(product.ProductFamily, product);
                         }

@@ -48,7 +48,9 @@ namespace MellaLor.Utilities.ElvoLix.Files
         Add = Upload,
         Send = Upload,
         UploadFile = Upload,
-        CopyFile = Copy,
+        // ADCProductConnection.ValidateFileUpload keeps the local source of a CopyFile (a local file
+        // copied into the store), as the path mapper does for Upload.
+        CopyFile = Upload,
         CopyFromUrl = 5,
         Overwrite = 6,
     }
