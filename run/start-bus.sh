@@ -5,6 +5,7 @@
 # them back as given):
 #   011 Agent.cs            AGENT_USER_PLACEHOLDER / AGENT_PASSWORD_PLACEHOLDER
 #   005 ContentManager.cs   READ_TOKEN_PLACEHOLDER / WRITE_TOKEN_PLACEHOLDER
+#   001 Context.cs          EXPLORER_USER_PLACEHOLDER / EXPLORER_PASSWORD_PLACEHOLDER
 # Use: . run/env.sh (for the processes) ; run/start-bus.sh
 set -e
 RUN_DIR=$(cd "$(dirname "$0")" && pwd)
@@ -23,6 +24,7 @@ mkdir -p "$ELVOLIX_BUS_DIR/data"
 register() { prosodyctl --config "$CFG" register "$1" localhost "$2" >/dev/null; }
 register AGENT_USER_PLACEHOLDER AGENT_PASSWORD_PLACEHOLDER
 register READ_TOKEN_PLACEHOLDER WRITE_TOKEN_PLACEHOLDER
+register EXPLORER_USER_PLACEHOLDER EXPLORER_PASSWORD_PLACEHOLDER
 
 if port_open; then
   echo "start-bus: bus already listening on 127.0.0.1:$ELVOLIX_C2S_PORT"

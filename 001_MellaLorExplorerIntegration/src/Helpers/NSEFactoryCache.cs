@@ -8,7 +8,6 @@ using MellaLor.ExplorerIntegration.Presenters;
 using MellaLor.Utilities.Caching;
 using MellaLor.Utilities.Extensions;
 using MellaLor.Utilities.Helpers;
-using MellaLor.Utilities.NamespaceExtensions.ExtensionProvider.Handlers;
 using MellaLor.Utilities.ElvoLix.Files;
 using MellaLor.Utilities.Services;
 using System;
@@ -61,7 +60,7 @@ namespace MellaLor.ExplorerIntegration.Helpers
         /// </summary>
         private string CleanPath(string fullPath)
         {
-            return fullPath.TrimEnd('\\');
+            return fullPath.TrimEnd('\\', '/');
         }
 
         public bool ContainsKey(string fullPath)
@@ -100,7 +99,7 @@ namespace MellaLor.ExplorerIntegration.Helpers
             }
 
             // The flag is passed to the service inverted, so a caller's false becomes true here.
-            FolderContentMetaData folderContent = _service.GetFolderContentMetaData(CleanPath(fullPath).TrimStart(Constants.RootPathBase), cacheUsage, waitServerRefresh: !waitServerRefresh);
+            FolderContentMetaData folderContent = _service.GetFolderContentMetaData(CleanPath(fullPath).TrimStart(Constants.RootPathBase), cacheUsage, useBackgroundLoad: !waitServerRefresh);
 
             folderContent.Folders.ForEach(folder =>
             {

@@ -67,7 +67,10 @@ namespace MellaLor.ExplorerIntegration.Helpers
                     throw new Exception(error);
                 }
             }
-            var info = new ProcessStartInfo(filename) {UseShellExecute = true};
+            // Outside Windows the desktop's opener (xdg-open) does what the shell's open does there.
+            var info = Environment.OSVersion.Platform == PlatformID.Win32NT
+                           ? new ProcessStartInfo(filename) {UseShellExecute = true}
+                           : new ProcessStartInfo("xdg-open", "\"" + filename + "\"") {UseShellExecute = false};
             Process.Start(info);
         }
 

@@ -17,6 +17,7 @@ using MellaLor.Utilities.Extensions;
 using MellaLor.Utilities.Logger;
 using MellaLor.Utilities.Services;
 using MellaLor.Utilities.UI;
+using Constants = MellaLor.Utilities.NamespaceExtensions.Constants;
 
 namespace MellaLor.ExplorerIntegration.Presenters
 {

@@ -34,6 +34,9 @@ namespace MellaLor.ExplorerIntegration.Presenters
     using MellaLor.Utilities.UI;
     using MellaLor.Win32;
 
+    using Constants = MellaLor.Utilities.NamespaceExtensions.Constants;
+    using Context = MellaLor.ExplorerIntegration.Context;
+
     /// <summary>
     /// Represents a folder in the ElvoLixClient
     /// Must be a class since it is serialized
@@ -267,9 +270,9 @@ namespace MellaLor.ExplorerIntegration.Presenters
                     }
                 }
 
-                // The root and any folder whose model type lacks the File flag are marked
+                // The root and any folder whose model type lacks the AllowDrop flag are marked
                 // read-only. The rest are marked as file-system folders.
-                if ((IsRoot) || ((int)Model.Type & (int)MetaDataTypes.File) != (int)MetaDataTypes.File)
+                if ((IsRoot) || ((int)Model.Type & (int)MetaDataTypes.AllowDrop) != (int)MetaDataTypes.AllowDrop)
                 {
                     retVal |= NSEItemAttributes.ReadOnly;
                 }
@@ -302,8 +305,8 @@ namespace MellaLor.ExplorerIntegration.Presenters
                 return false;
             }
 
-            // Only folders of the file type accept drops.
-            if (((int)Model.Type & (int)MetaDataTypes.File) != (int)MetaDataTypes.File)
+            // Only folders whose type carries AllowDrop accept drops.
+            if (((int)Model.Type & (int)MetaDataTypes.AllowDrop) != (int)MetaDataTypes.AllowDrop)
             {
                 return false;
             }
@@ -377,8 +380,8 @@ namespace MellaLor.ExplorerIntegration.Presenters
                 {
                     // The folder is the root when its stripped path is a backslash followed by
                     // either product name. The result is computed once and cached.
-                    _isRoot = Model.StrippedPath == "\\" + Product.LocalDisplayName
-                                      || Model.StrippedPath == "\\" + Product.DisplayName;
+                    _isRoot = Model.StrippedPath == Path.DirectorySeparatorChar + Product.LocalDisplayName
+                                      || Model.StrippedPath == Path.DirectorySeparatorChar + Product.DisplayName;
                 }
 
                 return _isRoot.Value;
