@@ -45,7 +45,7 @@ namespace CyvaVio.DesktopCosi.CosiCom
         /// <returns>Onepass App URL</returns>
         public static Uri GetOnepassUIUrl(OnePassEnvironment onePassEnvironment)
         {
-            return new Uri(onePassEnvironment == OnePassEnvironment.QA ? "https://signin-ui-qa.example" : "https://signin-ui.example");
+            return Helpers.OnePassHosts.Get("UIURL", onePassEnvironment, onePassEnvironment == OnePassEnvironment.QA ? "https://signin-ui-qa.example" : "https://signin-ui.example");
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace CyvaVio.DesktopCosi.CosiCom
         /// <returns></returns>
         public static Uri GetOnePassSignonHost(OnePassEnvironment onePassEnvironment)
         {
-            return new Uri(onePassEnvironment == OnePassEnvironment.QA ? "https://signon-qa.example" : "https://signon.example");
+            return Helpers.OnePassHosts.Get("SignonURL", onePassEnvironment, onePassEnvironment == OnePassEnvironment.QA ? "https://signon-qa.example" : "https://signon.example");
         }
 
         public DialogResult RedirectToRegistrationPage(string productName, string email, string returnURL)

@@ -17,7 +17,7 @@ namespace CyvaVio.DesktopCosi.Services
         
         public OnePassService(OnePassEnvironment onePassEnvironment, IWebRequestHelper webRequestHelper)
         {
-            OnePassHost = onePassEnvironment == OnePassEnvironment.QA ? new Uri("https://signin-services-qa.example") : new Uri("https://signin-services.example");
+            OnePassHost = OnePassHosts.Get("ServicesURL", onePassEnvironment, onePassEnvironment == OnePassEnvironment.QA ? "https://signin-services-qa.example" : "https://signin-services.example");
             _webRequestHelper = webRequestHelper;
         }
 

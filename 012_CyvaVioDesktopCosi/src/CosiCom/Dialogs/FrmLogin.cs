@@ -57,7 +57,10 @@ namespace CyvaVio.DesktopCosi.CosiCom.Dialogs
             // The script object has to be set before Navigate so that it is ready when the page
             // calls it.
             webBrowser1.ObjectForScripting = new ScriptObject(GetValue);
-            webBrowser1.Navigate(url);
+            if (SignOnPage.WithoutBrowser)
+                LoadWithoutBrowser(url);
+            else
+                webBrowser1.Navigate(url);
             Text = GetFormTitleName();
 
             var workingAreaSize = Screen.PrimaryScreen.WorkingArea;
@@ -84,7 +87,7 @@ namespace CyvaVio.DesktopCosi.CosiCom.Dialogs
 
         private void FrmLogin_Shown(object sender, EventArgs e)
         {
-            var foregroundWindow = GetForegroundWindow();
+            var foregroundWindow = Environment.OSVersion.Platform == PlatformID.Win32NT ? GetForegroundWindow() : (ActiveForm != null ? ActiveForm.Handle : IntPtr.Zero);
             if (foregroundWindow != this.Handle)
             {
                 //Force dialog to the front
