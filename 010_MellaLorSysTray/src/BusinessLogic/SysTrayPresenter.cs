@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using MellaLor.Utilities;
 using MellaLor.Utilities.Services;
-using MellaLor.Utilities.ElvoLix.Caching;
 using MellaLor.Utilities.ElvoLix.Notifications;
 using MellaLor.Utilities.ElvoLix.Resources;
 using MellaLor.Utilities.Jabber.Messages;

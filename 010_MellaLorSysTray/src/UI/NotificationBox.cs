@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using MellaLor.SysTray.BusinessLogic;
@@ -90,10 +91,37 @@ namespace MellaLor.SysTray.UI
 		}
 
 		[DllImport("User32.dll", CharSet = CharSet.Unicode, EntryPoint = "SendMessage")]
-		static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, int lParam);
+		static extern int SendMessageNative(IntPtr hWnd, int Msg, int wParam, int lParam);
 
-		[DllImport("User32.dll", SetLastError = true)]
-		private static extern bool ReleaseCapture();
+		[DllImport("User32.dll", SetLastError = true, EntryPoint = "ReleaseCapture")]
+		private static extern bool ReleaseCaptureNative();
+
+		// Mono has no User32 (EntryPointNotFound/DllNotFound, both TypeLoadExceptions): the guards
+		// below keep what the calls are for, or skip them where nothing depends on them.
+		private static bool ReleaseCapture()
+		{
+			try { return ReleaseCaptureNative(); }
+			catch (TypeLoadException) { return false; }
+		}
+
+		// Without User32 the caption drag is done here: the form follows the mouse until the
+		// button is let go, as Windows does for WM_NCLBUTTONDOWN on the caption.
+		int SendMessage(IntPtr hWnd, int Msg, int wParam, int lParam)
+		{
+			try { return SendMessageNative(hWnd, Msg, wParam, lParam); }
+			catch (TypeLoadException)
+			{
+				var start = Cursor.Position;
+				var origin = Location;
+				while (Msg == WM_NCLBUTTONDOWN && (Control.MouseButtons & MouseButtons.Left) != 0)
+				{
+					Location = new Point(origin.X + Cursor.Position.X - start.X, origin.Y + Cursor.Position.Y - start.Y);
+					Application.DoEvents();
+					Thread.Sleep(10);
+				}
+				return 0;
+			}
+		}
 
 		private void OnChangeUploadIcon(SysTrayForm.UploadIconType iconType)
 		{
@@ -111,8 +139,15 @@ namespace MellaLor.SysTray.UI
 		[DllImport("User32.dll", CharSet = CharSet.Unicode)]
 		static extern int SendMessage(IntPtr hWnd, int uMsg, int wParam, string lParam);
 
-		[DllImport("User32.dll")]
-		private static extern bool LockWindowUpdate(IntPtr hWndLock);
+		[DllImport("User32.dll", EntryPoint = "LockWindowUpdate")]
+		private static extern bool LockWindowUpdateNative(IntPtr hWndLock);
+
+		// Without User32 the panel is redrawn as the boxes move; nothing else depends on the lock.
+		private static bool LockWindowUpdate(IntPtr hWndLock)
+		{
+			try { return LockWindowUpdateNative(hWndLock); }
+			catch (TypeLoadException) { return false; }
+		}
 
 		public void SetProgress(ProgressInformation.ProgressType progressType, string fileName, string uid, string message)
 		{
@@ -319,7 +354,9 @@ namespace MellaLor.SysTray.UI
 				sb.Append(Environment.NewLine);
 			}
 
-			Process proc = Process.Start("notepad.exe");
+			Process proc = null;
+			try { proc = Process.Start("notepad.exe"); }
+			catch (Win32Exception) { ShowErrorList(sb.ToString()); } // no Notepad (Mono): a window of our own
 			if (proc != null)
 			{
 				// This blocks the UI thread until the editor is ready for input.
@@ -330,6 +367,13 @@ namespace MellaLor.SysTray.UI
 				IntPtr child = FindWindowEx(proc.MainWindowHandle, new IntPtr(0), "Edit", null);
 				SendMessage(child, 0x000C, 0, sb.ToString());
 			}
+		}
+
+		private void ShowErrorList(string text)
+		{
+			var list = new Form { Text = _formCaption, Size = new Size(500, 300), StartPosition = FormStartPosition.CenterScreen };
+			list.Controls.Add(new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Text = text });
+			list.Show();
 		}
 
 		private void UpdateDisplayCount()
@@ -476,7 +520,7 @@ namespace MellaLor.SysTray.UI
 			{
 				if (!_presenter.UserHasSignedOff)
 				{
-					var isConnected = (status == ConnectionStatus.Verified);
+					var isConnected = (status == ConnectionStatus.Connected);
 
 					if (InvokeRequired)
 					{

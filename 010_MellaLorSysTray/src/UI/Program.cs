@@ -49,7 +49,7 @@ namespace MellaLor.SysTray.UI
 			// createdNew false and exits without showing anything.
 			using (Mutex _mutex = new Mutex(true, "Local\\MellaLor.SysTray", out createdNew))
 			{
-				if (createdNew)
+				if (createdNew && TakeInstanceLock())
 				{
 					try
 					{
@@ -98,6 +98,28 @@ namespace MellaLor.SysTray.UI
 				}
 			}
 		}
+
+	    // Mono keeps a named mutex inside one process, so a second tray would not see the first.
+	    // There a lock on a file of the user's in the temp folder stands in; it is held until the
+	    // process ends.
+	    private static FileStream _instanceLock;
+
+	    private static bool TakeInstanceLock()
+	    {
+	        if (Type.GetType("Mono.Runtime") == null)
+	            return true;
+	        try
+	        {
+	            _instanceLock = new FileStream(Path.Combine(Path.GetTempPath(), "MellaLor.SysTray." + Environment.UserName + ".lock"),
+	                                           FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+	            _instanceLock.Lock(0, 1);
+	            return true;
+	        }
+	        catch (IOException)
+	        {
+	            return false;
+	        }
+	    }
 
 	    private static void OnTimedEvent(object source, ElapsedEventArgs e)
 	    {

@@ -111,8 +111,8 @@ namespace MellaLor.SysTray.UI
             ApplyTranslation();
 
             timeEntryPreference = _presenter.TimeAndBillingFeatureEnabled.TimerPreferenceChronological()
-                              ? TimeEntryPreference.Chronological
-                              : TimeEntryPreference.Sequential;
+                              ? TimeEntryPreference.ChronologicalBased
+                              : TimeEntryPreference.IntervalBased;
             
             var assembly = Assembly.GetEntryAssembly();
             var imageStream = assembly.GetManifestResourceStream("MellaLor.SysTray.UI.TR_logo.ico");
@@ -406,7 +406,7 @@ namespace MellaLor.SysTray.UI
             DateTime recordDate = timer.RecordedDate;
             // A timer recorded on an earlier day is paused if it is still running. The callback
             // ignores the result.
-            if (recordDate.Date < DateTime.Today.Date && timer.State == TimerState.Started)
+            if (recordDate.Date < DateTime.Today.Date && timer.State == RunState.Play)
             {
                 timer.Pause((t, success) => { });
             }
@@ -767,7 +767,7 @@ namespace MellaLor.SysTray.UI
                 };
                 timerDetailsPanel.Dock = DockStyle.None;
                 Features features = _presenter.GetFeatureInfo();
-                BaseFeature timeAndBilling = features.GetFeature(FeatureType.TIME_AND_BILLING);
+                BaseFeature timeAndBilling = features.GetFeature(FeatureType.TimeAndBilling);
                 // The detail fields are hidden only when the preference value is exactly "False".
                 // Any other value leaves them shown.
                 foreach (FeatureItem item in timeAndBilling.FirmPrefs)
@@ -845,7 +845,7 @@ namespace MellaLor.SysTray.UI
         {
             try
             {
-                TargetEnvironment targetEnvironment = Registry.PaProducts.GetTargetEnvironment();
+                TargetEnvironment targetEnvironment = MellaLor.Utilities.Registry.PaProducts.GetTargetEnvironment();
                 // The URL carries a "{0}" placeholder where the transfer token goes. The presenter
                 // receives the whole URL, not a token.
                 var globalTimeAndBilling = new UriBuilder(targetEnvironment.AdcUrl + "/wb/TimeBilling/?transfertoken={0}");
