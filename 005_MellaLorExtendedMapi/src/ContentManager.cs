@@ -170,7 +170,9 @@ namespace MellaLor.ExtendedMapi {
     /// mapper lookup has run.
     /// </summary>
     private void contentManagerService_OnConnectionChanged(ConnectionStatus connectionStatus) {
-      if (connectionStatus != ConnectionStatus.Disconnected)
+      if (connectionStatus == ConnectionStatus.Disconnected && OnConnectionChanged != null)
+        OnConnectionChanged(connectionStatus);
+      else if (connectionStatus != ConnectionStatus.Disconnected)
       {
         Task.Factory.StartNew(() =>
         {

@@ -400,7 +400,7 @@ namespace MellaLor.ExtendedMapi
             {
                 // Any failure is logged and an empty list is returned, so a connect with no
                 // reachable provider simply adds no calendar folders.
-                List<FolderProps> calendarFolders = _contentManager.GetProviderMetadata(PaProductTypes.LAW500).Calendar.Folders;
+                List<FolderProps> calendarFolders = _contentManager.GetProviderMetadata().Calendar.Folders;
                 // A new attachment cache replaces the old one on each rebuild and is shared by
                 // every calendar folder built in this pass.
                 AttachCache = new AttachmentCache();

@@ -36,7 +36,7 @@ namespace MellaLor.ExtendedMapi
 
             // The config is read from the folder of this assembly's CodeBase, not from the host
             // process's folder.
-            var log4netConfigPath = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase) + "\\Mapi.Log4net.config");
+            var log4netConfigPath = new Uri(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Mapi.Log4net.config"));
             // Must be set before Configure so the config can use the process name in its patterns.
             GlobalContext.Properties["pname"] = Process.GetCurrentProcess().ProcessName;
             XmlConfigurator.Configure(log4netConfigPath);

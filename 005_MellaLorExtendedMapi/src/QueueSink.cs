@@ -55,7 +55,7 @@ namespace MellaLor.ExtendedMapi
 
             // This single worker drains the queue, so listeners are called from this thread rather
             // than from the threads that report changes.
-            Thread queueProcessingThread = new Thread(NotificationThreadProc);
+            Thread queueProcessingThread = new Thread(NotificationThreadProc) { IsBackground = true };
             queueProcessingThread.SetApartmentState(ApartmentState.STA);
             queueProcessingThread.Start(this);
         }

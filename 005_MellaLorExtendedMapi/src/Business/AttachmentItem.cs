@@ -142,11 +142,10 @@ namespace MellaLor.ExtendedMapi.Business
 
         public void Update(AttachmentItem newItem)
         {
-            newItem.AttachmentProperties.ForEach(item =>
+            newItem.AttachmentProperties.ToList().ForEach(item =>
             {
-                var oldProp = AttachmentProperties.FirstOrDefault(property => property.Identifier == item.Identifier);
-                if (oldProp != null && AttachmentProperties != null) AttachmentProperties[oldProp.Identifier].Clone(item.Value);
-                return true;
+                var oldIndex = _attachmentProperties.FindIndex(property => property.Identifier == item.Identifier);
+                if (oldIndex >= 0) _attachmentProperties[oldIndex] = _attachmentProperties[oldIndex].Clone(item.Value);
             });
             SetValuesFromProps();
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ical.Net.Interfaces.Components;
+using TimeZoneConverter;
 
 namespace MellaLor.ExtendedMapi.Business
 {
@@ -54,7 +55,7 @@ namespace MellaLor.ExtendedMapi.Business
             {
                 // This throws for iCalendar TZIDs that are not Windows zone ids; the catch then
                 // keeps the original times.
-                var recurTimeZone = TimeZoneInfo.FindSystemTimeZoneById(recurTimeZoneId);
+                var recurTimeZone = TZConvert.GetTimeZoneInfo(recurTimeZoneId);
                 var occurrenceDtStart = TimeZoneInfo.ConvertTimeFromUtc(occurrence.Event.Start.AsUtc, recurTimeZone);
                 var occurrenceDtEnd = TimeZoneInfo.ConvertTimeFromUtc(occurrence.Event.End.AsUtc, recurTimeZone);
 

@@ -10,7 +10,7 @@ using MellaLor.ExtendedMapi.Business;
 using MellaLor.ExtendedMapi.Helpers.ObjectAggregators;
 using MellaLor.ExtendedMapi.Helpers.PropertyGenerators;
 using MellaLor.Utilities.ElvoLix.Resources;
-using Property = MellaLor.ExtendedMapi.Properties.Property;
+using Property = MellaLor.ExtendedMapi.Helpers.Property;
 using MellaLor.Utilities.ElvoLix.Calendar;
 
 namespace MellaLor.ExtendedMapi.Helpers

@@ -331,7 +331,8 @@ namespace MellaLor.ExtendedMapi.Helpers.ObjectAggregators
             var shortPath = new StringBuilder(255);
             // If the call fails, the buffer stays empty and an empty name is returned. Paths
             // longer than 255 characters are not handled.
-            GetShortPathName(filename, shortPath, 255);
+            try { GetShortPathName(filename, shortPath, 255); }
+            catch (Exception) { return Path.GetFileName(filename); } // no kernel32 (Mono): the long name
             return Path.GetFileName(shortPath.ToString());
         }
 

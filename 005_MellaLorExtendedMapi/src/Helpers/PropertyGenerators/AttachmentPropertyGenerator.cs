@@ -214,7 +214,8 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             // yields an empty name.
             var strSb = new StringBuilder(255);
             // Get the short form of the path.
-            GetShortPathName(filename, strSb, 255);
+            try { GetShortPathName(filename, strSb, 255); }
+            catch (Exception) { return Path.GetFileName(filename); } // no kernel32 (Mono): the long name
 
             return Path.GetFileName(strSb.ToString());
         }

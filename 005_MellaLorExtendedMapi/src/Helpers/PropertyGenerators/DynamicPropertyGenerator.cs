@@ -79,7 +79,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         {
             var propertyList = new List<Property>();
             var event1 = occurrence.Event;
-            var summary = event1.Name;
+            var summary = event1.Summary;
             // The new entry id is stored on the occurrence before any property is built, so the
             // caller sees it even if later steps throw.
             var newEventEntryId = EntryIdBuilder(event1, folderClientId);

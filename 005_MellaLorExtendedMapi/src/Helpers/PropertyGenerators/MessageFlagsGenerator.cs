@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using MellaLor.ExtendedMapi.Business;
-using MellaLor.ExtendedMapi.Client;
 using MellaLor.ExtendedMapi.Helpers.Recurrence;
 
 namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators

@@ -5,6 +5,7 @@ using System.Text;
 using Ical.Net.DataTypes;
 using MellaLor.ExtendedMapi.Business;
 using MellaLor.ExtendedMapi.Helpers.Recurrence;
+using TimeZoneConverter;
 
 namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
 {
@@ -265,7 +266,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                         ? eventStartDateTime.IsUniversalTime ? TimeZoneInfo.Utc.Id : TimeZoneInfo.Local.Id
                         : eventStartDateTime.TzId;
 
-                eventEndDateTime = new CalDateTime(TimeZoneInfo.ConvertTimeFromUtc(eventEndDateTime.AsUtc, TimeZoneInfo.FindSystemTimeZoneById(startDateTimeTzId)), startDateTimeTzId);
+                eventEndDateTime = new CalDateTime(TimeZoneInfo.ConvertTimeFromUtc(eventEndDateTime.AsUtc, TZConvert.GetTimeZoneInfo(startDateTimeTzId)), startDateTimeTzId);
             }
 
             if (occurrence.Event.IsAllDay)
@@ -451,7 +452,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                     dt = recurrenceDate.AsUtc;
 
                     if (childOccurrence.Event.Start.TzId != null)
-                        dt = TimeZoneInfo.ConvertTimeFromUtc(dt, TimeZoneInfo.FindSystemTimeZoneById(childOccurrence.Event.Start.TzId));
+                        dt = TimeZoneInfo.ConvertTimeFromUtc(dt, TZConvert.GetTimeZoneInfo(childOccurrence.Event.Start.TzId));
                 }
                 else
                 {

@@ -6,6 +6,7 @@ using Ical.Net;
 using Ical.Net.Interfaces.DataTypes;
 using MellaLor.ExtendedMapi.Helpers.Recurrence;
 using MellaLor.ExtendedMapi.Business;
+using TimeZoneConverter;
 
 namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
 {
@@ -169,7 +170,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                 var tzName = !string.IsNullOrEmpty(date.TzId)
                                  ? date.TzId
                                  : (date.IsUniversalTime ? TimeZoneInfo.Utc.Id : TimeZoneInfo.Local.Id);
-                timeZone = TimeZoneInfo.FindSystemTimeZoneById(tzName);
+                timeZone = TZConvert.GetTimeZoneInfo(tzName);
             }
 
             // The bias is the negated base offset in minutes, so UTC+01:00 gives -60 and UTC-05:00
@@ -231,7 +232,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                 tz = !string.IsNullOrEmpty(date.TzId)
                                  ? date.TzId
                                  : (date.IsUniversalTime ? TimeZoneInfo.Utc.Id : TimeZoneInfo.Local.Id);
-                timeZone = TimeZoneInfo.FindSystemTimeZoneById(tz);
+                timeZone = TZConvert.GetTimeZoneInfo(tz);
             }
             var tzBias = -(int)timeZone.BaseUtcOffset.TotalMinutes;
             var adjustmentRules = timeZone.GetAdjustmentRules();
@@ -766,7 +767,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             var endType = RecurUtilities.GetEndType(occurrence);
             switch (endType)
             {
-                case RecurUtilities.EndType.NoEnd:
+                case RecurUtilities.EndType.Never:
                 default:
                     // A series without an end still writes a count of 10.
                     _count = 10;

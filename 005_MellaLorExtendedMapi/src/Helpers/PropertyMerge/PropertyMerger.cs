@@ -13,8 +13,6 @@ using MellaLor.ExtendedMapi.Helpers.Attendees;
 using MellaLor.ExtendedMapi.Helpers.Recurrence;
 using MellaLor.ExtendedMapi.Helpers.TimeZone;
 using MellaLor.Utilities;
-using MellaLor.Utilities.ExtensionMethods;
-using MellaLor.Utilities.RecurrenceControl.Utilities;
 using MellaLor.Utilities.Services;
 
 using ICalendar = Ical.Net.Interfaces.ICalendar;
@@ -217,7 +215,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyMerge
             // not reported again on the next check.
             if (attachments.Any(item => item.CreateOrUpdateAttachmentMessageWasCalled))
             {
-                attachments.ForEach(x => x.CreateOrUpdateAttachmentMessageWasCalled = false);
+                Array.ForEach(attachments, x => x.CreateOrUpdateAttachmentMessageWasCalled = false);
                 return true;
             }
 
@@ -256,6 +254,8 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyMerge
             calendarNew.Method = "REQUEST";
             calendarNew.AddChild(tmpevt);
 
+            // The start/end halves seen by the first pass must not carry over into the second.
+            _startTime = _endTime = default(DateTime); _startTimeZone = _endTimeZone = null;
             var newsb = SerializeProps(_properties, lIgnoreProps, calendarNew);
 
             // The two serialized strings are compared as a whole, so any setter that adds

@@ -5,8 +5,8 @@ using Ical.Net;
 using Ical.Net.DataTypes;
 using Ical.Net.Interfaces.DataTypes;
 using MellaLor.ExtendedMapi.Business;
-using MellaLor.ExtendedMapi.Helpers.AttachmentHelpers;
 using DayOfWeek = System.DayOfWeek;
+using TimeZoneConverter;
 
 namespace MellaLor.ExtendedMapi.Helpers.Recurrence
 {
@@ -340,7 +340,7 @@ namespace MellaLor.ExtendedMapi.Helpers.Recurrence
 				? modifiedInstances.Select(x => x.Event.RecurrenceId.Date)
 				: modifiedInstances.Select(
 					x => TimeZoneInfo.ConvertTimeFromUtc(x.Event.RecurrenceId.AsUtc,
-					TimeZoneInfo.FindSystemTimeZoneById(baseEventTimezoneId)).Date);
+					TZConvert.GetTimeZoneInfo(baseEventTimezoneId)).Date);
 
 			return startDates.ToList();
 		}

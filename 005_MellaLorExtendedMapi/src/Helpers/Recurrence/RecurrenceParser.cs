@@ -10,6 +10,7 @@ using Ical.Net.Interfaces.Components;
 using Ical.Net.Interfaces.DataTypes;
 using Ical.Net.Serialization.iCalendar.Serializers.Components;
 using MellaLor.ExtendedMapi.Helpers.PropertyMerge;
+using TimeZoneConverter;
 namespace MellaLor.ExtendedMapi.Helpers.Recurrence
 {
     /// <summary>
@@ -254,7 +255,7 @@ namespace MellaLor.ExtendedMapi.Helpers.Recurrence
                     // is subtracted so Until is in UTC. For example, an offset of 600 in a UTC+2
                     // zone gives 08:00 UTC on the end date.
                     var timeSpan =
-                        TimeZoneInfo.FindSystemTimeZoneById(TimeZoneId).GetUtcOffset(EndDate);
+                        TZConvert.GetTimeZoneInfo(TimeZoneId).GetUtcOffset(EndDate);
                     DateTime finalDateTime = EndDate.AddMinutes((EndTimeOffset) - (timeSpan).TotalMinutes);
                     calRecurrencePattern.Until = finalDateTime;
                     break;
@@ -364,7 +365,7 @@ namespace MellaLor.ExtendedMapi.Helpers.Recurrence
                     {
                         exceptionStartDateTime = 
 							TimeZoneInfo.ConvertTimeToUtc(exceptionInfo.OriginalStartDate, 
-							TimeZoneInfo.FindSystemTimeZoneById(timeZoneId));
+							TZConvert.GetTimeZoneInfo(timeZoneId));
                     }
 
                     exceptionEvent.RecurrenceId = new CalDateTime(exceptionStartDateTime);

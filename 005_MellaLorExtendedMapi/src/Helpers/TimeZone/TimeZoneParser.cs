@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using log4net;
+using TimeZoneConverter;
 
 namespace MellaLor.ExtendedMapi.Helpers.TimeZone
 {
@@ -140,7 +141,7 @@ namespace MellaLor.ExtendedMapi.Helpers.TimeZone
             var tzParser = new TimeZoneParser(timeZoneBytes);
             // FindSystemTimeZoneById throws when the key name is not a time zone id known to this
             // machine.
-            var timeZone = TimeZoneInfo.FindSystemTimeZoneById(tzParser.GetTimeZoneId());
+            var timeZone = TZConvert.GetTimeZoneInfo(tzParser.GetTimeZoneId());
 
             // Only when the id matches the local zone but the daylight support differs, and the
             // stored rule has no daylight dates, is the local zone returned in place of the system
