@@ -25,6 +25,7 @@ register() { prosodyctl --config "$CFG" register "$1" localhost "$2" >/dev/null;
 register AGENT_USER_PLACEHOLDER AGENT_PASSWORD_PLACEHOLDER
 register READ_TOKEN_PLACEHOLDER WRITE_TOKEN_PLACEHOLDER
 register EXPLORER_USER_PLACEHOLDER EXPLORER_PASSWORD_PLACEHOLDER
+register OUTLOOK_USER_PLACEHOLDER OUTLOOK_PASSWORD_PLACEHOLDER
 
 if port_open; then
   echo "start-bus: bus already listening on 127.0.0.1:$ELVOLIX_C2S_PORT"

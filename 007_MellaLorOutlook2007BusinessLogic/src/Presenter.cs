@@ -748,7 +748,7 @@ namespace MellaLor.Outlook2007.BusinessLogic
                         List<IMailItem> mailItems = parentFolder.GetMailItems();
                         foreach (IMailItem mailItem in mailItems)
                         {
-                            string existingItemPath = Path.Combine(mailItem.ParentFolderPath, mailItem.GetAnyUserProperty(PA_FILENAME));
+                            string existingItemPath = mailItem.ParentFolderPath + "\\" + mailItem.GetAnyUserProperty(PA_FILENAME);
                             if (existingItemPath == destinationPath)
                             {
                                 mailItem.SortAndDelete();
@@ -793,7 +793,7 @@ namespace MellaLor.Outlook2007.BusinessLogic
                     List<IMailItem> mailItems = parentFolder.GetMailItems();
                     foreach (IMailItem mailItem in mailItems)
                     {
-                        string existingItemPath = Path.Combine(parentFolderPath, mailItem.GetAnyUserProperty(PA_FILENAME));
+                        string existingItemPath = parentFolderPath + "\\" + mailItem.GetAnyUserProperty(PA_FILENAME);
                         if (existingItemPath == destinationPath)
                         {
                             newMailItem = mailItem.RDOImport(messagePath, destinationPath, emailUrl, bUnread, versionHistoryUri);
