@@ -22,9 +22,16 @@ namespace CyvaVio.DesktopCosi.Tests
             {
                 foreach (var form in OpenForms().Where(f => f.GetType().Name == typeName))
                 {
-                    if (form.IsHandleCreated && !form.IsDisposed
-                        && (bool)form.Invoke((Func<bool>)(() => form.Visible && (controlName == null || form.Controls.Find(controlName, true).Any()))))
-                        return form;
+                    try
+                    {
+                        if (form.IsHandleCreated && !form.IsDisposed
+                            && (bool)form.Invoke((Func<bool>)(() => form.Visible && (controlName == null || form.Controls.Find(controlName, true).Any()))))
+                            return form;
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The dialog is still adding its controls, or closed meanwhile: look again.
+                    }
                 }
                 Thread.Sleep(50);
             }
