@@ -9,7 +9,8 @@ namespace CyvaVio.DesktopCosi
     internal enum ProductFamily
     {
         DSKADC,
-        FC
+        FC,
+        ORION
     }
 
     internal class TRProduct
@@ -22,7 +23,8 @@ namespace CyvaVio.DesktopCosi
         private static readonly Dictionary<ProductFamily, string> DisplayNames = new Dictionary<ProductFamily, string>
         {
             { ProductFamily.DSKADC, "CyvaVio Desktop" },
-            { ProductFamily.FC, "CyvaVio Firm Central" }
+            { ProductFamily.FC, "CyvaVio Firm Central" },
+            { ProductFamily.ORION, "CyvaVio Orion" }
         };
 
         /// <summary>

@@ -24,7 +24,8 @@ namespace MellaLor.Utilities.Tests
         {
             var runDir = RunDirectory();
             var seed = Path.Combine(runDir, "registry", "LocalMachine");
-            foreach (var file in Directory.GetFiles(seed, "values.xml", SearchOption.AllDirectories))
+            // Only the bus port (the Jabber key): the seed's installed product would mix with the products PaProductsTests writes.
+            foreach (var file in Directory.GetFiles(Path.Combine(seed, "software", "minerex west", "pa", "jabber"), "values.xml", SearchOption.AllDirectories))
             {
                 var target = Path.Combine(TestEnv.Root, "registry", "LocalMachine", file.Substring(seed.Length + 1));
                 Directory.CreateDirectory(Path.GetDirectoryName(target));

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
 using System.Windows.Forms;
-using CyvaVio.Desktop.Agent.PerfCounter;
 using System.Threading.Tasks;
 using log4net.Util;
 using log4net;

@@ -30,6 +30,7 @@ namespace CyvaVio.Desktop.Agent
         /// Not a separate column: it casts to and from FileHistoryID, so changing enum values
         /// changes the meaning of rows already stored.
         /// </summary>
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public FileHistoryType Type
         {
             get { return(FileHistoryType)FileHistoryID;  }
@@ -47,7 +48,7 @@ namespace CyvaVio.Desktop.Agent
         /// so that when we recieve the file changed event, when infact nothing has been changed - ie.
         /// due to propagation we know whether the lastmodified time has been changed or not.
         /// </summary>
-        [System.ComponentModel.DataAnnotations.NotMapped]
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public DateTime? ADCLastModified
         {
             get
@@ -227,6 +228,7 @@ namespace CyvaVio.Desktop.Agent
         public string SourceURL{get;set;}
         public string NewFileName { get; set; }
         public int Action { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public MellaLor.Utilities.ElvoLix.Files.FileAction ActionType
         {
             get { return (MellaLor.Utilities.ElvoLix.Files.FileAction)Action;  }
@@ -234,6 +236,7 @@ namespace CyvaVio.Desktop.Agent
         }
 
         public int OverwriteActionImpl { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public MellaLor.Utilities.ElvoLix.Files.DuplicacteFileOption OverwriteAction
         {
             get { return (MellaLor.Utilities.ElvoLix.Files.DuplicacteFileOption)OverwriteActionImpl;  }
@@ -242,6 +245,7 @@ namespace CyvaVio.Desktop.Agent
 
         public int Status { get; set; }
 
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public MellaLor.Utilities.Jabber.Messages.ProgressInformation.ProgressType ProgressType
         {
             get { return (MellaLor.Utilities.Jabber.Messages.ProgressInformation.ProgressType)Status; }
@@ -249,6 +253,7 @@ namespace CyvaVio.Desktop.Agent
         }
 
         public int UploadSnapshot_Action { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public MellaLor.Utilities.ElvoLix.Files.UploadSnapshotAction UploadSnapshotAction
         {
             get { return (MellaLor.Utilities.ElvoLix.Files.UploadSnapshotAction)UploadSnapshot_Action; }
@@ -256,6 +261,7 @@ namespace CyvaVio.Desktop.Agent
         }
 
         public int KeepAnnotations { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public MellaLor.Utilities.ElvoLix.Files.KeepAnnotationsType KeepAnnotationsStatus
         {
             get { return (MellaLor.Utilities.ElvoLix.Files.KeepAnnotationsType) KeepAnnotations; }
@@ -284,6 +290,7 @@ namespace CyvaVio.Desktop.Agent
         public DateTime? CreationDate { get; set; }
 
         public int FolderAction { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public MellaLor.Utilities.ElvoLix.Files.FolderOption FolderActionType
         {
             get { return (MellaLor.Utilities.ElvoLix.Files.FolderOption)FolderAction; }
@@ -291,6 +298,7 @@ namespace CyvaVio.Desktop.Agent
         }
 
         public int DuplicateAction { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public MellaLor.Utilities.ElvoLix.Files.DuplicacteFolderOption DuplicateActionType
         {
             get { return (MellaLor.Utilities.ElvoLix.Files.DuplicacteFolderOption)DuplicateAction; }
@@ -298,6 +306,7 @@ namespace CyvaVio.Desktop.Agent
         }
 
         public int ProgressStatus { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public MellaLor.Utilities.Jabber.Messages.ProgressInformation.ProgressType ProgressStatusType
         {
             get { return (MellaLor.Utilities.Jabber.Messages.ProgressInformation.ProgressType)ProgressStatus; }

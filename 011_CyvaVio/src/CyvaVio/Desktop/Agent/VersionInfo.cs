@@ -154,7 +154,11 @@ namespace CyvaVio.Desktop.Agent
             // The order matters. Office bitness checks ProcessorArchitecture, which is set during
             // the Windows step, so the Windows step must run first.
             InitializeVersionNumbersToInvalidValues();
-            BuildWindowsVersionInfoUsingWin32();
+            // Mono on Linux has no Kernel32/User32 to call: take what .NET itself reports there.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                BuildWindowsVersionInfoUsingDotNet();
+            else
+                BuildWindowsVersionInfoUsingWin32();
             BuildDotNetVersionInfo();
             BuildOfficeVersionInfo();
         }

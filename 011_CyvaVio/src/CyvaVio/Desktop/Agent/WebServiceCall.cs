@@ -404,6 +404,17 @@ namespace CyvaVio.Desktop.Agent
                     throw new WebException(string.Format("Unable to Create WebService request with Url = {0}", Url));
                 }
 
+                // Mono's HttpWebRequest sends some bodies (PROPFIND) without a Content-Length, and the
+                // server then reads none: the body is written to memory first and sent with its length.
+                byte[] bufferedBody = null;
+                if (body != null && !chunked && ContentLength == null)
+                {
+                    var buffer = new MemoryStream();
+                    body(buffer);
+                    bufferedBody = buffer.ToArray();
+                    body = stream => stream.Write(bufferedBody, 0, bufferedBody.Length);
+                }
+
                 // Stored so that Resend can repeat the same request.
                 _callback = callback;
                 _body = body;
@@ -440,6 +451,10 @@ namespace CyvaVio.Desktop.Agent
                 else if (ContentLength != null)
                 {
                     request.ContentLength = ContentLength.Value;
+                }
+                else if (bufferedBody != null)
+                {
+                    request.ContentLength = bufferedBody.Length;
                 }
 
                 if (!Async)

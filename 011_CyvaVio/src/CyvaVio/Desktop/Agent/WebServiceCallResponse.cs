@@ -464,5 +464,15 @@ namespace CyvaVio.Desktop.Agent
             this.Response = response;
             this.Response.SealResponse();
         }
+
+        /// <summary>
+        /// The failed request's item (e.g. the id of a folder to create) goes with the exception
+        /// under Data["Item"].
+        /// </summary>
+        public WebServiceCallException(string message, WebServiceCallResponse response, object item) :
+            this(message, response)
+        {
+            this.Data["Item"] = item;
+        }
     }
 }

@@ -14,10 +14,6 @@ namespace MellaLor.JabberAgentService.ADC
 {
     public partial class ADCProductConnection : IADCResourceProvider
     {
-        public delegate WebServiceCall WebServiceCallFactory();
-
-        private delegate void asyncReader();
-
         /// <summary>
         /// Fetches calendar changes for a resource between two dates, modified after a given time;
         /// the result is delivered through the returned deferred once the call completes.

@@ -14,6 +14,9 @@ using MellaLor.Utilities.ElvoLix.FeaturesArea;
 using MellaLor.Utilities.ElvoLix.TimeAndBilling;
 using MellaLor.Utilities.Services;
 using System.Net;
+using System.IO;
+using MellaLor.Utilities.Extensions;
+using MellaLor.Utilities.Helpers;
 using MellaLor.Utilities.ElvoLix.Resources;
 using ADCCollection = CyvaVio.Desktop.Agent.ADC.ADCCollection;
 using Product = MellaLor.Utilities.Services.Product;
@@ -116,7 +119,7 @@ namespace MellaLor.JabberAgentService.ADC {
                                     // Transport failures and HTTP error replies are reported as
                                     // different exceptions. The error reply carries the status
                                     // code and message in its text.
-                                    if (webresponse.ConnectivityFailure != WebServiceCall.ConnectivityFailure.NoFailure)
+                                    if (webresponse.ConnectivityFailure != ConnectivityFailure.None)
                                     {
                                         deferred.DoErrbacks(new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.GetFolderMetaData.ExceptionConnectivity"), webresponse));
                                     }
@@ -206,7 +209,7 @@ namespace MellaLor.JabberAgentService.ADC {
                         }
                         else
                         {
-                            if (webresponse.ConnectivityFailure != WebServiceCall.ConnectivityFailure.NoFailure)
+                            if (webresponse.ConnectivityFailure != ConnectivityFailure.None)
                             {
                                 deferred.DoErrbacks(new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.GetFolderMetaData.ExceptionConnectivity"), webresponse));
                             }
@@ -390,7 +393,7 @@ namespace MellaLor.JabberAgentService.ADC {
                     }
                     else
                     {
-                        if (webresponse.ConnectivityFailure != WebServiceCall.ConnectivityFailure.NoFailure)
+                        if (webresponse.ConnectivityFailure != ConnectivityFailure.None)
                         {
                             deferred.DoErrbacks(new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.GetFolderStructure.ExceptionConnectivity"), webresponse));
                         }
@@ -449,7 +452,7 @@ namespace MellaLor.JabberAgentService.ADC {
                 call.Send(response =>
                 {
                     // Any transport failure or any status other than 200 counts as an error.
-                    if (response.ConnectivityFailure != WebServiceCall.ConnectivityFailure.NoFailure || response.StatusCode != HttpStatusCode.OK)
+                    if (response.ConnectivityFailure != ConnectivityFailure.None || response.StatusCode != HttpStatusCode.OK)
                     {
                         // error detected
                         Agent.Logger.ErrorFormat("Error getting TnB activity list: {0}", response.StatusMessage);
@@ -522,7 +525,7 @@ namespace MellaLor.JabberAgentService.ADC {
                 call.Url = ResourceToUri(path).AbsoluteUri;
                 call.Send(response =>
                 {
-                    if (response.ConnectivityFailure != WebServiceCall.ConnectivityFailure.NoFailure || response.StatusCode != HttpStatusCode.OK)
+                    if (response.ConnectivityFailure != ConnectivityFailure.None || response.StatusCode != HttpStatusCode.OK)
                     {
                         // error detected
                         Agent.Logger.ErrorFormat("Error getting all timers: {0}", response.StatusMessage);
@@ -629,6 +632,133 @@ namespace MellaLor.JabberAgentService.ADC {
             var result = Deferred<bool>.DoAndRetryAfterFixError(() => ADCUploadFile.StartUploadFile(sourcePath, destinationPath, unreadMsg, duplicateOption, creationDate, lastModifiedDate, CreateWebServiceCall), RetryUnauthorizedADCRequest);
 
             return result;
+        }
+
+        /// <summary>
+        /// Passed to GetResponse so each item in a DAV response can be mapped into the collection's
+        /// UID-based Windows paths and metadata types.
+        /// </summary>
+        internal class MetadataTransformHelper
+        {
+            private readonly ADCCollection _collection;
+            private readonly WebServiceCallResponse _response;
+
+            internal MetadataTransformHelper(ADCCollection collection, WebServiceCallResponse response)
+            {
+                _collection = collection;
+                _response = response;
+            }
+
+            /// <summary>
+            /// Returns how long the result stays valid, as TimeSpan text. For example, Date
+            /// 10:00:00 and Expires 10:15:00 give "00:15:00". If Expires comes before Date, the
+            /// result is negative. If either header is missing or cannot be parsed, it falls back
+            /// to "00:05:00".
+            /// </summary>
+            public string GetRequestExpiration()
+            {
+                var expires = _response.Headers[HttpResponseHeader.Expires];
+                var date = _response.Headers[HttpResponseHeader.Date];
+
+                DateTime result;
+                DateTime expire;
+                TimeSpan expiTime;
+                if (DateTime.TryParse(expires, out result) && DateTime.TryParse(date, out expire))
+                {
+                    expiTime = (result - expire);
+                }
+                else
+                {
+                    expiTime = new TimeSpan(0, 5, 0);
+                }
+                return expiTime.ToString();
+            }
+
+            /// <summary>
+            /// The uri is ignored, so every item is given the UID of the collection this helper was
+            /// built for.
+            /// </summary>
+            public string GetCollectionID(string uri)
+            {
+                return _collection.UID;
+            }
+
+            /// <summary>
+            /// Drops the last backslash segment, so "M1\docs\a.doc" becomes "M1\docs". A single
+            /// segment has no parent and gives "".
+            /// </summary>
+            public string GetParentUri(string uri)
+            {
+                var rsc_uri = GetUri(uri);
+                var parts = rsc_uri.Split('\\').ToList();
+                if (parts.Count < 2) return "";
+
+                parts.RemoveAt(parts.Count - 1);
+                var parent_path = string.Join("\\", parts);
+            
+                return parent_path;
+            }
+
+            public string GetPath(string uri)
+            {
+                var builder = new UriBuilder(uri);
+                string itemUri = builder.Uri.LocalPath;
+
+                // Forward slashes become backslashes so that GetParentUri can split on '\'.
+                var path = itemUri.ReplaceStart(_collection.Uri, _collection.UID).Replace("/", "\\");
+
+                return path;
+            }
+
+            public string GetUri(string uri)
+            {
+                return GetPath(uri);
+            }
+
+            /// <summary>
+            /// The root item is named after the collection UID. All other names are cleaned for
+            /// Windows.
+            /// </summary>
+            public string GetDisplayName(string displayName, string itemId)
+            {
+                //do not CleanName at root, expecting collection UID
+                return !itemId.Equals("root", StringComparison.InvariantCultureIgnoreCase)
+                    ? WindowsOSHelper.CleanName(displayName)
+                    : _collection.UID;
+            }
+
+            /// <summary>
+            /// Collections and names with no extension use typeName when it parses as a
+            /// MetaDataTypes value, and Folder otherwise. Files are Email only for an exact ".msg"
+            /// match, so ".MSG" gives Document.
+            /// </summary>
+            public string MetadataTypeFromPath(string displayName, bool isCollection, string typeName)
+            {
+                var ext = string.Empty;
+                
+                try
+                {
+                    ext = Path.GetExtension(WindowsOSHelper.CleanName(displayName));
+                }
+                catch
+                {
+                    // names that cannot be cleaned are treated as having no extension
+                }
+
+                if (string.IsNullOrEmpty(ext) || isCollection)
+                {
+                    MetaDataTypes parentType;
+                    if (Enum.TryParse(typeName, out parentType))
+                    {
+                        return parentType.ToString();
+                    }
+
+                    return MetaDataTypes.Folder.ToString();
+                }
+
+                return (ext == ".msg" ? MetaDataTypes.Email : MetaDataTypes.Document).ToString();
+            }
+
         }
     }
 }

@@ -8,21 +8,15 @@ using System.Text.RegularExpressions;
 using ICalNET = Ical.Net;
 using System.Threading;
 using CyvaVio.Desktop.Agent.ADC;
-using CyvaVio.Desktop.Agent.ADC.ADCCollection;
 using CyvaVio.Desktop.Agent.ADC.Contacts;
 using CyvaVio.Desktop.Agent.ADC.Files;
 using CyvaVio.Desktop.Agent.OnePass;
-using ICS = CyvaVio.Desktop.Agent.ADC.Calendar.ICS;
 using MellaLor.Utilities;
-using MellaLor.Utilities.Exceptions;
 using MellaLor.Utilities.ElvoLix.Calendar;
 using MellaLor.Utilities.ElvoLix.Contacts;
 using MellaLor.Utilities.ElvoLix.Files;
 using CyvaVio.Desktop.Agent;
 using MellaLor.Utilities.Services;
-using CyvaVio.Desktop.Agent.ADC.Calendar.ICS;
-using MellaLor.Utilities.ElvoLix.Tasks;
-using CyvaVio.Desktop.Agent.ADC.TaskConnector;
 
 namespace MellaLor.JabberAgentService.ADC
 {
@@ -71,7 +65,7 @@ namespace MellaLor.JabberAgentService.ADC
                     ["xmlns:x"] = "PersonalAgent:"
                 });
 
-                var call = new DAVWebServiceCall();
+                var call = new DAVWebServiceCall(_cookies, CookieUpdater);
                 call.Method = "MKCOL";
                 call.Url = destinationPath;
                 call.ContentType = "application/xml; charset=utf-8";
@@ -100,11 +94,6 @@ namespace MellaLor.JabberAgentService.ADC
 
                             //Return the multiStatus result to the callback, so we can handle each filed indvidually.
                             var _response = contentResult.GetMultiStatus(webresponse.GetResponseBodyString(), destinationPath);
-                            // The response text and content type are replaced with the parsed
-                            // multistatus before ResultUsingRegex reads them, so that parser sees
-                            // XML and not the raw body.
-                            webresponse.ResponseText = _response.ToString();
-                            webresponse.ContentType = PARTIAL_CONTENT_TYPE;
                             var xContentResult = contentResult.ResultUsingRegex(webresponse, "http://www.w3.org/1999/xhtml", "//div[@class='error']", '/');
                             if (xContentResult.IsSuccessful)
                             {
@@ -122,7 +111,7 @@ namespace MellaLor.JabberAgentService.ADC
                                         case "displayname":
                                             // A rejected display name is reported as a name that
                                             // already exists.
-                                            implDeferred.DoErrbacks(new DeferredError<ResourceSet>(new FolderCreateFailureException<String>(FolderCreateFailure.FolderCreateFailureType.Unknown, Context.ResourceManager.GetResourceTranslation("ExceptionServer.FolderCreate.FolderNameExists", true), error)));
+                                            implDeferred.DoErrbacks(new DeferredError<ResourceSet>(new FolderCreateFailureException<String>(FolderCreateFailure.FolderCreateFailureType.Unknown, Context.ResourceManager.GetResourceTranslation("ExceptionServer.FolderCreate.FolderNameExists"), error)));
                                             return;
                                         default:
                                             // Any other rejected property returns without a
@@ -142,7 +131,7 @@ namespace MellaLor.JabberAgentService.ADC
                         default:
                             // Connectivity failures are reported apart from server errors; the
                             // break stops a second errback.
-                            if (webresponse.ConnectivityFailure != WebServiceCallResponse.ConnectivityFailureType.None)
+                            if (webresponse.ConnectivityFailure != ConnectivityFailure.None)
                             {
                                 implDeferred.DoErrbacks(new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("ExceptionDAV.ADC.CreateFolderFailed.Connectivity"), webresponse, item.LocalId));
                                 break;
@@ -157,6 +146,41 @@ namespace MellaLor.JabberAgentService.ADC
 
                 return implDeferred;
             }, RetryUnauthorizedADCRequest);
+        }
+
+        /// <summary>
+        /// Gives the set the created folder as its one resource, named by the folder's URI.
+        /// </summary>
+        private ResourceSet SetResourceID(ResourceSet resourceSet, string uri)
+        {
+            var resource = UriToResource(uri);
+            resourceSet.Resources = new[]
+            {
+                new Resource
+                {
+                    CollectionID = GetCollectionByUri(uri).UID,
+                    Uri = resource,
+                    Path = resource,
+                    ParentUri = resource.Substring(0, Math.Max(0, resource.LastIndexOf('\\'))),
+                    ParentPath = resource.Substring(0, Math.Max(0, resource.LastIndexOf('\\'))),
+                    RawUrl = uri,
+                    DisplayName = Uri.UnescapeDataString(new Uri(uri).Segments.Last().TrimEnd('/')),
+                    IsCollection = true,
+                    Type = MetaDataTypes.Folder.ToString(),
+                    Properties = new PropertyBag()
+                }
+            };
+            return resourceSet;
+        }
+
+        private static DateTime GetLastModifiedDate(WebServiceCallResponse response)
+        {
+            return MellaLor.Utilities.Services.Helpers.ADCConversions.ParseDateTime(response.Headers.Get("X-LastModifiedDate"));
+        }
+
+        private static DateTime GetCreationDate(WebServiceCallResponse response)
+        {
+            return MellaLor.Utilities.Services.Helpers.ADCConversions.ParseDateTime(response.Headers.Get("X-CreationDate"));
         }
 
         public Deferred<Boolean> MoveFile(String sourceHttpPath, String destinationHttpPath, DuplicacteFileOption duplicateOption, KeepAnnotationsType keepAnnotations, Boolean noPathMappingNeeded = false, String destinationUrlPath = "", String sourceURL = "", String newFileName = "")
@@ -195,6 +219,15 @@ namespace MellaLor.JabberAgentService.ADC
             var uri = string.IsNullOrEmpty(paths.SourceURI) ? ResourceToUri(paths.ResourcePath).AbsoluteUri : paths.SourceURI;
             return Deferred<Boolean>.DoAndRetryAfterFixError(()=>ADCFileDelete.ADCFileDeleteDeferred(uri,CreateWebServiceCall), RetryUnauthorizedADCRequest);
         }
+
+        /// <summary>
+        /// Deletes the remote copy of a file whose local stub has lost its source; the service
+        /// counts an already missing file as deleted.
+        /// </summary>
+        public Deferred<Boolean> DeleteOrphanedFile(FilePaths request)
+        {
+            return DeleteFile(request);
+        }
         #region Contacts
 
         public Deferred<ContactList> GetContacts(ContactsGetRequest request)
@@ -232,7 +265,7 @@ namespace MellaLor.JabberAgentService.ADC
                     else
                     {
                         // Connectivity Failure
-                        if (webresponse.ConnectivityFailure != WebServiceCallResponse.ConnectivityFailureType.None)
+                        if (webresponse.ConnectivityFailure != ConnectivityFailure.None)
                         {
                             // There is no return here, so a connectivity failure also falls
                             // through to the request-failure errback below and errbacks run twice.
@@ -366,7 +399,7 @@ namespace MellaLor.JabberAgentService.ADC
                         else
                         {
                             // Connectivity Failure
-                            if (response.ConnectivityFailure != WebServiceCallResponse.ConnectivityFailureType.None)
+                            if (response.ConnectivityFailure != ConnectivityFailure.None)
                             {
                                 implDeferred.DoErrbacks(
                                     new WebServiceCallException(
@@ -458,7 +491,7 @@ namespace MellaLor.JabberAgentService.ADC
                 call.Send(delegate(WebServiceCallResponse response)
                 {
                     // Connectivity Failure
-                    if (response.ConnectivityFailure != WebServiceCallResponse.ConnectivityFailureType.None)
+                    if (response.ConnectivityFailure != ConnectivityFailure.None)
                     {
 
                         dfrdOpenResult.DoErrbacks(
@@ -517,8 +550,8 @@ namespace MellaLor.JabberAgentService.ADC
             var dest = System.IO.Path.GetDirectoryName(filePath);
             // The original modification and creation dates are preferred, with the server's
             // last-modified and creation dates used when they are absent.
-            var mod = Helpers.ADCConversions.ParseDateTime((response.Headers.Get("X-OriginalModificationDate") ?? response.Headers.Get("X-LastModifiedDate")));
-            var create = Helpers.ADCConversions.ParseDateTime((response.Headers.Get("X-OriginalCreationDate") ?? response.Headers.Get("X-CreationDate")));
+            var mod = MellaLor.Utilities.Services.Helpers.ADCConversions.ParseDateTime((response.Headers.Get("X-OriginalModificationDate") ?? response.Headers.Get("X-LastModifiedDate")));
+            var create = MellaLor.Utilities.Services.Helpers.ADCConversions.ParseDateTime((response.Headers.Get("X-OriginalCreationDate") ?? response.Headers.Get("X-CreationDate")));
             // The target directory is created first so that FileMode.Create does not fail on a
             // missing folder.
             if (!System.IO.Directory.Exists(dest))

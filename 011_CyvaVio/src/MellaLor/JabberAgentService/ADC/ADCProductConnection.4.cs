@@ -52,7 +52,7 @@ namespace MellaLor.JabberAgentService.ADC
                             // The list is replaced only after the collections lookup succeeds, and
                             // only then are the session-created notice and the connection-changed
                             // event raised.
-                            _collections = new List<ADCCollection>(res);
+                            _collections = new List<ADCCollection>(res.Data);
                             SessionCreatedNotifier.SessionCreated();
                             FireOnConnectionChanged(true);
 
@@ -173,7 +173,7 @@ namespace MellaLor.JabberAgentService.ADC
 
             var headerArguments = new Dictionary<string, string>
             {
-                { "Accept-Language", Registry.PaProducts.GetLocale(false) }
+                { "Accept-Language", MellaLor.Utilities.Registry.PaProducts.GetLocale(false) }
                 
             };
 
@@ -350,7 +350,7 @@ namespace MellaLor.JabberAgentService.ADC
                             "",
                             new WebServiceRequestParameter(
                                 "Culture",
-                                Registry.PaProducts.GetLocale(false)),
+                                MellaLor.Utilities.Registry.PaProducts.GetLocale(false)),
                             new WebServiceRequestParameter(
                                 "SoftwareVersion",
                                 version),
@@ -430,7 +430,7 @@ namespace MellaLor.JabberAgentService.ADC
                 response =>
                 {
                     // Any answer other than 204 No Content counts as a failure.
-                    if (response.ConnectivityFailure != NetworkStatus.Success || response.StatusCode != HttpStatusCode.NoContent)
+                    if (response.ConnectivityFailure != ConnectivityFailure.None || response.StatusCode != HttpStatusCode.NoContent)
                     {
                         Agent.Logger.ErrorFormat("Error deleting timer: {0}", response.StatusMessage);
                         // Only 401 fails the deferred; other failures resolve it with the status
@@ -494,7 +494,7 @@ namespace MellaLor.JabberAgentService.ADC
                 {
                     // Only 200 OK is treated as success; a 401 fails the deferred and any other
                     // status resolves it with just the status code.
-                    if (response.ConnectivityFailure != NetworkStatus.Success || response.StatusCode != HttpStatusCode.OK)
+                    if (response.ConnectivityFailure != ConnectivityFailure.None || response.StatusCode != HttpStatusCode.OK)
                     {
                         Agent.Logger.ErrorFormat("Error getting TnB billing rate: {0}", response.StatusMessage);
                         if (response.StatusCode == HttpStatusCode.Unauthorized)
@@ -594,7 +594,7 @@ namespace MellaLor.JabberAgentService.ADC
                     response =>
                     {
                         // Both 200 and 201 count as success.
-                        if (response.ConnectivityFailure != NetworkStatus.Success || (response.StatusCode != HttpStatusCode.OK && response.StatusCode != HttpStatusCode.Created))
+                        if (response.ConnectivityFailure != ConnectivityFailure.None || (response.StatusCode != HttpStatusCode.OK && response.StatusCode != HttpStatusCode.Created))
                         {
                             Agent.Logger.ErrorFormat("Error creating new timer: {0}", response.StatusMessage);
                             if (response.StatusCode == HttpStatusCode.Unauthorized)

@@ -1,6 +1,5 @@
 using MellaLor.Utilities;
 using MellaLor.Utilities.ElvoLix.Calendar;
-using MellaLor.Utilities.ElvoLix.ContactManagement;
 using MellaLor.Utilities.ElvoLix.TimeAndBilling;
 using System;
 using System.Collections.Generic;
@@ -33,7 +32,7 @@ namespace MellaLor.JabberAgentService.ADC
                         // A 207 Multi-Status counts as success alongside 200, because the body
                         // then carries one result per timer that UpdateTimersProcessing reads. Any
                         // other status, or any connectivity failure, goes down the error path.
-                        if ((response.ConnectivityFailure != ConnectivityFailureMode.None) || ((response.StatusCode != HttpStatusCode.OK) && ((Convert.ToInt32(response.StatusCode) != 207))))
+                        if ((response.ConnectivityFailure != ConnectivityFailure.None) || ((response.StatusCode != HttpStatusCode.OK) && ((Convert.ToInt32(response.StatusCode) != 207))))
                         {
                             Agent.Logger.ErrorFormat("Error modifying timers: {0}", response.StatusMessage);
                             // Only 401 becomes an errback. Every other failure resolves through
@@ -262,7 +261,7 @@ namespace MellaLor.JabberAgentService.ADC
                 webServiceCall.Send(
                     response =>
                     {
-                        if ((response.ConnectivityFailure != ConnectivityFailureMode.None) || (response.StatusCode != HttpStatusCode.OK))
+                        if ((response.ConnectivityFailure != ConnectivityFailure.None) || (response.StatusCode != HttpStatusCode.OK))
                         {
                             Agent.Logger.ErrorFormat("Error getting Phase Task Codes: {0}", response.StatusMessage);
 
@@ -379,7 +378,7 @@ namespace MellaLor.JabberAgentService.ADC
                     webServiceCall.Send(
                         response =>
                         {
-                            if ((response.ConnectivityFailure != ConnectivityFailureMode.None) || (response.StatusCode != HttpStatusCode.OK))
+                            if ((response.ConnectivityFailure != ConnectivityFailure.None) || (response.StatusCode != HttpStatusCode.OK))
                             {
                                 Agent.Logger.ErrorFormat("Error getting Matters: {0}", response.StatusMessage);
 
@@ -443,7 +442,7 @@ namespace MellaLor.JabberAgentService.ADC
                     webServiceCall.Send(
                         response =>
                         {
-                            if ((response.ConnectivityFailure != ConnectivityFailureMode.None) || (response.StatusCode != HttpStatusCode.OK))
+                            if ((response.ConnectivityFailure != ConnectivityFailure.None) || (response.StatusCode != HttpStatusCode.OK))
                             {
                                 Agent.Logger.ErrorFormat("Error getting supported file types: {0}", response.StatusMessage);
 

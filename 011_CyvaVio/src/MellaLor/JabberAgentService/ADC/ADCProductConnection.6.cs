@@ -229,6 +229,8 @@ namespace MellaLor.JabberAgentService.ADC
             return categoriesDavResponse;
         }
 
+		private delegate void asyncReader();
+
 		/// <summary>
 		/// Reads the calendar body asynchronously in 4 KB chunks and completes the given deferred
 		/// itself once the stream ends, so the caller must not complete it again after this returns
@@ -381,6 +383,28 @@ namespace MellaLor.JabberAgentService.ADC
         }
 
 
+		/// <summary>
+		/// The IANA (Olson) id of the machine's time zone, sent as UserTimeZone. Mono on Linux
+		/// already names zones that way; an id that is not an IANA name (a Windows id, or Mono's
+		/// "Local" when the zone is unknown) becomes the fixed-offset Etc/GMT zone of the current
+		/// offset, whose sign is inverted by convention (UTC+2 is Etc/GMT-2).
+		/// </summary>
+		private static string GetOlsonTimezoneId()
+		{
+			var local = TimeZoneInfo.Local;
+			if (local.Id.Contains("/") || local.Id == "UTC")
+			{
+				return local.Id;
+			}
+
+			var offset = local.GetUtcOffset(DateTime.UtcNow);
+			if (offset == TimeSpan.Zero || offset.Minutes != 0)
+			{
+				return "Etc/UTC";
+			}
+			return string.Format("Etc/GMT{0}{1}", offset.Hours > 0 ? "-" : "+", Math.Abs(offset.Hours));
+		}
+
 		public Deferred<MellaLor.Utilities.ElvoLix.Calendar.CalDavGetResponse> GetCalendarItems(CalDavGetRequest request)
 		{
 			// The clone holds the absolute URI so that every retry reuses the same resolved URL.
@@ -446,5 +470,148 @@ namespace MellaLor.JabberAgentService.ADC
 		            return returnTask;
 		        }, this.RetryUnauthorizedADCRequest);	  
 		}
+
+        public Deferred<CalDavEventsByDateResponse> GetCalendarEventsByDate(CalDavEventsByDateRequest request)
+        {
+            // Each run of this implementation builds a new call and deferred, because it may run a
+            // second time after RetryUnauthorizedADCRequest has dealt with an unauthorised error.
+            return Deferred<CalDavEventsByDateResponse>.DoAndRetryAfterFixError(
+                new Deferred<CalDavEventsByDateResponse>.Implementation(() =>
+                {
+                    var deferred = new Deferred<CalDavEventsByDateResponse>();
+                    try
+                    {
+                        var davRequestCall = CreateWebServiceCall();
+
+                        davRequestCall.ContentType = "application/xml";
+
+                        //For CHOD-17992
+                        davRequestCall.Method = "GET";
+                        string query = string.Format("{0}/range?startDate={1}&endDate={2}", this.ResourceToUri(request.ResourcePath).AbsoluteUri, request.StartDate, request.EndDate);
+                        davRequestCall.Url = query;
+                        // The attachment-link header and the user's Olson time zone id go with
+                        // every request. This lets the server shape event times and attachments
+                        // for the caller.
+                        davRequestCall.Headers = new Dictionary<string, string>() {
+                            {"X-ATTACHMENT-LINK", "true"},
+                            {"UserTimeZone", GetOlsonTimezoneId()}
+                        };
+
+                        davRequestCall.Send(new WebServiceCall.ReceiveResponse((response) =>
+                        {
+                            // A connectivity failure or any status other than 200 counts as an
+                            // error here and is logged.
+                            if (response.ConnectivityFailure != ConnectivityFailure.None || response.StatusCode != HttpStatusCode.OK)
+                            {
+                                Agent.Logger.ErrorFormat("Error getting Calendar items: {0}", response.StatusMessage);
+
+                                // Only 401 goes to the errbacks, so only 401 reaches the retry
+                                // fix. Every other failure comes back as a normal result that
+                                // carries the status code, so callers must check StatusCode.
+                                if (response.StatusCode == HttpStatusCode.Unauthorized)
+                                {
+                                    deferred.DoErrbacks(new DeferredError<CalDavEventsByDateResponse>(
+                                        new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.GetCalendarItems"), response)));
+                                }
+                                else
+                                {
+                                    deferred.DoCallbacks(new DeferredResult<CalDavEventsByDateResponse>(
+                                        new CalDavEventsByDateResponse(response.GetResponseBodyStream(), response.StatusCode, response.GetXLastModifiedDate())));
+                                }
+                            }
+                            else
+                            {
+                                // If building or delivering the result throws, the error is logged
+                                // and the same response is built and delivered a second time.
+                                try
+                                {
+                                    deferred.DoCallbacks(new DeferredResult<CalDavEventsByDateResponse>(new CalDavEventsByDateResponse(response.GetResponseBodyStream(), response.StatusCode, response.GetXLastModifiedDate())));
+                                }
+                                catch (Exception ex)
+                                {
+                                    Agent.Logger.Error("Error getting calendar events.", ex);
+                                    deferred.DoCallbacks(new DeferredResult<CalDavEventsByDateResponse>(new CalDavEventsByDateResponse(response.GetResponseBodyStream(), response.StatusCode, response.GetXLastModifiedDate())));
+                                }
+                            }
+                        }));
+                    }
+                    catch (Exception e)
+                    {
+                        // Anything thrown while building or sending the call is handed to the
+                        // errbacks instead of escaping the implementation.
+                        deferred.DoErrbacks(new DeferredError<CalDavEventsByDateResponse>(e));
+                    }
+
+                    return deferred;
+                }),
+                new Deferred<CalDavEventsByDateResponse>.FixError(RetryUnauthorizedADCRequest));
+        }
+
+        public Deferred<CalDavEventsDeltaResponse> GetCalendarEventsDelta(CalDavEventsDeltaRequest request)
+        {
+            // Works like GetCalendarEventsByDate, but hits the changes endpoint and also sends the
+            // last-modified time the caller already holds.
+            return Deferred<CalDavEventsDeltaResponse>.DoAndRetryAfterFixError(
+               new Deferred<CalDavEventsDeltaResponse>.Implementation(() =>
+               {
+                   var localDeferred = new Deferred<CalDavEventsDeltaResponse>();
+                   try
+                   {
+                       var davRequestCall = CreateWebServiceCall();
+
+                       davRequestCall.ContentType = "application/xml";
+
+                       //For CHOD-17992
+                       davRequestCall.Method = "GET";
+                       string query = string.Format("{0}/changes?startDate={1}&endDate={2}&lastModifiedDateTime={3}", this.ResourceToUri(request.ResourcePath).AbsoluteUri, request.StartDate, request.EndDate, request.LastModifiedDateTime);
+                       davRequestCall.Url = query;
+                       davRequestCall.Headers = new Dictionary<string, string>() {
+                            {"X-ATTACHMENT-LINK", "true"},
+                            {"UserTimeZone", GetOlsonTimezoneId()}
+                        };
+
+                       davRequestCall.Send(new WebServiceCall.ReceiveResponse((response) =>
+                       {
+                           // Only 401 goes to the errbacks and so to the retry fix. Other failures
+                           // come back as results with their status code.
+                           if (response.ConnectivityFailure != ConnectivityFailure.None || response.StatusCode != HttpStatusCode.OK)
+                           {
+                               Agent.Logger.ErrorFormat("Error getting Calendar items: {0}", response.StatusMessage);
+                               if (response.StatusCode == HttpStatusCode.Unauthorized)
+                               {
+                                   localDeferred.DoErrbacks(new DeferredError<CalDavEventsDeltaResponse>(
+                                       new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.GetCalendarItems"), response)));
+                               }
+                               else
+                               {
+                                   localDeferred.DoCallbacks(new DeferredResult<CalDavEventsDeltaResponse>(
+                                                               new CalDavEventsDeltaResponse(response.GetResponseBodyStream(), response.StatusCode, response.GetXLastModifiedDate())));
+                               }
+                           }
+                           else
+                           {
+                               try
+                               {
+                                   localDeferred.DoCallbacks(new DeferredResult<CalDavEventsDeltaResponse>(
+                                                               new CalDavEventsDeltaResponse(response.GetResponseBodyStream(), response.StatusCode, response.GetXLastModifiedDate())));
+                               }
+                               catch (Exception ex)
+                               {
+                                   Agent.Logger.Error("Error getting calendar events.", ex);
+                                   localDeferred.DoCallbacks(new DeferredResult<CalDavEventsDeltaResponse>(
+                                                              new CalDavEventsDeltaResponse(response.GetResponseBodyStream(), response.StatusCode, response.GetXLastModifiedDate())));
+                               }
+                           }
+                       }));
+                   }
+                   catch (Exception e)
+                   {
+                       Agent.Logger.Error("Error getting calendar events.", e);
+                       localDeferred.DoErrbacks(new DeferredError<CalDavEventsDeltaResponse>(e));
+                   }
+                   return localDeferred;
+               }), 
+                new Deferred<CalDavEventsDeltaResponse>.FixError(RetryUnauthorizedADCRequest));
+        }
     }
 }

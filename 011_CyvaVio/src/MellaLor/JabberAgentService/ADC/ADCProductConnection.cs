@@ -21,7 +21,6 @@ namespace MellaLor.JabberAgentService.ADC
     using System.Security.Cryptography;
     using MellaLor.Utilities.ElvoLix.Files;
     using MellaLor.Utilities.ElvoLix.TimeAndBilling;
-    using CyvaVio.Desktop.Agent.ProjIntro;
     using System.Security.Cryptography.X509Certificates;
     using MellaLor.Utilities.Logger;
 
@@ -206,6 +205,8 @@ namespace MellaLor.JabberAgentService.ADC
                 return _collections;
             }
         }
+
+        public delegate WebServiceCall WebServiceCallFactory();
 
         /// <summary>
         /// Creates the HTTP WebServiceCall object to make a request of server.
@@ -600,7 +601,7 @@ namespace MellaLor.JabberAgentService.ADC
                             // Connectivity failures are wrapped in WebServiceCallException so a
                             // 401 reaches the retry handler; server errors are reported as plain
                             // execution failures.
-                            if (response.ConnectivityFailure != WebServiceConnectivityFailure.ServerErroredOut)
+                            if (!response.IsServerError)
                             {
                                 message = MellaLor.Utilities.Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.GetADCCollections.Exception1");
                                 collectedCollections.DoErrbacks(new WebServiceCallException(message, response));

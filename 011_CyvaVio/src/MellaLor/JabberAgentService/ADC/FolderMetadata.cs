@@ -18,6 +18,24 @@ namespace MellaLor.JabberAgentService.ADC
     {
         private string _expires;
 
+        public ResourceSet()
+        {
+        }
+
+        /// <summary>
+        /// A set describing something the caller created, known to it by localId.
+        /// </summary>
+        public ResourceSet(string localId)
+        {
+            LocalId = localId;
+        }
+
+        public string LocalId { get; set; }
+
+        public MetaDataTypes CollectionType { get; set; }
+
+        public DateTime CreationDate { get; set; }
+
         public string Expires
         {
             get

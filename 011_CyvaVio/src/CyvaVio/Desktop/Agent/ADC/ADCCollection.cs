@@ -12,6 +12,7 @@ namespace CyvaVio.Desktop.Agent.ADC
     {
         public enum ADCCollectionType
         {
+            Unknown = 0,
             WebDAV = 1,
             WebDAVDelta = 2,
             CardDAV = 3,

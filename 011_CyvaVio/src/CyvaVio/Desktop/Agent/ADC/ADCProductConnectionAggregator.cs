@@ -1151,6 +1151,140 @@ namespace CyvaVio.Desktop.Agent.ADC
 
             return invokingConnection.GetCalendarEventsDelta(request);
         }
+        public Deferred<ContactList> GetContacts(ContactsGetRequest request)
+        {
+            var connection = ProviderFromResource(request.Path);
+            if (connection == null)
+            {
+                return Deferred<ContactList>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.Path)));
+            }
+
+            request.Path = RemoveProviderName(connection.Name, request.Path);
+            return connection.GetContacts(request);
+        }
+
+        public Deferred<VCFData> DownloadContact(string path)
+        {
+            var connection = ProviderFromResource(path);
+            if (connection == null)
+            {
+                return Deferred<VCFData>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), path)));
+            }
+            return connection.DownloadContact(RemoveProviderName(connection.Name, path));
+        }
+
+        public Deferred<bool> UploadContact(ContactSendRequest request)
+        {
+            var connection = ProviderFromResource(request.Destination);
+            if (connection == null)
+            {
+                return Deferred<bool>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.Destination)));
+            }
+
+            request.Destination = RemoveProviderName(connection.Name, request.Destination);
+            return connection.UploadContact(request);
+        }
+
+        public Deferred<bool> DeleteContact(string destinationHttpPath)
+        {
+            var connection = ProviderFromResource(destinationHttpPath);
+            if (connection == null)
+            {
+                return Deferred<bool>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), destinationHttpPath)));
+            }
+            return connection.DeleteContact(RemoveProviderName(connection.Name, destinationHttpPath));
+        }
+
+        public Deferred<ContactsCustomizationResponse> GetContactsCustomization(string path)
+        {
+            var connection = ProviderFromResource(path);
+            if (connection == null)
+            {
+                return Deferred<ContactsCustomizationResponse>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), path)));
+            }
+            return connection.GetContactsCustomization(RemoveProviderName(connection.Name, path));
+        }
+
+        public Deferred<ActivitiesGetResponse> GetActivities(string path)
+        {
+            var connection = ProviderFromResource(path);
+            if (connection == null)
+            {
+                return Deferred<ActivitiesGetResponse>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), path)));
+            }
+            return connection.GetActivities(RemoveProviderName(connection.Name, path));
+        }
+
+        public Deferred<TimersGetResponse> GetAllTimers(string path)
+        {
+            var connection = ProviderFromResource(path);
+            if (connection == null)
+            {
+                return Deferred<TimersGetResponse>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), path)));
+            }
+            return connection.GetAllTimers(RemoveProviderName(connection.Name, path));
+        }
+
+        public Deferred<TaskCodesResponse> GetTaskCodes(TaskCodesRequest request)
+        {
+            var connection = ProviderFromResource(request.ResourcePath);
+            if (connection == null)
+            {
+                return Deferred<TaskCodesResponse>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.ResourcePath)));
+            }
+
+            request.ResourcePath = RemoveProviderName(connection.Name, request.ResourcePath);
+            return connection.GetTaskCodes(request);
+        }
+
+        public Deferred<CreateNewTimerResponse> CreateNewTimer(CreateNewTimerRequest request)
+        {
+            var connection = ProviderFromResource(request.ResourcePath);
+            if (connection == null)
+            {
+                return Deferred<CreateNewTimerResponse>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.ResourcePath)));
+            }
+
+            request.ResourcePath = RemoveProviderName(connection.Name, request.ResourcePath);
+            return connection.CreateNewTimer(request);
+        }
+
+        public Deferred<UpdateTimersResponse> UpdateTimers(UpdateTimersRequest request)
+        {
+            var connection = ProviderFromResource(request.ResourcePath);
+            if (connection == null)
+            {
+                return Deferred<UpdateTimersResponse>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.ResourcePath)));
+            }
+
+            request.ResourcePath = RemoveProviderName(connection.Name, request.ResourcePath);
+            return connection.UpdateTimers(request);
+        }
+
+        public Deferred<DeleteTimerResponse> DeleteTimer(DeleteTimerRequest request)
+        {
+            var connection = ProviderFromResource(request.ResourcePath);
+            if (connection == null)
+            {
+                return Deferred<DeleteTimerResponse>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.ResourcePath)));
+            }
+
+            request.ResourcePath = RemoveProviderName(connection.Name, request.ResourcePath);
+            return connection.DeleteTimer(request);
+        }
+
+        public Deferred<RateGetResponse> GetRate(RateGetRequest request)
+        {
+            var connection = ProviderFromResource(request.ResourcePath);
+            if (connection == null)
+            {
+                return Deferred<RateGetResponse>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.ResourcePath)));
+            }
+
+            request.ResourcePath = RemoveProviderName(connection.Name, request.ResourcePath);
+            return connection.GetRate(request);
+        }
+
         #endregion Implementation of IADCResourceProvider
 
     }

@@ -8,7 +8,6 @@ namespace CyvaVio.Desktop.Agent.ADC
   using MellaLor.Utilities.ElvoLix.Contacts;
   using MellaLor.Utilities;
   using MellaLor.Utilities.ElvoLix.Files;
-  using MellaLor.Utilities.ElvoLix.Matters;
   using MellaLor.Utilities.ElvoLix.TimeAndBilling;
   using MellaLor.Utilities.Services;
   using CyvaVio.Desktop.Agent.ADC.Cache;
@@ -231,7 +230,7 @@ namespace CyvaVio.Desktop.Agent.ADC
 
       // A local change still waiting to upload must not be overwritten. The call completes at once
       // with an unsuccessful response and never reaches the provider.
-      if ((evaluationResult.FileAction & EvaluationResult.EvaluationAction.PendingUploadAction) == EvaluationResult.EvaluationAction.PendingUploadAction)
+      if ((evaluationResult.FileAction & FileSystemMonitor.EvaluationResult.EvaluationAction.MarkedForUpload) == FileSystemMonitor.EvaluationResult.EvaluationAction.MarkedForUpload)
       {
         var deferredResult = new Deferred<FileDownloadResponse>();
         deferredResult.DoCallbacks(new FileDownloadResponse(false));

@@ -68,7 +68,7 @@ namespace CyvaVio.Desktop.Agent.ADC
         cosiRegInfo.ProductName = signon.GenericProduct;
         cosiRegInfo.SignonToken = signon.SignonToken;
         prop = new RegistrationInformationProperties();
-        prop.Key = signon.PrismGuidKey;
+        prop.Key = "PrismGuid";
         prop.Value = signon.PrismGuid;
         propList = new List<RegistrationInformationProperties>();
         propList.Add(prop);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 
 using CyvaVio.Desktop.Agent.ADC;
-using CyvaVio.Desktop.Agent.Logging;
 using CyvaVio.Desktop.Agent.Providers;
 
 using MellaLor.Utilities;

@@ -7,7 +7,6 @@ using MellaLor.Utilities.ElvoLix.Files;
 using MellaLor.Utilities.Jabber.Messages;
 using CyvaVio.Desktop.Agent.ADC;
 using CyvaVio.Desktop.Agent.Providers;
-using CyvaVio.Desktop.Agent.Providers.ADC.Communication;
 using MellaLor.Utilities.Jabber;
 using MellaLor.Utilities.Jabber.Handlers;
 

@@ -61,7 +61,7 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
 
             // The root is the returned resource whose path matches the requested path, ignoring
             // case; if none matches, the requested path serves as both root key and root path.
-            var rootResource = result.Resources.FirstOrDefault(resource => _request.Path.Equals(resource.Path, StringComparison.InvariantCultureIgnoreCase));
+            var rootResource = result.Data.Resources.FirstOrDefault(resource => _request.Path.Equals(resource.Path, StringComparison.InvariantCultureIgnoreCase));
             var rootUri = rootResource == null ? _request.Path : rootResource.Uri;
             var rootPath = rootResource == null ? _request.Path : rootResource.Path;
 
@@ -79,7 +79,7 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
                                        }
                                    };
 
-            foreach (var resource in result.Resources.Where(resource => resource.Uri != rootUri))
+            foreach (var resource in result.Data.Resources.Where(resource => resource.Uri != rootUri))
             {
                 // A parent that is not yet known gets an entry on first sight, but that entry
                 // takes the child's own Uri and Path, not the parent's.
@@ -138,7 +138,7 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
             List<FolderContentMetaData> metaDataList = new List<FolderContentMetaData>();
             FolderContentMetaData folderContentMetaData = new FolderContentMetaData();
 
-            foreach (var resource in result.Resources)
+            foreach (var resource in result.Data.Resources)
             {
                 if (resource.IsCollection)
                 {

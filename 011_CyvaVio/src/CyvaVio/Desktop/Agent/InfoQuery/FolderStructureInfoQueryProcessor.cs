@@ -4,11 +4,9 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
     using System.Linq;
     using jabber.protocol.client;
     using MellaLor.Utilities;
-    using MellaLor.Utilities.Constants;
     using MellaLor.Utilities.Jabber;
     using MellaLor.Utilities.Jabber.Handlers;
     using MellaLor.Utilities.Jabber.Messages;
-    using MellaLor.Utilities.Notification;
     using MellaLor.Utilities.ElvoLix.Files;
     using MellaLor.Utilities.Services;
     using CyvaVio.Desktop.Agent.Providers;

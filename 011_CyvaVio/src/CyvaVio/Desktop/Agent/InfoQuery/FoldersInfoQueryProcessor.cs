@@ -3,12 +3,10 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
     using System;
     using jabber.protocol.client;
     using MellaLor.Utilities;
-    using MellaLor.Utilities.Constants;
     using MellaLor.Utilities.Jabber;
     using MellaLor.Utilities.Jabber.Handlers;
     using MellaLor.Utilities.Jabber.Messages;
     using MellaLor.Utilities.Logger;
-    using MellaLor.Utilities.Notification;
     using MellaLor.Utilities.ElvoLix.Files;
     using MellaLor.Utilities.Services;
     using CyvaVio.Desktop.Agent.Providers;

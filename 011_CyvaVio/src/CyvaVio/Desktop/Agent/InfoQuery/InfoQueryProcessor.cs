@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using jabber.protocol.client;
 using MellaLor.Utilities;
-using MellaLor.Utilities.Context;
 using MellaLor.Utilities.Jabber;
 using MellaLor.Utilities.Jabber.Handlers;
 using MellaLor.Utilities.Jabber.Messages;
@@ -10,7 +9,6 @@ using MellaLor.Utilities.Services;
 using CyvaVio.Desktop.Agent.ADC;
 using CyvaVio.Desktop.Agent.Providers;
 using System.Linq;
-using CyvaVio.Desktop.Agent.Native;
 
 namespace CyvaVio.Desktop.Agent.InfoQuery
 {

@@ -8,7 +8,6 @@ using MellaLor.Utilities;
 using MellaLor.Utilities.ElvoLix;
 using MellaLor.Utilities.Jabber.Messages;
 using CyvaVio.Desktop.Agent.Providers;
-using CyvaVio.Desktop.Agent.Providers.ADC.Communication;
 using MellaLor.Utilities.Jabber;
 using MellaLor.Utilities.Jabber.Handlers;
 

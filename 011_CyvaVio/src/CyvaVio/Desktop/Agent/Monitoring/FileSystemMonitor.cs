@@ -10,14 +10,12 @@ using MellaLor.Utilities.Extensions;
 using MellaLor.Utilities.Helpers;
 using MellaLor.Utilities.NamespaceExtensions;
 using MellaLor.Utilities.ElvoLix.Files;
-using MellaLor.Utilities.ElvoLix.FileSystemWatcher;
 using MellaLor.Utilities.Services;
 using MellaLor.Win32;
 using CyvaVio.Desktop.Agent.ADC;
 using MellaLor.Utilities.ElvoLix.ResourceMapping;
 using CyvaVio.Desktop.Agent.ADC.Collections;
 using CyvaVio.Desktop.Agent.ADC.Files;
-using CyvaVio.Desktop.Agent.ADC.Utilities;
 
 namespace CyvaVio.Desktop.Agent.Monitoring
 {
@@ -415,7 +413,7 @@ namespace CyvaVio.Desktop.Agent.Monitoring
             // The MarkedForUpload event is written before enqueueing, so a later evaluation sees
             // the file as pending and won't delete it.
             FileHistory.SaveFileEvent(filePath, DateTime.Now, FileHistoryType.MarkedForUpload);
-            PersistentQueue.EnQueue(new FileUploadItem(filePath, resourcePath, item.UnreadMsg,WindowsOSHelper.GetFileCreationTime(filePath), FileAction.UploadFile));
+            PersistentQueue.EnQueue(new FileUploadItem(filePath, resourcePath, item.UnreadMsg,WindowsOSHelper.GetFileCreationTime(filePath), FileAction.UploadFile, DuplicacteFileOption.None, KeepAnnotationsType.Unspecified, UploadSnapshotAction.KeepFileAfterSnapshot, null, null, string.Empty, string.Empty));
         }
 
         private string GetResourcePath(string filePath)
@@ -651,6 +649,6 @@ namespace CyvaVio.Desktop.Agent.Monitoring
         public DateTime AddedTime { get; set; }
         public string FullPath { get; set; }
         public int FailedAttempts { get; set; }
-        public uint UnreadMsg { get; set; }
+        public string UnreadMsg { get; set; }
     }
 }

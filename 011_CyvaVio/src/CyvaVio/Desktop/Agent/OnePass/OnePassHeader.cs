@@ -10,7 +10,7 @@ namespace CyvaVio.Desktop.Agent.OnePass
     public class OnePassHeader : OnePassRequestParameter
     {
         public OnePassHeader(string productIdentifier = null, string version = null, string authenticationToken = null, string contextualInformation = null, string userHostIpAddress = null)
-            : base("Header")
+            : base("Header", null)
         {
             // Children are written in this order, which is alphabetical by element name.
             var children = new OnePassRequestParameter[]

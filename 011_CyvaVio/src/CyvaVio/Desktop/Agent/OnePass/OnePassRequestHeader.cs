@@ -13,7 +13,7 @@ namespace CyvaVio.Desktop.Agent.OnePass
 
         public OnePassRequestHeader(string productIdentifier = null, string version = null, string authenticationToken = null, string contextualInformation = null, string userHostIpAddress = null,
             string executionType = null, string parentGuid = null, string product = null, string rootGuid = null, string serverInformation = null, string sessionGuid = null, string transactionGuid = null, string userGuid = null)
-            : base("")
+            : base("", null)
         {
             _header = new OnePassHeader(productIdentifier, version, authenticationToken, contextualInformation, userHostIpAddress);
             _trace = new OnePassTrace(executionType, parentGuid, product, rootGuid, serverInformation, sessionGuid, transactionGuid, userGuid);

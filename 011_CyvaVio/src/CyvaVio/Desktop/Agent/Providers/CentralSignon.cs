@@ -7,8 +7,6 @@ using System.Resources;
 using System.Threading;
 using MellaLor.JabberAgentService.ADC;
 using MellaLor.Utilities;
-using MellaLor.Utilities.ASPEnetComplianceUtils;
-using MellaLor.Utilities.ASPEnetComplianceUtils.Saninitization;
 using MellaLor.Utilities.Helpers;
 using MellaLor.Utilities.Jabber;
 using MellaLor.Utilities.Jabber.Messages;
@@ -18,7 +16,6 @@ using MellaLor.Utilities.Registry;
 using MellaLor.Utilities.Services;
 using MellaLor.Win32;
 using CyvaVio.Desktop.Agent.ADC;
-using CyvaVio.Desktop.Agent.ADC.ADCResorces;
 using CyvaVio.Desktop.Agent.ADC.Calendars;
 using CyvaVio.Desktop.Agent.OnePass;
 using CyvaVio.Desktop.Agent.UIProvider;
@@ -289,7 +286,7 @@ namespace CyvaVio.Desktop.Agent.Providers
 
                                 if (_torndownProviders[i].IsConnected)
                                 {
-                                    _torndownProviders[i].Disconnect();
+                                    _torndownProviders[i].Disconnect(null);
                                 }
 
                                 _torndownProviders.RemoveAt(i);

@@ -1,13 +1,8 @@
 using MellaLor.Utilities.Jabber.Handlers;
 using MellaLor.Utilities.Jabber.Messages;
 using MellaLor.Utilities.ElvoLix.Resources;
-using MellaLor.JabberAgentService.Air;
-using MellaLor.JabberAgentService.PublishSubscribe;
 using MellaLor.Utilities;
 using System;
-using CyvaVio.Desktop.Common;
-using MellaLor.Utilities.Jabber.IQ.StateManagement.Request;
-using MellaLor.Utilities.Jabber.Messages.InterRoutePlatformer;
 
 namespace CyvaVio.Desktop.Agent.UIProvider
 {
@@ -57,7 +52,7 @@ namespace CyvaVio.Desktop.Agent.UIProvider
                 deferred.DoCallbacks(new DeferredResult<WebUIResponse>(new WebUIResponse
                 {
                     Data = view.Data,
-					Type = view.Canceled ? WebUIResponse.ResponseType.CANCELED : WebUIResponse.ResponseType.COMPLETED
+					Type = view.Canceled ? WebUIResponse.ResponseType.Closed : WebUIResponse.ResponseType.Responded
                 }));
 			});
             return deferred;
@@ -87,7 +82,7 @@ namespace CyvaVio.Desktop.Agent.UIProvider
                     {
                         SignonList = view.Signons,
                         ProfileIdentifier = view.ProfileIdentifier,
-                        Type = view.Canceled ? MultiSignonDataResponse.ResponseType.CANCELED : MultiSignonDataResponse.ResponseType.SUCCESS
+                        Type = view.Canceled ? MultiSignonDataResponse.ResponseType.Closed : MultiSignonDataResponse.ResponseType.Responded
                     }));
                 });
             }
@@ -120,7 +115,7 @@ namespace CyvaVio.Desktop.Agent.UIProvider
                     deferred.DoCallbacks(new DeferredResult<TransferTokenResponse>(new TransferTokenResponse()
                     {
                         Token = view.Data,
-                        Type = view.Canceled ? TransferTokenResponse.ResponseType.CANCELED : TransferTokenResponse.ResponseType.COMPLETED
+                        Type = view.Canceled ? TransferTokenResponse.ResponseType.Closed : TransferTokenResponse.ResponseType.Responded
                     }));
                 }
             );

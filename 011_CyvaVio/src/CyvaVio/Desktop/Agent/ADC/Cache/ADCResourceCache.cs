@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MellaLor.JabberAgentService.ADC;
 using MellaLor.Utilities;
-using MellaLor.Utilities.Context;
 using MellaLor.Utilities.Extensions;
-using MellaLor.Utilities.Native.SignonLauncher;
 using MellaLor.Utilities.ElvoLix.Calendar;
 using MellaLor.Utilities.ElvoLix.Contacts;
 using MellaLor.Utilities.ElvoLix.FeaturesArea;
@@ -14,7 +12,6 @@ using MellaLor.Utilities.ElvoLix.Resources;
 using MellaLor.Utilities.ElvoLix.TimeAndBilling;
 using MellaLor.Utilities.Services;
 using CyvaVio.Desktop.Agent.ADC.Files;
-using CyvaVio.Desktop.Agent.Native.CacheType;
 using CyvaVio.Desktop.Agent.OnePass;
 
 namespace CyvaVio.Desktop.Agent.ADC.Cache

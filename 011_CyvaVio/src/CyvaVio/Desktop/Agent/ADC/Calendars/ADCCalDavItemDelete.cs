@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
-using MellaLor.JabberAgentService.ADC.ADCProductConnection;
+using static MellaLor.JabberAgentService.ADC.ADCProductConnection;
 using MellaLor.Utilities;
 using MellaLor.Utilities.ElvoLix.Calendar;
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
-using MellaLor.JabberAgentService.ADC.ADCProductConnection;
+using static MellaLor.JabberAgentService.ADC.ADCProductConnection;
 using MellaLor.Utilities;
 using MellaLor.Utilities.ElvoLix.Calendar;
 using System.Diagnostics.CodeAnalysis;
@@ -156,7 +156,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Calendars
                         };
                         _deferred.DoCallbacks(_uploadResponse);
                     }
-                    else if (response.ConnectivityFailure != Network.ConnectivityFailureType.OK)
+                    else if (response.ConnectivityFailure != ConnectivityFailure.None)
                     {
                         _deferred.DoErrbacks(
                         new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCCalDavItemUpload.WebServiceResponse.ExceptionConnectivity"), response));

@@ -2,10 +2,8 @@ namespace CyvaVio.Desktop.Agent.ADC.Calendars
 {
     using System.Collections.Generic;
 
-    using CyvaVio.Desktop.Backend.DataAccess.Sync;
 
     using Ical.Net.DataTypes;
-    using NodaTime;
     
     /// <summary>
     /// One cached calendar row, stored as property names mapped to string values.

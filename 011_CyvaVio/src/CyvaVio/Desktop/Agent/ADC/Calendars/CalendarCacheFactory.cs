@@ -2,7 +2,6 @@ namespace CyvaVio.Desktop.Agent.ADC.Calendars
 {
     using System.Collections.Generic;
 
-    using CyvaVio.Desktop.Backend.DataAccess.Sync;
 
     /// <summary>
     /// Builds calendar cache components from type parameters. Every component except the schema is

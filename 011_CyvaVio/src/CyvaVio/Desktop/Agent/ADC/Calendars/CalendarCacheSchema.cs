@@ -2,7 +2,6 @@ namespace CyvaVio.Desktop.Agent.ADC.Calendars
 {
     using System.Collections.Generic;
 
-    using CyvaVio.Desktop.Backend.DataAccess.Sync;
 
     /// <summary>
     /// Holds the ordered list of property keys for a calendar cache.

@@ -127,7 +127,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Calendars
 			result.Storage.Configure(Path.Combine(RootDirectory, folder.ID));
 			result.Applicator.Configure(result.CacheDB, result.Storage);
 
-			var collection = ADCCollection.Create(folder.CurrentProduct.ID, "", legacy ? ADCCollection.ADCCollectionType.ADCCollectionCaldavCalendar : ADCCollection.ADCCollectionType.ADCCollectionCalendar);
+			var collection = ADCCollection.Create(folder.CurrentProduct.ID, "", legacy ? ADCCollection.ADCCollectionType.CalDav : ADCCollection.ADCCollectionType.CalendarEvents);
 			result.Strategy.Configure(this, result.StreamProcessor, provider, folder.ID, collection.UID, RootDirectory);
 			// The cache is wiped when the stored schema is empty or lacks any property the current
 			// schema expects, so items written under an older schema are never read back with

@@ -12,4 +12,11 @@ namespace CyvaVio.Desktop.Agent.ADC.Calendars
         Dictionary<string, string> GetProperties(ICalendarCacheSchema schema);
         Stream GetItemStream();
     }
+
+    /// <summary>
+    /// A calendar item wrapping a calendar of type T.
+    /// </summary>
+    public interface ICalendarItem<T> : ICalendarItem
+    {
+    }
 }

@@ -15,4 +15,12 @@ namespace CyvaVio.Desktop.Agent.ADC.Calendars
         /// </summary>
         Stream Aggregate(IEnumerable<Stream> streams);
     }
+
+    /// <summary>
+    /// A stream processor whose items wrap calendars of type T.
+    /// </summary>
+    public interface ICalendarStreamProcessor<T> : ICalendarStreamProcessor
+    {
+        Stream Aggregate(IEnumerable<ICalendarItem<T>> calendarItems);
+    }
 }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using System.Collections.Generic;
 
-using CyvaVio.Desktop.Agent.Logging;
 
 using MellaLor.Utilities;
 using MellaLor.Utilities.ElvoLix.Calendar;

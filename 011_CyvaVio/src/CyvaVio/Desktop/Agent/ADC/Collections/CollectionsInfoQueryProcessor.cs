@@ -1,7 +1,6 @@
 namespace CyvaVio.Desktop.Agent.ADC.Collections
 {
     using System;
-    using CyvaVio.Desktop.Agent.ADC.ADCProductConnection;
     using CyvaVio.Desktop.Agent.InfoQuery;
     using CyvaVio.Desktop.Agent.Providers;
 
@@ -9,7 +8,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Collections
 
     using MellaLor.Utilities;
     using MellaLor.Utilities.ElvoLix.ResourceMapping;
-    using MellaLor.JabberAgentService.ADC.ADCProductConnection;
+    using static MellaLor.JabberAgentService.ADC.ADCProductConnection;
     using MellaLor.Utilities.Jabber;
     using MellaLor.Utilities.Jabber.Handlers;
     using MellaLor.Utilities.Jabber.Messages;

@@ -1,4 +1,3 @@
-using CyvaVio.Desktop.Common;
 using MellaLor.JabberAgentService.ADC;
 using MellaLor.Utilities;
 using MellaLor.Utilities.ElvoLix.Contacts;
@@ -7,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Xml.Linq;
-using CyvaVio.Services.Webservice;
 
 namespace CyvaVio.Desktop.Agent.ADC.Contacts
 {
@@ -90,7 +88,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Contacts
             else
             { // This means that there is an error with the download that we need to properly handle.
                 string returnException;
-                if (response.ConnectivityFailure != ConnectivityFailure.CONNECTIVITY_FAILURE_NONE)
+                if (response.ConnectivityFailure != ConnectivityFailure.None)
                 {
                     returnException = string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCContactCustomization.ProcessContactCustomization.ExceptionConnectivity"), response.StatusCode);
                 }

@@ -2,7 +2,6 @@ namespace CyvaVio.Desktop.Agent.ADC.Contacts
 {
     using System;
 
-    using CyvaVio.Desktop.Agent.ADC.ADCProductConnection;
     using CyvaVio.Desktop.Agent.InfoQuery;
     using CyvaVio.Desktop.Agent.Providers;
 
@@ -10,7 +9,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Contacts
 
     using MellaLor.Utilities;
     using MellaLor.Utilities.ElvoLix.Contacts;
-    using MellaLor.JabberAgentService.ADC.ADCProductConnection;
+    using static MellaLor.JabberAgentService.ADC.ADCProductConnection;
     using MellaLor.Utilities.Jabber;
     using MellaLor.Utilities.Jabber.Handlers;
     using MellaLor.Utilities.Jabber.Messages;

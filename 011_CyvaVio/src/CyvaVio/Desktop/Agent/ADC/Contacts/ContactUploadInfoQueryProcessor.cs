@@ -7,7 +7,6 @@ using MellaLor.Utilities.Helpers;
 using MellaLor.Utilities.Jabber;
 using MellaLor.Utilities.Jabber.Handlers;
 using MellaLor.Utilities.Jabber.Messages;
-using MellaLor.Utilities.Logging;
 using MellaLor.Utilities.ElvoLix.Contacts;
 using MellaLor.Utilities.ElvoLix.Files;
 using MellaLor.Utilities.Services;
@@ -58,7 +57,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Contacts
                 var failException = error.Exception.InnerException as WebServiceCallException;
                 // A failure without a WebServiceCallException throws here and ends in the generic
                 // internal-server-error reply from the catch.
-                Logger.ErrorFormat("Contact upload failed with ADCResponseCode - {0}.", failException.Response.StatusCode);
+                Agent.Logger.ErrorFormat("Contact upload failed with ADCResponseCode - {0}.", failException.Response.StatusCode);
 
                 switch (failException.Response.StatusCode)
                 {
@@ -106,11 +105,11 @@ namespace CyvaVio.Desktop.Agent.ADC.Contacts
         {
             try
             {
-                Logger.InfoFormat("Contact Upload Successful to {0}.", request.Destination);
+                Agent.Logger.InfoFormat("Contact Upload Successful to {0}.", request.Destination);
 
                 var requestSendList = new List<ContactSendRequest> { request };
 
-                Logger.InfoFormat("Contact Upload Attach {0}.", request.ResponseData);
+                Agent.Logger.InfoFormat("Contact Upload Attach {0}.", request.ResponseData);
 
                 var response = GetResponse();
                 MellaLor.Utilities.Jabber.Messages.ContactUpload.Attach(response, requestSendList);

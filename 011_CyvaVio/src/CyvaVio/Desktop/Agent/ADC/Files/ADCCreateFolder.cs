@@ -9,7 +9,6 @@ using MellaLor.Utilities.ElvoLix.Files;
 using CyvaVio.Desktop.Agent.ADC;
 using CyvaVio.Desktop.Agent.Providers;
 using WebServiceCallFactory = MellaLor.JabberAgentService.ADC.ADCProductConnection.WebServiceCallFactory;
-using MellaLor.JabberAgentService.Exceptions;
 
 
 namespace CyvaVio.Desktop.Agent.ADC.Files

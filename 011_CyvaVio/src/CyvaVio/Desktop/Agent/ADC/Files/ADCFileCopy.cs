@@ -8,9 +8,7 @@ using CyvaVio.Desktop.Agent.ADC;
 using MellaLor.Utilities;
 using MellaLor.Utilities.Jabber.Messages;
 using MellaLor.Utilities.Services;
-using MellaLor.Utilities.ElvoLix.ContentServices;
 using MellaLor.Utilities.ElvoLix.Files;
-using MellaLor.Utilities.ElvoLix.ADC;
 namespace CyvaVio.Desktop.Agent.ADC.Files
 {
 
@@ -109,7 +107,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
             {
                 Deferred.DoCallbacks(new DeferredResult<bool>(true));
             }
-            else if (response.ConnectivityFailure != ConnectivityFailure.NoFailure)
+            else if (response.ConnectivityFailure != ConnectivityFailure.None)
             {
                 // Connectivity is checked before the status code so that transport failures carry
                 // the response and can be told apart by the caller.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using jabber;
 using log4net;
-using MellaLor.JabberAgentService.ADC.ADCProductConnection;
+using static MellaLor.JabberAgentService.ADC.ADCProductConnection;
 using MellaLor.Utilities;
 using MellaLor.Utilities.ElvoLix.Files;
 using MellaLor.Utilities.Services;
@@ -69,7 +69,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
       {
         Deferred.DoCallbacks(new DeferredResult<bool>(true));
       }
-      else if (response.ConnectivityFailure != ConnectivityFailure.NoConnectivityFailure)
+      else if (response.ConnectivityFailure != ConnectivityFailure.None)
       {
         Deferred.DoErrbacks(new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCFileDelete.ProcessDeleteResponse.ExceptionConnectivity"), response));
       }

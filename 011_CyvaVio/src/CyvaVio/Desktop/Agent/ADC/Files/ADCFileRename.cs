@@ -4,7 +4,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
     using System.Collections.Generic;
     using System.Net;
 
-    using MellaLor.JabberAgentService.ADC.ADCProductConnection;
+    using static MellaLor.JabberAgentService.ADC.ADCProductConnection;
     using MellaLor.Utilities;
     using MellaLor.Utilities.ElvoLix.Files;
 

@@ -8,8 +8,9 @@ using System.Security.Cryptography;
 using CyvaVio.Desktop.Agent.ADC;
 using CyvaVio.Desktop.Agent.ADC.Files;
 
-using MellaLor.JabberAgentService.ADC.ADCProductConnection;
+using static MellaLor.JabberAgentService.ADC.ADCProductConnection;
 using MellaLor.Utilities;
+using MellaLor.Utilities.NamespaceExtensions;
 using MellaLor.Utilities.ElvoLix.Calendar;
 using MellaLor.Utilities.ElvoLix.Files;
 

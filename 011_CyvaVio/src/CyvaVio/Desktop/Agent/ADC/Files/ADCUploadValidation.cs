@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using MellaLor.JabberAgentService.ADC;
-using MellaLor.JabberAgentService.ADC.ADCProductConnection;
+using static MellaLor.JabberAgentService.ADC.ADCProductConnection;
 using MellaLor.Utilities;
 using MellaLor.Utilities.ElvoLix.Files;
 
@@ -147,7 +147,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
 		{
 			// A connectivity failure is reported before the status code is read, since no usable
 			// status exists in that case.
-			if (response.ConnectivityFailure != Network.ConnectivityFailureType.OK)
+			if (response.ConnectivityFailure != ConnectivityFailure.None)
 			{
 				Deferred.DoErrbacks(new DeferredError<bool>(new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCUploadValidation.ProcessValidationResponse.Exception"), response)));
 				return;

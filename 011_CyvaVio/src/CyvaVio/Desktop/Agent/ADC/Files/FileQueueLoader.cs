@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using MellaLor.Utilities;
 using MellaLor.Utilities.Helpers;
 using MellaLor.Utilities.ElvoLix.Files;
 using CyvaVio.Desktop.Agent.InfoQuery;

@@ -186,11 +186,14 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                     case ProgressInformation.ProgressType.New:
                     case ProgressInformation.ProgressType.Working:
                     case ProgressInformation.ProgressType.Retrying:
+                    case ProgressInformation.ProgressType.Queued:
+                    case ProgressInformation.ProgressType.InProgress:
                         return true;
 
                     case ProgressInformation.ProgressType.Error:
                     case ProgressInformation.ProgressType.Success:
                     case ProgressInformation.ProgressType.Ignored:
+                    case ProgressInformation.ProgressType.Cancelled:
                         return false;
 
                     default:

@@ -173,6 +173,54 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
     /// </summary>
     internal bool FolderCreatedDuringValidation { get; set; }
 
+    /// <summary>
+    /// the id the caller knows the folder by (the queue id)
+    /// </summary>
+    internal string LocalId
+    {
+      get { return Uid; }
+    }
+
+    /// <summary>
+    /// the kind of collection the folder is on the service
+    /// </summary>
+    internal MetaDataTypes CollType
+    {
+      get { return MetaDataTypes.Folder; }
+    }
+
+    /// <summary>
+    /// name the folder gets on the service
+    /// </summary>
+    internal string DisplayName
+    {
+      get { return FolderName; }
+    }
+
+    /// <summary>
+    /// whether the local folder is hidden
+    /// </summary>
+    internal bool IsHidden
+    {
+      get { return Directory.Exists(LocalPath) && (File.GetAttributes(LocalPath) & FileAttributes.Hidden) == FileAttributes.Hidden; }
+    }
+
+    /// <summary>
+    /// last write time (UTC) of the local folder; DateTime.MinValue when there is none
+    /// </summary>
+    internal DateTime LastModifiedDate
+    {
+      get { return Directory.Exists(LocalPath) ? Directory.GetLastWriteTimeUtc(LocalPath) : DateTime.MinValue; }
+    }
+
+    /// <summary>
+    /// the modification date the folder keeps on the service (that of the local folder)
+    /// </summary>
+    internal DateTime ModificationDate
+    {
+      get { return LastModifiedDate; }
+    }
+
 
     /// <summary>
     /// error message

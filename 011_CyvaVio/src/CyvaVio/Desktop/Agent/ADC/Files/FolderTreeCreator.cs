@@ -7,15 +7,11 @@ using System.Linq.Expressions;
 using System.Threading;
 using log4net;
 using MellaLor.JabberAgentService.ADC;
-using MellaLor.Utilities.Callback;
-using MellaLor.Utilities.Context;
 using MellaLor.Utilities.Helpers;
 using MellaLor.Utilities.Jabber.Messages;
 using MellaLor.Utilities.ElvoLix.Files;
-using CyvaVio.Desktop.Agent.ADC.Interfaces;
 using CyvaVio.Desktop.Agent.Providers;
 using Deferred = MellaLor.Utilities.Deferred<bool>;
-using Util = MellaLor.Utilities.Legacy.Util;
 
 
 namespace CyvaVio.Desktop.Agent.ADC.Files
@@ -219,6 +215,9 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                         case ProgressInformation.ProgressType.Creating:
                             _db.FolderQueue.Remove(item);
                             continue;
+                        case ProgressInformation.ProgressType.AvailableToUpload:
+                            // Still queued: left for the worker.
+                            continue;
                         default:
                             throw new Exception(string.Format("unknown progress type in FolderTreeCreator {0}",
                                 item.ProgressStatusType));
@@ -309,7 +308,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                 // A synchronous throw from the provider call still puts the item in Error, which
                 // returns the permit and deletes the row.
                 MoveToErrorStatusAndRaiseEvent(item,
-                    ResourceManager.GetResourceTranslation("DAV.Agent.PersistentQueue.ProcessItem.ExceptionGeneral"));
+                    MellaLor.Utilities.Context.ResourceManager.GetResourceTranslation("DAV.Agent.PersistentQueue.ProcessItem.ExceptionGeneral"));
             }
         }
 
@@ -466,7 +465,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                 if (raiseEventOnFailure)
                 {
                     MoveToErrorStatusAndRaiseEvent(item,
-                    ResourceManager.GetResourceTranslation("DAV.Agent.PersistentQueue.ProcessItem.ExceptionProvider") + item.LocalPath);
+                    MellaLor.Utilities.Context.ResourceManager.GetResourceTranslation("DAV.Agent.PersistentQueue.ProcessItem.ExceptionProvider") + item.LocalPath);
                 }
             }
             return provider;

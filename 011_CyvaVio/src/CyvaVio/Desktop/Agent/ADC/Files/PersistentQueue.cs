@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using MellaLor.Utilities;
-using MellaLor.Utilities.Exceptions.Jabber;
 using MellaLor.Utilities.Helpers;
 using MellaLor.Utilities.Jabber.Messages;
 using MellaLor.Utilities.NamespaceExtensions;
@@ -693,7 +692,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
             var configuredProducts = PaProducts.GetInstalledProducts();
 
             var fileIsInConfiguredFolder = configuredProducts.Any(prod =>
-                item.LocalPath.StartsWith(Path.Combine(Constants.RootPathBase, prod.Value.LocalDisplayName)));
+                item.LocalPath.StartsWith(Path.Combine(MellaLor.Utilities.NamespaceExtensions.Constants.RootPathBase, prod.Value.LocalDisplayName)));
 
             bool deleteOriginal;
 

@@ -283,7 +283,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
         private ValidationResult LocalValidation(UploadValidationRequest request)
         {
             // A stub file that has changed locally is rejected.
-            if (request.SourceFilePath.IsStubFile() && request.SourceFilePath.HasChanged())
+            if (StubFiles.IsStubFile(request.SourceFilePath) && StubFiles.HasChanged(request.SourceFilePath))
             {
                 string resourceString = Context.ResourceManager.GetResourceTranslation("DAV.Agent.ValidateFileProcessor.LocalValidation.ExceptionStubFile");
                 FileValidationFailure validationFailureDueRehydrate =

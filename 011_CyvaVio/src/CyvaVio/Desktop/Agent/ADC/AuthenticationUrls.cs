@@ -1,0 +1,9 @@
+namespace CyvaVio.Desktop.Agent.ADC
+{
+    /// <summary>
+    /// Built by the provider factory and by each product connection; nothing reads it.
+    /// </summary>
+    public class AuthenticationUrls
+    {
+    }
+}
