@@ -12,7 +12,8 @@ namespace MellaLor.QuickBooks
     public enum RequestType
     {
         Query,
-        Data
+        Data,
+        Prepare
     }
 
     public enum ConnectivityFailure

@@ -56,6 +56,8 @@ namespace MellaLor.QuickBooks
         /// </summary>
         public static bool IsRunningAsAdmin(Process proc)
         {
+            // No such process, or no Windows token to ask (Mono on Linux): not elevated.
+            if (proc == null || Environment.OSVersion.Platform != PlatformID.Win32NT) return false;
             IntPtr tokenHandle = IntPtr.Zero;
             OpenProcessToken(proc.Handle, TOKEN_ALL_ACCESS, out tokenHandle);
 

@@ -145,6 +145,7 @@ namespace MellaLor.QuickBooks
                     LaunchQBAsAdmin();
                 }
                 sessionManager = new QBSessionManager();
+                _qbFacade = null; // the facade is built again on the new manager
                 Logger.Info("QuickBooks SessionManager created.");
                
                 // Two authorization flags added together; the sum is 6.
@@ -361,6 +362,7 @@ namespace MellaLor.QuickBooks
                     connectionOpen = false;
                 }
                 sessionManager = null;
+                _qbFacade = null;
             }
         }
 

@@ -149,7 +149,11 @@ namespace MellaLor.QuickBooks
             // than 0.
             InitializeVersionNumbersToInvalidValues();
 
-            BuildWindowsVersionInfoUsingWin32();
+            // Mono on Linux has no Kernel32/User32 to call: take what .NET itself reports there.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                BuildWindowsVersionInfoUsingDotNet();
+            else
+                BuildWindowsVersionInfoUsingWin32();
             BuildDotNetVersionInfo();
             BuildOfficeVersionInfo();
         }

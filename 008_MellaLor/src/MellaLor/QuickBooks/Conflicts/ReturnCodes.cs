@@ -13,6 +13,8 @@ namespace MellaLor.QuickBooks.Conflicts
         /// <summary>Used if the item is to be skipped for another time.</summary>
         Skip,
         /// <summary>Used if the form clicks cancel.</summary>
-        Cancel
+        Cancel,
+        /// <summary>The name the conflict workflow uses for SaveAndContinue.</summary>
+        Alive = SaveAndContinue
     }
 }

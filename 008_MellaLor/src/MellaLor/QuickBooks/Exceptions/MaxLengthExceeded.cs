@@ -85,7 +85,7 @@ namespace MellaLor.QuickBooks.Exceptions
         /// </summary>
         public MaxLengthExceeded(string field)
         {
-            ConflictErrorCode = ErrorCodes.StringTooLong;
+            ConflictErrorCode = (int)ErrorCodes.StringTooLong;
             ConflictErrorMessage = field;
             ConflictErrorDetail = "Error";
         }

@@ -7,8 +7,8 @@ namespace MellaLor.QuickBooks.Models
     /// </summary>
     [ADCRequestPath(Path = "syncinvoices")]
     [XmlRoot(ElementName = "Sync")]
-    [XMLSerializerTransformAttribute(ResourceName = "InvoiceAudit-init.xslt", Key = "initial")]
-    [XMLSerializerTransformAttribute(ResourceName = "InvoiceAudit-complete.xslt", Key = "complete")]
+    [XMLSerializerTransform(ResourceName = "InvoiceAudit-init.xslt", Key = "initial")]
+    [XMLSerializerTransform(ResourceName = "InvoiceAudit-complete.xslt", Key = "complete")]
     public class QBInvoiceAudits : AuditContainer<QBInvoice>
     {
     }

@@ -10,7 +10,7 @@ namespace MellaLor.QuickBooks.Models
     /// </summary>
     [ADCRequestPath(Path = "invoices")]
     [XmlRoot(ElementName = "QBInvoices")]
-    [XMLDeserializerTransformAttribute(ResourceName = "InvoiceGet.xslt")]
+    [XMLDeserializerTransform(ResourceName = "InvoiceGet.xslt")]
     public class QBInvoices : PagedDataContainer<QBInvoice>
     {
     }

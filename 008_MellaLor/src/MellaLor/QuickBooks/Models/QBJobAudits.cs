@@ -8,9 +8,9 @@ namespace MellaLor.QuickBooks.Models
     /// </summary>
     [XmlRoot(ElementName = "Sync")]
     [ADCRequestPath(Path = "syncmatters")]
-    [XMLSerializerTransformAttribute(ResourceName = "JobAudit-init.xslt", Key = "initial")]
-    [XMLSerializerTransformAttribute(ResourceName = "JobAudit-conflict.xslt", Key = "conflict")]
-    [XMLSerializerTransformAttribute(ResourceName = "JobAudit-complete.xslt", Key = "complete")]
+    [XMLSerializerTransform(ResourceName = "JobAudit-init.xslt", Key = "initial")]
+    [XMLSerializerTransform(ResourceName = "JobAudit-conflict.xslt", Key = "conflict")]
+    [XMLSerializerTransform(ResourceName = "JobAudit-complete.xslt", Key = "complete")]
     public class QBJobAudits : AuditContainer<QBJob>
     {
     }

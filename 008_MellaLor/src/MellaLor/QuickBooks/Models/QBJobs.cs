@@ -10,7 +10,7 @@ namespace MellaLor.QuickBooks.Models
     /// </summary>
     [ADCRequestPath(Path = "matters")]
     [XmlRoot(ElementName = "QBJobs")]
-    [XMLDeserializerTransformAttribute(ResourceName = "JobsGet.xslt")]
+    [XMLDeserializerTransform(ResourceName = "JobsGet.xslt")]
     public class QBJobs : PagedDataContainer<QBJob>
     {
     }

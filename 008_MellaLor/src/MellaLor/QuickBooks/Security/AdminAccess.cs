@@ -1,9 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using MellaLor.Utilities;
-using MellaLor.Utilities.Security;
 using MellaLor.Utilities.Configuration;
-using MellaLor.QuickBooks.Configuration;
 
 namespace MellaLor.QuickBooks.Security
 {

@@ -1,0 +1,21 @@
+// QuickBooks SDK (QBFC13) interface as the project embedded it (moved from 008_MellaLor/src/QBFC13Lib, the
+// [TypeIdentifier] marks dropped: here it is the defining copy); implemented by the stand-in in ../.
+namespace QBFC13Lib
+{
+	/// <summary>
+	/// Payment methods returned by a query.
+	/// </summary>
+	[global::System.Runtime.InteropServices.ComImport]
+	[global::System.Runtime.InteropServices.Guid("DF331139-953C-4813-BAEC-F65DDBBFEB5B")]
+	public interface IPaymentMethodRetList : IQBBase
+	{
+		/// <summary>
+		/// Zero when nothing matched the query.
+		/// </summary>
+		int Count
+		{
+			[global::System.Runtime.InteropServices.DispId(5)]
+			get;
+		}
+	}
+}
