@@ -9,6 +9,8 @@ namespace MellaLor.Utilities
     public class TargetEnvironment
     {
         private readonly string _productName;
+        // Mono's registry loses keys one thread closes while another opens them: connections starting together read one at a time.
+        private static readonly object RegistryLock = new object();
 
         public TargetEnvironment(string productName)
         {
@@ -70,8 +72,8 @@ namespace MellaLor.Utilities
         /// </summary>
         public string Current { get { return MellaLor.Utilities.Registry.PaProducts.GetTargetEnvironmentName(); } }
 
-        public string AdcUrl { get { return GetProductUrlValue(_productName, Current, "ADCURL"); } }
+        public string AdcUrl { get { lock (RegistryLock) return GetProductUrlValue(_productName, Current, "ADCURL"); } }
 
-        public string AdcVersion { get { return GetProductUrlValue(_productName, Current, "ADCVERSION"); } }
+        public string AdcVersion { get { lock (RegistryLock) return GetProductUrlValue(_productName, Current, "ADCVERSION"); } }
     }
 }

@@ -20,12 +20,10 @@ namespace MellaLor.ExtendedMapi.Tests
     {
         public static readonly DateTime KickOffStart = new DateTime(2030, 3, 1, 9, 0, 0, DateTimeKind.Utc);
 
-        private readonly Bus _bus;
-
         public StoreFixture()
         {
             TestEnv.Init();
-            _bus = new Bus();
+            TestEnv.StartBus();
             Agent = new FakeAgent();
             KickOffXUid = Agent.Add(Ics("Kick-off meeting", KickOffStart, KickOffStart.AddHours(1),
                                         "LOCATION:Room 7", "DESCRIPTION:Agenda follows."));
@@ -56,7 +54,6 @@ namespace MellaLor.ExtendedMapi.Tests
         {
             Provider.Close();
             Agent.Dispose();
-            _bus.Dispose();
         }
 
         /// <summary>The contents-table row of the event with this subject, or null.</summary>

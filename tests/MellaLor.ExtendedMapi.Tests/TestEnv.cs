@@ -23,6 +23,9 @@ namespace MellaLor.ExtendedMapi.Tests
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "mapi-tests-" + Guid.NewGuid().ToString("N"));
         public static readonly string RunDirectory = FindRunDirectory();
         public static readonly int BusPort = FreePort();
+        /// <summary>The port of the web-service stand-in: the ADCURL of the seed's installed product.</summary>
+        public static readonly int AdcPort = FreePort();
+        private static Bus _bus;
 
         static TestEnv()
         {
@@ -41,18 +44,35 @@ namespace MellaLor.ExtendedMapi.Tests
                 {
                     text = System.Text.RegularExpressions.Regex.Replace(text, "(name=\"C2SPort\" type=\"int\">)[0-9]+", "${1}" + BusPort);
                 }
+                // The store takes the product's name after the company prefix (CalendarEventFactory):
+                // the installed product's display name carries it, as an installed product's does.
+                text = text.Replace("name=\"DisplayName\" type=\"string\">Orion<", "name=\"DisplayName\" type=\"string\">Example Company Orion<");
+                text = System.Text.RegularExpressions.Regex.Replace(text, "(name=\"ADCURL\" type=\"string\">http://127\\.0\\.0\\.1:)[0-9]+", "${1}" + AdcPort);
                 File.WriteAllText(target, text);
             }
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
 
             AppDomain.CurrentDomain.DomainUnload += (sender, e) =>
             {
+                if (_bus != null) _bus.Dispose();
                 try { Directory.Delete(Root, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             };
         }
 
         public static void Init()
         {
+        }
+
+        /// <summary>
+        /// The tests' bus, started once: the store stays in the room for the whole run (one store
+        /// per process), while the agent behind it (the stand-in or the real one) changes.
+        /// </summary>
+        public static void StartBus()
+        {
+            lock (Root)
+            {
+                if (_bus == null) _bus = new Bus();
+            }
         }
 
         public static void WaitFor(Func<bool> condition, int seconds, string what)

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using MapiHost;
+using MellaLor.Utilities.ElvoLix.Signon;
+using MellaLor.Utilities.Jabber.Messages;
+using MellaLor.Utilities.Services;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+// The store stays in the room for the whole run: the stand-in agent's tests first, then the real
+// agent's (which, once started, stays for the rest of the process).
+[assembly: TestCollectionOrderer("MellaLor.ExtendedMapi.Tests.RealAgentLast", "MellaLor.ExtendedMapi.Tests")]
+
+namespace MellaLor.ExtendedMapi.Tests
+{
+    public class RealAgentLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => c.DisplayName == "RealAgent" ? 1 : 0).ThenBy(c => c.DisplayName);
+        }
+    }
+
+    [CollectionDefinition("RealAgent")]
+    public class RealAgentCollection : ICollectionFixture<RealAgentFixture>
+    {
+    }
+
+    /// <summary>
+    /// The whole chain on the tests' bus: the web-service stand-in (stubs/AdcServer) at the ADCURL of
+    /// the seed's installed product ORION, holding a client/matter folder and a calendar event; the agent (011)
+    /// started in this process, signed on by a uidisplay authority answered here as the tray answers
+    /// it; and the MAPI store opened by the host example's provider side.
+    /// </summary>
+    public sealed class RealAgentFixture : IDisposable
+    {
+        public const string Token = "e2e-token";
+        // Within the months the agent keeps in its calendar cache.
+        public static readonly DateTime HearingStart = DateTime.UtcNow.Date.AddDays(7).AddHours(14);
+
+        private readonly ContentManagerService _tray;
+        private readonly CookieContainer _cookies = new CookieContainer();
+
+        public RealAgentFixture()
+        {
+            TestEnv.Init();
+            TestEnv.StartBus();
+            Server = new AdcServer.AdcService(TestEnv.AdcPort, Path.Combine(TestEnv.Root, "adc"));
+            Server.Start();
+
+            // A client folder with a matter, and an event on the firm's calendar, made through the service.
+            Assert.Equal(200, Send("POST", "/Remote/Session/v1/Start", "{\"SignonToken\":\"" + Token + "\",\"SoftwareVersion\":\"1.0\"}", "application/json"));
+            Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme", null));
+            Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme/Lease", null));
+            Assert.Equal(201, Send("POST", "/remote/dav/v1/calendarEvents", StoreFixture.Ics("Lease hearing", HearingStart, HearingStart.AddHours(2), "LOCATION:Court 3")));
+
+            // The store keeps the calendar mapping of the first agent it met (ContentManager): the
+            // stand-in agent's tests ran before on this bus, so the store meets this agent as new.
+            var manager = typeof(ProductConnection).GetField("_contentManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            if (manager != null)
+                manager.GetType().GetField("_mapper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(manager, null);
+
+            _tray = new ContentManagerService("READ_TOKEN_PLACEHOLDER", "WRITE_TOKEN_PLACEHOLDER", "UI_",
+                                              () => new[] { "http://cyvavio.com/wsf/uidisplay#authority" });
+            _tray.OnMultiSignonData += (request, answer) => answer(new MultiSignonResponse
+            {
+                ProfileIdentifier = "e2e-profile",
+                Signons = new SignonList { new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = "5c1d2e3f-4a5b-4c6d-8e7f-90a1b2c3d4e5" } }
+            }, false);
+            AgentCall("AgentStart");
+
+            Provider = new NativeProvider();
+            Provider.Open("DAV");
+            TestEnv.WaitFor(() => Folder() != null, 60, "the agent's calendar folder in the store");
+            FolderId = Folder().GetID();
+        }
+
+        public AdcServer.AdcService Server { get; private set; }
+        public NativeProvider Provider { get; private set; }
+        public byte[] FolderId { get; private set; }
+
+        public void Dispose()
+        {
+            Provider.Close();
+            AgentCall("AgentStop");
+            Server.Dispose();
+        }
+
+        /// <summary>Agent.AgentStart/AgentStop (the agent's class is internal to its exe).</summary>
+        private static void AgentCall(string method)
+        {
+            System.Reflection.Assembly.Load("CyvaVio.Desktop.Agent").GetType("CyvaVio.Desktop.Agent.Agent", true).GetMethod(method).Invoke(null, null);
+        }
+
+        /// <summary>The calendar folder the agent offers (not the stand-in agent's, which may linger).</summary>
+        private ISpecialFolder Folder()
+        {
+            return Provider.CalendarFolders().FirstOrDefault(f => !Equals(Provider.Properties(f.GetID())[Tags.PR_DISPLAY_NAME_W], FakeAgent.ClientName));
+        }
+
+        public Dictionary<uint, object> Row(string subject)
+        {
+            return Provider.Contents(FolderId).FirstOrDefault(r => Equals(r.ContainsKey(Tags.PR_SUBJECT_W) ? r[Tags.PR_SUBJECT_W] : null, subject));
+        }
+
+        /// <summary>The service's events (the whole calendar, as the legacy GET answers it).</summary>
+        public string ServerCalendar()
+        {
+            string text;
+            Assert.Equal(200, Send("GET", "/remote/dav/v1/calendarEvents", null, null, out text));
+            return text;
+        }
+
+        private int Send(string method, string path, string body, string contentType = "text/calendar")
+        {
+            string ignored;
+            return Send(method, path, body, contentType, out ignored);
+        }
+
+        private int Send(string method, string path, string body, string contentType, out string answer)
+        {
+            var request = (HttpWebRequest) WebRequest.Create(Server.BaseUrl + path);
+            request.Method = method;
+            request.CookieContainer = _cookies;
+            if (body != null)
+            {
+                var bytes = Encoding.UTF8.GetBytes(body);
+                request.ContentType = contentType;
+                request.ContentLength = bytes.Length;
+                using (var stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
+            }
+            else if (method != "GET")
+            {
+                request.ContentLength = 0;
+            }
+
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse) request.GetResponse();
+            }
+            catch (WebException e)
+            {
+                response = (HttpWebResponse) e.Response;
+            }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                answer = reader.ReadToEnd();
+                return (int) response.StatusCode;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The store's jobs through the real chain: host → store → bus → agent → web service.
+    /// </summary>
+    [Collection("RealAgent")]
+    public class RealAgentTests
+    {
+        private readonly RealAgentFixture _f;
+
+        public RealAgentTests(RealAgentFixture fixture)
+        {
+            _f = fixture;
+        }
+
+        [Fact]
+        public void TheServicesEventShowsInTheCalendarTableAndAnEventMadeInTheStoreReachesTheService()
+        {
+            TestEnv.WaitFor(() => _f.Row("Lease hearing") != null, 30, "the service's event in the calendar table");
+            var row = _f.Row("Lease hearing");
+            var properties = _f.Provider.Properties((byte[]) row[Tags.PR_ENTRYID]);
+            Assert.Equal(RealAgentFixture.HearingStart, NativeProvider.FromFileTime(properties[_f.Provider.Named.StartWhole]));
+            Assert.Equal(RealAgentFixture.HearingStart.AddHours(2), NativeProvider.FromFileTime(properties[_f.Provider.Named.EndWhole]));
+            Assert.Equal("Court 3", properties[_f.Provider.Named.Location]);
+
+            var start = RealAgentFixture.HearingStart.AddDays(1).AddHours(-5);
+            var entryId = Program.NewAppointment(_f.Provider, _f.FolderId, "Lease signing", start, start.AddMinutes(45), -1);
+
+            Assert.NotNull(entryId);
+            var sent = FakeAgent.Load(_f.ServerCalendar()).SelectMany(c => c.Events).Single(e => e.Summary == "Lease signing");
+            Assert.Equal(start, sent.Start.AsUtc);
+            Assert.Equal(start.AddMinutes(45), sent.End.AsUtc);
+            Assert.NotNull(_f.Row("Lease signing"));
+        }
+    }
+}
