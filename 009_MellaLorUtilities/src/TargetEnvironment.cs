@@ -10,7 +10,7 @@ namespace MellaLor.Utilities
     {
         private readonly string _productName;
         // Mono's registry loses keys one thread closes while another opens them: connections starting together read one at a time.
-        private static readonly object RegistryLock = new object();
+        private static readonly object RegistryLock = MellaLor.Utilities.Registry.PaProducts.RegistryLock;
 
         public TargetEnvironment(string productName)
         {

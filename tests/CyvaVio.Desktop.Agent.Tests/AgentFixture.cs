@@ -66,45 +66,12 @@ namespace CyvaVio.Desktop.Agent.Tests
         }
 
         /// <summary>
-        /// Runs run/start-bus.sh and takes its settings (MONO_REGISTRY_PATH) into this process: a
-        /// copy of the seed, so that what the tests write stays out of the work tree.
+        /// The tests' own bus and registry copy (TestBus), so that what the tests write stays out of
+        /// the work tree and agents of other processes stay out of the room.
         /// </summary>
         private static void StartBus()
         {
-            var runDir = FindRunDirectory();
-            var start = new ProcessStartInfo("bash", "-c \". ./env.sh && ./start-bus.sh >&2 && echo $MONO_REGISTRY_PATH\"")
-            {
-                WorkingDirectory = runDir,
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            };
-            using (var process = Process.Start(start))
-            {
-                var registry = process.StandardOutput.ReadToEnd().Trim();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, "run/start-bus.sh failed");
-                if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-                {
-                    var copy = Path.Combine(Path.GetTempPath(), "agent-tests-registry-" + Guid.NewGuid().ToString("N"));
-                    CopyTree(registry, copy);
-                    Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", copy);
-                }
-            }
-        }
-
-        private static void CopyTree(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (var directory in Directory.GetDirectories(from)) CopyTree(directory, Path.Combine(to, Path.GetFileName(directory)));
-            foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-        }
-
-        /// <summary>
-        /// run/ of the work tree this file was compiled from (the build output may be elsewhere).
-        /// </summary>
-        private static string FindRunDirectory([CallerFilePath] string sourceFile = "")
-        {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "run"));
+            TestBus.Start();
         }
 
         /// <summary>

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using MapiHost;
 using MellaLor.Utilities.ElvoLix.Signon;
 using MellaLor.Utilities.Jabber.Messages;
@@ -116,6 +118,43 @@ namespace MellaLor.ExtendedMapi.Tests
             return text;
         }
 
+        /// <summary>Another client's changes on the service, through its HTTP API: a new event's X-UID is the service's answer header.</summary>
+        public string CreateOnServer(string vcalendar)
+        {
+            string ignored;
+            WebHeaderCollection headers;
+            Assert.Equal(201, Send("POST", "/remote/dav/v1/calendarEvents", vcalendar, "text/calendar", out ignored, out headers));
+            return headers["X-UID"];
+        }
+
+        public int ChangeOnServer(string vcalendar)
+        {
+            return Send("PUT", "/remote/dav/v1/calendarEvents", vcalendar);
+        }
+
+        public int DeleteOnServer(string xuid)
+        {
+            return Send("DELETE", "/remote/dav/v1/calendarEvents/" + xuid, null);
+        }
+
+        /// <summary>
+        /// The agent's calendar poll, now: what its cache strategy's timer runs every few minutes
+        /// (DateRangeRequestStrategy.GetDelta, the calendar changes request and its notification),
+        /// called here rather than waited for.
+        /// </summary>
+        public void PollNow()
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+            var agent = System.Reflection.Assembly.Load("CyvaVio.Desktop.Agent").GetType("CyvaVio.Desktop.Agent.Agent", true).GetField("_agent", flags).GetValue(null);
+            var signon = agent.GetType().GetField("_centralSignon", flags).GetValue(agent);
+            var cache = signon.GetType().GetProperty("CalendarCache", flags).GetValue(signon);
+            var strategies = ((System.Collections.IEnumerable) cache.GetType().GetField("_cacheGroups", flags).GetValue(cache)).Cast<object>()
+                .Select(g => g.GetType().GetProperty("Strategy", flags).GetValue(g)).ToList();
+            Assert.NotEmpty(strategies);
+            foreach (var strategy in strategies)
+                strategy.GetType().GetMethod("GetDelta", flags, null, new[] { typeof(object) }, null).Invoke(strategy, new object[] { null });
+        }
+
         private int Send(string method, string path, string body, string contentType = "text/calendar")
         {
             string ignored;
@@ -123,6 +162,12 @@ namespace MellaLor.ExtendedMapi.Tests
         }
 
         private int Send(string method, string path, string body, string contentType, out string answer)
+        {
+            WebHeaderCollection ignored;
+            return Send(method, path, body, contentType, out answer, out ignored);
+        }
+
+        private int Send(string method, string path, string body, string contentType, out string answer, out WebHeaderCollection headers)
         {
             var request = (HttpWebRequest) WebRequest.Create(Server.BaseUrl + path);
             request.Method = method;
@@ -148,6 +193,7 @@ namespace MellaLor.ExtendedMapi.Tests
             {
                 response = (HttpWebResponse) e.Response;
             }
+            headers = response.Headers;
             using (response)
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
@@ -188,6 +234,47 @@ namespace MellaLor.ExtendedMapi.Tests
             Assert.Equal(start, sent.Start.AsUtc);
             Assert.Equal(start.AddMinutes(45), sent.End.AsUtc);
             Assert.NotNull(_f.Row("Lease signing"));
+        }
+
+        [Fact]
+        public void ANotificationOfAServerChangeUpdatesTheTable()
+        {
+            // Another client makes an event on the service; the agent's poll finds it in the
+            // service's changes and tells the store over the bus, which tells the provider.
+            var start = RealAgentFixture.HearingStart.AddDays(2);
+            var since = DateTime.UtcNow;
+            var ics = StoreFixture.Ics("Mediation", start, start.AddHours(3), "LOCATION:Room 9");
+            var xuid = _f.CreateOnServer(ics);
+            _f.PollNow();
+            Assert.NotNull(WaitForContentsChange(since));
+            TestEnv.WaitFor(() => _f.Row("Mediation") != null, 20, "the service's new event in the calendar table");
+            var entryId = (byte[]) _f.Row("Mediation")[Tags.PR_ENTRYID];
+            Assert.Equal("Room 9", _f.Provider.Properties(entryId)[_f.Provider.Named.Location]);
+
+            // Changed there: the same event, moved and renamed.
+            since = DateTime.UtcNow;
+            var moved = Regex.Replace(StoreFixture.Ics("Mediation (moved)", start.AddHours(1), start.AddHours(4), "LOCATION:Room 9", "X-UID:" + xuid),
+                                      "(?m)^UID:.*$", Regex.Match(ics, "(?m)^UID:.*$").Value);
+            Assert.Equal(200, _f.ChangeOnServer(moved));
+            _f.PollNow();
+            Assert.NotNull(WaitForContentsChange(since));
+            TestEnv.WaitFor(() => _f.Row("Mediation (moved)") != null, 20, "the service's change in the calendar table");
+            Assert.Null(_f.Row("Mediation"));
+            var properties = _f.Provider.Properties((byte[]) _f.Row("Mediation (moved)")[Tags.PR_ENTRYID]);
+            Assert.Equal(start.AddHours(1), NativeProvider.FromFileTime(properties[_f.Provider.Named.StartWhole]));
+
+            // Deleted there: the row goes.
+            since = DateTime.UtcNow;
+            Assert.Equal(204, _f.DeleteOnServer(xuid));
+            _f.PollNow();
+            Assert.NotNull(_f.Provider.WaitForNotification(n => n.Type == NotificationType.ItemDeleted, since, TimeSpan.FromSeconds(20)));
+            TestEnv.WaitFor(() => _f.Row("Mediation (moved)") == null, 20, "the service's deletion in the calendar table");
+        }
+
+        private Notification WaitForContentsChange(DateTime since)
+        {
+            return _f.Provider.WaitForNotification(n => n.Type == NotificationType.TableModified && n.Table == TableNotificationType.ContentsTable &&
+                                                        n.ItemId.SequenceEqual(_f.FolderId), since, TimeSpan.FromSeconds(20));
         }
     }
 }

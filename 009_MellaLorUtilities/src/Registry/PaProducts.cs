@@ -23,10 +23,17 @@ namespace MellaLor.Utilities.Registry
         private const string DefaultTargetEnvironment = "PROD";
         private const string DefaultLocale = "en-US";
 
+        /// <summary>
+        /// Mono's registry shares one handle among the keys of a path that are open at once; closing one
+        /// drops it for all ("marked for deletion" on a write, nothing read), so keys are used one thread at a time.
+        /// </summary>
+        internal static readonly object RegistryLock = new object();
+
         /// <summary>Every product listed in the registry, keyed by product family (first one wins).</summary>
         public static Dictionary<PaProductFamily, Product> GetProducts()
         {
             var products = new Dictionary<PaProductFamily, Product>();
+            lock (RegistryLock)
             try
             {
                 using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
@@ -77,6 +84,7 @@ namespace MellaLor.Utilities.Registry
         public static bool TryGetValueFromRegistry(RegistryHive hive, string path, string name, out string value)
         {
             value = null;
+            lock (RegistryLock)
             try
             {
                 using (var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry32))
@@ -98,6 +106,7 @@ namespace MellaLor.Utilities.Registry
 
         public static bool TryCreateStringValueInRegistry(RegistryHive hive, string path, string name, string value)
         {
+            lock (RegistryLock)
             try
             {
                 using (var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry32))
@@ -217,6 +226,7 @@ namespace MellaLor.Utilities.Registry
 
         private static bool HasEnvironment(string productId, string environment)
         {
+            lock (RegistryLock)
             try
             {
                 using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))

@@ -13,12 +13,17 @@ namespace MapiHost
     /// and an event's properties, creates an appointment with a reminder, changes it, deletes it,
     /// and prints what every call gives back, the notifications and a line per job.
     ///
-    ///   MapiHost.exe [--product DAV|SLWB|...] [--wait seconds]
+    ///   MapiHost.exe [--product DAV|SLWB|...] [--wait seconds] [--sign-on token]
+    ///
+    /// With --sign-on the host first answers the agent's sign-on request as the tray does
+    /// (Examples.AgentSignOn), handing it the token for the product ORION.
     /// </summary>
     public static class Program
     {
         private static readonly List<string> Results = new List<string>();
         private static TextWriter Output = Console.Out;
+        /// <summary>The uidisplay authority answering the agent's sign-on (--sign-on); kept for the whole run.</summary>
+        private static MellaLor.Utilities.Services.ContentManagerService SignOn;
 
         [STAThread]
         public static int Main(string[] args)
@@ -45,6 +50,11 @@ namespace MapiHost
             var product = options.ContainsKey("product") ? options["product"] : "DAV";
             var wait = TimeSpan.FromSeconds(options.ContainsKey("wait") ? int.Parse(options["wait"]) : 120);
             var provider = new NativeProvider();
+            if (options.ContainsKey("sign-on"))
+            {
+                SignOn = Examples.AgentSignOn.Answer("ORION", options["sign-on"]);
+                Output.WriteLine("answering the agent's sign-on request for ORION");
+            }
 
             // J1: Outlook loads the provider, which creates the loader through COM and opens the product.
             provider.Open(product);

@@ -194,26 +194,12 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
 
         /// <summary>
         /// Mono keeps HKEY_LOCAL_MACHINE in the folder MONO_REGISTRY_PATH names when the registry is
-        /// first used. When nothing used it yet, this process gets a copy of the seed (run/registry)
-        /// so that the entries written here stay out of the work tree.
+        /// first used: this process's copy of the seed (TestBus), so that the entries written here
+        /// stay out of the work tree.
         /// </summary>
-        private static void UseOwnRegistryIfFree([CallerFilePath] string sourceFile = "")
+        private static void UseOwnRegistryIfFree()
         {
-            var seed = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", "run", "registry"));
-            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-            {
-                var copy = Path.Combine(Path.GetTempPath(), "adc-tests-registry-" + Guid.NewGuid().ToString("N"));
-                CopyTree(seed, copy);
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", copy);
-            }
-        }
-
-        private static void CopyTree(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            if (!Directory.Exists(from)) return;
-            foreach (var directory in Directory.GetDirectories(from)) CopyTree(directory, Path.Combine(to, Path.GetFileName(directory)));
-            foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            TestBus.UseOwnRegistry();
         }
     }
 

@@ -525,6 +525,10 @@ namespace MellaLor.JabberAgentService.ADC
                                 // and the same response is built and delivered a second time.
                                 try
                                 {
+                                    // The body is read into memory first: the response is disposed when this
+                                    // callback returns, and a caller whose callback is added after the answer
+                                    // came reads the stream only then.
+                                    response.SealResponse();
                                     deferred.DoCallbacks(new DeferredResult<CalDavEventsByDateResponse>(new CalDavEventsByDateResponse(response.GetResponseBodyStream(), response.StatusCode, response.GetXLastModifiedDate())));
                                 }
                                 catch (Exception ex)
@@ -592,6 +596,8 @@ namespace MellaLor.JabberAgentService.ADC
                            {
                                try
                                {
+                                   // Read into memory before the response is disposed, as in GetCalendarEventsByDate.
+                                   response.SealResponse();
                                    localDeferred.DoCallbacks(new DeferredResult<CalDavEventsDeltaResponse>(
                                                                new CalDavEventsDeltaResponse(response.GetResponseBodyStream(), response.StatusCode, response.GetXLastModifiedDate())));
                                }

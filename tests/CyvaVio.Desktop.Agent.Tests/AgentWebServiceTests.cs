@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MellaLor.Utilities.ElvoLix.Calendar;
+using MellaLor.Utilities.ElvoLix.Contacts;
+using MellaLor.Utilities.ElvoLix.Files;
+using MellaLor.Utilities.ElvoLix.Notifications;
+using MellaLor.Utilities.Helpers;
+using MellaLor.Utilities.Jabber;
+using MellaLor.Utilities.Jabber.Messages;
+using MellaLor.Utilities.Services;
+using Xunit;
+using static CyvaVio.Desktop.Agent.Tests.Adc.AdcFixture;
+
+namespace CyvaVio.Desktop.Agent.Tests
+{
+    /// <summary>
+    /// The agent's file and folder jobs asked through its IQ processors over the bus, by a 009
+    /// ContentManagerService, against the web-service stand-in.
+    /// </summary>
+    [Collection("AgentWeb")]
+    public class AgentWebFileTests
+    {
+        private readonly AgentWebFixture _f;
+
+        public AgentWebFileTests(AgentWebFixture fixture)
+        {
+            _f = fixture;
+        }
+
+        private string Stored(string relative)
+        {
+            var stored = _f.Seed.Send("GET", DavUrl(relative), (string)null);
+            return stored.Item1 == 200 ? stored.Item2 : null;
+        }
+
+        private static FileMoveRequest Request(FileAction action, string source, string destination, DuplicacteFileOption duplicate = DuplicacteFileOption.None)
+        {
+            return new FileMoveRequest
+            {
+                Action = action, Type = IOTypes.File, Source = source, Destination = destination, CreationDate = DateTime.Now,
+                DuplicateAction = duplicate, UploadSnapshotAction = UploadSnapshotAction.KeepFileAfterSnapshot
+            };
+        }
+
+        [Fact]
+        public void Browse_ListsTheFolderTreeDownToTheMattersFoldersAndFiles()
+        {
+            var matter = _f.NewMatter("Browse");
+            _f.Seed.Send("MKCOL", DavUrl(matter + "/Letters"), (string)null);
+            _f.Seed.Send("PUT", DavUrl(matter + "/brief.txt"), "hello", "application/octet-stream");
+
+            var listing = _f.Browse(matter);
+
+            Assert.Equal(new[] { "Letters" }, listing.Folders.Select(f => f.Name));
+            Assert.Equal(new[] { "brief.txt" }, listing.Files.Select(f => f.Name));
+            Assert.Equal(5, listing.Files.Single().Size);
+        }
+
+        [Fact]
+        public void Upload_GoesThroughThePersistentQueueAndTheFileIsListed()
+        {
+            var matter = _f.NewMatter("Upload");
+            var destination = _f.ResourcePath(matter + "/memo.txt");
+            _f.Browse(matter);
+
+            _f.Service.SendFiles(new List<FileMoveRequest> { Request(FileAction.Upload, _f.LocalFile("memo.txt", "memo body"), destination) }, false);
+
+            Assert.Equal(ProgressInformation.ProgressType.Success, _f.UploadOutcome(destination));
+            Assert.Equal("memo body", Stored(matter + "/memo.txt"));
+            Assert.Contains("memo.txt", _f.Browse(matter).Files.Select(f => f.Name));
+        }
+
+        [Fact]
+        public void Download_WritesTheServicesFile()
+        {
+            var matter = _f.NewMatter("Download");
+            _f.Seed.Send("PUT", DavUrl(matter + "/deed.txt"), "the deed", "application/octet-stream");
+            var destination = Path.Combine(_f.DataDirectory, Guid.NewGuid().ToString("N"), "deed.txt");
+            _f.Browse(matter);
+
+            _f.Service.GetFileFromServer(new FileDownloadRequest { Source = _f.ResourcePath(matter + "/deed.txt"), Destination = destination });
+
+            Assert.Equal("the deed", File.ReadAllText(destination));
+        }
+
+        [Fact]
+        public void Rename_GivesTheFileItsNewName()
+        {
+            var matter = _f.NewMatter("Rename");
+            _f.Seed.Send("PUT", DavUrl(matter + "/draft.txt"), "v1", "application/octet-stream");
+            _f.Browse(matter);
+
+            Assert.True(_f.Service.RenameFile(new FilePaths(_f.ResourcePath(matter + "/draft.txt"), Path.Combine(_f.DataDirectory, "draft.txt")), "final.txt", false));
+
+            Assert.Null(Stored(matter + "/draft.txt"));
+            Assert.Equal("v1", Stored(matter + "/final.txt"));
+        }
+
+        [Fact]
+        public void Move_TakesTheFileToAnotherFolderThroughTheQueue()
+        {
+            var matter = _f.NewMatter("Move");
+            _f.Seed.Send("MKCOL", DavUrl(matter + "/Archive"), (string)null);
+            _f.Seed.Send("PUT", DavUrl(matter + "/note.txt"), "note", "application/octet-stream");
+            _f.Browse(matter + "/Archive");
+            var destination = _f.ResourcePath(matter + "/Archive/note.txt");
+
+            _f.Service.SendFiles(new List<FileMoveRequest> { Request(FileAction.Move, _f.ResourcePath(matter + "/note.txt"), destination) }, false);
+
+            Assert.Equal(ProgressInformation.ProgressType.Success, _f.UploadOutcome(destination));
+            Assert.Null(Stored(matter + "/note.txt"));
+            Assert.Equal("note", Stored(matter + "/Archive/note.txt"));
+        }
+
+        [Fact]
+        public void Delete_RemovesTheFileFromTheService()
+        {
+            var matter = _f.NewMatter("Delete");
+            _f.Seed.Send("PUT", DavUrl(matter + "/old.txt"), "old", "application/octet-stream");
+            _f.Browse(matter);
+
+            var response = _f.Service.DeleteFiles(new List<FilePaths> { new FilePaths(_f.ResourcePath(matter + "/old.txt"), Path.Combine(_f.DataDirectory, "old.txt")) });
+
+            Assert.NotNull(response);
+            Assert.Null(Stored(matter + "/old.txt"));
+            Assert.DoesNotContain("old.txt", _f.Browse(matter).Files.Select(f => f.Name));
+        }
+
+        [Fact]
+        public void AnUploadOverAnExistingFile_IsAConflictAndTheQueuedUploadFails()
+        {
+            var matter = _f.NewMatter("Conflict");
+            _f.Seed.Send("PUT", DavUrl(matter + "/taken.txt"), "first", "application/octet-stream");
+            var destination = _f.ResourcePath(matter + "/taken.txt");
+            var local = _f.LocalFile("taken.txt", "second");
+            _f.Browse(matter);
+
+            var answer = _f.Ask(ContentManagerService.FilesNamespace, new UploadValidationRequest(local, destination, DuplicacteFileOption.None,
+                KeepAnnotationsType.Unspecified, false, FileAction.Upload, false, false, "", "", ""));
+            Assert.Equal(jabber.protocol.client.IQType.result, answer.Type);
+            var validation = Payload.Get<UploadValidationResponse>(answer);
+            Assert.True(validation.ThereWasAValidationError);
+            Assert.Equal(FileValidationFailure.ValidationFailureReason.ConflictingResult, validation.ValidateFailure.ValidationFailureCode);
+            Assert.Equal(409, validation.ValidateFailure.HttpStatusCode);
+
+            _f.Service.SendFiles(new List<FileMoveRequest> { Request(FileAction.Upload, local, destination) }, false);
+            Assert.Equal(ProgressInformation.ProgressType.Error, _f.UploadOutcome(destination));
+            Assert.Equal("first", Stored(matter + "/taken.txt"));
+        }
+
+        [Fact]
+        public void AnEndedSession_IsStartedAgainWithNewSignOnDataAndTheQueryAnswered()
+        {
+            var matter = _f.NewMatter("Reauth");
+            var requestsBefore = _f.SignonRequests;
+            ConnectionStatus ignored;
+            while (_f.Statuses.TryTake(out ignored)) { }
+            _f.Seed.Send("POST", "/Stub/Sessions/End", (string)null);
+            try
+            {
+                var listing = _f.Browse(matter.Split('/')[0]);
+
+                Assert.Contains("Matter", listing.Folders.Select(f => f.Name));
+                Assert.True(_f.SignonRequests > requestsBefore, "the agent did not ask for sign-on data again");
+                // Its clients hear it connecting while it asks for sign-on data, then connected again.
+                AgentFixture.WaitFor(() => _f.Statuses.Contains(ConnectionStatus.Connecting) && _f.Statuses.Last() == ConnectionStatus.Connected, 10);
+                var state = Payload.Get<IsSignedOnResponse>(_f.Ask(ContentManagerService.NotificationNamespace, new IsSignedOnRequest()));
+                Assert.True(state.IsSignedOn);
+            }
+            finally
+            {
+                _f.Seed.StartSession(AgentWebFixture.SeedToken);
+            }
+        }
+    }
+
+    /// <summary>Contacts, timers and the calendar through the agent's IQ processors.</summary>
+    [Collection("AgentWeb")]
+    public class AgentWebItemTests
+    {
+        private readonly AgentWebFixture _f;
+
+        public AgentWebItemTests(AgentWebFixture fixture)
+        {
+            _f = fixture;
+        }
+
+        private string[] Cards()
+        {
+            DateTime timestamp;
+            return _f.Service.GetContactsData(null, ContactTypes.Both, out timestamp).Select(c => c.Data).ToArray();
+        }
+
+        [Fact]
+        public void Contacts_AreUploadedGotAndDeleted()
+        {
+            var contacts = _f.Service.ContactResourceMappers.Single().UID;
+            var card = "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Jane Roe\r\nEMAIL:jane.roe@example.com\r\nEND:VCARD\r\n";
+            var destination = contacts + @"\jane.vcf";
+
+            var sent = _f.Service.SendContactToServer(new List<ContactSendRequest> { new ContactSendRequest { Source = _f.LocalFile("jane.vcf", card), Destination = destination } });
+
+            Assert.Contains("\"Id\"", sent.Single().ResponseData);
+            Assert.Contains(Cards(), c => c.Contains("FN:Jane Roe"));
+
+            _f.Service.DeleteContacts(new List<string> { destination });
+            Assert.DoesNotContain(Cards(), c => c.Contains("FN:Jane Roe"));
+        }
+
+        [Fact]
+        public void Timers_AreCreatedListedAndDeleted()
+        {
+            var created = _f.Service.CreateNewTimer(PaProductFamily.Orion);
+            Assert.False(string.IsNullOrEmpty(created.TimerId));
+
+            Assert.Contains(_f.Service.GetAllTimers().List, t => t.TimerId == created.TimerId);
+
+            _f.Service.DeleteTimer(created.TimerId, PaProductFamily.Orion);
+            Assert.DoesNotContain(_f.Service.GetAllTimers().List, t => t.TimerId == created.TimerId);
+        }
+
+        [Fact]
+        public void Calendar_HoldsTheRangeLoadedAtSignOnAndTheChangesAfterAnEventIsCreated()
+        {
+            var caldav = _f.Service.CalDavResourceMappers.First(m => m.ProductFamily == PaProductFamily.Orion).UID;
+            var start = DateTime.UtcNow.Date.AddDays(3).AddHours(9);
+
+            // Loaded by the range requests the agent starts when it signs on.
+            AgentFixture.WaitFor(() => Calendar(caldav).Contains("SUMMARY:" + AgentWebFixture.KickOff), 20);
+
+            // Made on the web meanwhile: the agent learns of it from the changes it asks for after an upload.
+            _f.Seed.Send("POST", "/remote/dav/v1/caldav", AgentWebFixture.Event("Made on the web", start.AddDays(1)), "text/calendar");
+            var changed = new System.Collections.Concurrent.BlockingCollection<CalendarDataChange>();
+            CalendarDataChangedEventHandler onChange = change => changed.Add(change);
+            _f.Service.CalendarDataChanged += onChange;
+            try
+            {
+                var sent = _f.Service.SendCalDavItem(caldav, AgentWebFixture.Event("Hearing", start), false, AgentWebFixture.ClientGuid);
+                Assert.False(string.IsNullOrEmpty(sent.XUid));
+
+                CalendarDataChange change;
+                Assert.True(changed.TryTake(out change, TimeSpan.FromSeconds(20)), "no calendar change was broadcast");
+                Assert.Equal(AgentWebFixture.ClientGuid, change.FolderId);
+                AgentFixture.WaitFor(() => Calendar(caldav).Contains("SUMMARY:Made on the web"), 20);
+                var calendar = Calendar(caldav);
+                Assert.Contains("SUMMARY:Hearing", calendar);
+                Assert.Contains("X-UID:" + sent.XUid, calendar);
+            }
+            finally
+            {
+                _f.Service.CalendarDataChanged -= onChange;
+            }
+        }
+
+        private string Calendar(string caldav)
+        {
+            var response = _f.Service.GetCalendarItems(caldav, false, AgentWebFixture.ClientGuid, new string[0]);
+            Assert.Equal(200, response.StatusCode);
+            return response.ResponseString;
+        }
+    }
+}
