@@ -3,10 +3,11 @@
 # integration (001-004) in a copy of the Mono registry seed (the registration keys stay out of
 # run/registry), opens the product's root and runs the Explorer jobs, printing what comes back and a
 # line per job. The bus, the agent (run/start-agent.sh) and the local web service (stubs/AdcServer)
-# must be running and the agent signed on; the seed must list the product (...\PA\InstalledProducts).
+# must be running and the agent signed on (--sign-on <token> makes the host answer the agent's sign-on
+# request as the tray does); the seed must list the product (...\PA\InstalledProducts).
 #   EXPLORER_HOST_EXE=<path to ExplorerHost.exe>  run that build; otherwise the host is built first
 #   EXPLORER_HOST_ARTIFACTS=<dir>                  where that build goes (default /tmp/art-explorer-host)
-# Arguments go to the host: [--product DAV|WB] [--folder "Client/Matter"] [--wait seconds]
+# Arguments go to the host: [--product DAV|WB] [--folder "Client/Matter"] [--wait seconds] [--sign-on token]
 set -e
 RUN_DIR=$(cd "$(dirname "$0")" && pwd)
 ROOT=$(cd "$RUN_DIR/.." && pwd)

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using ExplorerHost;
 using LogicNP.EZNamespaceExtensions;
 using MellaLor.ExplorerIntegration.Orion;
@@ -18,8 +17,8 @@ namespace MellaLor.ExplorerIntegration.Tests
     }
 
     /// <summary>
-    /// One Explorer process: Mono's registry pointed at a temporary copy of run/registry with the two
-    /// products installed, the agent played by FakeContentManagerService over a folder of server files,
+    /// One Explorer process: Mono's registry pointed at the tests' copy of run/registry (TestEnv) with the
+    /// two products installed, the agent played by FakeContentManagerService over a folder of server files,
     /// the extensions registered as the installer does, and the Orion root created by its class id.
     /// The root's local folder ($HOME/&lt;product&gt;) has a name of its own and is removed at the end.
     /// </summary>
@@ -34,9 +33,7 @@ namespace MellaLor.ExplorerIntegration.Tests
 
         public ExplorerFixture()
         {
-            var registry = Path.Combine(Temp, "registry");
-            Copy(Path.Combine(RunDirectory(), "registry"), registry);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+            TestEnv.Init();
             InstallProduct("orion", Product, "Orion");
             InstallProduct("workbench", Product + " WB", "SLWB");
 
@@ -106,7 +103,7 @@ namespace MellaLor.ExplorerIntegration.Tests
                 product.SetValue("DisplayName", name);
                 product.SetValue("LocalDisplayName", name);
                 product.SetValue("ProductFamily", family);
-                urls.SetValue("ADCURL", "http://127.0.0.1:1");
+                urls.SetValue("ADCURL", TestEnv.AdcUrl);
             }
         }
 
@@ -115,20 +112,6 @@ namespace MellaLor.ExplorerIntegration.Tests
             var full = Path.Combine(ServerRoot, path);
             Directory.CreateDirectory(Path.GetDirectoryName(full));
             File.WriteAllBytes(full, new byte[size]);
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (var file in Directory.GetFiles(from))
-            {
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            }
-
-            foreach (var directory in Directory.GetDirectories(from))
-            {
-                Copy(directory, Path.Combine(to, Path.GetFileName(directory)));
-            }
         }
 
         private static void TryDelete(string folder)
@@ -143,12 +126,6 @@ namespace MellaLor.ExplorerIntegration.Tests
             catch (IOException)
             {
             }
-        }
-
-        /// <summary>run/ of the work tree this file was compiled from (the build output may be elsewhere).</summary>
-        private static string RunDirectory([CallerFilePath] string sourceFile = "")
-        {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "run"));
         }
     }
 }

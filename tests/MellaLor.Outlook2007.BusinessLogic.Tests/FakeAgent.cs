@@ -62,9 +62,25 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             get { return _channel.IsConnected; }
         }
 
-        public string ServerPath(string displayPath)
+        /// <summary>The collection UID of the fake's folders mapper (the agent's form: "\\ORION-folders").</summary>
+        public string Uid(ResourceMapper.Types type)
         {
-            return Path.Combine(ServerRoot, displayPath.Replace('\\', '/').Trim('/'));
+            return "\\" + Family.ToString().ToUpperInvariant() + "-" + type.ToString().ToLowerInvariant();
+        }
+
+        /// <summary>A display path ("Product\\Client\\file") as the add-in sends it to the agent: the collection UID first.</summary>
+        public string ResourcePath(string displayPath)
+        {
+            return Uid(ResourceMapper.Types.Folders) + displayPath.Substring(Product.Length);
+        }
+
+        /// <summary>The file on disk of a resource path (or of a display path, whose first level is the product).</summary>
+        public string ServerPath(string path)
+        {
+            var uid = Uid(ResourceMapper.Types.Folders);
+            if (path.StartsWith(uid, StringComparison.OrdinalIgnoreCase))
+                path = Product + path.Substring(uid.Length);
+            return Path.Combine(ServerRoot, path.Replace('\\', '/').Trim('/'));
         }
 
         private void OnQuery(ElvoLixChannel channel, IQ iq)
@@ -103,7 +119,7 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
                 var request = Payload.Get<ResourceMappingRequest>(iq);
                 Payload.Set(new ResourceMappingResponse
                 {
-                    Mappers = new List<ResourceMapper> { new ResourceMapper { DisplayName = Product, LocalDisplayName = Product, ProductFamily = Family, Type = request.Type, UID = "/" + request.Type.ToString().ToLowerInvariant() + "/" } }
+                    Mappers = new List<ResourceMapper> { new ResourceMapper { DisplayName = Product, LocalDisplayName = Product, ProductFamily = Family, Type = request.Type, UID = request.Type == ResourceMapper.Types.Folders ? Uid(request.Type) : "/" + request.Type.ToString().ToLowerInvariant() + "/" } }
                 }, response);
             }
             else if (type == typeof(FolderMetaDataRequest))

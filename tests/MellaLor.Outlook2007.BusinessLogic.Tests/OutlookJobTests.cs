@@ -106,6 +106,8 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
                 var destination = OutlookFixture.ProductName + @"\Client A\Matter 1\" + fileName;
                 Assert.Equal(fileName, filed.UserProperties.Find(Presenter.PA_FILENAME).Value);
                 Assert.Equal(OutlookFixture.Matter, filed.UserProperties.Find(Presenter.PA_SOURCE_LOCATION).Value);
+                // The agent is sent the resource path (the collection UID first) and names it in its upload messages.
+                destination = _x.Agent.ResourcePath(destination);
                 Assert.Contains(_x.Agent.Got<FileOrFolderUploadRequest>().SelectMany(r => r.MoveRequests), r => r.Destination == destination);
                 Assert.Contains("Subject: Fees for March", File.ReadAllText(_x.Agent.ServerPath(destination)));
                 OutlookFixture.WaitFor(() => uploads.Contains(destination + "|" + ProgressInformation.ProgressType.Success));
@@ -182,7 +184,8 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             Assert.Contains(privateContacts.Items.OfType<ContactItem>(), c => c.FullName == "Pat Private");
 
             var jane = _x.Outlook.AddContact(OutlookFixture.Store + @"\Contacts - Public", "Jane Roe", "jane.roe@example.com", "Roe & Co");
-            Assert.Contains(_x.Agent.Got<ContactSendRequest>(), r => r.Destination == OutlookFixture.ProductName + @"\Contacts - Public\Jane Roe.vcf");
+            // The add-in sends the resource path: the contacts collection's UID (the fake agent's "/contacts/"), then the card.
+            Assert.Contains(_x.Agent.Got<ContactSendRequest>(), r => r.Destination == @"/contacts/\Jane Roe.vcf");
             Assert.Contains("X-TRISPUBLIC:True", _x.Agent.Contacts["Jane Roe.vcf"]);
             var uid = (string)jane.UserProperties.Find(Presenter.PA_UID).Value;
             Assert.False(string.IsNullOrEmpty(uid));

@@ -27,8 +27,8 @@ namespace MellaLor.SysTray.Tests
         }
 
         /// <summary>
-        /// Starts the bus once and takes its settings (MONO_REGISTRY_PATH) into this process, before
-        /// anything reads the registry.
+        /// Starts the tests' own bus once and takes its settings (MONO_REGISTRY_PATH) into this
+        /// process, before anything reads the registry.
         /// </summary>
         public static void StartBus()
         {
@@ -42,19 +42,8 @@ namespace MellaLor.SysTray.Tests
                 var bin = Path.GetDirectoryName(typeof(Tray).Assembly.Location);
                 var config = Path.Combine(bin, "SysTray.Log4net.config");
                 File.WriteAllText(config, File.ReadAllText(config).Replace("value=\"Logs/", "value=\"" + Path.Combine(bin, "Logs") + "/"));
-                var start = new ProcessStartInfo("bash", "-c \". ./env.sh && ./start-bus.sh >&2 && echo $MONO_REGISTRY_PATH\"")
-                {
-                    WorkingDirectory = RunDirectory(),
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true
-                };
-                using (var process = Process.Start(start))
-                {
-                    var registry = process.StandardOutput.ReadToEnd().Trim();
-                    process.WaitForExit();
-                    Assert.True(process.ExitCode == 0, "run/start-bus.sh failed");
-                    Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
-                }
+                // A bus and registry copy of these tests' own (TestBus), apart from other processes' agents.
+                TestBus.Start();
                 _busStarted = true;
             }
         }
@@ -112,6 +101,8 @@ namespace MellaLor.SysTray.Tests
     {
         protected readonly SysTrayForm Form;
         protected readonly TestContentManager Service;
+        /// <summary>The test runner's context on this thread, before the tray's.</summary>
+        private readonly SynchronizationContext _runnerContext = SynchronizationContext.Current;
 
         protected TrayTest()
         {
@@ -130,6 +121,17 @@ namespace MellaLor.SysTray.Tests
             presenter.contentManagerService = service;
             typeof(SysTrayPresenter).GetMethod("SetContentManagerServiceEventHandlers", BindingFlags.NonPublic | BindingFlags.Instance)
                                     .Invoke(presenter, new object[] { true });
+        }
+
+        /// <summary>
+        /// At the end of a test method that ran work through the tray's WinForms context
+        /// (xunit's AsyncTestSyncContext wraps it): the runner's awaits after the method would
+        /// post their continuations to this thread's WinForms queue, which no one pumps once the
+        /// method returns, and the test host hangs. The thread goes back to the runner's context.
+        /// </summary>
+        protected void LeaveTheRunnersContext()
+        {
+            SynchronizationContext.SetSynchronizationContext(_runnerContext);
         }
 
         public virtual void Dispose()

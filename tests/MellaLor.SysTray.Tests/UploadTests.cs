@@ -29,16 +29,7 @@ namespace MellaLor.SysTray.Tests
 
         private static void RegisterAccount(string user, string password)
         {
-            var start = new ProcessStartInfo("bash", "-c \". ./env.sh && prosodyctl --config prosody/prosody.cfg.lua register " + user + " localhost " + password + "\"")
-            {
-                WorkingDirectory = Tray.RunDirectory(),
-                UseShellExecute = false
-            };
-            using (var process = Process.Start(start))
-            {
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-            }
+            TestBus.Register(user, password);
         }
 
         [Fact]
@@ -46,8 +37,9 @@ namespace MellaLor.SysTray.Tests
         {
             RegisterAccount(TrayUser, TrayPassword);
             RegisterAccount(AgentUser, AgentPassword);
-            UseContentManager(Form.Presenter, new ContentManagerService(TrayUser, TrayPassword, "ST_",
-                () => new List<string> { UIDisplayHandler.UIDisplayNamespace + "#authority" }));
+            var tray = new ContentManagerService(TrayUser, TrayPassword, "ST_",
+                () => new List<string> { UIDisplayHandler.UIDisplayNamespace + "#authority" });
+            UseContentManager(Form.Presenter, tray);
             var agent = new ElvoLixChannel(AgentUser, AgentPassword, "SA_", "SysTrayTestsAgent");
             try
             {
@@ -75,6 +67,9 @@ namespace MellaLor.SysTray.Tests
             finally
             {
                 agent.Disconnect();
+                // Off the bus for good: a uidisplay authority left behind (its tray disposed) would
+                // be asked for the sign-on of the agent of a later test.
+                RealChain.Disconnect(tray);
             }
         }
 

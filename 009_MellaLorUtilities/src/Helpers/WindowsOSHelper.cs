@@ -37,6 +37,10 @@ namespace MellaLor.Utilities.Helpers
 
         public static FileAttributes GetFileAttributes(string path)
         {
+            // Off Windows the file system keeps no Hidden/System flags: the desktop.ini that CreateNSEFolder
+            // marks so on Windows reads as marked, so the folder's watcher leaves it alone there too.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT && "desktop.ini".Equals(Path.GetFileName(path), StringComparison.OrdinalIgnoreCase))
+                return File.GetAttributes(path) | FileAttributes.Hidden | FileAttributes.System;
             return File.GetAttributes(path);
         }
 

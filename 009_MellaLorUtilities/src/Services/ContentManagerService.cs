@@ -214,7 +214,7 @@ namespace MellaLor.Utilities.Services
             string extension = Path.GetExtension(fullPath ?? string.Empty);
             string tempPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
 
-            _filesHandler.DownloadFileFromServer(new FileDownloadRequest { Source = fullPath, Destination = tempPath });
+            _filesHandler.DownloadFileFromServer(new FileDownloadRequest { Source = ResourcePathOf(fullPath), Destination = tempPath });
 
             // The stream deletes the temporary file when it is closed.
             return new StreamTempFileReader(tempPath);
@@ -222,6 +222,7 @@ namespace MellaLor.Utilities.Services
 
         public void GetFileFromServer(FileDownloadRequest request)
         {
+            request.Source = request.NoPathMappingNeeded ? request.Source : ResourcePathOf(request.Source);
             _filesHandler.DownloadFileFromServer(request);
         }
 
@@ -233,6 +234,7 @@ namespace MellaLor.Utilities.Services
         {
             try
             {
+                moveRequests.Where(r => r != null && !r.NoPathMappinNeeded).ToList().ForEach(r => r.Destination = ResourcePathOf(r.Destination));
                 _filesHandler.SendFilesAndFolders(new FileOrFolderUploadRequest { MoveRequests = moveRequests });
             }
             catch (Exception)
@@ -251,6 +253,7 @@ namespace MellaLor.Utilities.Services
 
         public FileDeleteResponse DeleteFiles(List<FilePaths> deleteRequests)
         {
+            deleteRequests.ForEach(r => r.ResourcePath = ResourcePathOf(r.ResourcePath));
             return _filesHandler.DeleteFiles(deleteRequests);
         }
 
@@ -278,14 +281,24 @@ namespace MellaLor.Utilities.Services
             FolderMetaDataRequest.CacheUsageOptions cacheUsage = FolderMetaDataRequest.CacheUsageOptions.UseCached,
             bool noPathMappingNeeded = false, string matterUrl = "", bool useBackgroundLoad = false)
         {
-            var request = new FolderMetaDataRequest(resourcePath, cacheUsage, FolderMetaDataRequest.DepthTypes.Children,
+            // The agent lists nothing above its products: the root holds the products' folders, one per folder mapper.
+            if (string.IsNullOrEmpty(resourcePath) && !noPathMappingNeeded)
+                return new FolderContentMetaData { Folders = FolderResourceMappers.Select(m => new AdcFolder { Name = m.DisplayName, Type = MetaDataTypes.Folder, ResourceURI = m.UID }).ToList() };
+            var request = new FolderMetaDataRequest(noPathMappingNeeded ? resourcePath : ResourcePathOf(resourcePath), cacheUsage, FolderMetaDataRequest.DepthTypes.Children,
                                                     noPathMappingNeeded, matterUrl ?? string.Empty, false, useBackgroundLoad);
             return _filesHandler.GetFolders(request).FirstOrDefault() ?? new FolderContentMetaData();
         }
 
+        /// <summary>The agent takes resource paths (the collection's UID first): a display path ("/Product/Client") is mapped.</summary>
+        private string ResourcePathOf(string path)
+        {
+            ResourceMapper mapper;
+            return FolderResourceMappers.TryFindByDisplayPath(path, out mapper) ? mapper.ToResourcePath(path) : path;
+        }
+
         public virtual ResourceTree GetFolderTree(string sPath, string matterId = null, string matterURL = null, string client = null)
         {
-            return _filesHandler.GetFolderTree(new FolderTreeRequest { Path = sPath, MatterId = matterId, MatterUrl = matterURL, Client = client });
+            return _filesHandler.GetFolderTree(new FolderTreeRequest { Path = ResourcePathOf(sPath), MatterId = matterId, MatterUrl = matterURL, Client = client });
         }
 
         /// <summary>
@@ -628,7 +641,7 @@ namespace MellaLor.Utilities.Services
 
         public MatterList GetCalDavMatters(PaProductFamily product, bool includeClosedMatters, bool writableOnly, string folderClientId = null)
         {
-            var request = new MattersRequest(ResourcePathOf(RequiredCalDavMappers, product), includeClosedMatters, writableOnly) { ClientId = folderClientId };
+            var request = new MattersRequest(ResourcePathOf(RequestMappers(_calDavHandler, ResourceMapper.Types.CalDavMatterNames), product), includeClosedMatters, writableOnly) { ClientId = folderClientId };
             return Matters(_calDavHandler.Request<MattersRequest, MattersResponse>(request));
         }
 
@@ -1101,7 +1114,7 @@ namespace MellaLor.Utilities.Services
             folder = folder.Replace(Path.DirectorySeparatorChar, '\\');
 
             ResourceMapper mapper = FolderResourceMappers.FirstOrDefault(m => !string.IsNullOrEmpty(m.UID) && folder.StartsWith(m.UID, StringComparison.OrdinalIgnoreCase));
-            return mapper != null ? mapper.ToClientPath(folder, NamespaceExtensions.Constants.RootPathBase) : folder;
+            return mapper != null ? mapper.ToClientPath(folder, NamespaceExtensions.Constants.RootPathBase).Replace('\\', Path.DirectorySeparatorChar) : folder;
         }
 
         #endregion

@@ -12,6 +12,8 @@ using MellaLor.ExplorerIntegration.OverlayIcon;
 using MellaLor.ExplorerIntegration.Presenters;
 using MellaLor.ExplorerIntegration.Workbench;
 using MellaLor.Utilities.NamespaceExtensions;
+using MellaLor.Utilities.Registry;
+using MellaLor.Utilities.Services;
 using OrionSendTo = MellaLor.ExplorerIntegration.Orion.ShellIntegration;
 using WorkbenchSendTo = MellaLor.ExplorerIntegration.Workbench.ShellIntegration;
 
@@ -23,7 +25,9 @@ namespace ExplorerHost
     /// to a folder that takes files, opens a file, drops a file in, renames, deletes, sends a file
     /// with Send To and asks the overlay handler. Prints every call's answer and a line per job.
     ///
-    ///   ExplorerHost.exe [--product DAV|WB] [--folder "Client/Matter"] [--wait seconds]
+    ///   ExplorerHost.exe [--product DAV|WB] [--folder "Client/Matter"] [--wait seconds] [--sign-on token]
+    ///
+    /// --sign-on answers the agent's sign-on request with the token, as the tray does (Examples.AgentSignOn).
     /// </summary>
     public static class Program
     {
@@ -54,11 +58,17 @@ namespace ExplorerHost
             var wait = TimeSpan.FromSeconds(options.ContainsKey("wait") ? int.Parse(options["wait"]) : 120);
             var output = Console.Out;
             var explorer = new Explorer(output);
+            if (options.ContainsKey("sign-on"))
+            {
+                var product = PaProducts.GetInstalledProducts()[workbench ? PaProductFamily.WB : PaProductFamily.DAV].ID.ToUpperInvariant();
+                output.WriteLine("sign-on    answering the agent's sign-on request for {0}", product);
+                Examples.AgentSignOn.Answer(product, options["sign-on"]);
+            }
 
             using (var user = new User(output))
             {
-                // J1: what the installer's regasm does.
-                explorer.Register(typeof(OrionFolderItemPresenter).Assembly, typeof(WorkbenchFolderItemPresenter).Assembly, typeof(MellaLorOffline).Assembly);
+                // J1: what the installer's regasm does (for the product tried: the other one need not be installed).
+                explorer.Register(workbench ? typeof(WorkbenchFolderItemPresenter).Assembly : typeof(OrionFolderItemPresenter).Assembly, typeof(MellaLorOffline).Assembly);
                 var clsid = new Guid(workbench ? Constants.WorkbenchRootFolderGuid : Constants.OrionRootFolderGuid);
                 var roots = explorer.RootsUnderMyComputer();
                 output.WriteLine("my computer lists {0}", string.Join(", ", roots.Select(g => g.ToString("B"))));

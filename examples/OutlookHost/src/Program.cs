@@ -19,8 +19,10 @@ namespace OutlookHost
     /// downloaded), adds and changes a contact in the public contacts folder (it is sent), and forwards
     /// the filed mail (it leaves without the product's properties). Prints every step.
     ///
-    ///   OutlookHost.exe [--product "Contoso Legal Firm Central"] [--family SLWB] [--wait seconds]
+    ///   OutlookHost.exe [--product "Contoso Legal Firm Central"] [--family SLWB] [--wait seconds] [--sign-on token]
     ///
+    /// With --sign-on the host answers the agent's sign-on request on the bus for ORION with the token, as
+    /// the tray does (Examples.AgentSignOn), so the agent signs on without the tray.
     /// When the registry lists no installed product, the one given (default above) is added to it.
     /// </summary>
     public static class Program
@@ -48,6 +50,8 @@ namespace OutlookHost
             var exeDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             XmlConfigurator.Configure(new FileInfo(Path.Combine(exeDir, "OutlookHost.log4net.config")));
             InstallProduct(Option(options, "product", "Contoso Legal Firm Central"), Option(options, "family", "SLWB"));
+            var token = Option(options, "sign-on", null);
+            var signOn = token == null ? null : Examples.AgentSignOn.Answer("ORION", token);
 
             var output = Console.Out;
             var outlook = new Outlook(output);
@@ -107,6 +111,7 @@ namespace OutlookHost
             }
 
             outlook.Stop();
+            GC.KeepAlive(signOn);
             return 0;
         }
 

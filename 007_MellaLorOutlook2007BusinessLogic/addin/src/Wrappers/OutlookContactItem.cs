@@ -154,7 +154,8 @@ namespace MellaLor.Outlook2007.Wrappers
                 var request = new ContactSendRequest
                 {
                     Source = file,
-                    Destination = addIn.Presenter.GetAdcPathForContactPath(addIn.Presenter.BuildPath(folder), FullName),
+                    // The agent takes the resource path: the contacts collection's UID, then the card.
+                    Destination = ContactsUid(addIn) + "\\" + FullName + ".vcf",
                     OverrideOptionalDuplicateCheck = OverrideDuplicateCheck
                 };
                 try
@@ -235,6 +236,12 @@ namespace MellaLor.Outlook2007.Wrappers
         public void Dispose()
         {
             ComHelper.ReleaseComObj(_contact);
+        }
+
+        private static string ContactsUid(ThisAddIn addIn)
+        {
+            var mapper = addIn.ContentManagerService.ContactResourceMappers.FirstOrDefault();
+            return mapper == null ? string.Empty : mapper.UID.TrimEnd('\\');
         }
     }
 }

@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Windows.Forms;
+using ExplorerHost;
+using LogicNP.EZNamespaceExtensions;
+using MellaLor.ExplorerIntegration.Orion;
+using MellaLor.ExplorerIntegration.OverlayIcon;
+using MellaLor.ExplorerIntegration.Presenters;
+using MellaLor.Utilities.ElvoLix.Signon;
+using MellaLor.Utilities.Jabber.Messages;
+using MellaLor.Utilities.NamespaceExtensions;
+using MellaLor.Utilities.Services;
+using Microsoft.Win32;
+using Xunit;
+using Xunit.Abstractions;
+using OrionSendTo = MellaLor.ExplorerIntegration.Orion.ShellIntegration;
+
+// Context.Current is one per process: the stand-in agent's tests first, then the real agent's.
+[assembly: TestCollectionOrderer("MellaLor.ExplorerIntegration.Tests.RealAgentLast", "MellaLor.ExplorerIntegration.Tests")]
+
+namespace MellaLor.ExplorerIntegration.Tests
+{
+    public class RealAgentLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => c.DisplayName == "RealAgent" ? 1 : 0).ThenBy(c => c.DisplayName);
+        }
+    }
+
+    [CollectionDefinition("RealAgent")]
+    public class RealAgentCollection : ICollectionFixture<RealAgentFixture>
+    {
+    }
+
+    /// <summary>
+    /// The whole chain on the tests' bus: the Explorer integration with its own agent client (009
+    /// ContentManagerService, made by Context on first use), the agent (011) started in this process and
+    /// signed on by a uidisplay authority answered here as the tray answers it, and the web-service
+    /// stand-in (stubs/AdcServer) at the installed product's ADCURL, holding two clients' folders.
+    /// </summary>
+    public sealed class RealAgentFixture : IDisposable
+    {
+        private const string Token = "explorer-e2e";
+        private readonly ContentManagerService _tray;
+        private readonly CookieContainer _cookies = new CookieContainer();
+
+        public readonly string Product = "Explorer E2E " + Guid.NewGuid().ToString("N").Substring(0, 8);
+        public readonly string Temp = Path.Combine(TestEnv.Root, "real");
+        public readonly StringWriter Output = new StringWriter();
+
+        public RealAgentFixture()
+        {
+            TestEnv.Init();
+            TestEnv.StartBus();
+            using (var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            using (var product = machine.CreateSubKey(ExplorerFixture.InstalledProducts + @"\orion"))
+            {
+                product.SetValue("DisplayName", Product);
+                product.SetValue("LocalDisplayName", Product);
+            }
+
+            Server = new AdcServer.AdcService(TestEnv.AdcPort, Path.Combine(Temp, "adc"));
+            Server.Start();
+            Assert.Equal(200, Send("POST", "/Remote/Session/v1/Start", "{\"SignonToken\":\"" + Token + "\",\"SoftwareVersion\":\"1.0\"}", "application/json"));
+            foreach (var folder in new[] { "Client A", "Client A/Matter 1", "Client A/Matter 2", "Client B" })
+            {
+                Assert.Equal(201, Send("MKCOL", Dav(folder), null));
+            }
+
+            Assert.Equal(201, Send("PUT", Dav("Client A/Matter 1/report.txt"), "the report", "text/plain"));
+            Assert.Equal(201, Send("PUT", Dav("Client A/Matter 2/to-delete.txt"), "old", "text/plain"));
+
+            _tray = new ContentManagerService("READ_TOKEN_PLACEHOLDER", "WRITE_TOKEN_PLACEHOLDER", "UI_",
+                                              () => new[] { "http://cyvavio.com/wsf/uidisplay#authority" });
+            _tray.OnMultiSignonData += (request, answer) => answer(new MultiSignonResponse
+            {
+                ProfileIdentifier = "e2e-profile",
+                Signons = new SignonList { new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = Guid.NewGuid().ToString() } }
+            }, false);
+            AgentCall("AgentStart");
+
+            Context.Current = null;
+            Explorer = new Explorer(Output);
+            Explorer.Register(typeof(OrionFolderItemPresenter).Assembly, typeof(MellaLorOffline).Assembly);
+            Root = Explorer.CreateRoot(new Guid(Constants.OrionRootFolderGuid));
+            TestEnv.WaitFor(() => Context.Current.ContentManagerService.IsConnected, 90, "the agent's sign-on");
+        }
+
+        public AdcServer.AdcService Server { get; private set; }
+        public Explorer Explorer { get; private set; }
+        public NSEFolder Root { get; private set; }
+
+        public NSEFolder Folder(params string[] names)
+        {
+            var folder = Root;
+            foreach (var name in names)
+            {
+                var child = Explorer.Browse(folder).Find(i => i.GetDisplayName() == name);
+                Assert.NotNull(child);
+                folder = Explorer.Navigate(folder, child);
+            }
+
+            return folder;
+        }
+
+        public string LocalFile(string name, string content)
+        {
+            var path = Path.Combine(Temp, "local", Guid.NewGuid().ToString("N"), name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        /// <summary>The service's copy of a file, or null when it has none.</summary>
+        public string ServerFile(string path)
+        {
+            string text;
+            return Send("GET", Dav(path), null, null, out text) == 200 ? text : null;
+        }
+
+        public void Dispose()
+        {
+            AgentCall("AgentStop");
+            Context.Current = null;
+            Server.Dispose();
+            try { Directory.Delete(Path.Combine(Constants.RootPathBase, Product), true); } catch (IOException) { }
+        }
+
+        private static string Dav(string path)
+        {
+            return "/remote/dav/v1/folders/" + string.Join("/", path.Split('/').Select(Uri.EscapeDataString));
+        }
+
+        /// <summary>Agent.AgentStart/AgentStop (the agent's class is internal to its exe).</summary>
+        private static void AgentCall(string method)
+        {
+            System.Reflection.Assembly.Load("CyvaVio.Desktop.Agent").GetType("CyvaVio.Desktop.Agent.Agent", true).GetMethod(method).Invoke(null, null);
+        }
+
+        private int Send(string method, string path, string body, string contentType = "text/plain")
+        {
+            string ignored;
+            return Send(method, path, body, contentType, out ignored);
+        }
+
+        private int Send(string method, string path, string body, string contentType, out string answer)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(Server.BaseUrl + path);
+            request.Method = method;
+            request.CookieContainer = _cookies;
+            if (body != null)
+            {
+                var bytes = Encoding.UTF8.GetBytes(body);
+                request.ContentType = contentType;
+                request.ContentLength = bytes.Length;
+                using (var stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
+            }
+            else if (method != "GET")
+            {
+                request.ContentLength = 0;
+            }
+
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException e)
+            {
+                response = (HttpWebResponse)e.Response;
+            }
+
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                answer = reader.ReadToEnd();
+                return (int)response.StatusCode;
+            }
+        }
+    }
+
+    /// <summary>The Explorer jobs through the real chain: Explorer host → 009 → bus → agent → web service.</summary>
+    [Collection("RealAgent")]
+    public class RealAgentTests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
+        private readonly RealAgentFixture _x;
+
+        public RealAgentTests(RealAgentFixture fixture, ITestOutputHelper output)
+        {
+            _x = fixture;
+        }
+
+        private static List<string> Names(IEnumerable<NSEItem> items)
+        {
+            return items.Select(i => i.GetDisplayName()).ToList();
+        }
+
+        [Fact]
+        public void TheRootListsTheServersFolders()
+        {
+            Assert.Equal(new[] { "Client A", "Client B" }, Names(_x.Explorer.Browse(_x.Root)));
+        }
+
+        [Fact]
+        public void ADroppedFileIsUploadedAndAppears()
+        {
+            var matter = _x.Folder("Client A", "Matter 1");
+            var dropped = _x.LocalFile("dropped.txt", "new content");
+
+            using (var user = new User(_x.Output))
+            {
+                Assert.Equal(DragDropEffects.Copy, _x.Explorer.Drop(matter, dropped));
+                Assert.Empty(user.Dialogs);
+            }
+
+            Assert.True(_x.Explorer.WaitForRefresh(matter, Wait), "the folder did not ask for a refresh");
+            Assert.Contains("dropped.txt", Names(_x.Explorer.Browse(matter)));
+            Assert.Equal("new content", _x.ServerFile("Client A/Matter 1/dropped.txt"));
+        }
+
+        [Fact]
+        public void DeleteRemovesTheFileFromTheService()
+        {
+            var matter = _x.Folder("Client A", "Matter 2");
+            var file = _x.Explorer.Browse(matter).Single(i => i.GetDisplayName() == "to-delete.txt");
+            using (var user = new User(_x.Output))
+            {
+                user.MessageBoxAnswer = "Yes";
+                _x.Explorer.Delete(matter, file);
+            }
+
+            Assert.Null(_x.ServerFile("Client A/Matter 2/to-delete.txt"));
+            Assert.DoesNotContain("to-delete.txt", Names(_x.Explorer.Browse(matter)));
+        }
+
+        [Fact]
+        public void AFileOpensAfterItsDownload()
+        {
+            var opened = Path.Combine(_x.Temp, "opened.log");
+            var bin = Directory.CreateDirectory(Path.Combine(_x.Temp, "bin")).FullName;
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" >> '" + opened + "'\n");
+            System.Diagnostics.Process.Start("chmod", "755 '" + Path.Combine(bin, "xdg-open") + "'").WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+
+            var matter = _x.Folder("Client A", "Matter 1");
+            var file = (FileItemPresenter)_x.Explorer.Browse(matter).Single(i => i.GetDisplayName() == "report.txt");
+            _x.Explorer.Open(matter, file);
+
+            Assert.Equal("the report", File.ReadAllText(file.Model.FullPath));
+            TestEnv.WaitFor(() => File.Exists(opened), 20, "the desktop's opener");
+            Assert.Equal(file.Model.FullPath, File.ReadAllText(opened).Trim());
+        }
+
+        [Fact]
+        public void SendToUploadsIntoThePickedFolder()
+        {
+            var file = _x.LocalFile("sent.txt", "sent content");
+            using (var user = new User(_x.Output))
+            {
+                user.FolderToPick = _x.Product + @"\Client A\Matter 2";
+                _x.Explorer.SendTo(typeof(OrionSendTo), file);
+            }
+
+            TestEnv.WaitFor(() => _x.ServerFile("Client A/Matter 2/sent.txt") != null, 60, "the sent file on the service");
+            Assert.Equal("sent content", _x.ServerFile("Client A/Matter 2/sent.txt"));
+        }
+    }
+}

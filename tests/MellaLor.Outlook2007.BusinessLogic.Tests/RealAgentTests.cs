@@ -1,0 +1,208 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using MellaLor.Utilities.ElvoLix.Signon;
+using MellaLor.Utilities.Jabber.Messages;
+using MellaLor.Utilities.Services;
+using Microsoft.Win32;
+using Xunit;
+
+namespace MellaLor.Outlook2007.BusinessLogic.Tests
+{
+    [CollectionDefinition("RealAgent")]
+    public class RealAgentCollection : ICollectionFixture<RealAgentFixture>
+    {
+    }
+
+    /// <summary>
+    /// The whole chain on the process's bus (RealAgentEnv): the web-service stand-in (stubs/AdcServer)
+    /// at the ADCURL of the installed products ORION (files) and FIRMCENTRAL (contacts), holding a
+    /// client folder with a matter; the agent
+    /// (011) started in this process, signed on by a uidisplay authority answered here as the tray
+    /// answers it; and the stand-in Outlook with the add-in started as Outlook starts it.
+    /// </summary>
+    public sealed class RealAgentFixture : IDisposable
+    {
+        public const string Token = "outlook-e2e-token";
+        public const string ProductName = "Example Company Orion";
+        public const string Store = @"\\" + ProductName;
+        public const string Matter = Store + @"\Acme\Lease";
+        /// <summary>
+        /// A second product on the same service, of a single registration: the agent's ORION aggregator
+        /// leaves the contacts collection out, this product serves it.
+        /// </summary>
+        public const string ContactsProduct = "FIRMCENTRAL";
+        public const string ContactsStore = @"\\Firm Central";
+
+        public readonly StringWriter Output = new StringWriter();
+        private readonly CookieContainer _cookies = new CookieContainer();
+        private readonly ContentManagerService _tray;
+
+        public RealAgentFixture()
+        {
+            RealAgentEnv.StartBus();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(RealAgentEnv.Root, "data"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(RealAgentEnv.Root, "config"));
+            InstallProducts();
+
+            Server = new AdcServer.AdcService(RealAgentEnv.AdcPort, Path.Combine(RealAgentEnv.Root, "adc"));
+            Server.Start();
+            Assert.Equal(200, Send("POST", "/Remote/Session/v1/Start", "{\"SignonToken\":\"" + Token + "\",\"SoftwareVersion\":\"1.0\"}"));
+            Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme", null));
+            Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme/Lease", null));
+
+            _tray = new ContentManagerService("READ_TOKEN_PLACEHOLDER", "WRITE_TOKEN_PLACEHOLDER", "UI_",
+                                              () => new[] { "http://cyvavio.com/wsf/uidisplay#authority" });
+            _tray.OnMultiSignonData += (request, answer) => answer(new MultiSignonResponse
+            {
+                ProfileIdentifier = "e2e-profile",
+                Signons = new SignonList
+                {
+                    new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = "5c1d2e3f-4a5b-4c6d-8e7f-90a1b2c3d4e5" },
+                    new Signon { GenericProduct = ContactsProduct, RegistrationKey = "registration-2", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = "6d2e3f4a-5b6c-4d7e-8f90-a1b2c3d4e5f6" }
+                }
+            }, false);
+            AgentCall("AgentStart");
+            // The add-in keeps the mappers it first gets: it starts once the agent maps both products' collections.
+            RealAgentEnv.WaitFor(() =>
+            {
+                foreach (var cache in new[] { "_folderMappers", "_contactMappers" })
+                    typeof(ContentManagerService).GetField(cache, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_tray, null);
+                return _tray.FolderResourceMappers.Any() && _tray.ContactResourceMappers.Any();
+            }, 90, "the agent's folder and contacts collections");
+
+            Outlook = new OutlookHost.Outlook(Output);
+            Outlook.Start();
+            Assert.True(Outlook.WaitForConnection(TimeSpan.FromSeconds(90)), "the add-in did not connect: " + Output);
+        }
+
+        public AdcServer.AdcService Server { get; private set; }
+        public OutlookHost.Outlook Outlook { get; private set; }
+
+        public AdcServer.Account Account
+        {
+            get { lock (Server.Store.Lock) return Server.Store.AccountForToken(Token); }
+        }
+
+        public void Dispose()
+        {
+            Outlook.Stop();
+            AgentCall("AgentStop");
+            Server.Dispose();
+        }
+
+        /// <summary>
+        /// The seed's product and the contacts product, with their ADCURL at the stand-in, and no other
+        /// (the stand-in agent's tests installed theirs).
+        /// </summary>
+        private static void InstallProducts()
+        {
+            using (var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            using (var installed = machine.CreateSubKey(@"Software\Minerex West\PA\InstalledProducts"))
+            {
+                foreach (var other in installed.GetSubKeyNames())
+                    installed.DeleteSubKeyTree(other);
+                Install(installed, "ORION", ProductName, "Orion", "Orion");
+                Install(installed, ContactsProduct, "Contoso Legal Firm Central", "Firm Central", "SLWB");
+                installed.Flush();
+            }
+        }
+
+        private static void Install(RegistryKey installed, string id, string displayName, string localName, string family)
+        {
+            using (var product = installed.CreateSubKey(id))
+            using (var urls = product.CreateSubKey(@"ProductURLs\PROD"))
+            {
+                product.SetValue("DisplayName", displayName);
+                product.SetValue("LocalDisplayName", localName);
+                product.SetValue("ProductFamily", family);
+                product.SetValue("ShortName", localName);
+                product.SetValue("ViewProduct", id);
+                urls.SetValue("ADCURL", "http://127.0.0.1:" + RealAgentEnv.AdcPort);
+                urls.SetValue("ADCVERSION", "v1");
+                // Written now, not by Mono's delayed save while the agent's threads read the products.
+                urls.Flush();
+                product.Flush();
+            }
+        }
+
+        /// <summary>Agent.AgentStart/AgentStop (the agent's class is internal to its exe).</summary>
+        private static void AgentCall(string method)
+        {
+            System.Reflection.Assembly.Load("CyvaVio.Desktop.Agent").GetType("CyvaVio.Desktop.Agent.Agent", true).GetMethod(method).Invoke(null, null);
+        }
+
+        private int Send(string method, string path, string body)
+        {
+            var request = (HttpWebRequest) WebRequest.Create(Server.BaseUrl + path);
+            request.Method = method;
+            request.CookieContainer = _cookies;
+            var bytes = Encoding.UTF8.GetBytes(body ?? string.Empty);
+            request.ContentType = "application/json";
+            request.ContentLength = bytes.Length;
+            if (bytes.Length > 0)
+                using (var stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse) request.GetResponse();
+            }
+            catch (WebException e)
+            {
+                response = (HttpWebResponse) e.Response;
+            }
+            using (response)
+                return (int) response.StatusCode;
+        }
+    }
+
+    /// <summary>
+    /// The add-in's jobs through the real chain: stand-in Outlook → add-in → bus → agent → web service.
+    /// </summary>
+    [Collection("RealAgent")]
+    public class RealAgentTests
+    {
+        private readonly RealAgentFixture _f;
+
+        public RealAgentTests(RealAgentFixture fixture)
+        {
+            _f = fixture;
+        }
+
+        [Fact]
+        public void AMailFiledToAMatter_IsUploadedToTheService()
+        {
+            _f.Outlook.ShowFolder(RealAgentFixture.Store);
+            _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme");
+            _f.Outlook.ShowFolder(RealAgentFixture.Matter);
+            var mail = _f.Outlook.ReceiveMail("Lease terms", "A Client", "The lease runs five years.");
+            var fileName = _f.Outlook.AddIn.Presenter.CreateFileName("Lease terms", mail.ReceivedTime);
+
+            _f.Outlook.DropMail(mail, RealAgentFixture.Matter);
+
+            var onServer = _f.Server.Store.DiskPath(_f.Account, "Acme/Lease/" + fileName);
+            RealAgentEnv.WaitFor(() => File.Exists(onServer), 60, "the mail on the service: " + _f.Output);
+            RealAgentEnv.WaitFor(() => File.ReadAllText(onServer).Contains("Subject: Lease terms"), 10, "the mail's content on the service");
+        }
+
+        [Fact]
+        public void TheFolderPathPresenter_NamesTheProductsFolders()
+        {
+            // The root the add-in lists on connecting holds the products' folders.
+            Assert.Contains(RealAgentFixture.ProductName, _f.Outlook.AddIn.Presenter.ProductFolderPathPresenter.Products);
+        }
+
+        [Fact]
+        public void AContactAddedInOutlook_ReachesTheServicesContacts()
+        {
+            _f.Outlook.AddContact(RealAgentFixture.ContactsStore + @"\" + Presenter.SlwContactsFolderName, "Jane Roe", "jane.roe@example.com", "Roe & Co");
+
+            RealAgentEnv.WaitFor(() =>
+            {
+                lock (_f.Server.Store.Lock) return _f.Account.Contacts.Any(c => c.VCard.Contains("Jane Roe") && c.VCard.Contains("jane.roe@example.com"));
+            }, 60, "the contact on the service: " + _f.Output);
+        }
+    }
+}
