@@ -155,6 +155,22 @@ namespace MellaLor.ExtendedMapi.Tests
                 strategy.GetType().GetMethod("GetDelta", flags, null, new[] { typeof(object) }, null).Invoke(strategy, new object[] { null });
         }
 
+        /// <summary>The events of the agent's calendar cache (what the store reads in a new session).</summary>
+        public string AgentCalendar()
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+            var agent = System.Reflection.Assembly.Load("CyvaVio.Desktop.Agent").GetType("CyvaVio.Desktop.Agent.Agent", true).GetField("_agent", flags).GetValue(null);
+            var signon = agent.GetType().GetField("_centralSignon", flags).GetValue(agent);
+            var cache = signon.GetType().GetProperty("CalendarCache", flags).GetValue(signon);
+            var text = new StringBuilder();
+            foreach (var group in ((System.Collections.IEnumerable) cache.GetType().GetField("_cacheGroups", flags).GetValue(cache)).Cast<object>())
+            {
+                var items = (Stream) cache.GetType().GetMethod("GetAllItems").Invoke(cache, new object[] { group.GetType().GetProperty("ClientUID", flags).GetValue(group) });
+                using (var reader = new StreamReader(items)) text.Append(reader.ReadToEnd());
+            }
+            return text.ToString();
+        }
+
         private int Send(string method, string path, string body, string contentType = "text/calendar")
         {
             string ignored;
@@ -269,6 +285,29 @@ namespace MellaLor.ExtendedMapi.Tests
             _f.PollNow();
             Assert.NotNull(_f.Provider.WaitForNotification(n => n.Type == NotificationType.ItemDeleted, since, TimeSpan.FromSeconds(20)));
             TestEnv.WaitFor(() => _f.Row("Mediation (moved)") == null, 20, "the service's deletion in the calendar table");
+        }
+
+        [Fact]
+        public void AnEventCreatedChangedAndDeletedInASecondStaysDeletedInTheAgentsCache()
+        {
+            // The host's jobs, one right after the other: a new appointment with a reminder, changed, deleted.
+            var start = RealAgentFixture.HearingStart.AddDays(3);
+            var created = Program.NewAppointment(_f.Provider, _f.FolderId, "Quick call", start, start.AddMinutes(30), 15);
+            Assert.NotNull(created);
+            var changed = _f.Provider.Store.UpdateItem(created, NativeProvider.ToPropertyArray(new Dictionary<uint, object>
+            {
+                { Tags.PR_SUBJECT_W, "Quick call (changed)" },
+                { _f.Provider.Named.Location, "Room 2" },
+                { Tags.PR_LAST_MODIFICATION_TIME, NativeProvider.FileTime(DateTime.UtcNow) }
+            }));
+            Assert.NotNull(changed);
+            Assert.True(_f.Provider.Store.DeleteItem(changed));
+            Assert.DoesNotContain("Quick call", _f.ServerCalendar());
+
+            // The agent's next poll brings the service's deletion; the cache the next session reads has no trace of it.
+            _f.PollNow();
+            TestEnv.WaitFor(() => !_f.AgentCalendar().Contains("Quick call"), 20, "the deleted event gone from the agent's calendar cache");
+            Assert.Null(_f.Row("Quick call (changed)"));
         }
 
         private Notification WaitForContentsChange(DateTime since)

@@ -1,7 +1,7 @@
 // Stand-in for the product's web service (ADC), which can't be had: calendar events. The caldav,
 // calendars and calendarEvents collections share one store per account. POST creates an event (its
-// X-UID and ETag assigned here), PUT replaces the event its X-UID names, DELETE removes the event its
-// body names and records the deletion; GET answers the whole calendar (legacy), a date range
+// X-UID and lasting event id assigned here; its ETag is its UID), PUT replaces the event its X-UID
+// names, DELETE removes the event its body names and records the deletion; GET answers the whole calendar (legacy), a date range
 // (/range) or what changed since a time (/changes, deletions included). Inline attachments are kept
 // apart and linked (/attachments/{id}).
 using System;
@@ -70,7 +70,8 @@ namespace AdcServer
 
         private void Written(Call call, EventRecord record, int status)
         {
-            call.SetHeader("ETag", record.EventId);
+            // The store keeps a new event under this id as its UID (until the service sends it back).
+            call.SetHeader("ETag", Property(Unfold(record.Body), "UID"));
             call.SetHeader("X-UID", record.XUid);
             call.SetHeader("Last-Modified", AdcService.Rfc1123(record.ModifiedUtc));
             call.SetHeader("X-LastModifiedDate", AdcService.Rfc1123(record.ModifiedUtc));
@@ -120,7 +121,8 @@ namespace AdcServer
             record.EndUtc = finish;
             record.Recurs = recurs;
             record.ModifiedUtc = DateTime.UtcNow;
-            record.EventId = Guid.NewGuid().ToString("N");
+            // The event's id stays for its life: the agent finds an event's deletion by it (X-TREVENTID).
+            record.EventId = record.EventId ?? Guid.NewGuid().ToString("N");
             return true;
         }
 

@@ -352,7 +352,10 @@ namespace MellaLor.ExtendedMapi.Business.Folders
                 string vcal;
                 lock (SerializeLock)
                 {
-                    vcal = _iCalEventFactory.SerializeCalendarItem(calendarEvent.GetAll(), false, calendarEvent, true);
+                    // Marked deleted (X-ISDELETED): the agent applies this iCal to its cache, where only a deletion mark removes the event.
+                    var deleted = calendarEvent.GetAll();
+                    deleted.Add(Properties.Find(PropertyIDs.PR_TRITEMDELETED).Clone(true));
+                    vcal = _iCalEventFactory.SerializeCalendarItem(deleted, false, calendarEvent, true);
                 }
 
                 CalDavDeleteResponse response;
