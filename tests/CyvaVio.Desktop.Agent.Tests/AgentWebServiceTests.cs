@@ -255,6 +255,41 @@ namespace CyvaVio.Desktop.Agent.Tests
             }
         }
 
+        [Fact]
+        public void RecentMatters_ComeFromTheRecentsCollection()
+        {
+            var matter = _f.NewMatter("Recent");
+
+            var recent = _f.Service.GetRecentMatters(PaProductFamily.Orion, 100);
+
+            Assert.Contains(recent, m => m.MatterURL.EndsWith(DavUrl(matter)));
+        }
+
+        [Fact]
+        public void SupportedFileTypes_ComeFromTheFileTypesCollection()
+        {
+            // .txt stays allowed: the other tests upload .txt files to this account.
+            foreach (var extension in new[] { "txt", "pdf" })
+            {
+                Assert.Equal(201, _f.Seed.Send("POST", "/remote/dav/v1/fileTypes", "<FileType><Extension>" + extension + "</Extension></FileType>", "application/xml").Item1);
+            }
+
+            var types = _f.Service.GetSupportedFileTypes(PaProductFamily.Orion, AgentWebFixture.ClientGuid);
+
+            Assert.Contains(types, t => t.FileExtension == ".pdf");
+        }
+
+        [Fact]
+        public void Categories_ComeFromTheCategoriesCollection()
+        {
+            Assert.Equal(201, _f.Seed.Send("POST", "/remote/dav/v1/categories", "<Category><Name>Court date</Name><Color>Red</Color></Category>", "application/xml").Item1);
+
+            // Asked of ORION, whose aggregator merges its accounts' categories.
+            var categories = _f.Service.GetCategories(PaProductFamily.Orion);
+
+            Assert.Contains(categories, c => c.Name == "Court date");
+        }
+
         private string Calendar(string caldav)
         {
             var response = _f.Service.GetCalendarItems(caldav, false, AgentWebFixture.ClientGuid, new string[0]);

@@ -628,14 +628,14 @@ namespace MellaLor.Utilities.Services
 
         public FileTypesList GetSupportedFileTypes(PaProductFamily product, string folderClientId)
         {
-            var request = new FileTypesRequest { ResourcePath = ResourcePathOf(RequiredCalDavMappers, product), ClientId = folderClientId };
+            var request = new FileTypesRequest { ResourcePath = ResourcePathOf(RequestMappers(_calDavHandler, ResourceMapper.Types.FileTypes), product), ClientId = folderClientId };
             FileTypesResponse response = _calDavHandler.Request<FileTypesRequest, FileTypesResponse>(request);
             return response != null && response.FileTypes != null ? response.FileTypes : new FileTypesList();
         }
 
         public MatterList GetRecentMatters(PaProductFamily product, int count)
         {
-            var request = new RecentMattersRequest { ResourcePath = ResourcePathOf(RequiredCalDavMappers, product), Count = count };
+            var request = new RecentMattersRequest { ResourcePath = ResourcePathOf(RequestMappers(_calDavHandler, ResourceMapper.Types.Recents), product), Count = count };
             return Matters(_calDavHandler.Request<RecentMattersRequest, MattersResponse>(request));
         }
 
@@ -672,7 +672,7 @@ namespace MellaLor.Utilities.Services
         public CategoriesDavList GetCategories(PaProductFamily product)
         {
             CategoriesDavResponse response = _calDavHandler.Request<CategoriesDavRequest, CategoriesDavResponse>(
-                new CategoriesDavRequest(ResourcePathOf(RequiredCalDavMappers, product)));
+                new CategoriesDavRequest(ResourcePathOf(RequestMappers(_calDavHandler, ResourceMapper.Types.Categories), product)));
             return response != null && response.Categories != null ? response.Categories : new CategoriesDavList();
         }
 

@@ -725,9 +725,7 @@ namespace CyvaVio.Desktop.Agent.ADC
                     }
                 }
 
-                // The response is built without categoriesList, so the merged categories are not
-                // returned in it.
-                finished.DoCallbacks(new DeferredResult<CategoriesDavResponse>(new CategoriesDavResponse() { StatusCode = HttpStatusCode.OK }));
+                finished.DoCallbacks(new DeferredResult<CategoriesDavResponse>(new CategoriesDavResponse() { StatusCode = HttpStatusCode.OK, Categories = categoriesList }));
                 return resultList;
             }, errorback: null).AddErrorback((error) =>
             {
