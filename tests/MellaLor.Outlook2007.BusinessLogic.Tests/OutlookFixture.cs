@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using log4net.Appender;
 using log4net.Config;
 using log4net.Layout;
@@ -22,9 +20,9 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
     }
 
     /// <summary>
-    /// One Outlook with the add-in loaded: Mono's registry pointed at a copy of run/registry listing one
+    /// One Outlook with the add-in loaded: the process's registry copy (RealAgentEnv) listing one
     /// product ("Contoso Legal Firm Central", SLWB), the user's data folder in a temporary folder, the
-    /// bus (run/start-bus.sh), the agent played by FakeAgent over a folder of the service's files and
+    /// process's bus (RealAgentEnv), the agent played by FakeAgent over a folder of the service's files and
     /// contacts, and the stand-in Outlook of examples/OutlookHost started and connected.
     /// </summary>
     public class OutlookFixture : IDisposable
@@ -39,9 +37,6 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
 
         public OutlookFixture()
         {
-            var registry = Path.Combine(Root, "registry");
-            Copy(Path.Combine(RunDirectory(), "registry"), registry);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
             InstallOnlyProduct();
 
@@ -49,7 +44,6 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             appender.ActivateOptions();
             BasicConfigurator.Configure(appender);
 
-            StartBus();
             ServerRoot = Path.Combine(Root, "server");
             ServiceMail(@"Client A\Matter 1\Engagement letter.msg", "Engagement letter", "Dear client, we are engaged.");
             Directory.CreateDirectory(Path.Combine(ServerRoot, ProductName, "Client A", "Matter 1", "Backup"));
@@ -144,31 +138,6 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
                     product.SetValue("ProductFamily", "SLWB");
                 }
             }
-        }
-
-        private static void StartBus()
-        {
-            var start = new ProcessStartInfo("bash", "-c \". ./env.sh && ./start-bus.sh >&2\"") { WorkingDirectory = RunDirectory(), UseShellExecute = false };
-            using (var process = Process.Start(start))
-            {
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, "run/start-bus.sh failed");
-            }
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (var file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (var directory in Directory.GetDirectories(from))
-                Copy(directory, Path.Combine(to, Path.GetFileName(directory)));
-        }
-
-        /// <summary>run/ of the work tree this file was compiled from (the build output may be elsewhere).</summary>
-        private static string RunDirectory([CallerFilePath] string sourceFile = "")
-        {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "run"));
         }
     }
 }
