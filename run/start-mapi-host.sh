@@ -10,7 +10,7 @@
 #   MAPI_HOST_ARTIFACTS=<dir>             where that build goes (default /tmp/art-mapi-host)
 # Arguments go to the host: [--product DAV|SLWB|<PaProductFamily>] [--wait seconds] [--sign-on token]
 # --sign-on <token>: the host first answers the agent's sign-on request as the tray's uidisplay authority
-# does (examples/AgentSignOn.cs), handing it the token for ORION, so an agent that isn't signed on yet
+# does (examples/AgentSignOn.cs), handing it the token for each product it asks for, so an agent that isn't signed on yet
 # signs on to the web service (its stand-in takes any token).
 set -e
 RUN_DIR=$(cd "$(dirname "$0")" && pwd)

@@ -9,7 +9,7 @@
 #   OUTLOOK_HOST_EXE=<path to OutlookHost.exe>  run that build; otherwise the host is built first
 #   OUTLOOK_HOST_ARTIFACTS=<dir>                 where that build goes (default /tmp/art-outlook-host)
 # Arguments go to the host: [--product "Contoso Legal Firm Central"] [--family SLWB] [--wait seconds]
-#   [--sign-on <token>]: the host answers the agent's sign-on request for ORION with the token, as the tray's
+#   [--sign-on <token>]: the host answers the agent's sign-on request with the token, as the tray's
 #   uidisplay authority does (examples/AgentSignOn.cs), so the agent signs on without the tray; the local web
 #   service accepts any token (unknown ones sign on to its default firm).
 set -e

@@ -12,8 +12,6 @@ using MellaLor.ExplorerIntegration.OverlayIcon;
 using MellaLor.ExplorerIntegration.Presenters;
 using MellaLor.ExplorerIntegration.Workbench;
 using MellaLor.Utilities.NamespaceExtensions;
-using MellaLor.Utilities.Registry;
-using MellaLor.Utilities.Services;
 using OrionSendTo = MellaLor.ExplorerIntegration.Orion.ShellIntegration;
 using WorkbenchSendTo = MellaLor.ExplorerIntegration.Workbench.ShellIntegration;
 
@@ -60,9 +58,8 @@ namespace ExplorerHost
             var explorer = new Explorer(output);
             if (options.ContainsKey("sign-on"))
             {
-                var product = PaProducts.GetInstalledProducts()[workbench ? PaProductFamily.WB : PaProductFamily.DAV].ID.ToUpperInvariant();
-                output.WriteLine("sign-on    answering the agent's sign-on request for {0}", product);
-                Examples.AgentSignOn.Answer(product, options["sign-on"]);
+                output.WriteLine("sign-on    answering the agent's sign-on request");
+                Examples.AgentSignOn.Answer(options["sign-on"]);
             }
 
             using (var user = new User(output))

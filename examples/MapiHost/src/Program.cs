@@ -16,7 +16,7 @@ namespace MapiHost
     ///   MapiHost.exe [--product DAV|SLWB|...] [--wait seconds] [--sign-on token]
     ///
     /// With --sign-on the host first answers the agent's sign-on request as the tray does
-    /// (Examples.AgentSignOn), handing it the token for the product ORION.
+    /// (Examples.AgentSignOn), handing it the token for each product it asks for.
     /// </summary>
     public static class Program
     {
@@ -52,8 +52,8 @@ namespace MapiHost
             var provider = new NativeProvider();
             if (options.ContainsKey("sign-on"))
             {
-                SignOn = Examples.AgentSignOn.Answer("ORION", options["sign-on"]);
-                Output.WriteLine("answering the agent's sign-on request for ORION");
+                SignOn = Examples.AgentSignOn.Answer(options["sign-on"]);
+                Output.WriteLine("answering the agent's sign-on request");
             }
 
             // J1: Outlook loads the provider, which creates the loader through COM and opens the product.

@@ -21,7 +21,7 @@ namespace OutlookHost
     ///
     ///   OutlookHost.exe [--product "Contoso Legal Firm Central"] [--family SLWB] [--wait seconds] [--sign-on token]
     ///
-    /// With --sign-on the host answers the agent's sign-on request on the bus for ORION with the token, as
+    /// With --sign-on the host answers the agent's sign-on request on the bus with the token, as
     /// the tray does (Examples.AgentSignOn), so the agent signs on without the tray.
     /// When the registry lists no installed product, the one given (default above) is added to it.
     /// </summary>
@@ -51,7 +51,7 @@ namespace OutlookHost
             XmlConfigurator.Configure(new FileInfo(Path.Combine(exeDir, "OutlookHost.log4net.config")));
             InstallProduct(Option(options, "product", "Contoso Legal Firm Central"), Option(options, "family", "SLWB"));
             var token = Option(options, "sign-on", null);
-            var signOn = token == null ? null : Examples.AgentSignOn.Answer("ORION", token);
+            var signOn = token == null ? null : Examples.AgentSignOn.Answer(token);
 
             var output = Console.Out;
             var outlook = new Outlook(output);
