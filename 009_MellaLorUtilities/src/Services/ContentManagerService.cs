@@ -542,6 +542,10 @@ namespace MellaLor.Utilities.Services
             foreach (ContactSendRequest request in sendRequests ?? new List<ContactSendRequest>())
             {
                 ContactSendRequest single = request;
+                // The agent takes the contacts collection's UID, then the card: the display path's folder (public or private) travels in the card.
+                ResourceMapper mapper;
+                if (ContactResourceMappers.TryFindByDisplayPath(single.Destination, out mapper))
+                    single.Destination = mapper.UID.TrimEnd('\\') + "\\" + single.Destination.Substring(single.Destination.LastIndexOf('\\') + 1);
                 IQ reply = Wait(callback => _contactsHandler.SendContacts(new List<ContactSendRequest> { single }, callback, callback), _contactsHandler.Timeout);
                 var upload = reply.Query != null ? reply.Query.ChildNodes.OfType<ContactUpload>().FirstOrDefault() : null;
                 processed.AddRange(upload != null ? upload.SendRequests : new List<ContactSendRequest> { single });

@@ -154,8 +154,7 @@ namespace MellaLor.Outlook2007.Wrappers
                 var request = new ContactSendRequest
                 {
                     Source = file,
-                    // The agent takes the resource path: the contacts collection's UID, then the card.
-                    Destination = ContactsUid(addIn) + "\\" + FullName + ".vcf",
+                    Destination = addIn.Presenter.GetAdcPathForContactPath(addIn.Presenter.BuildPath(folder), FullName),
                     OverrideOptionalDuplicateCheck = OverrideDuplicateCheck
                 };
                 try
@@ -236,12 +235,6 @@ namespace MellaLor.Outlook2007.Wrappers
         public void Dispose()
         {
             ComHelper.ReleaseComObj(_contact);
-        }
-
-        private static string ContactsUid(ThisAddIn addIn)
-        {
-            var mapper = addIn.ContentManagerService.ContactResourceMappers.FirstOrDefault();
-            return mapper == null ? string.Empty : mapper.UID.TrimEnd('\\');
         }
     }
 }
