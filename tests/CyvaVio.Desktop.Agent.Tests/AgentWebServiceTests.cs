@@ -87,6 +87,34 @@ namespace CyvaVio.Desktop.Agent.Tests
         }
 
         [Fact]
+        public void Download_IntoTheProductsFolder_IsNotTakenForALocalChangeAndUploaded()
+        {
+            var client = "Client Local " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Assert.Equal(201, _f.Seed.Send("MKCOL", DavUrl(client), (string)null).Item1);
+            Assert.Equal(201, _f.Seed.Send("MKCOL", DavUrl(client + "/Matter"), (string)null).Item1);
+            _f.Seed.Send("PUT", DavUrl(client + "/Matter/deed.txt"), "the deed", "application/octet-stream");
+            _f.Browse(client + "/Matter");
+            // The folder the agent's file system monitor watches: the product's local folder.
+            var local = Path.Combine(MellaLor.Utilities.NamespaceExtensions.Constants.RootPathBase,
+                _f.Service.FolderResourceMappers.Single(m => m.ProductFamily == PaProductFamily.Orion).LocalDisplayName, client);
+            var destination = Path.Combine(local, "Matter", "deed.txt");
+            try
+            {
+                _f.Service.GetFileFromServer(new FileDownloadRequest { Source = _f.ResourcePath(client + "/Matter/deed.txt"), Destination = destination });
+                Assert.Equal("the deed", File.ReadAllText(destination));
+
+                // The monitor takes up a changed file 5 s after its last event.
+                var until = DateTime.Now.AddSeconds(15);
+                while (DateTime.Now < until && !_f.Uploads.Any(u => u.Item1 == destination)) System.Threading.Thread.Sleep(200);
+                Assert.DoesNotContain(_f.Uploads, u => u.Item1 == destination);
+            }
+            finally
+            {
+                try { Directory.Delete(local, true); } catch (IOException) { }
+            }
+        }
+
+        [Fact]
         public void Rename_GivesTheFileItsNewName()
         {
             var matter = _f.NewMatter("Rename");

@@ -413,7 +413,7 @@ namespace CyvaVio.Desktop.Agent.Monitoring
             // The MarkedForUpload event is written before enqueueing, so a later evaluation sees
             // the file as pending and won't delete it.
             FileHistory.SaveFileEvent(filePath, DateTime.Now, FileHistoryType.MarkedForUpload);
-            PersistentQueue.EnQueue(new FileUploadItem(filePath, resourcePath, item.UnreadMsg,WindowsOSHelper.GetFileCreationTime(filePath), FileAction.UploadFile, DuplicacteFileOption.None, KeepAnnotationsType.Unspecified, UploadSnapshotAction.KeepFileAfterSnapshot, null, null, string.Empty, string.Empty));
+            PersistentQueue.EnQueue(new FileUploadItem(filePath, resourcePath, item.UnreadMsg,WindowsOSHelper.GetFileCreationTime(filePath), FileAction.UploadFile, DuplicacteFileOption.None, KeepAnnotationsType.Unspecified, UploadSnapshotAction.KeepFileAfterSnapshot, FolderLocations.FailedUploadFolder, null, string.Empty, string.Empty));
         }
 
         private string GetResourcePath(string filePath)
@@ -468,7 +468,7 @@ namespace CyvaVio.Desktop.Agent.Monitoring
             }
             // A write time differing from the stored remote modified time means a local edit;
             // empty files and files still downloading are not uploaded.
-            if (retval.LastPersistedEvent == null || retval.LastFileWriteTime != retval.LastPersistedEvent.ADCLastModified)
+            if (retval.LastPersistedEvent == null || retval.LastFileWriteTime.StripPastMs() != retval.LastPersistedEvent.ADCLastModified)
             {
                 if (retval.FileSize > 0 && (retval.LastHistoryEvent == null || retval.LastHistoryEvent.Type != FileHistoryType.Downloading))
                     retval.FileAction = EvaluationResult.EvaluationAction.Upload;
