@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using CyvaVio.Desktop.Agent.Tests.Adc;
 using jabber.protocol.client;
+using MellaLor.Tests.Shared;
 using MellaLor.Utilities;
 using MellaLor.Utilities.ElvoLix.Files;
 using MellaLor.Utilities.ElvoLix.Notifications;
@@ -73,7 +74,7 @@ namespace CyvaVio.Desktop.Agent.Tests
 
             DataDirectory = Path.Combine(TestBus.Root, "web-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDirectory);
-            Server = new AdcServer.AdcService(TestBus.FreePort(), Path.Combine(DataDirectory, "server"));
+            Server = new AdcServer.AdcService(LocalBus.FreePort(), Path.Combine(DataDirectory, "server"));
             // Listings expire at once, so what the tests change on the service shows at the next listing.
             Server.ListingLifetime = TimeSpan.Zero;
             Server.Start();

@@ -1,11 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
-using System.Text.RegularExpressions;
-using Xunit;
+using MellaLor.Tests.Shared;
 
 namespace CyvaVio.Desktop.Agent.Tests
 {
@@ -19,13 +14,12 @@ namespace CyvaVio.Desktop.Agent.Tests
     /// </summary>
     public static class TestBus
     {
-        public static readonly string RunDirectory = FindRunDirectory();
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "agent-tests-" + Guid.NewGuid().ToString("N"));
-        public static readonly int Port = FreePort();
+        public static readonly int Port = LocalBus.FreePort();
 
         private static readonly object Lock = new object();
         private static bool _registry;
-        private static bool _started;
+        private static LocalBus _bus;
 
         /// <summary>Points this process at its own registry copy and per-user folders (once).</summary>
         public static void UseOwnRegistry()
@@ -37,21 +31,8 @@ namespace CyvaVio.Desktop.Agent.Tests
                 Directory.CreateDirectory(Root);
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
-
-                var seed = Path.Combine(RunDirectory, "registry");
-                var registry = Path.Combine(Root, "registry");
-                foreach (var file in Directory.GetFiles(seed, "*", SearchOption.AllDirectories))
-                {
-                    var target = Path.Combine(registry, file.Substring(seed.Length + 1));
-                    Directory.CreateDirectory(Path.GetDirectoryName(target));
-                    var text = File.ReadAllText(file);
-                    if (file.Replace('\\', '/').EndsWith("pa/jabber/values.xml"))
-                    {
-                        text = Regex.Replace(text, "(name=\"C2SPort\" type=\"int\">)[0-9]+", "${1}" + Port);
-                    }
-                    File.WriteAllText(target, text);
-                }
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+                // The seed's ADCURL stays: the fixtures that call a web service point it at theirs.
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", LocalBus.CopyRegistrySeed(Root, Port, 0));
 
                 AppDomain.CurrentDomain.DomainUnload += (sender, e) => Stop();
             }
@@ -63,70 +44,15 @@ namespace CyvaVio.Desktop.Agent.Tests
             UseOwnRegistry();
             lock (Lock)
             {
-                if (_started) return;
-                Directory.CreateDirectory(Path.Combine(Root, "bus", "data"));
-                Prosody("prosodyctl", "register AGENT_USER_PLACEHOLDER localhost AGENT_PASSWORD_PLACEHOLDER");
-                Prosody("prosodyctl", "register READ_TOKEN_PLACEHOLDER localhost WRITE_TOKEN_PLACEHOLDER");
-                Prosody("prosody", "-D");
-                AgentFixture.WaitFor(PortOpen, 20);
-                _started = true;
+                if (_bus == null)
+                    _bus = new LocalBus(Path.Combine(Root, "bus"), Port, ("AGENT_USER_PLACEHOLDER", "AGENT_PASSWORD_PLACEHOLDER"), ("READ_TOKEN_PLACEHOLDER", "WRITE_TOKEN_PLACEHOLDER"));
             }
         }
 
         private static void Stop()
         {
-            var pidFile = Path.Combine(Root, "bus", "prosody.pid");
-            try
-            {
-                if (File.Exists(pidFile)) Process.GetProcessById(int.Parse(File.ReadAllText(pidFile).Trim())).Kill();
-            }
-            catch (ArgumentException)
-            {
-            }
+            LocalBus.Stop(Path.Combine(Root, "bus"));
             try { Directory.Delete(Root, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
-        }
-
-        private static void Prosody(string program, string arguments)
-        {
-            var config = Path.Combine(RunDirectory, "prosody", "prosody.cfg.lua");
-            var start = new ProcessStartInfo(program, "--config \"" + config + "\" " + arguments) { UseShellExecute = false };
-            start.EnvironmentVariables["ELVOLIX_BUS_DIR"] = Path.Combine(Root, "bus");
-            start.EnvironmentVariables["ELVOLIX_C2S_PORT"] = Port.ToString();
-            using (var process = Process.Start(start))
-            {
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, program + " " + arguments + " failed");
-            }
-        }
-
-        private static bool PortOpen()
-        {
-            try
-            {
-                using (var client = new TcpClient())
-                {
-                    client.Connect(IPAddress.Loopback, Port);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-        }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private static string FindRunDirectory([CallerFilePath] string sourceFile = "")
-        {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "run"));
         }
     }
 }

@@ -3,15 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Windows.Forms;
 using ExplorerHost;
 using LogicNP.EZNamespaceExtensions;
 using MellaLor.ExplorerIntegration.Orion;
 using MellaLor.ExplorerIntegration.OverlayIcon;
 using MellaLor.ExplorerIntegration.Presenters;
+using MellaLor.Tests.Shared;
 using MellaLor.Utilities.ElvoLix.Signon;
-using MellaLor.Utilities.Jabber.Messages;
 using MellaLor.Utilities.NamespaceExtensions;
 using MellaLor.Utilities.Services;
 using Microsoft.Win32;
@@ -75,20 +74,14 @@ namespace MellaLor.ExplorerIntegration.Tests
             Assert.Equal(201, Send("PUT", Dav("Client A/Matter 1/report.txt"), "the report", "text/plain"));
             Assert.Equal(201, Send("PUT", Dav("Client A/Matter 2/to-delete.txt"), "old", "text/plain"));
 
-            _tray = new ContentManagerService("READ_TOKEN_PLACEHOLDER", "WRITE_TOKEN_PLACEHOLDER", "UI_",
-                                              () => new[] { "http://cyvavio.com/wsf/uidisplay#authority" });
-            _tray.OnMultiSignonData += (request, answer) => answer(new MultiSignonResponse
-            {
-                ProfileIdentifier = "e2e-profile",
-                Signons = new SignonList { new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = Guid.NewGuid().ToString() } }
-            }, false);
-            AgentCall("AgentStart");
+            _tray = RealAgent.SignOnAuthority(() => new[] { new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = Guid.NewGuid().ToString() } });
+            RealAgent.Call("AgentStart");
 
             Context.Current = null;
             Explorer = new Explorer(Output);
             Explorer.Register(typeof(OrionFolderItemPresenter).Assembly, typeof(MellaLorOffline).Assembly);
             Root = Explorer.CreateRoot(new Guid(Constants.OrionRootFolderGuid));
-            TestEnv.WaitFor(() => Context.Current.ContentManagerService.IsConnected, 90, "the agent's sign-on");
+            LocalBus.WaitFor(() => Context.Current.ContentManagerService.IsConnected, 90, "the agent's sign-on");
         }
 
         public AdcServer.AdcService Server { get; private set; }
@@ -125,7 +118,7 @@ namespace MellaLor.ExplorerIntegration.Tests
 
         public void Dispose()
         {
-            AgentCall("AgentStop");
+            RealAgent.Call("AgentStop");
             Context.Current = null;
             Server.Dispose();
             try { Directory.Delete(Path.Combine(Constants.RootPathBase, Product), true); } catch (IOException) { }
@@ -136,12 +129,6 @@ namespace MellaLor.ExplorerIntegration.Tests
             return "/remote/dav/v1/folders/" + string.Join("/", path.Split('/').Select(Uri.EscapeDataString));
         }
 
-        /// <summary>Agent.AgentStart/AgentStop (the agent's class is internal to its exe).</summary>
-        private static void AgentCall(string method)
-        {
-            System.Reflection.Assembly.Load("CyvaVio.Desktop.Agent").GetType("CyvaVio.Desktop.Agent.Agent", true).GetMethod(method).Invoke(null, null);
-        }
-
         private int Send(string method, string path, string body, string contentType = "text/plain")
         {
             string ignored;
@@ -150,37 +137,8 @@ namespace MellaLor.ExplorerIntegration.Tests
 
         private int Send(string method, string path, string body, string contentType, out string answer)
         {
-            var request = (HttpWebRequest)WebRequest.Create(Server.BaseUrl + path);
-            request.Method = method;
-            request.CookieContainer = _cookies;
-            if (body != null)
-            {
-                var bytes = Encoding.UTF8.GetBytes(body);
-                request.ContentType = contentType;
-                request.ContentLength = bytes.Length;
-                using (var stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
-            }
-            else if (method != "GET")
-            {
-                request.ContentLength = 0;
-            }
-
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e)
-            {
-                response = (HttpWebResponse)e.Response;
-            }
-
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                answer = reader.ReadToEnd();
-                return (int)response.StatusCode;
-            }
+            WebHeaderCollection ignored;
+            return RealAgent.Send(Server.BaseUrl + path, _cookies, method, body, contentType, out answer, out ignored);
         }
     }
 
@@ -253,7 +211,7 @@ namespace MellaLor.ExplorerIntegration.Tests
             _x.Explorer.Open(matter, file);
 
             Assert.Equal("the report", File.ReadAllText(file.Model.FullPath));
-            TestEnv.WaitFor(() => File.Exists(opened), 20, "the desktop's opener");
+            LocalBus.WaitFor(() => File.Exists(opened), 20, "the desktop's opener");
             Assert.Equal(file.Model.FullPath, File.ReadAllText(opened).Trim());
         }
 
@@ -267,7 +225,7 @@ namespace MellaLor.ExplorerIntegration.Tests
                 _x.Explorer.SendTo(typeof(OrionSendTo), file);
             }
 
-            TestEnv.WaitFor(() => _x.ServerFile("Client A/Matter 2/sent.txt") != null, 60, "the sent file on the service");
+            LocalBus.WaitFor(() => _x.ServerFile("Client A/Matter 2/sent.txt") != null, 60, "the sent file on the service");
             Assert.Equal("sent content", _x.ServerFile("Client A/Matter 2/sent.txt"));
         }
     }

@@ -8,6 +8,7 @@ using Ical.Net.DataTypes;
 using Ical.Net.General;
 using Ical.Net.Serialization.iCalendar.Serializers;
 using jabber.protocol.client;
+using MellaLor.Tests.Shared;
 using MellaLor.Utilities.ElvoLix;
 using MellaLor.Utilities.ElvoLix.Calendar;
 using MellaLor.Utilities.ElvoLix.Notifications;
@@ -62,7 +63,7 @@ namespace MellaLor.ExtendedMapi.Tests
             };
             _channel.IQReceived += OnIQ;
             _channel.StartConnectingToChannel();
-            TestEnv.WaitFor(() => _channel.IsConnected, 30, "the stand-in agent to join the room");
+            LocalBus.WaitFor(() => _channel.IsConnected, 30, "the stand-in agent to join the room");
         }
 
         public bool SignedOn { get; private set; }

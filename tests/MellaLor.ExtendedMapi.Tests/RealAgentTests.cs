@@ -7,8 +7,8 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using MapiHost;
+using MellaLor.Tests.Shared;
 using MellaLor.Utilities.ElvoLix.Signon;
-using MellaLor.Utilities.Jabber.Messages;
 using MellaLor.Utilities.Services;
 using Xunit;
 using Xunit.Abstractions;
@@ -67,18 +67,12 @@ namespace MellaLor.ExtendedMapi.Tests
             if (manager != null)
                 manager.GetType().GetField("_mapper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(manager, null);
 
-            _tray = new ContentManagerService("READ_TOKEN_PLACEHOLDER", "WRITE_TOKEN_PLACEHOLDER", "UI_",
-                                              () => new[] { "http://cyvavio.com/wsf/uidisplay#authority" });
-            _tray.OnMultiSignonData += (request, answer) => answer(new MultiSignonResponse
-            {
-                ProfileIdentifier = "e2e-profile",
-                Signons = new SignonList { new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = "5c1d2e3f-4a5b-4c6d-8e7f-90a1b2c3d4e5" } }
-            }, false);
-            AgentCall("AgentStart");
+            _tray = RealAgent.SignOnAuthority(() => new[] { new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = "5c1d2e3f-4a5b-4c6d-8e7f-90a1b2c3d4e5" } });
+            RealAgent.Call("AgentStart");
 
             Provider = new NativeProvider();
             Provider.Open("DAV");
-            TestEnv.WaitFor(() => Folder() != null, 60, "the agent's calendar folder in the store");
+            LocalBus.WaitFor(() => Folder() != null, 60, "the agent's calendar folder in the store");
             FolderId = Folder().GetID();
         }
 
@@ -89,14 +83,8 @@ namespace MellaLor.ExtendedMapi.Tests
         public void Dispose()
         {
             Provider.Close();
-            AgentCall("AgentStop");
+            RealAgent.Call("AgentStop");
             Server.Dispose();
-        }
-
-        /// <summary>Agent.AgentStart/AgentStop (the agent's class is internal to its exe).</summary>
-        private static void AgentCall(string method)
-        {
-            System.Reflection.Assembly.Load("CyvaVio.Desktop.Agent").GetType("CyvaVio.Desktop.Agent.Agent", true).GetMethod(method).Invoke(null, null);
         }
 
         /// <summary>The calendar folder the agent offers (not the stand-in agent's, which may linger).</summary>
@@ -185,37 +173,7 @@ namespace MellaLor.ExtendedMapi.Tests
 
         private int Send(string method, string path, string body, string contentType, out string answer, out WebHeaderCollection headers)
         {
-            var request = (HttpWebRequest) WebRequest.Create(Server.BaseUrl + path);
-            request.Method = method;
-            request.CookieContainer = _cookies;
-            if (body != null)
-            {
-                var bytes = Encoding.UTF8.GetBytes(body);
-                request.ContentType = contentType;
-                request.ContentLength = bytes.Length;
-                using (var stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
-            }
-            else if (method != "GET")
-            {
-                request.ContentLength = 0;
-            }
-
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse) request.GetResponse();
-            }
-            catch (WebException e)
-            {
-                response = (HttpWebResponse) e.Response;
-            }
-            headers = response.Headers;
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                answer = reader.ReadToEnd();
-                return (int) response.StatusCode;
-            }
+            return RealAgent.Send(Server.BaseUrl + path, _cookies, method, body, contentType, out answer, out headers);
         }
     }
 
@@ -235,7 +193,7 @@ namespace MellaLor.ExtendedMapi.Tests
         [Fact]
         public void TheServicesEventShowsInTheCalendarTableAndAnEventMadeInTheStoreReachesTheService()
         {
-            TestEnv.WaitFor(() => _f.Row("Lease hearing") != null, 30, "the service's event in the calendar table");
+            LocalBus.WaitFor(() => _f.Row("Lease hearing") != null, 30, "the service's event in the calendar table");
             var row = _f.Row("Lease hearing");
             var properties = _f.Provider.Properties((byte[]) row[Tags.PR_ENTRYID]);
             Assert.Equal(RealAgentFixture.HearingStart, NativeProvider.FromFileTime(properties[_f.Provider.Named.StartWhole]));
@@ -263,7 +221,7 @@ namespace MellaLor.ExtendedMapi.Tests
             var xuid = _f.CreateOnServer(ics);
             _f.PollNow();
             Assert.NotNull(WaitForContentsChange(since));
-            TestEnv.WaitFor(() => _f.Row("Mediation") != null, 20, "the service's new event in the calendar table");
+            LocalBus.WaitFor(() => _f.Row("Mediation") != null, 20, "the service's new event in the calendar table");
             var entryId = (byte[]) _f.Row("Mediation")[Tags.PR_ENTRYID];
             Assert.Equal("Room 9", _f.Provider.Properties(entryId)[_f.Provider.Named.Location]);
 
@@ -274,7 +232,7 @@ namespace MellaLor.ExtendedMapi.Tests
             Assert.Equal(200, _f.ChangeOnServer(moved));
             _f.PollNow();
             Assert.NotNull(WaitForContentsChange(since));
-            TestEnv.WaitFor(() => _f.Row("Mediation (moved)") != null, 20, "the service's change in the calendar table");
+            LocalBus.WaitFor(() => _f.Row("Mediation (moved)") != null, 20, "the service's change in the calendar table");
             Assert.Null(_f.Row("Mediation"));
             var properties = _f.Provider.Properties((byte[]) _f.Row("Mediation (moved)")[Tags.PR_ENTRYID]);
             Assert.Equal(start.AddHours(1), NativeProvider.FromFileTime(properties[_f.Provider.Named.StartWhole]));
@@ -284,7 +242,7 @@ namespace MellaLor.ExtendedMapi.Tests
             Assert.Equal(204, _f.DeleteOnServer(xuid));
             _f.PollNow();
             Assert.NotNull(_f.Provider.WaitForNotification(n => n.Type == NotificationType.ItemDeleted, since, TimeSpan.FromSeconds(20)));
-            TestEnv.WaitFor(() => _f.Row("Mediation (moved)") == null, 20, "the service's deletion in the calendar table");
+            LocalBus.WaitFor(() => _f.Row("Mediation (moved)") == null, 20, "the service's deletion in the calendar table");
         }
 
         [Fact]
@@ -306,7 +264,7 @@ namespace MellaLor.ExtendedMapi.Tests
 
             // The agent's next poll brings the service's deletion; the cache the next session reads has no trace of it.
             _f.PollNow();
-            TestEnv.WaitFor(() => !_f.AgentCalendar().Contains("Quick call"), 20, "the deleted event gone from the agent's calendar cache");
+            LocalBus.WaitFor(() => !_f.AgentCalendar().Contains("Quick call"), 20, "the deleted event gone from the agent's calendar cache");
             Assert.Null(_f.Row("Quick call (changed)"));
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Ical.Net.DataTypes;
 using MapiHost;
 using MellaLor.ExtendedMapi.Helpers.Recurrence;
+using MellaLor.Tests.Shared;
 using MellaLor.Utilities.ElvoLix.Notifications;
 using Xunit;
 
@@ -158,7 +159,7 @@ namespace MellaLor.ExtendedMapi.Tests
             Assert.Equal(entryId, _f.Store.UpdateItem(entryId, NativeProvider.ToPropertyArray(snooze)));
 
             Assert.Equal(snoozedUntil, Convert.ToInt64(_f.Provider.Properties(entryId)[_f.Named.ReminderSignalTime]));
-            TestEnv.WaitFor(() => _f.Agent.Received.Count > sentBefore, 15, "the reminder update");
+            LocalBus.WaitFor(() => _f.Agent.Received.Count > sentBefore, 15, "the reminder update");
             var sent = FakeAgent.Load(_f.Agent.Received.Last()).SelectMany(c => c.Events).Single();
             Assert.Equal(snoozedUntil.ToString(), Convert.ToString(sent.Properties["X-TRSNOOZEDTIME"].Value));
         }

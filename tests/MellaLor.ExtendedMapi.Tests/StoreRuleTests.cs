@@ -7,6 +7,7 @@ using MapiHost;
 using MellaLor.ExtendedMapi.Business;
 using MellaLor.ExtendedMapi.Helpers;
 using MellaLor.ExtendedMapi.Helpers.PropertyMerge;
+using MellaLor.Tests.Shared;
 using Xunit;
 
 namespace MellaLor.ExtendedMapi.Tests
@@ -39,7 +40,7 @@ namespace MellaLor.ExtendedMapi.Tests
             {
                 _f.Agent.SetSignedOn(false);
 
-                TestEnv.WaitFor(() => _f.Provider.CalendarFolders().Length == 0, 20, "the calendar folder to go");
+                LocalBus.WaitFor(() => _f.Provider.CalendarFolders().Length == 0, 20, "the calendar folder to go");
                 Assert.NotNull(_f.Provider.WaitForNotification(n => n.Table == TableNotificationType.HeirarchyTable && n.ItemId.SequenceEqual(ipmRoot),
                                                                since, TimeSpan.FromSeconds(5)));
             }

@@ -2,9 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
+using MellaLor.Tests.Shared;
 using MellaLor.Utilities.ElvoLix.Signon;
-using MellaLor.Utilities.Jabber.Messages;
 using MellaLor.Utilities.Services;
 using Microsoft.Win32;
 using Xunit;
@@ -53,20 +52,14 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme", null));
             Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme/Lease", null));
 
-            _tray = new ContentManagerService("READ_TOKEN_PLACEHOLDER", "WRITE_TOKEN_PLACEHOLDER", "UI_",
-                                              () => new[] { "http://cyvavio.com/wsf/uidisplay#authority" });
-            _tray.OnMultiSignonData += (request, answer) => answer(new MultiSignonResponse
+            _tray = RealAgent.SignOnAuthority(() => new[]
             {
-                ProfileIdentifier = "e2e-profile",
-                Signons = new SignonList
-                {
-                    new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = "5c1d2e3f-4a5b-4c6d-8e7f-90a1b2c3d4e5" },
-                    new Signon { GenericProduct = ContactsProduct, RegistrationKey = "registration-2", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = "6d2e3f4a-5b6c-4d7e-8f90-a1b2c3d4e5f6" }
-                }
-            }, false);
-            AgentCall("AgentStart");
+                new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = "5c1d2e3f-4a5b-4c6d-8e7f-90a1b2c3d4e5" },
+                new Signon { GenericProduct = ContactsProduct, RegistrationKey = "registration-2", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = "6d2e3f4a-5b6c-4d7e-8f90-a1b2c3d4e5f6" }
+            });
+            RealAgent.Call("AgentStart");
             // The add-in keeps the mappers it first gets: it starts once the agent maps both products' collections.
-            RealAgentEnv.WaitFor(() =>
+            LocalBus.WaitFor(() =>
             {
                 foreach (var cache in new[] { "_folderMappers", "_contactMappers" })
                     typeof(ContentManagerService).GetField(cache, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_tray, null);
@@ -89,7 +82,7 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
         public void Dispose()
         {
             Outlook.Stop();
-            AgentCall("AgentStop");
+            RealAgent.Call("AgentStop");
             Server.Dispose();
         }
 
@@ -128,33 +121,11 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             }
         }
 
-        /// <summary>Agent.AgentStart/AgentStop (the agent's class is internal to its exe).</summary>
-        private static void AgentCall(string method)
-        {
-            System.Reflection.Assembly.Load("CyvaVio.Desktop.Agent").GetType("CyvaVio.Desktop.Agent.Agent", true).GetMethod(method).Invoke(null, null);
-        }
-
         private int Send(string method, string path, string body)
         {
-            var request = (HttpWebRequest) WebRequest.Create(Server.BaseUrl + path);
-            request.Method = method;
-            request.CookieContainer = _cookies;
-            var bytes = Encoding.UTF8.GetBytes(body ?? string.Empty);
-            request.ContentType = "application/json";
-            request.ContentLength = bytes.Length;
-            if (bytes.Length > 0)
-                using (var stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse) request.GetResponse();
-            }
-            catch (WebException e)
-            {
-                response = (HttpWebResponse) e.Response;
-            }
-            using (response)
-                return (int) response.StatusCode;
+            string ignored;
+            WebHeaderCollection headers;
+            return RealAgent.Send(Server.BaseUrl + path, _cookies, method, body, "application/json", out ignored, out headers);
         }
     }
 
@@ -183,8 +154,8 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             _f.Outlook.DropMail(mail, RealAgentFixture.Matter);
 
             var onServer = _f.Server.Store.DiskPath(_f.Account, "Acme/Lease/" + fileName);
-            RealAgentEnv.WaitFor(() => File.Exists(onServer), 60, "the mail on the service: " + _f.Output);
-            RealAgentEnv.WaitFor(() => File.ReadAllText(onServer).Contains("Subject: Lease terms"), 10, "the mail's content on the service");
+            LocalBus.WaitFor(() => File.Exists(onServer), 60, "the mail on the service: " + _f.Output);
+            LocalBus.WaitFor(() => File.ReadAllText(onServer).Contains("Subject: Lease terms"), 10, "the mail's content on the service");
         }
 
         [Fact]
@@ -199,7 +170,7 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
         {
             _f.Outlook.AddContact(RealAgentFixture.ContactsStore + @"\" + Presenter.SlwContactsFolderName, "Jane Roe", "jane.roe@example.com", "Roe & Co");
 
-            RealAgentEnv.WaitFor(() =>
+            LocalBus.WaitFor(() =>
             {
                 lock (_f.Server.Store.Lock) return _f.Account.Contacts.Any(c => c.VCard.Contains("Jane Roe") && c.VCard.Contains("jane.roe@example.com"));
             }, 60, "the contact on the service: " + _f.Output);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Resources;
 using System.Threading;
@@ -18,6 +17,7 @@ using MellaLor.Utilities.Jabber.Handlers;
 using MellaLor.Utilities.Services;
 using Microsoft.Win32;
 using OnePassServer;
+using MellaLor.Tests.Shared;
 using Xunit;
 
 namespace MellaLor.SysTray.Tests
@@ -43,9 +43,9 @@ namespace MellaLor.SysTray.Tests
             var dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Path.Combine(TestBus.Root, "signon-data-" + Guid.NewGuid().ToString("N")));
             SignOnKeys.Use();
-            var signOn = new SignOnService(FreePort());
+            var signOn = new SignOnService(LocalBus.FreePort());
             signOn.Start();
-            var adc = new AdcServer.AdcService(FreePort(), System.IO.Path.Combine(TestBus.Root, "adc-" + Guid.NewGuid().ToString("N")));
+            var adc = new AdcServer.AdcService(LocalBus.FreePort(), System.IO.Path.Combine(TestBus.Root, "adc-" + Guid.NewGuid().ToString("N")));
             adc.Start();
             var environment = Form.Presenter.GetTargetEnvironment;
             var oldAdcUrl = Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + ProductUrls + environment, "ADCURL", null);
@@ -233,15 +233,6 @@ namespace MellaLor.SysTray.Tests
         {
             public new bool Equals(object x, object y) => ReferenceEquals(x, y);
             public int GetHashCode(object obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 

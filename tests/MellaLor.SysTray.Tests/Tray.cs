@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -17,14 +16,6 @@ namespace MellaLor.SysTray.Tests
     {
         private static readonly object _busLock = new object();
         private static bool _busStarted;
-
-        /// <summary>
-        /// run/ of the work tree this file was compiled from (the build output may be elsewhere).
-        /// </summary>
-        public static string RunDirectory([CallerFilePath] string sourceFile = "")
-        {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "run"));
-        }
 
         /// <summary>
         /// Starts the tests' own bus once and takes its settings (MONO_REGISTRY_PATH) into this

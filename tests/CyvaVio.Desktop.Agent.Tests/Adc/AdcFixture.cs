@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
@@ -17,6 +16,7 @@ using MellaLor.Utilities.Registry;
 using MellaLor.Utilities.Services;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
+using MellaLor.Tests.Shared;
 using Xunit;
 
 namespace CyvaVio.Desktop.Agent.Tests.Adc
@@ -48,7 +48,7 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
 
             DataDirectory = Path.Combine(Path.GetTempPath(), "adc-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDirectory);
-            Server = new AdcServer.AdcService(FreePort(), Path.Combine(DataDirectory, "server"));
+            Server = new AdcServer.AdcService(LocalBus.FreePort(), Path.Combine(DataDirectory, "server"));
             // Listings expire at once, so folders the tests make through the service are seen at
             // the next lookup (by a delta listing: the account has delta listings on).
             Server.ListingLifetime = TimeSpan.Zero;
@@ -181,15 +181,6 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
         {
             var failed = Assert.Throws<AdcCallFailed>(() => Wait(deferred));
             return failed.InnerException;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>
