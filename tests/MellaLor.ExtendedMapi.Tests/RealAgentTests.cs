@@ -268,6 +268,34 @@ namespace MellaLor.ExtendedMapi.Tests
             Assert.Null(_f.Row("Quick call (changed)"));
         }
 
+        [Fact]
+        public void AnExceptionAndAnAttachmentComeBackFromTheServiceForTheNextSession()
+        {
+            // A series whose fourth day was moved, and an appointment with a file attached in the store.
+            var first = RealAgentFixture.HearingStart.AddDays(10);
+            var series = StoreFixture.Event("Weekly review", first, first.AddHours(1), "RRULE:FREQ=DAILY;COUNT=5");
+            var uid = Regex.Match(series, "(?m)^UID:.*$").Value.Trim();
+            var moved = Regex.Replace(StoreFixture.Event("Review moved", first.AddDays(3).AddHours(2), first.AddDays(3).AddHours(3),
+                                                         "RECURRENCE-ID:" + StoreFixture.Utc(first.AddDays(3))), "(?m)^UID:.*$", uid);
+            _f.CreateOnServer("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//MellaLor tests//EN\r\n" + series + moved + "END:VCALENDAR\r\n");
+            var entryId = Program.NewAppointment(_f.Provider, _f.FolderId, "With the agenda", first, first.AddMinutes(30), -1);
+            var file = Path.Combine(TestEnv.Root, "agenda.txt");
+            File.WriteAllText(file, "1. Budget");
+            var attachment = new Dictionary<uint, object> { { Tags.PR_ATTACH_METHOD, 1 }, { Tags.PR_ATTACH_LONG_FILENAME_W, "agenda.txt" }, { Tags.PR_ATTACH_EXTENSION_W, ".txt" } };
+            _f.Provider.Store.CreateOrUpdateAttachment(entryId, NativeProvider.ToPropertyArray(attachment), _f.Provider.Store.GetNextAttachmentIndex(), file, uint.MaxValue);
+            Assert.NotNull(_f.Provider.Store.UpdateItem(entryId, NativeProvider.ToPropertyArray(new Dictionary<uint, object>())));
+
+            // What the service answers is what the agent keeps for a new session of the store: the
+            // moved day as its own event, the file with its name, the event with its modification time.
+            _f.PollNow();
+            LocalBus.WaitFor(() => new[] { "Weekly review", "Review moved", "/attachments/" }.All(_f.AgentCalendar().Contains), 20, "the service's answer in the agent's calendar cache");
+            var events = FakeAgent.Load(_f.AgentCalendar()).SelectMany(c => c.Events).ToList();
+            Assert.Equal(first.AddDays(3), events.Single(e => e.Summary == "Review moved").RecurrenceId.AsUtc);
+            var agenda = events.Single(e => e.Summary == "With the agenda");
+            Assert.Equal("agenda.txt", agenda.Attachments.Single().Parameters.Single(p => p.Name == "X-FILENAME").Value);
+            Assert.NotNull(agenda.Properties["LAST-MODIFIED"]);
+        }
+
         private Notification WaitForContentsChange(DateTime since)
         {
             return _f.Provider.WaitForNotification(n => n.Type == NotificationType.TableModified && n.Table == TableNotificationType.ContentsTable &&

@@ -2,8 +2,9 @@
 // calendars and calendarEvents collections share one store per account. POST creates an event (its
 // X-UID and lasting event id assigned here; its ETag is its UID), PUT replaces the event its X-UID
 // names, DELETE removes the event its body names and records the deletion; GET answers the whole calendar (legacy), a date range
-// (/range) or what changed since a time (/changes, deletions included). Inline attachments are kept
-// apart and linked (/attachments/{id}).
+// (/range) or what changed since a time (/changes, deletions included). Every VEVENT of a body is kept:
+// the first is the event, the others its changed occurrences (RECURRENCE-ID), answered as <X-UID>_<n>.
+// Inline attachments are kept apart and linked (/attachments/{id}) with their other parameters.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,7 +17,7 @@ namespace AdcServer
 {
     public class CalendarHandler
     {
-        private static readonly string[] ServerProperties = { "X-UID", "X-TRCALID", "X-TREVENTID", "X-TRMATTERID", "X-ISDELETED", "X-PARENTISDELETED" };
+        private static readonly string[] ServerProperties = { "X-UID", "X-TRCALID", "X-TREVENTID", "X-TRMATTERID", "X-ISDELETED", "X-PARENTISDELETED", "LAST-MODIFIED" };
 
         private readonly AdcService _service;
 
@@ -78,13 +79,17 @@ namespace AdcServer
             call.Empty(status);
         }
 
-        /// <summary>Takes the first VEVENT of the body into the record; answers 400 and returns false when there is none.</summary>
+        /// <summary>Takes every VEVENT of the body into the record; answers 400 and returns false when there is none.</summary>
         private bool Fill(Call call, Account account, EventRecord record)
         {
             var lines = Unfold(call.BodyText());
-            var begin = lines.FindIndex(l => l.Equals("BEGIN:VEVENT", StringComparison.OrdinalIgnoreCase));
-            var end = lines.FindIndex(l => l.Equals("END:VEVENT", StringComparison.OrdinalIgnoreCase));
-            if (begin < 0 || end < begin)
+            var events = new List<List<string>>();
+            for (var begin = lines.FindIndex(IsBegin); begin >= 0; begin = lines.FindIndex(begin + 1, IsBegin))
+            {
+                var end = lines.FindIndex(begin, l => l.Equals("END:VEVENT", StringComparison.OrdinalIgnoreCase));
+                if (end > begin) events.Add(lines.Skip(begin + 1).Take(end - begin - 1).ToList());
+            }
+            if (events.Count == 0)
             {
                 call.Empty(400);
                 return false;
@@ -98,8 +103,30 @@ namespace AdcServer
                 return false;
             }
 
+            var bodies = events.Select(e => Kept(call, account, record, e)).ToList();
+            if (!bodies[0].Any(l => Name(l) == "UID")) bodies[0].Insert(0, "UID:" + record.XUid);
+
+            record.Body = string.Join("\r\n", bodies[0]);
+            record.Occurrences = bodies.Skip(1).Select(b => string.Join("\r\n", b)).ToList();
+            record.StartUtc = start;
+            record.EndUtc = finish;
+            record.Recurs = recurs;
+            record.ModifiedUtc = DateTime.UtcNow;
+            // The event's id stays for its life: the agent finds an event's deletion by it (X-TREVENTID).
+            record.EventId = record.EventId ?? Guid.NewGuid().ToString("N");
+            return true;
+        }
+
+        private static bool IsBegin(string line)
+        {
+            return line.Equals("BEGIN:VEVENT", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>The lines of one VEVENT the record keeps: no server properties, inline attachments stored and linked.</summary>
+        private List<string> Kept(Call call, Account account, EventRecord record, List<string> lines)
+        {
             var kept = new List<string>();
-            foreach (var line in lines.Skip(begin + 1).Take(end - begin - 1))
+            foreach (var line in lines)
             {
                 var name = Name(line);
                 if (ServerProperties.Contains(name)) continue;
@@ -109,21 +136,13 @@ namespace AdcServer
                     Directory.CreateDirectory(_service.Store.AttachmentsRoot(account));
                     File.WriteAllBytes(Path.Combine(_service.Store.AttachmentsRoot(account), id), Convert.FromBase64String(line.Substring(line.IndexOf(':') + 1)));
                     record.AttachmentIds.Add(id);
-                    kept.Add("ATTACH:" + _service.CollectionUrl(call, "calendarEvents") + "/attachments/" + id);
+                    var parameters = line.Substring(0, line.IndexOf(':')).Split(';').Where(p => !p.StartsWith("ENCODING=", StringComparison.OrdinalIgnoreCase) && !p.StartsWith("VALUE=", StringComparison.OrdinalIgnoreCase));
+                    kept.Add(string.Join(";", parameters) + ":" + _service.CollectionUrl(call, "calendarEvents") + "/attachments/" + id);
                     continue;
                 }
                 kept.Add(line);
             }
-            if (!kept.Any(l => Name(l) == "UID")) kept.Insert(0, "UID:" + record.XUid);
-
-            record.Body = string.Join("\r\n", kept);
-            record.StartUtc = start;
-            record.EndUtc = finish;
-            record.Recurs = recurs;
-            record.ModifiedUtc = DateTime.UtcNow;
-            // The event's id stays for its life: the agent finds an event's deletion by it (X-TREVENTID).
-            record.EventId = record.EventId ?? Guid.NewGuid().ToString("N");
-            return true;
+            return kept;
         }
 
         private static bool Times(string text, out DateTime start, out DateTime end, out bool recurs)
@@ -258,14 +277,15 @@ namespace AdcServer
 
         private string Text(Call call, Account account, EventRecord e)
         {
-            return string.Join("\r\n",
+            return string.Join("\r\n", new[] { e.Body }.Concat(e.Occurrences).Select((body, n) => string.Join("\r\n",
                 "BEGIN:VEVENT",
-                "X-UID:" + e.XUid,
+                "X-UID:" + e.XUid + (n == 0 ? "" : "_" + n),
                 "X-TRCALID:" + account.CalendarId,
-                "X-TREVENTID:" + e.EventId,
+                "X-TREVENTID:" + e.EventId + (n == 0 ? "" : "_" + n),
                 "X-TRMATTERID:" + e.MatterId,
-                e.Body,
-                "END:VEVENT");
+                "LAST-MODIFIED:" + e.ModifiedUtc.ToString("yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture),
+                body,
+                "END:VEVENT")));
         }
 
         private void Answer(Call call, Account account, IEnumerable<string> events)

@@ -109,6 +109,8 @@ namespace AdcServer
         public string MatterId;
         /// <summary>The VEVENT lines, without BEGIN/END and without the properties the server sets.</summary>
         public string Body;
+        /// <summary>The VEVENT lines of its changed occurrences (RECURRENCE-ID), as Body.</summary>
+        public List<string> Occurrences = new List<string>();
         public DateTime StartUtc;
         public DateTime EndUtc;
         public bool Recurs;

@@ -33,10 +33,10 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
             {
                 var request = Payload.Get<ProviderMetadataRequest>(InfoQuery);
                 IADCResourceProvider provider;
-                // An unknown product family gets a user message as the error, not an exception.
+                // TryGetProductProvider has already answered with NoProvider when it fails.
                 if (!TryGetProductProvider(request.ProductFamily, out provider))
                 {
-                    Failure(UserMessages.CannotRetrieveProduct);
+                    Context.Current.Logger.Error(UserMessages.CannotRetrieveProduct);
                     return;
                 }
 
