@@ -94,6 +94,12 @@ namespace MellaLor.QuickBooks.Tests
         public TaskScheduler UiScheduler { get; private set; }
         public Label ProgressLabel { get; private set; }
 
+        /// <summary>Whether the window the sync runs from takes clicks again (the conflicts dialog gave it back).</summary>
+        public bool UiEnabled
+        {
+            get { return (bool)_uiForm.Invoke(new Func<bool>(() => _uiForm.Enabled)); }
+        }
+
         /// <summary>Answers a shown conflicts dialog; returns false while it is not ready.</summary>
         public Func<ConflictResolutionDlg, bool> DialogHandler { get; set; }
 

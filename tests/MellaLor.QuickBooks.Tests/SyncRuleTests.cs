@@ -45,6 +45,7 @@ namespace MellaLor.QuickBooks.Tests
                 var sync = run.Sync();
 
                 Assert.True(mergeOffered);
+                Assert.True(_fixture.UiEnabled);
 
                 var client = Assert.Single(sync.Clients);
                 Assert.Equal("Complete", client.SyncStatus);

@@ -1573,7 +1573,7 @@ namespace MellaLor.QuickBooks.Conflicts {
             buttonSaveCont.Click -= buttonSaveCont_Click_Customer;
             textBoxLongField.TextChanged -= textBoxLongField_TextChanged_Customer;
             radioSaveAsNew.CheckedChanged -= radioSaveAsNew_CheckedChanged_Customer;
-            Hide();
+            DialogResult = DialogResult.OK;
         }
 
         /// <summary>
@@ -1624,21 +1624,21 @@ namespace MellaLor.QuickBooks.Conflicts {
             textBoxDisplayNameInput.TextChanged -= textBoxDisplayNameInput_TextChanged;
             // Removes the container that radioSaveAsNew_CheckedChanged_Job adds to panelContact.
             panelContact.Controls.Remove(panelDisplayNameInputContainer);
-            Hide();
+            DialogResult = DialogResult.OK;
         }
 
         private void buttonNext_Click(object sender, EventArgs e) {
             // Same reasoning as in buttonNext_Click.
             radioSaveAsNew.Checked = false; // Must set false to get Customer context that doen't know about radio button
             ReturnValue = ReturnCodes.Next;
-            Hide();
+            DialogResult = DialogResult.OK;
         }
 
         private void buttonSkip_Click(object sender, EventArgs e) {
             // Same reasoning as in buttonNext_Click.
             radioSaveAsNew.Checked = false; // Must set false to get Customer context that doen't know about radio button
             ReturnValue = ReturnCodes.Skip;
-            Hide();
+            DialogResult = DialogResult.OK;
         }
 
         /// <summary>
@@ -1652,10 +1652,10 @@ namespace MellaLor.QuickBooks.Conflicts {
 
         /// <summary>
         /// Any result other than Cancel keeps the form alive and only hides it, so the instance can
-        /// be shown for the next conflict.
+        /// be shown for the next conflict. A modal dialog ends by its DialogResult and stays alive.
         /// </summary>
         private void ConflictResolutionDlg_FormClosing(object sender, FormClosingEventArgs e) {
-            if(ReturnValue != ReturnCodes.Cancel) {
+            if(ReturnValue != ReturnCodes.Cancel && !Modal) {
                 Hide();
                 e.Cancel = true;
             }
