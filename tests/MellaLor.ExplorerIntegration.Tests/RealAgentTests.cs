@@ -73,6 +73,8 @@ namespace MellaLor.ExplorerIntegration.Tests
 
             Assert.Equal(201, Send("PUT", Dav("Client A/Matter 1/report.txt"), "the report", "text/plain"));
             Assert.Equal(201, Send("PUT", Dav("Client A/Matter 2/to-delete.txt"), "old", "text/plain"));
+            Assert.Equal(201, Send("PUT", Dav("Client A/Matter 1/to-copy.txt"), "copied", "text/plain"));
+            Assert.Equal(201, Send("PUT", Dav("Client A/Matter 1/to-move.txt"), "moved", "text/plain"));
 
             _tray = RealAgent.SignOnAuthority(() => new[] { new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = Guid.NewGuid().ToString() } });
             RealAgent.Call("AgentStart");
@@ -213,6 +215,50 @@ namespace MellaLor.ExplorerIntegration.Tests
             Assert.Equal("the report", File.ReadAllText(file.Model.FullPath));
             LocalBus.WaitFor(() => File.Exists(opened), 20, "the desktop's opener");
             Assert.Equal(file.Model.FullPath, File.ReadAllText(opened).Trim());
+        }
+
+        [Theory]
+        [InlineData("copy", "to-copy.txt", "copied", "Copy")]
+        [InlineData("cut", "to-move.txt", "moved", "Move")]
+        public void APastedFileIsCopiedOrMovedIntoTheOtherMatter(string verb, string name, string content, string answer)
+        {
+            var from = _x.Folder("Client A", "Matter 1");
+            var file = _x.Explorer.Browse(from).Single(i => i.GetDisplayName() == name);
+            var to = _x.Folder("Client A", "Matter 2");
+            _x.Explorer.Browse(to);
+            using (var user = new User(_x.Output))
+            {
+                user.MoveOrCopyAnswer = answer;
+                _x.Explorer.Command(from, verb, file);
+                _x.Explorer.Command(to, "paste");
+            }
+
+            LocalBus.WaitFor(() => _x.ServerFile("Client A/Matter 2/" + name) != null, 60, "the pasted file on the service");
+            Assert.Equal(content, _x.ServerFile("Client A/Matter 2/" + name));
+            Assert.Equal(verb == "copy" ? content : null, _x.ServerFile("Client A/Matter 1/" + name));
+        }
+
+        [Fact]
+        public void ADroppedFolderIsCreatedWithItsFiles()
+        {
+            var matter = _x.Folder("Client A", "Matter 2");
+            var folder = Path.GetDirectoryName(_x.LocalFile("one.txt", "1"));
+            File.WriteAllText(Path.Combine(folder, "two.txt"), "2");
+            using (new User(_x.Output))
+            {
+                Assert.Equal(DragDropEffects.Copy, _x.Explorer.Drop(matter, folder));
+            }
+
+            var name = "Client A/Matter 2/" + Path.GetFileName(folder) + "/";
+            LocalBus.WaitFor(() => _x.ServerFile(name + "one.txt") == "1" && _x.ServerFile(name + "two.txt") == "2", 60, "the dropped folder's files on the service");
+        }
+
+        [Fact]
+        public void SendToNamesTheProductTheAgentSignedOnTo()
+        {
+            // A new Explorer process loads the Send To entry after the agent recorded its products.
+            typeof(OrionSendTo).TypeInitializer.Invoke(null, null);
+            Assert.Equal(_x.Product, OrionSendTo.DisplayName);
         }
 
         [Fact]

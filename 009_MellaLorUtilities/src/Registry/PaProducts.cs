@@ -168,13 +168,14 @@ namespace MellaLor.Utilities.Registry
 
         /// <summary>
         /// Records that the web service offers this product to the user
-        /// (HKCU ...\PA\SupportedProducts, value &lt;id&gt; = display name).
+        /// (HKCU ...\PA\SupportedProducts\&lt;id&gt;, values ProductFamily and DisplayName, as the Send To entry reads them).
         /// </summary>
         public static void SaveSupportedProduct(Product product)
         {
             if (product == null || string.IsNullOrEmpty(product.ID))
                 return;
-            TryCreateStringValueInRegistry(RegistryHive.CurrentUser, SupportedProductsPath, product.ID, product.DisplayName);
+            TryCreateStringValueInRegistry(RegistryHive.CurrentUser, SupportedProductsPath + "\\" + product.ID, "ProductFamily", product.ProductFamily.ToString());
+            TryCreateStringValueInRegistry(RegistryHive.CurrentUser, SupportedProductsPath + "\\" + product.ID, "DisplayName", product.DisplayName);
         }
 
         /// <summary>

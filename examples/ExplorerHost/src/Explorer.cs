@@ -249,6 +249,18 @@ namespace ExplorerHost
             }
         }
 
+        /// <summary>A verb of the context menu of the selection (of the folder's background when none), e.g. cut, copy, paste.</summary>
+        public void Command(NSEFolder folder, string verb, params NSEItem[] selection)
+        {
+            folder.SetSelection(selection);
+            var command = ContextMenu(folder, selection).Items.FirstOrDefault(i => i.Verb == verb);
+            _out.WriteLine("{0,-10} {1}{2}", verb, string.Join(", ", selection.Select(i => i.GetDisplayName())), command == null ? ": no such verb" : command.Enabled ? string.Empty : ": disabled");
+            if (command != null && command.Enabled)
+            {
+                folder.OnExecuteMenuItem(new ExecuteMenuitemsEventArgs(command, selection));
+            }
+        }
+
         /// <summary>An in-place rename; true when the folder took the new name.</summary>
         public bool Rename(NSEFolder folder, NSEItem item, string newName)
         {

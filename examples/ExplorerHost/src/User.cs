@@ -24,6 +24,7 @@ namespace ExplorerHost
         {
             _out = output;
             MessageBoxAnswer = "Yes";
+            MoveOrCopyAnswer = "Copy";
             _timer = new Timer { Interval = 100 };
             _timer.Tick += (sender, e) => AnswerOpenDialogs();
             _timer.Start();
@@ -31,6 +32,9 @@ namespace ExplorerHost
 
         /// <summary>The button pressed in message boxes (Yes, No, OK, Cancel); OK where it is missing.</summary>
         public string MessageBoxAnswer { get; set; }
+
+        /// <summary>The button pressed when asked whether to move or copy items of the product's folder (Move, Copy, Cancel).</summary>
+        public string MoveOrCopyAnswer { get; set; }
 
         /// <summary>The folder picked in the Send To folder picker, as "product\folder\sub folder".</summary>
         public string FolderToPick { get; set; }
@@ -57,8 +61,8 @@ namespace ExplorerHost
                 }
                 else if (form is MoveCopyCancelDialog)
                 {
-                    Seen(form.Text, "move or copy", "Copy");
-                    Press(form, "Copy");
+                    Seen(form.Text, "move or copy", MoveOrCopyAnswer);
+                    Press(form, MoveOrCopyAnswer);
                 }
                 else
                 {

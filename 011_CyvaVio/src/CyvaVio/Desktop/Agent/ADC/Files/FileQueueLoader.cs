@@ -64,8 +64,8 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
         }
 
         /// <summary>
-        /// Files are queued directly; a directory only leads to work when its action is Copy, and
-        /// other directory actions are dropped.
+        /// Files are queued directly; a directory only leads to work when its action is Copy or
+        /// Upload (a dropped local folder), and other directory actions are dropped.
         /// </summary>
         private void InternalProcess(object threadContext)
         {
@@ -99,7 +99,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                         return;
                     }
 
-                    if (request.Action == FileAction.Copy)
+                    if (request.Action == FileAction.Copy || request.Action == FileAction.Upload)
                     {
                         var requests = new List<FileMoveRequest>{ request };
                         // Creating the folder tree raises FolderCreatedEvent, which queues the
@@ -184,7 +184,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                 // plus "b.pdf" gives "Matters\A\b.pdf".
                 var request = new FileMoveRequest
                 {
-                    Action = FileAction.Copy,
+                    Action = FileAction.CopyFile, // a local entry copied into the store
                     CreationDate = File.GetCreationTime(fileEntries[i]),
                     Destination =
                         (string.IsNullOrEmpty(item.DestinationUrl) ? item.WebPath : item.DestinationUrl) + "\\" + file, //File name to the end...

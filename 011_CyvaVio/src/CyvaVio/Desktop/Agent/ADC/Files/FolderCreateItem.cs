@@ -134,7 +134,8 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
     internal string ParentWebPath
     {
       // Returns null when WebPath is a root or null, so callers must handle a missing parent.
-      get { return Path.GetDirectoryName(WebPath); }
+      // Under Mono the parent comes back with '/' separators; the agent's paths take '\'.
+      get { return Path.GetDirectoryName(WebPath)?.Replace('/', '\\'); }
     }
 
     /// <summary>

@@ -269,7 +269,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                         NewFileName =  item.NewFileName,
                         OverwriteAction = item.DuplicateFileAction,
                         ProgressType = item.ProgressType,
-                        CreationDate = item.CreationDate < SqlDateTime.MinValue ? (DateTime?) null : item.CreationDate,
+                        CreationDate = item.CreationDate < (DateTime)SqlDateTime.MinValue ? (DateTime?) null : item.CreationDate,
                         UploadFailureDirectory = item.UploadFailureDirectory,
                         UploadSnapshotAction = item.UploadSnapshotAction,
                         UploadTempFilePath = item.UploadTempFilePath,
