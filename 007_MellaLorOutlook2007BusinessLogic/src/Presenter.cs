@@ -858,7 +858,7 @@ namespace MellaLor.Outlook2007.BusinessLogic
 					string emailUrl = mailItem.GetAnyUserProperty( "EmailURL" );
 					string versionHistoryUri = mailItem.GetAnyUserProperty(VERSION_HISTORY_PROPNAME);
 
-                    var fileRequest = new FileDownloadRequest { NoPathMappingNeeded = true, URL = emailUrl, Source = adcPath, Destination = FolderLocations.OutlookDownloadFolder() + @"\" + filename };
+                    var fileRequest = new FileDownloadRequest { URL = emailUrl, Source = adcPath, Destination = FolderLocations.OutlookDownloadFolder() + @"\" + filename };
                     contentManagerService.GetFileFromServer(fileRequest);
 
                     mailItem = ReCreateEmailFromFile( folder, filename, fileRequest.Source, fileRequest.Destination, bUseRDO, emailUrl, bUnread, versionHistoryUri);

@@ -147,7 +147,7 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             Assert.Equal("Firm", shown.SenderName);
             Assert.Equal("Engagement letter.msg", shown.UserProperties.Find(Presenter.PA_FILENAME).Value);
             Assert.Single(matter.Items.OfType<MailItem>(), m => m.Subject == "Engagement letter");
-            Assert.Contains(_x.Agent.Got<FileDownloadRequest>(), r => r.Source == OutlookFixture.ProductName + @"\Client A\Matter 1\Engagement letter.msg");
+            Assert.Contains(_x.Agent.Got<FileDownloadRequest>(), r => r.Source == @"\WB-folders\Client A\Matter 1\Engagement letter.msg");
         }
 
         [Fact]

@@ -3,8 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using MellaLor.Tests.Shared;
+using MellaLor.Utilities.ElvoLix.Contacts;
 using MellaLor.Utilities.ElvoLix.Signon;
 using MellaLor.Utilities.Services;
+using Microsoft.Office.Interop.Outlook;
 using Microsoft.Win32;
 using Xunit;
 
@@ -51,6 +53,7 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             Assert.Equal(200, Send("POST", "/Remote/Session/v1/Start", "{\"SignonToken\":\"" + Token + "\",\"SoftwareVersion\":\"1.0\"}"));
             Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme", null));
             Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme/Lease", null));
+            Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme/Purchase", null));
 
             _tray = RealAgent.SignOnAuthority(() => new[]
             {
@@ -121,7 +124,7 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             }
         }
 
-        private int Send(string method, string path, string body)
+        public int Send(string method, string path, string body)
         {
             string ignored;
             WebHeaderCollection headers;
@@ -156,6 +159,69 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             var onServer = _f.Server.Store.DiskPath(_f.Account, "Acme/Lease/" + fileName);
             LocalBus.WaitFor(() => File.Exists(onServer), 60, "the mail on the service: " + _f.Output);
             LocalBus.WaitFor(() => File.ReadAllText(onServer).Contains("Subject: Lease terms"), 10, "the mail's content on the service");
+        }
+
+        [Fact]
+        public void AServiceMailSelected_IsShownOnceAndDownloaded()
+        {
+            Assert.Equal(201, _f.Send("PUT", "/remote/dav/v1/folders/Acme/Purchase/Deed.msg", "Subject: Deed\r\nFrom: Seller\r\n\r\nThe deed is signed."));
+            _f.Outlook.ShowFolder(RealAgentFixture.Store);
+            _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme");
+            var matter = _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme\Purchase");
+
+            var shown = matter.Items.OfType<MailItem>().Where(m => m.Subject == "Deed").ToList();
+            Assert.Single(shown);
+            Assert.Equal("The deed is signed.", _f.Outlook.SelectMail(shown[0]).Body);
+        }
+
+        /// <summary>Files a new mail in the matter (shown from the store down) and waits for it on the service.</summary>
+        private MailItem FiledOnService(string subject, string matter, out string onServer)
+        {
+            _f.Outlook.ShowFolder(RealAgentFixture.Store);
+            _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme");
+            _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme\" + matter);
+            var mail = _f.Outlook.ReceiveMail(subject, "A Client", "About " + subject);
+            var path = _f.Server.Store.DiskPath(_f.Account, "Acme/" + matter + "/" + _f.Outlook.AddIn.Presenter.CreateFileName(subject, mail.ReceivedTime));
+            var filed = _f.Outlook.DropMail(mail, RealAgentFixture.Store + @"\Acme\" + matter);
+            LocalBus.WaitFor(() => File.Exists(path), 60, "the mail on the service: " + _f.Output);
+            onServer = path;
+            return filed;
+        }
+
+        [Fact]
+        public void AFiledMailMovedToAnotherMatter_IsMovedOnTheService()
+        {
+            string inLease;
+            var filed = FiledOnService("Survey", "Lease", out inLease);
+            _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme\Purchase");
+
+            _f.Outlook.DropMail(filed, RealAgentFixture.Store + @"\Acme\Purchase");
+
+            var inPurchase = inLease.Replace("Lease", "Purchase");
+            LocalBus.WaitFor(() => File.Exists(inPurchase) && !File.Exists(inLease), 60, "the mail moved on the service: " + _f.Output);
+        }
+
+        [Fact]
+        public void AFiledMailDeletedInOutlook_IsDeletedOnTheService()
+        {
+            string onServer;
+            var filed = FiledOnService("Invoice", "Lease", out onServer);
+
+            filed.Delete();
+
+            LocalBus.WaitFor(() => !File.Exists(onServer), 60, "the mail deleted on the service: " + _f.Output);
+        }
+
+        [Fact]
+        public void AContactAddedInPrivate_IsPrivateOnTheService_AndDeletedInOutlook_IsDeletedThere()
+        {
+            var contact = _f.Outlook.AddContact(RealAgentFixture.ContactsStore + @"\" + Presenter.SlwPrivateContactsFolderName, "Pat Lowe", "pat.lowe@example.com", "Lowe Ltd");
+            DateTime synced;
+            Assert.Contains(_f.Outlook.AddIn.ContentManagerService.GetContactsData(null, ContactTypes.Private, out synced), c => c.Data.Contains("Pat Lowe"));
+
+            contact.Delete();
+
+            lock (_f.Server.Store.Lock) Assert.DoesNotContain(_f.Account.Contacts, c => c.VCard.Contains("Pat Lowe"));
         }
 
         [Fact]

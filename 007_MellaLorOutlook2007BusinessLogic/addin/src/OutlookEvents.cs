@@ -21,8 +21,9 @@ namespace MellaLor.Outlook2007
     ///   contacts folders; once connected, the product folder map and the contacts from the service;
     /// - folder switch to a product folder: the service's folders and mails (as "click to view" mails);
     /// - selecting such a mail: it is downloaded from the service in its place;
-    /// - a mail added to a product folder: filed there and uploaded; a contact added to or changed in a
-    ///   product's contacts folder: sent to the service;
+    /// - a mail added to a product folder: filed there and uploaded (moved there when it comes from
+    ///   another matter); a contact added to or changed in a product's contacts folder: sent to the service;
+    /// - a filed mail or a product contact deleted (moved to the store's Deleted Items): deleted on the service;
     /// - send: a mail leaves without the product's properties.
     /// The changes the add-in itself makes raise no work of their own.
     /// </summary>
@@ -96,7 +97,7 @@ namespace MellaLor.Outlook2007
             }
         }
 
-        /// <summary>Listens to the items of the folder and its sub folders (not to Deleted Items).</summary>
+        /// <summary>Listens to the items of the folder and its sub folders (not to those of Deleted Items).</summary>
         private void Watch(IFolder folder)
         {
             var mapiFolder = folder.MapiFolder;
@@ -107,8 +108,8 @@ namespace MellaLor.Outlook2007
                 items.ItemChange += item => OnItemChange(mapiFolder, item);
                 _watched.Add(mapiFolder.EntryID, items);
             }
-            foreach (var child in folder.GetChildFolders().Where(f => !(f.Parent.IsRoot && f.Name == "Deleted Items")))
-                Watch(child);
+            if (!IsDeletedItems(folder))
+                folder.GetChildFolders().ForEach(Watch);
         }
 
         private void OnFolderSwitch()
@@ -148,6 +149,7 @@ namespace MellaLor.Outlook2007
             {
                 if (!filed.Contains(email.Name))
                     ShowServiceMail(folder, email);
+                filed.Add(email.Name);
             }
         }
 
@@ -202,7 +204,9 @@ namespace MellaLor.Outlook2007
             {
                 var target = OutlookFolder.Of(mapiFolder);
                 var source = OutlookFolder.Of(_explorer.CurrentFolder);
-                if (item is MailItem)
+                if (IsDeletedItems(target))
+                    DeleteOnService(target, item);
+                else if (item is MailItem)
                     FileMail(target, source, new OutlookMailItem((MailItem)item));
                 else if (item is ContactItem && Presenter.ItemAllowedInFolder(ItemType.Contact, target, source) && target.IsTrFolder && target.IsContacts)
                     new OutlookContactItem((ContactItem)item).SendContactToServer(true);
@@ -217,14 +221,42 @@ namespace MellaLor.Outlook2007
             Work(() =>
             {
                 var target = OutlookFolder.Of(mapiFolder);
-                if (!target.IsTrFolder || !target.IsContacts)
+                if (!target.IsTrFolder || !target.IsContacts || IsDeletedItems(target))
                     return;
                 var wrapper = new OutlookContactItem(contact);
                 wrapper.SendContactToServer(string.IsNullOrEmpty(wrapper.GetAnyUserProperty(Presenter.PA_UID)));
             });
         }
 
-        /// <summary>A mail dropped into a product folder is filed there and its message file uploaded.</summary>
+        private static bool IsDeletedItems(IFolder folder)
+        {
+            return folder.Name == "Deleted Items" && !folder.IsRoot && folder.Parent.IsRoot;
+        }
+
+        /// <summary>A filed mail, or a contact of the service, deleted from the product's store is deleted on the service.</summary>
+        private void DeleteOnService(IFolder deletedItems, object item)
+        {
+            if (item is MailItem)
+            {
+                var mail = new OutlookMailItem((MailItem)item);
+                var fileName = mail.GetAnyUserProperty(Presenter.PA_FILENAME);
+                var location = mail.GetAnyUserProperty(Presenter.PA_SOURCE_LOCATION);
+                if (!string.IsNullOrEmpty(fileName) && !string.IsNullOrEmpty(location))
+                    Presenter.DeleteFiles(new List<FilePaths> { new FilePaths(Presenter.GetAdcPathForOutlookPath(location, fileName), null) });
+            }
+            else if (item is ContactItem)
+            {
+                var contact = new OutlookContactItem((ContactItem)item);
+                if (string.IsNullOrEmpty(contact.GetAnyUserProperty(Presenter.PA_UID)))
+                    return;
+                var folder = contact.GetAnyUserProperty(Presenter.PA_PUBLIC) == "True" ? Presenter.SlwContactsFolderName : Presenter.SlwPrivateContactsFolderName;
+                using (var root = deletedItems.Parent)
+                    _addIn.ContentManagerService.DeleteContacts(new List<string> { Presenter.GetAdcPathForContactPath(Presenter.BuildPath(root) + @"\" + folder, contact.FullName) });
+            }
+            Context.Current.Logger.InfoFormat("A deleted item of {0} is deleted on the service.", deletedItems.FolderPath);
+        }
+
+        /// <summary>A mail dropped into a product folder is filed there and its message file uploaded, or moved from the matter it was filed in.</summary>
         private void FileMail(IFolder target, IFolder source, IMailItem mail)
         {
             bool sameForAllItems, syncWithCloud, moveCopyRequest;
@@ -239,15 +271,16 @@ namespace MellaLor.Outlook2007
             var fileName = mail.GetAnyUserProperty(Presenter.PA_FILENAME);
             var file = Path.Combine(FolderLocations.TempUploadFolder(), Guid.NewGuid().ToString("N"), fileName);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            mail.ItemInOutlook.SaveAs(file, OlSaveAsType.olMSG);
+            if (!moveCopyRequest)
+                mail.ItemInOutlook.SaveAs(file, OlSaveAsType.olMSG);
 
             var request = new FileMoveRequest
             {
-                Action = FileAction.Upload,
+                Action = moveCopyRequest ? FileAction.Move : FileAction.Upload,
                 Type = IOTypes.File,
                 UploadSnapshotAction = UploadSnapshotAction.DeleteFileAfterSnapshot,
                 UploadFailureDirectory = FolderLocations.FailedUploadFolder,
-                Source = file,
+                Source = moveCopyRequest ? Presenter.GetAdcPathForOutlookPath(source, fileName) : file,
                 Destination = Presenter.GetAdcPathForOutlookPath(target, fileName),
                 CreationDate = mail.ReceivedDate,
                 UnreadMsg = mail.UnRead.ToString(),

@@ -235,6 +235,8 @@ namespace MellaLor.Utilities.Services
             try
             {
                 moveRequests.Where(r => r != null && !r.NoPathMappinNeeded).ToList().ForEach(r => r.Destination = ResourcePathOf(r.Destination));
+                // A copy or move inside the product's folder names its source by display path as well.
+                moveRequests.Where(r => r != null && !r.NoPathMappinNeeded && (r.Action == FileAction.Copy || r.Action == FileAction.Move)).ToList().ForEach(r => r.Source = ResourcePathOf(r.Source));
                 _filesHandler.SendFilesAndFolders(new FileOrFolderUploadRequest { MoveRequests = moveRequests });
             }
             catch (Exception)
@@ -556,7 +558,9 @@ namespace MellaLor.Utilities.Services
 
         public ContactDeleteResponse DeleteContacts(List<string> deleteRequests)
         {
-            return _contactsHandler.DeleteContacts(deleteRequests);
+            // As SendContactToServer: a display path becomes the contacts collection's UID, then the card.
+            ResourceMapper mapper;
+            return _contactsHandler.DeleteContacts(deleteRequests.Select(r => ContactResourceMappers.TryFindByDisplayPath(r, out mapper) ? mapper.UID.TrimEnd('\\') + "\\" + r.Substring(r.LastIndexOf('\\') + 1) : r).ToList());
         }
 
         public ContactsCustomizationResponse GetContactsCustomization()

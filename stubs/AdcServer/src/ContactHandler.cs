@@ -1,7 +1,7 @@
 // Stand-in for the product's web service (ADC), which can't be had: the contacts collection. vCards
 // are kept per account; REPORT (sync-collection) lists them, filtered by modification date and by
-// CLASS:PRIVATE; PUT validates e-mail addresses and refuses duplicates unless told to override;
-// "customizations" is a document PUT and read back as it was stored.
+// CLASS:PRIVATE (or the product's X-TRISPUBLIC:False); PUT validates e-mail addresses and refuses
+// duplicates unless told to override; "customizations" is a document PUT and read back as it was stored.
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -84,7 +84,7 @@ namespace AdcServer
 
         private static bool IsPrivate(string vcard)
         {
-            return Regex.IsMatch(vcard, @"^CLASS:\s*PRIVATE\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            return Regex.IsMatch(vcard, @"^(CLASS:\s*PRIVATE|X-TRISPUBLIC:\s*FALSE)\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
         }
 
         private void Put(Call call, Account account, string name)
