@@ -1,11 +1,16 @@
 #!/bin/bash
 # Runs the stand-in Outlook (examples/OutlookHost) with the Outlook add-in (007 and its ThisAddIn) against
-# the running agent: loads the add-in, waits for it to be connected, shows the product's store and a
-# matter, drops a mail in (uploaded), selects a mail of the service (downloaded), adds and changes a
-# contact (sent), forwards the filed mail (sent without the product's properties), printing each step.
+# the running agent: loads the add-in, waits for it to be connected, shows the product's store and its
+# matters, selects a mail of the service (downloaded), drops a mail in (uploaded), forwards it (sent
+# without the product's properties), moves it to the other matter and deletes it, adds, changes and
+# deletes a public and a private contact, printing each step and a line per job (exit 1 when one failed).
 # The bus and the agent (run/start-agent.sh, signed on, with the local web service behind it) must be
-# running; the host exits 1 when the add-in is not connected within --wait seconds. The host works on a
-# copy of the Mono registry seed; when the seed lists no installed product it adds one to the copy.
+# running. First the script puts the example's input on the web service (the account of the --sign-on
+# token, else of the default firm): client Acme with the matters Lease (holding the mail Welcome.msg)
+# and Purchase. The host works on a copy of the Mono registry seed, to which the script adds the product
+# FIRMCENTRAL (family SLWB) at the web service of the seed's ORION: the agent's ORION leaves the contacts
+# collection out, so the contacts go to the product the agent serves contacts of. The agent reads the
+# seed itself (run/start-agent.sh): it serves FIRMCENTRAL's contacts only when its registry lists it too.
 #   OUTLOOK_HOST_EXE=<path to OutlookHost.exe>  run that build; otherwise the host is built first
 #   OUTLOOK_HOST_ARTIFACTS=<dir>                 where that build goes (default /tmp/art-outlook-host)
 # Arguments go to the host: [--product "Contoso Legal Firm Central"] [--family SLWB] [--wait seconds]
@@ -22,6 +27,36 @@ REGISTRY=$(mktemp -d "${TMPDIR:-/tmp}/outlook-host-registry.XXXXXX")
 cp -r "$MONO_REGISTRY_PATH/." "$REGISTRY/"
 export MONO_REGISTRY_PATH="$REGISTRY"
 export MONO_IOMAP=all
+
+PRODUCTS="$REGISTRY/LocalMachine/software/minerex west/pa/installedproducts"
+if [ -d "$PRODUCTS/orion" ] && [ ! -d "$PRODUCTS/firmcentral" ]; then
+  mkdir -p "$PRODUCTS/firmcentral/producturls/prod"
+  cp "$PRODUCTS/orion/producturls/prod/values.xml" "$PRODUCTS/firmcentral/producturls/prod/"
+  cat >"$PRODUCTS/firmcentral/values.xml" <<EOF
+<values>
+<value name="DisplayName" type="string">Contoso Legal Firm Central</value>
+<value name="LocalDisplayName" type="string">Firm Central</value>
+<value name="ProductFamily" type="string">SLWB</value>
+<value name="ShortName" type="string">Firm Central</value>
+<value name="ViewProduct" type="string">FIRMCENTRAL</value>
+</values>
+EOF
+fi
+
+TOKEN=outlook-host
+for ((i = 1; i < $#; i++)); do [ "${!i}" = "--sign-on" ] && j=$((i + 1)) && TOKEN=${!j}; done
+ADC_URL=$(sed -n 's/.*name="ADCURL" type="string">\([^<]*\)<.*/\1/p' "$REGISTRY/LocalMachine/software/minerex west/pa/installedproducts/"*/producturls/prod/values.xml | head -1)
+if [ -n "$ADC_URL" ]; then
+  JAR="$REGISTRY/adc-cookies"
+  curl -s -o /dev/null -c "$JAR" -H "Content-Type: application/json" -X POST "$ADC_URL/Remote/Session/v1/Start" \
+    -d "{\"SignonToken\":\"$TOKEN\",\"SoftwareVersion\":\"1.0\"}"
+  for folder in Acme Acme/Lease Acme/Purchase; do
+    curl -s -o /dev/null -b "$JAR" -X MKCOL "$ADC_URL/remote/dav/v1/folders/$folder"
+  done
+  curl -s -o /dev/null -b "$JAR" -X PUT "$ADC_URL/remote/dav/v1/folders/Acme/Lease/Welcome.msg" \
+    --data-binary $'Subject: Welcome\r\nFrom: The Firm\r\nTo: me\r\n\r\nWelcome, this is your matter Lease.'
+  echo "start-outlook-host: the web service at $ADC_URL holds Acme/Lease/Welcome.msg and Acme/Purchase" >&2
+fi
 
 if [ -z "$OUTLOOK_HOST_EXE" ]; then
   ART="${OUTLOOK_HOST_ARTIFACTS:-/tmp/art-outlook-host}"
