@@ -558,7 +558,9 @@ namespace MellaLor.Utilities.Services
 
         public ContactDeleteResponse DeleteContacts(List<string> deleteRequests)
         {
-            return _contactsHandler.DeleteContacts(deleteRequests);
+            // As SendContactToServer: a display path becomes the contacts collection's UID, then the card.
+            ResourceMapper mapper;
+            return _contactsHandler.DeleteContacts(deleteRequests.Select(r => ContactResourceMappers.TryFindByDisplayPath(r, out mapper) ? mapper.UID.TrimEnd('\\') + "\\" + r.Substring(r.LastIndexOf('\\') + 1) : r).ToList());
         }
 
         public ContactsCustomizationResponse GetContactsCustomization()
