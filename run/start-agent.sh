@@ -1,8 +1,9 @@
 #!/bin/bash
 # Starts the agent (011 CyvaVio.Desktop.Agent.exe): the bus (start-bus.sh: prosody on the port of the
 # registry seed, with the agent's account), the stand-in of the web service (start-adc.sh: stubs/AdcServer
-# on 127.0.0.1 at the seed's ADCURL, data in a temp folder), the Mono registry seed (env.sh:
-# MONO_REGISTRY_PATH = run/registry, which lists the installed product and its ADCURL/ADCVERSION), then
+# on 127.0.0.1 at the seed's ADCURL, data in a temp folder), a copy of the Mono registry seed (env.sh:
+# run/registry, which lists the installed product ORION and its ADCURL/ADCVERSION) with the contacts
+# product FIRMCENTRAL added (add-contacts-product.sh), then
 # `mono CyvaVio.Desktop.Agent.exe` under Xvfb (its hidden WinForms message loop needs a display).
 # The agent joins the room elvolix0 and advertises its namespaces; it signs on to the web service when
 # a uidisplay authority (the tray) answers its sign-on request, and until then retries every 4 s.
@@ -20,6 +21,12 @@ ROOT=$(cd "$RUN_DIR/.." && pwd)
 "$RUN_DIR/start-adc.sh"
 . "$RUN_DIR/env.sh"
 export MONO_IOMAP=all
+
+# The agent runs on a copy of the seed with the contacts product of the Outlook add-in added.
+REGISTRY=$(mktemp -d "${TMPDIR:-/tmp}/agent-registry.XXXXXX")
+cp -r "$MONO_REGISTRY_PATH/." "$REGISTRY/"
+"$RUN_DIR/add-contacts-product.sh" "$REGISTRY"
+export MONO_REGISTRY_PATH="$REGISTRY"
 
 if [ -z "$AGENT_EXE" ]; then
   if [ -n "$AGENT_ARTIFACTS" ]; then

@@ -8,9 +8,8 @@
 # running. First the script puts the example's input on the web service (the account of the --sign-on
 # token, else of the default firm): client Acme with the matters Lease (holding the mail Welcome.msg)
 # and Purchase. The host works on a copy of the Mono registry seed, to which the script adds the product
-# FIRMCENTRAL (family SLWB) at the web service of the seed's ORION: the agent's ORION leaves the contacts
-# collection out, so the contacts go to the product the agent serves contacts of. The agent reads the
-# seed itself (run/start-agent.sh): it serves FIRMCENTRAL's contacts only when its registry lists it too.
+# FIRMCENTRAL (add-contacts-product.sh), as run/start-agent.sh does for the agent: the agent's ORION
+# leaves the contacts collection out, so the contacts go to the product the agent serves contacts of.
 #   OUTLOOK_HOST_EXE=<path to OutlookHost.exe>  run that build; otherwise the host is built first
 #   OUTLOOK_HOST_ARTIFACTS=<dir>                 where that build goes (default /tmp/art-outlook-host)
 # Arguments go to the host: [--product "Contoso Legal Firm Central"] [--family SLWB] [--wait seconds]
@@ -28,20 +27,7 @@ cp -r "$MONO_REGISTRY_PATH/." "$REGISTRY/"
 export MONO_REGISTRY_PATH="$REGISTRY"
 export MONO_IOMAP=all
 
-PRODUCTS="$REGISTRY/LocalMachine/software/minerex west/pa/installedproducts"
-if [ -d "$PRODUCTS/orion" ] && [ ! -d "$PRODUCTS/firmcentral" ]; then
-  mkdir -p "$PRODUCTS/firmcentral/producturls/prod"
-  cp "$PRODUCTS/orion/producturls/prod/values.xml" "$PRODUCTS/firmcentral/producturls/prod/"
-  cat >"$PRODUCTS/firmcentral/values.xml" <<EOF
-<values>
-<value name="DisplayName" type="string">Contoso Legal Firm Central</value>
-<value name="LocalDisplayName" type="string">Firm Central</value>
-<value name="ProductFamily" type="string">SLWB</value>
-<value name="ShortName" type="string">Firm Central</value>
-<value name="ViewProduct" type="string">FIRMCENTRAL</value>
-</values>
-EOF
-fi
+"$RUN_DIR/add-contacts-product.sh" "$REGISTRY"
 
 TOKEN=outlook-host
 for ((i = 1; i < $#; i++)); do [ "${!i}" = "--sign-on" ] && j=$((i + 1)) && TOKEN=${!j}; done
