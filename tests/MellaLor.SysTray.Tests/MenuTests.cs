@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using MellaLor.SysTray.UI;
 using MellaLor.Utilities.ElvoLix.Notifications;
@@ -77,6 +79,24 @@ namespace MellaLor.SysTray.Tests
             // With no timers on the service the list starts one.
             Tray.WaitFor(() => Find<TimerListItem>(holder) != null);
             Assert.Equal(1, Service.TimerCount);
+        }
+
+        [Fact]
+        public void QuickBooks_ASecondClickStartsNoSecondCopy()
+        {
+            var exe = Path.Combine(Path.GetDirectoryName(typeof(SysTrayForm).Assembly.Location), "MellaLor.QuickBooksApp.exe");
+            Func<int> copies = () => Directory.GetDirectories("/proc").Count(p => { try { return File.ReadAllText(p + "/cmdline").Contains(exe); } catch (IOException) { return false; } });
+            Service.RaiseConnectionChanged(ConnectionStatus.Connected);
+            Tray.WaitFor(() => MenuItem("quickBooksToolStripMenuItem").Available);
+
+            MenuItem("quickBooksToolStripMenuItem").PerformClick();
+            Tray.WaitFor(() => copies() == 1);
+            MenuItem("quickBooksToolStripMenuItem").PerformClick();
+            Tray.Pump(1000);
+
+            Assert.Equal(1, copies());
+            Field<BusinessLogic.QBServiceAccessor.QBServiceAccessor>(Form, "_qbServiceAccessor").KillMonitoredProcess();
+            Tray.WaitFor(() => copies() == 0);
         }
 
         [Fact]

@@ -52,11 +52,11 @@ namespace MellaLor.SysTray.Tests
                 Assert.Equal(UploadBox.Status.Queued, Uploading["u1"].ItemStatus);
                 Assert.Equal(UploadingIcon, TrayIconColor());
 
-                ui.SendProgressInfo(PT.Started, "a.txt", "u1", "Uploading a.txt");
+                ui.SendProgressInfo(PT.InProgress, "a.txt", "u1", "Uploading a.txt");
                 Tray.WaitFor(() => Uploading["u1"].ItemStatus == UploadBox.Status.Uploading);
 
                 ui.SendProgressInfo(PT.Queued, "b.txt", "u2", "Queued b.txt");
-                ui.SendProgressInfo(PT.Failure, "b.txt", "u2", "The disk is full.");
+                ui.SendProgressInfo(PT.Error, "b.txt", "u2", "The disk is full.");
                 Tray.WaitFor(() => FailedUploads.ContainsKey("u2"));
                 Assert.Equal("The disk is full.", FailedUploads["u2"].ErrorMessage);
                 Assert.Equal(FailedIcon, TrayIconColor());
@@ -75,8 +75,8 @@ namespace MellaLor.SysTray.Tests
 
         [Theory]
         [InlineData(PT.Queued, PT.InProgress)]
-        [InlineData(PT.Started, PT.InitProgress)]
-        [InlineData(PT.Failure, PT.Fail)]
+        [InlineData(PT.InProgress, PT.InitProgress)]
+        [InlineData(PT.Error, PT.Fail)]
         [InlineData(PT.Success, PT.Success)]
         [InlineData(PT.CloseProgress, PT.CloseProgress)]
         public void TheAgentsUploadStates_MeetTheListsStates(PT agentState, PT listState)
@@ -89,7 +89,7 @@ namespace MellaLor.SysTray.Tests
         {
             Form.ShowProgress(PT.Queued, "a.txt", "u1", null);
             Form.ShowProgress(PT.Queued, "b.txt", "u2", null);
-            Form.ShowProgress(PT.Started, "b.txt", "u2", null);
+            Form.ShowProgress(PT.InProgress, "b.txt", "u2", null);
             Form.ShowProgress(PT.Queued, "c.txt", "u3", null);
             MenuItem("uploadStatusToolStripMenuItem").PerformClick();
 
@@ -103,7 +103,7 @@ namespace MellaLor.SysTray.Tests
         [Fact]
         public void ListErrors_WithoutNotepad_ShowsTheFailuresInAWindow()
         {
-            Form.ShowProgress(PT.Failure, "b.txt", "u2", "The disk is full.");
+            Form.ShowProgress(PT.Error, "b.txt", "u2", "The disk is full.");
             MenuItem("uploadStatusToolStripMenuItem").PerformClick();
 
             Field<Button>(List, "buttonListErrors").PerformClick();
@@ -116,7 +116,7 @@ namespace MellaLor.SysTray.Tests
         [Fact]
         public void ClearErrors_ForgetsTheFailedUploads()
         {
-            Form.ShowProgress(PT.Failure, "b.txt", "u2", "The disk is full.");
+            Form.ShowProgress(PT.Error, "b.txt", "u2", "The disk is full.");
             Assert.Equal(FailedIcon, TrayIconColor());
 
             Click(Field<LinkLabel>(List, "linkLableClearErrors"));

@@ -472,7 +472,7 @@ namespace MellaLor.SysTray.UI
 
     /// <summary>
     /// The agent's upload states as the upload list knows them: queued, started and failed
-    /// uploads arrive as Queued, Started and Failure.
+    /// uploads arrive as Queued, InProgress and Error.
     /// </summary>
     internal static ProgressInformation.ProgressType TrayProgressType(ProgressInformation.ProgressType progressType)
     {
@@ -480,9 +480,9 @@ namespace MellaLor.SysTray.UI
       {
         case ProgressInformation.ProgressType.Queued:
           return ProgressInformation.ProgressType.InProgress;
-        case ProgressInformation.ProgressType.Started:
+        case ProgressInformation.ProgressType.InProgress:
           return ProgressInformation.ProgressType.InitProgress;
-        case ProgressInformation.ProgressType.Failure:
+        case ProgressInformation.ProgressType.Error:
           return ProgressInformation.ProgressType.Fail;
         default:
           return progressType;

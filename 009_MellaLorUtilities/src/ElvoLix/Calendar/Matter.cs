@@ -93,9 +93,9 @@ namespace MellaLor.Utilities.ElvoLix.Calendar
         }
 
         /// <summary>
-        /// Exactly eight attributes are required, which is more than the seven written by WriteXml,
-        /// so a count mismatch throws SerializationException. ClientDisplayName and ClientURL are
-        /// not restored here.
+        /// Exactly the eight attributes written by WriteXml are required, so a count mismatch throws
+        /// SerializationException. ClientDisplayName starts equal to Client, as in SetValues;
+        /// ClientURL is not restored here.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
@@ -106,6 +106,7 @@ namespace MellaLor.Utilities.ElvoLix.Calendar
 
             this.ProductUID = reader.GetAttribute("ProductUID");
             this.Client = reader.GetAttribute("Client");
+            this.ClientDisplayName = this.Client;
             this.ClientID = reader.GetAttribute("ClientID");
             this.ClientType = reader.GetAttribute("ClientType");
             this.Name = reader.GetAttribute("Name");

@@ -9,6 +9,8 @@ namespace MellaLor.SysTray.BusinessLogic.QBServiceAccessor
     public class QBServiceAccessor
     {
         public readonly string sQBServiceName = "MellaLor.QuickBooksApp";
+        // The copy started here: under Mono it runs as mono, which the name lookup does not find.
+        private Process _startedProcess;
 
         public QBServiceAccessor()
         {
@@ -55,7 +57,7 @@ namespace MellaLor.SysTray.BusinessLogic.QBServiceAccessor
         {
             var monitoredProcess = FullProcessPath();
 
-            var lastStartedProcess = Process.Start(monitoredProcess);
+            var lastStartedProcess = _startedProcess = Process.Start(monitoredProcess);
 
             if (lastStartedProcess != null)
             {
@@ -89,7 +91,7 @@ namespace MellaLor.SysTray.BusinessLogic.QBServiceAccessor
 
             if (allProcesses.Length == 0)
             {
-                return null;
+                return _startedProcess != null && !_startedProcess.HasExited ? _startedProcess : null;
             }
             if (allProcesses.Length == 1)
             {
