@@ -145,6 +145,31 @@ namespace MellaLor.SysTray.Tests
         }
 
         [Fact]
+        public void TheDetailPage_OffersTheMattersClients_ShowsTheMattersRate_AndSavesTheMatter()
+        {
+            var timer = AddTimer(DateTime.Now, false, 120);
+            string matterId;
+            lock (_chain.Adc.Store.Lock)
+            {
+                matterId = _chain.Account.Items["Acme/Acme lease"].Id;
+                _chain.Account.Rates.Add("<Rate><EffectiveDate>2020-01-01</EffectiveDate><Rate>250</Rate><MatterId>" + matterId + "</MatterId></Rate>");
+            }
+            var holder = OpenTimerList(1);
+            Click(Find<Label>(Rows(holder)[0], "labelAddDetails"));
+            Tray.WaitFor(() => Find<TimerDetail>(holder) != null);
+            var detail = Find<TimerDetail>(holder);
+
+            var clients = Find<ComboBox>(detail, "comboBoxClient");
+            clients.SelectedIndex = clients.FindStringExact("Acme");
+            Find<ComboBox>(detail, "comboBoxMatter").SelectedIndex = 0;
+
+            Assert.Equal("$250/h", Find<Label>(detail, "labelSelectedRate").Text);
+            Find<Button>(detail, "buttonSave").PerformClick();
+            Tray.WaitFor(() => Server(timer, "MatterId") == matterId, 30);
+            LeaveTheRunnersContext();
+        }
+
+        [Fact]
         public void NewTimer_AddsARow_AndTheCrossDeletesAnUntouchedTimer()
         {
             var first = AddTimer(DateTime.Now, false, 0, "Call");

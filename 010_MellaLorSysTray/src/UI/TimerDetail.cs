@@ -259,7 +259,7 @@ namespace MellaLor.SysTray.UI
         private void SetRateUI(bool dropdownChanged = true)
         {
             // The Edit link appears only when the rate response allows overrides. When overrides
-            // are not allowed, labelSelectedRate is set only by the type switch below.
+            // are not allowed, labelSelectedRate shows the default rate.
             linkEditRate.Visible = _rateResponse.OverrideEnabled;
             checkBoxNonBillable.Visible = _rateResponse.AllowNonBillableSelection;
             checkBoxNonBillable.Checked = _timer.IsNonBillable;
@@ -288,6 +288,7 @@ namespace MellaLor.SysTray.UI
             else
             {
                 labelOverridden.Visible = false;
+                labelSelectedRate.Text = _defaultRate.ToString();
             }
 
             // For flat-fee, pro bono and contingent matters, both labels show the translated type
