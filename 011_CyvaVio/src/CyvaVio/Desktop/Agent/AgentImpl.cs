@@ -206,13 +206,13 @@ namespace CyvaVio.Desktop.Agent
         case ProgressInformation.ProgressType.Queued:
           message = ResourceManager.GetResourceTranslation("DAV.Agent.AgentImpl.OnFileUploadStatusChanged.UploadMessage1") + status.LocalPath;
           break;
-        case ProgressInformation.ProgressType.Started:
+        case ProgressInformation.ProgressType.InProgress:
           message = ResourceManager.GetResourceTranslation("DAV.Agent.AgentImpl.OnFileUploadStatusChanged.UploadMessage2") + status.LocalPath;
           break;
         case ProgressInformation.ProgressType.Success:
           message = ResourceManager.GetResourceTranslation("DAV.Agent.AgentImpl.OnFileUploadStatusChanged.UploadMessage3") + status.LocalPath;
           break;
-        case ProgressInformation.ProgressType.Failure:
+        case ProgressInformation.ProgressType.Error:
           message = status.ErrorMessage;
           break;
         default:
