@@ -181,9 +181,11 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme");
             _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme\" + matter);
             var mail = _f.Outlook.ReceiveMail(subject, "A Client", "About " + subject);
-            var path = _f.Server.Store.DiskPath(_f.Account, "Acme/" + matter + "/" + _f.Outlook.AddIn.Presenter.CreateFileName(subject, mail.ReceivedTime));
+            var name = _f.Outlook.AddIn.Presenter.CreateFileName(subject, mail.ReceivedTime);
+            var path = _f.Server.Store.DiskPath(_f.Account, "Acme/" + matter + "/" + name);
             var filed = _f.Outlook.DropMail(mail, RealAgentFixture.Store + @"\Acme\" + matter);
-            LocalBus.WaitFor(() => File.Exists(path), 60, "the mail on the service: " + _f.Output);
+            // Uploaded: on the service, and the agent's upload has ended.
+            LocalBus.WaitFor(() => File.Exists(path) && _f.Output.ToString().Split('\n').Any(l => l.Contains("[upload] " + name) && l.Contains(": Success")), 60, "the mail on the service: " + _f.Output);
             onServer = path;
             return filed;
         }
