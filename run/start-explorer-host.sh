@@ -7,7 +7,7 @@
 # request as the tray does); the seed must list the product (...\PA\InstalledProducts).
 # The web service stand-in starts empty: before the host runs, its account for the sign-on token (any
 # unknown token is the default firm's) gets a client folder, a matter folder and a file to open
-# (Sample Client/Sample Matter/Welcome.txt), so the host finds a folder that takes files.
+# (Sample Client/Sample Matter/Welcome.txt, run/seed-adc.sh), so the host finds a folder that takes files.
 #   EXPLORER_HOST_EXE=<path to ExplorerHost.exe>  run that build; otherwise the host is built first
 #   EXPLORER_HOST_ARTIFACTS=<dir>                  where that build goes (default /tmp/art-explorer-host)
 # Arguments go to the host: [--product DAV|WB] [--folder "Client/Matter"] [--wait seconds] [--sign-on token]
@@ -21,18 +21,9 @@ if [ -z "$(ls -A "$MONO_REGISTRY_PATH/LocalMachine/software/minerex west/pa/inst
   exit 1
 fi
 
-URLS=$(ls "$MONO_REGISTRY_PATH/LocalMachine/software/minerex west/pa/installedproducts/"*/producturls/prod/values.xml | head -1)
-ADC_URL=$(sed -n 's/.*name="ADCURL" type="string">\([^<]*\)<.*/\1/p' "$URLS")/remote/dav/$(sed -n 's/.*name="ADCVERSION" type="string">\([^<]*\)<.*/\1/p' "$URLS")/folders
 TOKEN=$(echo " $* " | sed -n 's/.* --sign-on \([^ ]*\) .*/\1/p')
-COOKIES=$(mktemp "${TMPDIR:-/tmp}/explorer-host-seed.XXXXXX")
-curl -sf -c "$COOKIES" -X POST "${ADC_URL%/remote/*}/Remote/Session/v1/Start" -H 'Content-Type: application/json' \
-  -d "{\"SignonToken\":\"${TOKEN:-explorer-host}\",\"SoftwareVersion\":\"1.0\"}" >/dev/null \
-  || { echo "start-explorer-host: the web service at ${ADC_URL%/remote/*} does not answer (run/start-agent.sh starts it)" >&2; exit 1; }
-for folder in "Sample%20Client" "Sample%20Client/Sample%20Matter"; do
-  curl -s -b "$COOKIES" -X MKCOL "$ADC_URL/$folder" >/dev/null
-done
-curl -sf -b "$COOKIES" -X PUT "$ADC_URL/Sample%20Client/Sample%20Matter/Welcome.txt" --data-binary 'A file of the web service stand-in to open.' >/dev/null
-rm -f "$COOKIES"
+"$RUN_DIR/seed-adc.sh" "$MONO_REGISTRY_PATH" "${TOKEN:-explorer-host}" "Sample Client/Sample Matter/Welcome.txt" \
+  'A file of the web service stand-in to open.'
 
 REGISTRY=$(mktemp -d "${TMPDIR:-/tmp}/explorer-host-registry.XXXXXX")
 cp -r "$MONO_REGISTRY_PATH/." "$REGISTRY/"

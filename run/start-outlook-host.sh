@@ -5,7 +5,7 @@
 # without the product's properties), moves it to the other matter and deletes it, adds, changes and
 # deletes a public and a private contact, printing each step and a line per job (exit 1 when one failed).
 # The bus and the agent (run/start-agent.sh, signed on, with the local web service behind it) must be
-# running. First the script puts the example's input on the web service (the account of the --sign-on
+# running. First the script puts the example's input on the web service (run/seed-adc.sh; the account of the --sign-on
 # token, else of the default firm): client Acme with the matters Lease (holding the mail Welcome.msg)
 # and Purchase. The host works on a copy of the Mono registry seed, to which the script adds the product
 # FIRMCENTRAL (add-contacts-product.sh), as run/start-agent.sh does for the agent: the agent's ORION
@@ -31,18 +31,8 @@ export MONO_IOMAP=all
 
 TOKEN=outlook-host
 for ((i = 1; i < $#; i++)); do [ "${!i}" = "--sign-on" ] && j=$((i + 1)) && TOKEN=${!j}; done
-ADC_URL=$(sed -n 's/.*name="ADCURL" type="string">\([^<]*\)<.*/\1/p' "$REGISTRY/LocalMachine/software/minerex west/pa/installedproducts/"*/producturls/prod/values.xml | head -1)
-if [ -n "$ADC_URL" ]; then
-  JAR="$REGISTRY/adc-cookies"
-  curl -s -o /dev/null -c "$JAR" -H "Content-Type: application/json" -X POST "$ADC_URL/Remote/Session/v1/Start" \
-    -d "{\"SignonToken\":\"$TOKEN\",\"SoftwareVersion\":\"1.0\"}"
-  for folder in Acme Acme/Lease Acme/Purchase; do
-    curl -s -o /dev/null -b "$JAR" -X MKCOL "$ADC_URL/remote/dav/v1/folders/$folder"
-  done
-  curl -s -o /dev/null -b "$JAR" -X PUT "$ADC_URL/remote/dav/v1/folders/Acme/Lease/Welcome.msg" \
-    --data-binary $'Subject: Welcome\r\nFrom: The Firm\r\nTo: me\r\n\r\nWelcome, this is your matter Lease.'
-  echo "start-outlook-host: the web service at $ADC_URL holds Acme/Lease/Welcome.msg and Acme/Purchase" >&2
-fi
+"$RUN_DIR/seed-adc.sh" "$REGISTRY" "$TOKEN" "Acme/Lease/Welcome.msg" \
+  $'Subject: Welcome\r\nFrom: The Firm\r\nTo: me\r\n\r\nWelcome, this is your matter Lease.' Acme/Purchase || true
 
 if [ -z "$OUTLOOK_HOST_EXE" ]; then
   ART="${OUTLOOK_HOST_ARTIFACTS:-/tmp/art-outlook-host}"
