@@ -11,6 +11,7 @@ using MellaLor.ExplorerIntegration.OverlayIcon;
 using MellaLor.ExplorerIntegration.Presenters;
 using MellaLor.Tests.Shared;
 using MellaLor.Utilities.ElvoLix.Signon;
+using MellaLor.Utilities.Jabber.Messages;
 using MellaLor.Utilities.NamespaceExtensions;
 using MellaLor.Utilities.Services;
 using Microsoft.Win32;
@@ -45,7 +46,7 @@ namespace MellaLor.ExplorerIntegration.Tests
     public sealed class RealAgentFixture : IDisposable
     {
         private const string Token = "explorer-e2e";
-        private readonly ContentManagerService _tray;
+        public readonly ContentManagerService Tray;
         private readonly CookieContainer _cookies = new CookieContainer();
 
         public readonly string Product = "Explorer E2E " + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -71,12 +72,13 @@ namespace MellaLor.ExplorerIntegration.Tests
                 Assert.Equal(201, Send("MKCOL", Dav(folder), null));
             }
 
+            Assert.Equal(201, Send("MKCOL", Dav("Client A/Closed"), "<prop><x-readonly>1</x-readonly></prop>", "text/xml"));
             Assert.Equal(201, Send("PUT", Dav("Client A/Matter 1/report.txt"), "the report", "text/plain"));
             Assert.Equal(201, Send("PUT", Dav("Client A/Matter 2/to-delete.txt"), "old", "text/plain"));
             Assert.Equal(201, Send("PUT", Dav("Client A/Matter 1/to-copy.txt"), "copied", "text/plain"));
             Assert.Equal(201, Send("PUT", Dav("Client A/Matter 1/to-move.txt"), "moved", "text/plain"));
 
-            _tray = RealAgent.SignOnAuthority(() => new[] { new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = Guid.NewGuid().ToString() } });
+            Tray = RealAgent.SignOnAuthority(() => new[] { new Signon { GenericProduct = "ORION", RegistrationKey = "registration-1", SignonToken = Token, PrismGuidKey = "PrismGuid", PrismGuid = Guid.NewGuid().ToString() } });
             RealAgent.Call("AgentStart");
 
             Context.Current = null;
@@ -236,6 +238,11 @@ namespace MellaLor.ExplorerIntegration.Tests
             LocalBus.WaitFor(() => _x.ServerFile("Client A/Matter 2/" + name) != null, 60, "the pasted file on the service");
             Assert.Equal(content, _x.ServerFile("Client A/Matter 2/" + name));
             Assert.Equal(verb == "copy" ? content : null, _x.ServerFile("Client A/Matter 1/" + name));
+            if (verb == "cut")
+            {
+                Assert.True(_x.Explorer.WaitForRefresh(from, Wait), "the folder the file left did not ask for a refresh");
+                Assert.DoesNotContain(name, Names(_x.Explorer.Browse(from)));
+            }
         }
 
         [Fact]
@@ -251,6 +258,29 @@ namespace MellaLor.ExplorerIntegration.Tests
 
             var name = "Client A/Matter 2/" + Path.GetFileName(folder) + "/";
             LocalBus.WaitFor(() => _x.ServerFile(name + "one.txt") == "1" && _x.ServerFile(name + "two.txt") == "2", 60, "the dropped folder's files on the service");
+        }
+
+        [Fact]
+        public void AFolderTheServiceRefusesGivesItsReason()
+        {
+            var messages = new List<string>();
+            NotificationProgressHandler progress = (type, name, uid, message) => { if (type == ProgressInformation.ProgressType.Error) lock (messages) messages.Add(message); };
+            _x.Tray.OnProgressNotification += progress;
+            try
+            {
+                var folder = Path.GetDirectoryName(_x.LocalFile("refused.txt", "r"));
+                using (new User(_x.Output))
+                {
+                    _x.Explorer.Drop(_x.Folder("Client A", "Closed"), folder);
+                }
+
+                LocalBus.WaitFor(() => { lock (messages) return messages.Count > 0; }, 60, "the failed folder's row");
+                lock (messages) Assert.DoesNotContain(ProgressInformation.ProgressType.Error.ToString(), messages[0]);
+            }
+            finally
+            {
+                _x.Tray.OnProgressNotification -= progress;
+            }
         }
 
         [Fact]

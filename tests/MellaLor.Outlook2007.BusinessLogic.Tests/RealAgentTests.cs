@@ -54,6 +54,7 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme", null));
             Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme/Lease", null));
             Assert.Equal(201, Send("MKCOL", "/remote/dav/v1/folders/Acme/Purchase", null));
+            Assert.Equal(201, Send("PUT", "/remote/dav/v1/contacts/John%20Doe.vcf", "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:John Doe\r\nN:Doe;John;;;\r\nX-TRISPUBLIC:True\r\nEND:VCARD\r\n"));
 
             _tray = RealAgent.SignOnAuthority(() => new[]
             {
@@ -224,6 +225,16 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             contact.Delete();
 
             lock (_f.Server.Store.Lock) Assert.DoesNotContain(_f.Account.Contacts, c => c.VCard.Contains("Pat Lowe"));
+        }
+
+        [Fact]
+        public void AContactOfTheService_DeletedInOutlook_IsDeletedThere()
+        {
+            var folder = _f.Outlook.ShowFolder(RealAgentFixture.ContactsStore + @"\" + Presenter.SlwContactsFolderName);
+
+            folder.Items.OfType<ContactItem>().Single(c => c.FullName == "John Doe").Delete();
+
+            lock (_f.Server.Store.Lock) Assert.DoesNotContain(_f.Account.Contacts, c => c.VCard.Contains("John Doe"));
         }
 
         [Fact]

@@ -1087,6 +1087,8 @@ namespace MellaLor.Utilities.Services
                         if (completed != null && IsFinal(status))
                         {
                             completed(ClientFolderOf(webPath));
+                            // A moved file also left its source's folder.
+                            if (action == FileAction.Move) completed(ClientFolderOf(localPath));
                         }
                     });
                     continue;

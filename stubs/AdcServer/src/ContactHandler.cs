@@ -1,5 +1,5 @@
 // Stand-in for the product's web service (ADC), which can't be had: the contacts collection. vCards
-// are kept per account; REPORT (sync-collection) lists them, filtered by modification date and by
+// are kept per account and answered with their id as X-UID; REPORT (sync-collection) lists them, filtered by modification date and by
 // CLASS:PRIVATE (or the product's X-TRISPUBLIC:False); PUT validates e-mail addresses and refuses
 // duplicates unless told to override; "customizations" is a document PUT and read back as it was stored.
 using System;
@@ -75,11 +75,18 @@ namespace AdcServer
                         new XElement(Dav + "prop",
                             new XElement(Dav + "getetag", "\"" + c.Id + "\""),
                             new XElement(Dav + "getcontenttype", "text/vcard"),
-                            new XElement(CardDav + "address-data", c.VCard)),
+                            new XElement(CardDav + "address-data", WithId(c))),
                         new XElement(Dav + "status", "HTTP/1.1 200 OK")))),
                 new XElement(Dav + "sync-token", now.Ticks));
             call.SetHeader("X-LastModifiedDate", AdcService.Rfc1123(now));
             call.Xml(207, multistatus);
+        }
+
+        /// <summary>The card as the service answers it: its id as X-UID, as the service's events carry theirs.</summary>
+        private static string WithId(ContactRecord c)
+        {
+            return Regex.IsMatch(c.VCard, "^X-UID:", RegexOptions.Multiline | RegexOptions.IgnoreCase) ? c.VCard
+                : Regex.Replace(c.VCard, "^END:VCARD", "X-UID:" + c.Id + "\r\nEND:VCARD", RegexOptions.Multiline | RegexOptions.IgnoreCase);
         }
 
         private static bool IsPrivate(string vcard)
@@ -140,7 +147,7 @@ namespace AdcServer
                 call.Empty(404);
                 return;
             }
-            call.Text(200, record.VCard, "text/vcard; charset=utf-8");
+            call.Text(200, WithId(record), "text/vcard; charset=utf-8");
         }
 
         private void Delete(Call call, Account account, string name)

@@ -242,7 +242,7 @@ namespace CyvaVio.Desktop.Agent
 
       switch (status.ProgressType)
       {
-        case ProgressInformation.ProgressType.Failure:
+        case ProgressInformation.ProgressType.Error:
           message = status.ErrorMessage;
           break;
         case ProgressInformation.ProgressType.Queued:
