@@ -275,7 +275,7 @@ namespace MellaLor.ExplorerIntegration.Tests
                 }
 
                 LocalBus.WaitFor(() => { lock (messages) return messages.Count > 0; }, 60, "the failed folder's row");
-                lock (messages) Assert.DoesNotContain(ProgressInformation.ProgressType.Error.ToString(), messages[0]);
+                lock (messages) Assert.Contains("Client A/Closed is read-only", messages[0]);
             }
             finally
             {

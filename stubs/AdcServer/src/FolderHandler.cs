@@ -1,7 +1,7 @@
 // Stand-in for the product's web service (ADC), which can't be had: the WebDAV folders collection,
 // a folder tree kept on disk (PROPFIND, MKCOL, PUT, GET, MOVE, COPY, DELETE) and its "changes"
-// twin that lists only what changed since a date. Level one of the tree holds clients, level two
-// their matters.
+// twin that lists only what changed since a date; a read-only folder refuses a new folder with a
+// reason. Level one of the tree holds clients, level two their matters.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -204,7 +204,7 @@ namespace AdcServer
             }
             if (parent.ReadOnly)
             {
-                call.Empty(403);
+                call.Text(403, "The folder " + Parent(relative) + " is read-only.");
                 return;
             }
 
