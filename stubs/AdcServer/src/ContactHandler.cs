@@ -1,7 +1,8 @@
 // Stand-in for the product's web service (ADC), which can't be had: the contacts collection. vCards
-// are kept per account and answered with their id as X-UID; REPORT (sync-collection) lists them, filtered by modification date and by
-// CLASS:PRIVATE (or the product's X-TRISPUBLIC:False); PUT validates e-mail addresses and refuses
-// duplicates unless told to override; "customizations" is a document PUT and read back as it was stored.
+// are kept per account and answered with their id as X-UID; REPORT (sync-collection) lists them,
+// filtered by modification date and by CLASS:PRIVATE (or the product's X-TRISPUBLIC:False); PUT
+// validates e-mail addresses and refuses duplicates unless told to override; "customizations" is a
+// document PUT and read back as it was stored.
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
