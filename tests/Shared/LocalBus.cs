@@ -183,15 +183,24 @@ namespace MellaLor.Tests.Shared
         /// <summary>An HTTP request to the stand-in (with the caller's cookies: its session); returns the status code.</summary>
         public static int Send(string url, CookieContainer cookies, string method, string body, string contentType, out string answer, out WebHeaderCollection headers)
         {
+            return Send(url, cookies, method, body == null ? null : Encoding.UTF8.GetBytes(body), contentType, null, out answer, out headers);
+        }
+
+        /// <summary>As above, with a body of bytes and the request headers given (or none).</summary>
+        public static int Send(string url, CookieContainer cookies, string method, byte[] body, string contentType, IDictionary<string, string> requestHeaders, out string answer, out WebHeaderCollection headers)
+        {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = method;
             request.CookieContainer = cookies;
+            if (requestHeaders != null)
+            {
+                foreach (var header in requestHeaders) request.Headers[header.Key] = header.Value;
+            }
             if (body != null)
             {
-                var bytes = Encoding.UTF8.GetBytes(body);
                 request.ContentType = contentType;
-                request.ContentLength = bytes.Length;
-                using (var stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
+                request.ContentLength = body.Length;
+                using (var stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
             }
             else if (method != "GET")
             {

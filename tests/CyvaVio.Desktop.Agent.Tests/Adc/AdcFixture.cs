@@ -263,38 +263,10 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
 
         public Tuple<int, string, WebHeaderCollection> Send(string method, string path, byte[] body, string contentType, IDictionary<string, string> headers = null)
         {
-            var request = (HttpWebRequest)WebRequest.Create(_baseUrl + path);
-            request.Method = method;
-            request.CookieContainer = _cookies;
-            if (headers != null)
-            {
-                foreach (var header in headers) request.Headers[header.Key] = header.Value;
-            }
-            if (body != null)
-            {
-                request.ContentType = contentType;
-                request.ContentLength = body.Length;
-                using (var stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
-            }
-            else if (method != "GET" && method != "DELETE")
-            {
-                request.ContentLength = 0;
-            }
-
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e)
-            {
-                response = (HttpWebResponse)e.Response;
-            }
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                return Tuple.Create((int)response.StatusCode, reader.ReadToEnd(), response.Headers);
-            }
+            string answer;
+            WebHeaderCollection answerHeaders;
+            var status = RealAgent.Send(_baseUrl + path, _cookies, method, body, contentType, headers, out answer, out answerHeaders);
+            return Tuple.Create(status, answer, answerHeaders);
         }
     }
 }
