@@ -2052,7 +2052,7 @@ namespace MellaLor.ExplorerIntegration.Presenters
                         DeleteItems(e.Children, true);
                     }
 
-                    if (e.MenuItem.Verb == _refreshVerb)
+                    else if (e.MenuItem.Verb == _refreshVerb)
                     {
                         if (!IsConnected)
                         {
@@ -2063,9 +2063,9 @@ namespace MellaLor.ExplorerIntegration.Presenters
 
                         if (e.Children.Any())
                         {
-                            // Each selected item is cast to FolderItemPresenter. This is safe only
-                            // because Refresh is never offered for selections of files.
-                            foreach (FolderItemPresenter folder in e.Children)
+                            // Each selected folder is refreshed. Files in a mixed selection are
+                            // skipped.
+                            foreach (FolderItemPresenter folder in e.Children.OfType<FolderItemPresenter>())
                             {
                                 folder.RefreshCache();
                             }
