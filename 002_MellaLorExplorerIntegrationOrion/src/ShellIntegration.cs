@@ -143,14 +143,14 @@ namespace MellaLor.ExplorerIntegration.Orion
                             string[] subkeyNames = regKeyRoot.GetSubKeyNames();
                             foreach (var subName in subkeyNames)
                             {
-                                using (RegistryKey productKey = regKeyRoot.OpenSubKey(subName))
+                                using (RegistryKey productKey = regKeyRoot.OpenSubKey(subName, true))
                                 {
                                     if (productKey != null && productKey.GetValue(ProductFamily).Equals(PaProductFamily.DAV.ToString()))
                                     {
-                                        // Written on the SupportedProducts key itself, once per
-                                        // DAV subkey found. Nothing is written when no DAV subkey
+                                        // Written on each DAV subkey found. Nothing is written
+                                        // when no DAV subkey
                                         // exists.
-                                        regKeyRoot.SetValue(regKey, name);
+                                        productKey.SetValue(regKey, name);
                                     }
                                 }
                             }
