@@ -25,11 +25,11 @@ namespace MellaLor.ExtendedMapi.Business.Folders
         }
 
         /// <summary>
-        /// The folder reuses the Receive name for its identifier, instance key and record key.
+        /// The folder uses its own FreeBusy name for its identifier, instance key and record key.
         /// </summary>
         public override Property[] GetItemProperties(byte[] entryId)
         {
-            var receiveName = Enum.GetName(typeof(SpecialFolderType), SpecialFolderType.Receive);
+            var receiveName = Enum.GetName(typeof(SpecialFolderType), SpecialFolderType.FreeBusy);
             var prop = new Property[24];
             prop[0] = Properties.Find(PropertyIDs.PA_ITEM_IDENTIFIER).Clone(receiveName);
             // The keys are the UTF-8 bytes of the enum name.
