@@ -64,8 +64,9 @@ namespace MellaLor.ExtendedMapi.Helpers.ObjectAggregators
                                 msg.GetNamedExceptionReplaceTime() == exception.Event.RecurrenceId.AsUtc);
 
                     // With no stored modification time, the default DateTime counts as older, so
-                    // the item is always rebuilt.
+                    // the item is always rebuilt; so is it when the exception has no LAST-MODIFIED.
                     if (attachmentMessage == null ||
+                        exception.Event.LastModified == null ||
                         attachmentMessage.GetLastModifiedTime().GetValueOrDefault() < exception.Event.LastModified.AsUtc)
                     {
                         attachmentMessage = CreateAttachmentMessage(exception,
@@ -206,9 +207,9 @@ namespace MellaLor.ExtendedMapi.Helpers.ObjectAggregators
 
             foreach (var attachment in occurrence.Event.Attachments)
             {
-                // Each attachment must carry exactly one X-FILENAME parameter. Single throws if
-                // there is none or more than one, which aborts the whole item.
-                var fileName = ((IEnumerable<CalendarParameter>) attachment.Parameters).Single(p => p.Name == "X-FILENAME").Value;
+                // The first X-FILENAME parameter gives the file name. Without one, the name is empty.
+                var fileNameParam = ((IEnumerable<CalendarParameter>) attachment.Parameters).FirstOrDefault(p => p.Name == "X-FILENAME");
+                var fileName = fileNameParam != null ? fileNameParam.Value : "";
                 var ext = Path.GetExtension(fileName) ?? "";
                 var uri = attachment.Uri != null ? attachment.Uri.ToString() : "";
                 // Every call makes a new random file name, even for an attachment that is already
@@ -294,10 +295,13 @@ namespace MellaLor.ExtendedMapi.Helpers.ObjectAggregators
 
         private long GetLastModifiedDate(CalendarOccurrence occurrence)
         {
-            // Reads LAST-MODIFIED directly and throws if the event has no such property. The round
+            // Reads LAST-MODIFIED and uses the current time if the event has no such property. The round
             // trip through the "s" format drops fractional seconds before the value is converted
             // to local FILETIME.
-            var lmd = ((CalDateTime)occurrence.Event.Properties["LAST-MODIFIED"].Value).AsUtc;
+            var lastModifiedValue = occurrence.Event.LastModified;
+            if (lastModifiedValue == null)
+                return DateTime.Now.ToFileTime();
+            var lmd = lastModifiedValue.AsUtc;
             var lmdString = lmd.ToString("s");
             DateTime converted;
             var lastModified = DateTime.TryParseExact

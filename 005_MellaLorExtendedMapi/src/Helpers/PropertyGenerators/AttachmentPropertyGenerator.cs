@@ -93,9 +93,9 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             foreach (var attachment in occurrence.Event.Attachments)
             {
 
-                // Every attachment must carry exactly one X-FILENAME parameter; otherwise Single
-                // throws and the outer catch drops all attachment properties for the event.
-                var fileName = attachment.Parameters.Single(p => p.Name == "X-FILENAME").Value;
+                // The first X-FILENAME parameter gives the file name. Without one, the name is empty.
+                var fileNameParam = attachment.Parameters.FirstOrDefault(p => p.Name == "X-FILENAME");
+                var fileName = fileNameParam != null ? fileNameParam.Value : "";
                 var ext = Path.GetExtension(fileName) ?? "";
                 var uri = attachment.Uri != null ? attachment.Uri.ToString() : "";
                 // A new GUID file name is made on every pass, even for a cached item, so each
@@ -165,13 +165,15 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
 
         /// <summary>
         /// Returns the event's LAST-MODIFIED as a file time. ToFileTime converts local time back to
-        /// UTC, so the ToLocalTime step does not change the instant. Text that does not parse falls
-        /// back to now.
+        /// UTC, so the ToLocalTime step does not change the instant. A missing LAST-MODIFIED or
+        /// text that does not parse falls back to now.
         /// </summary>
         private long GetLastModifiedDate(CalendarOccurrence occurrence)
         {
             DateTime lastModifiedDate;
-            var result = ((CalDateTime) occurrence.Event.Properties["LAST-MODIFIED"].Value).AsUtc;
+            if (occurrence.Event.LastModified == null)
+                return DateTime.Now.ToFileTime();
+            var result = occurrence.Event.LastModified.AsUtc;
             var date = result.ToString("s");
             if (!DateTime.TryParseExact(date, "s", CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.None, out lastModifiedDate))
             {
