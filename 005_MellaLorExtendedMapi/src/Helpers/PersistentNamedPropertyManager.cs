@@ -389,7 +389,7 @@ namespace MellaLor.ExtendedMapi.Helpers
 				if (guid != null) {
 					// The guid bytes must be exactly 16 long for the Guid constructor.
 					var g = new Guid(guid);
-					props = props.Where(p => p.Guid == g).ToList();
+					props = props.Where(p => p == null || p.Guid == g).ToList();
 				}
 			}
 			// filter by guid, if provided.
