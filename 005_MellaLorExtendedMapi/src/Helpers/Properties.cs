@@ -73,7 +73,7 @@ namespace MellaLor.ExtendedMapi.Helpers
                 }
                 else if (type == PropertyIDs.PT_LONG || type == PropertyIDs.PT_ERROR)
                 {
-                    return Convert.ToUInt32(Value) == Convert.ToUInt32(property.Value);
+                    return unchecked((uint)Convert.ToInt64(Value)) == unchecked((uint)Convert.ToInt64(property.Value));
                 }
                 else if (type == PropertyIDs.PT_FLOAT || type == PropertyIDs.PT_DOUBLE || type == PropertyIDs.PT_APPTIME)
                 {
