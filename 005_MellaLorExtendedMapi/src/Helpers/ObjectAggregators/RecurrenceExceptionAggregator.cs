@@ -213,7 +213,7 @@ namespace MellaLor.ExtendedMapi.Helpers.ObjectAggregators
                 var ext = Path.GetExtension(fileName) ?? "";
                 var uri = attachment.Uri != null ? attachment.Uri.ToString() : "";
                 // Every call makes a new random file name, even for an attachment that is already
-                // cached, so the stored path changes on each rebuild.
+                // cached; a cached item takes it only when its content is written again.
                 var guidPathFileName = Path.Combine(FolderLocations.OutlookDataFolder(),
                     Guid.NewGuid().ToString() + ext);
                     // Find the associated AttachmentItem
@@ -235,7 +235,8 @@ namespace MellaLor.ExtendedMapi.Helpers.ObjectAggregators
                 attachItem.FileName = fileName;
                 attachItem.URL = uri;
 
-                attachItem.GuidPathFileName = guidPathFileName;
+                if (!getCall || string.IsNullOrEmpty(attachItem.GuidPathFileName))
+                    attachItem.GuidPathFileName = guidPathFileName;
                 attachItem.Extension = ext;
 
                 attachItem.LastModifiedProp =
@@ -244,7 +245,8 @@ namespace MellaLor.ExtendedMapi.Helpers.ObjectAggregators
                 var attachmentProperties = GetAttachmentProperties(attachItem);
 
                 // When getCall is true, only the metadata is refreshed and nothing is written to
-                // disk. The path recorded above then points at a file that may not exist.
+                // disk. A cached item keeps its earlier path; a new one points at a file that may
+                // not exist.
                 if (!getCall)
                 {
                     var buffer = attachment.Data;

@@ -120,7 +120,8 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                 
                 attachItem.FileName = fileName;
                 attachItem.URL = uri;
-                attachItem.GuidPathFileName = guidPathFileName;
+                if (!getCall || string.IsNullOrEmpty(attachItem.GuidPathFileName))
+                    attachItem.GuidPathFileName = guidPathFileName;
                 attachItem.Extension = ext;
                 attachItem.LastModifiedProp = new Property(PropertyIDs.PR_LAST_MODIFICATION_TIME).Clone(GetLastModifiedDate(occurrence));
 
