@@ -97,8 +97,8 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             propertyList.AddRange(new List<Property>
           {
              propManager.Find(PropertyIDs.PA_ITEM_IDENTIFIER).Clone(summary),
-             propManager.Find(PropertyIDs.PR_INSTANCE_KEY).Clone(System.Text.Encoding.UTF8.GetBytes(event1.Properties["UID"].Value as string)),
-  	         propManager.Find(PropertyIDs.PR_RECORD_KEY).Clone(System.Text.Encoding.UTF8.GetBytes(event1.Properties["UID"].Value as string)),
+             propManager.Find(PropertyIDs.PR_INSTANCE_KEY).Clone(System.Text.Encoding.UTF8.GetBytes(event1.Properties["UID"]?.Value as string ?? string.Empty)),
+  	         propManager.Find(PropertyIDs.PR_RECORD_KEY).Clone(System.Text.Encoding.UTF8.GetBytes(event1.Properties["UID"]?.Value as string ?? string.Empty)),
              propManager.Find(PropertyIDs.PR_DISPLAY_NAME).Clone(summary)
           });
 
