@@ -20,8 +20,8 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         internal DeletedInstanceCount(CalendarOccurrence occurrence)
         {
             // Modified occurrences are added to the deleted count because each one also has its
-            // original date listed in DeletedInstanceDates.
-            int deletedCount = RecurUtilities.GetDeletedDates(occurrence).Count + RecurUtilities.GetModifiedInstances(occurrence).Count;
+            // original date listed in DeletedInstanceDates; the same union is counted here.
+            int deletedCount = RecurUtilities.GetDeletedDates(occurrence).Union(RecurUtilities.GetModifiedOriginalDates(occurrence)).Count();
             _deletedInstanceCount = deletedCount;
             Size = 4;
         }
@@ -50,8 +50,8 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             IList<DateTime> deletedDates = RecurUtilities.GetDeletedDates(occurrence);
             IList<DateTime> modifiedOccurrencesDates = RecurUtilities.GetModifiedOriginalDates(occurrence);
 
-            // Union removes a date that is both deleted and modified, so this list can be shorter
-            // than DeletedInstanceCount when the two sets overlap.
+            // Union removes a date that is both deleted and modified; DeletedInstanceCount counts
+            // the same union.
             var allOriginalDates = deletedDates.Union(modifiedOccurrencesDates).OrderBy(x=>x.Date).ToList();
 
             foreach (DateTime date in allOriginalDates)
@@ -394,9 +394,9 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         internal StartDateTime(CalendarOccurrence occurrence)
         {
             DateTime dt = occurrence.Event.IsAllDay ? occurrence.Event.Start.Date : occurrence.Event.Start.Value;
-            // ToFileTime on a Local or Unspecified value converts from local time, giving minutes
-            // since 1601 UTC.
-            _startDateTime = (int)TimeSpan.FromTicks(dt.ToFileTime()).TotalMinutes;
+            // ToFileTimeUtc keeps an Unspecified value's wall-clock time, as OriginalStartDate
+            // does, giving minutes since 1601.
+            _startDateTime = (int)TimeSpan.FromTicks(dt.ToFileTimeUtc()).TotalMinutes;
             Size = 4;
         }
 
@@ -414,7 +414,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         internal EndDateTime(CalendarOccurrence occurrence)
         {
             DateTime dt = occurrence.Event.IsAllDay ? occurrence.Event.End.Date : occurrence.Event.End.Value;
-            _endDateTime = (int)TimeSpan.FromTicks(dt.ToFileTime()).TotalMinutes;
+            _endDateTime = (int)TimeSpan.FromTicks(dt.ToFileTimeUtc()).TotalMinutes;
             Size = 4;
         }
 
@@ -494,8 +494,9 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         internal SubjectLength(CalendarOccurrence occurrence)
         {
             var subject = occurrence.Event.Summary;
-            // Stored as length plus one; a null subject gives 1 and an empty subject also gives 1.
-            _subjectLength = subject == null ? 1 : subject.Length + 1;
+            // Stored as the UTF-8 byte count of the Subject field plus one; a null subject gives 1
+            // and an empty subject also gives 1.
+            _subjectLength = subject == null ? 1 : System.Text.Encoding.UTF8.GetByteCount(subject) + 1;
             Size = 2;
         }
 
@@ -513,8 +514,9 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         internal SubjectLength2(CalendarOccurrence occurrence)
         {
             var subject = occurrence.Event.Summary;
-            // Length in UTF-16 characters, without the extra one stored by SubjectLength.
-            _subjectLength2 = subject == null ? 0 : subject.Length;
+            // The UTF-8 byte count of the Subject field, without the extra one stored by
+            // SubjectLength.
+            _subjectLength2 = subject == null ? 0 : System.Text.Encoding.UTF8.GetByteCount(subject);
             Size = 2;
         }
 
@@ -532,8 +534,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         internal Subject(CalendarOccurrence occurrence)
         {
             var subject = occurrence.Event.Summary;
-            // The byte count can exceed the character counts above when the subject has non-ASCII
-            // characters.
+            // Written as UTF-8, as the reader decodes it; the lengths above count these bytes.
             _subject = subject == null ? new byte[0] : System.Text.Encoding.UTF8.GetBytes(subject);
             Size = (uint)_subject.Count();
         }
@@ -592,7 +593,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         internal LocationLength(CalendarOccurrence occurrence)
         {
             var location = occurrence.Event.Location;
-            _locationLength = location == null ? 1 : location.Length + 1;
+            _locationLength = location == null ? 1 : System.Text.Encoding.UTF8.GetByteCount(location) + 1;
             Size = 2;
         }
 
@@ -610,7 +611,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         internal LocationLength2(CalendarOccurrence occurrence)
         {
             var location = occurrence.Event.Location;
-            _locationLength2 = location == null ? 0 : location.Length;
+            _locationLength2 = location == null ? 0 : System.Text.Encoding.UTF8.GetByteCount(location);
             Size = 2;
         }
 
