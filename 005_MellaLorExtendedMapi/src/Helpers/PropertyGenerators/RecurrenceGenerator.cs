@@ -565,10 +565,10 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                     break;
                 case FrequencyType.Weekly:
                     var dow = occurrence.Event.RecurrenceRules[0].FirstDayOfWeek;
-                    // This moves the start to the rule's first day of the week, backwards or
-                    // forwards. With Monday as the first day, a Wednesday start shifts −2 days and
-                    // a Sunday start shifts +1.
-                    var dowDelta = dow - date.DayOfWeek;
+                    // This moves the start back to the rule's first day of the week. With Monday
+                    // as the first day, a Wednesday start shifts −2 days and a Sunday start
+                    // shifts −6.
+                    var dowDelta = (dow - date.DayOfWeek - 7) % 7;
                     var newStart = date.AddDays(dowDelta);
                     // ToFileTimeUtc returns 100-nanosecond intervals since 1601. Read as TimeSpan
                     // ticks, this gives minutes since 1601 for the adjusted start.
@@ -590,8 +590,8 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                     var mod = months % period;
                     var adjusted = mod + 1;
 
-                    // The month argument must lie between 1 and 12.
-                    var adjustedDate = new DateTime(1601, adjusted, 1);
+                    // The offset is added as months, so it may run past December into later years.
+                    var adjustedDate = new DateTime(1601, 1, 1).AddMonths(adjusted - 1);
                     var span = TimeSpan.FromTicks(adjustedDate.ToFileTimeUtc());
                     var minutes2 = span.TotalMinutes;
                     _minutes = (int)minutes2;
