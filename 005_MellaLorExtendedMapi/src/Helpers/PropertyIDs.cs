@@ -710,9 +710,9 @@ namespace MellaLor.ExtendedMapi.Helpers
         public static uint PR_DLMEMBERS = PROP(0x8525,PT_MV_BINARY);
         public static uint PR_IMADDRESS = PROP(0x8526,PT_UNICODE);
         /// <summary>
-        /// Typed PT_LONG here, so the value is a 32-bit integer.
+        /// Typed PT_BINARY here, so the value is a byte array.
         /// </summary>
-        public static uint PR_DLSTREAM = PROP(0x8527,PT_LONG);
+        public static uint PR_DLSTREAM = PROP(0x8527,PT_BINARY);
         public static uint PR_EMAIL1DISPLAYNAME = PROP(0x8528,PT_UNICODE);
         public static uint PR_EMAIL1ADDRTYPE = PROP(0x8529,PT_UNICODE);
         /// <summary>
