@@ -730,8 +730,11 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             var rule = occurrence.Event.RecurrenceRules[0].ByDay;
 
             _dayTotal = rule.Sum(x => RecurUtilities.GetDayValue(x.DayOfWeek));
-            // Only the first BySetPosition entry is used, and at least one entry must exist.
+            // Only the first BySetPosition entry is used, and at least one entry must exist. The
+            // last one (-1) is written as 5, the blob's value for "last".
             _n = occurrence.Event.RecurrenceRules[0].BySetPosition[0];
+            if (_n == -1)
+                _n = 5;
         }
 
         internal override uint Get(byte[] buffer, uint offset)

@@ -219,12 +219,12 @@ namespace MellaLor.ExtendedMapi.Helpers.Recurrence
                 case RecurUtilities.PatternType.MonthNth:
                     // The low 32 bits hold the weekday mask and the high 32 bits hold the
                     // position. For example, a position of 2 with a Tuesday mask means the second
-                    // Tuesday.
+                    // Tuesday. A position of 5 stands for the last one and becomes -1.
                     int first4Bytes = (int)PatternTypeSpecificMonthNth;
                     int last4Bytes = (int)(PatternTypeSpecificMonthNth >> 32);
                     List<IWeekDay> singleDay = RecurUtilities.GetDays(first4Bytes);
                     calRecurrencePattern.ByDay.AddRange(singleDay);
-                    calRecurrencePattern.BySetPosition.Add(last4Bytes);
+                    calRecurrencePattern.BySetPosition.Add(last4Bytes == 5 ? -1 : last4Bytes);
                     break;
                 case RecurUtilities.PatternType.Month:
                     var offsetMonthDays = new List<int> { 28, 29, 30, 31 };
