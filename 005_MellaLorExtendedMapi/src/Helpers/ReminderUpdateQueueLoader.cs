@@ -47,10 +47,9 @@ namespace MellaLor.ExtendedMapi.Helpers
                 DateTime signalTime1 = DateTime.FromFileTimeUtc(Convert.ToInt64(signaltime.Value.ToString()));
                 ProductConnection.Logger.Info("REM: UpdateItem Reminder props:");
                 ProductConnection.Logger.InfoFormat("REM: SIGNALTIME: {0}", signalTime1.ToLocalTime().ToString());
-                // Throws if a signal time is present but the reminder-set property is missing,
-                // because Value is read from a null result.
+                // Logs an empty value if a signal time is present but the reminder-set property is missing.
                 ProductConnection.Logger.InfoFormat("REM: REMINDERSET: {0}",
-                    newpropsList.SingleOrDefault(item => item.Identifier == PropertyIDs.PR_REMINDERSET).Value);
+                    newpropsList.SingleOrDefault(item => item.Identifier == PropertyIDs.PR_REMINDERSET)?.Value);
 
                 outpropsList.Add(signaltime);
             }
@@ -60,9 +59,9 @@ namespace MellaLor.ExtendedMapi.Helpers
             {
                 DateTime signalTime = DateTime.FromFileTimeUtc(Convert.ToInt64(remindertime.Value.ToString()));
                 ProductConnection.Logger.InfoFormat("REM: REMINDERTIME: {0}", signalTime.ToLocalTime().ToString());
-                // Throws likewise if a reminder time is present without a reminder delta.
+                // Logs an empty value likewise if a reminder time is present without a reminder delta.
                 ProductConnection.Logger.InfoFormat("REM: REMINDERDELTA: {0}",
-                    newpropsList.SingleOrDefault(item => item.Identifier == PropertyIDs.PR_REMINDERDELTA).Value);
+                    newpropsList.SingleOrDefault(item => item.Identifier == PropertyIDs.PR_REMINDERDELTA)?.Value);
 
                 outpropsList.Add(remindertime);
             }
