@@ -1012,7 +1012,7 @@ namespace MellaLor.Outlook2007.BusinessLogic
 				var paFolder = Session.GetTopLevelFolder(adcRootProduct, true);
 				try
 				{
-					if (paFolder.Name == storeName)
+					if (paFolder != null && paFolder.Name == storeName)
 					{
 						pathArry[0] = storeName;
 						path = path.ReplaceStart(pathArry[0], paFolder.FolderPath);
