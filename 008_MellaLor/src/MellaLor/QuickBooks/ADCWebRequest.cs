@@ -256,8 +256,11 @@ namespace MellaLor.QuickBooks
             Send((WebServiceCallResponse response) =>
             {
                 // The response is sealed before it is stored because HandleWebResponse disposes
-                // the underlying HTTP response after the callback returns.
-                response.SealResponse();
+                // the underlying HTTP response after the callback returns; a failure gives null.
+                if (response != null)
+                {
+                    response.SealResponse();
+                }
                 syncResponse = response;
             }, toBody, chunked);
             // Stays null when the send fails before any response object is made.
@@ -494,16 +497,15 @@ namespace MellaLor.QuickBooks
         /// </summary>
         private void HandleWebResponse(ReceiveResponse callback, WebServiceCallResponse webResponse)
         {
-            // Dereferences webResponse before the null-checked dispose below, so a null response
-            // is only reached through this member access.
-            if (ProcessAuthentication && webResponse.IsAuthenticationRequired)
+            // A null response carries no authentication state, so it is not checked here.
+            if (ProcessAuthentication && webResponse != null && webResponse.IsAuthenticationRequired)
             {
                 throw new NotSupportedException("Proxy and Web Authentication is not implemented.");
             }
 
             try
             {
-                if (_notifier != null)
+                if (_notifier != null && webResponse != null)
                 {
                     _notifier(webResponse.StatusCode);
                 }
@@ -516,7 +518,7 @@ namespace MellaLor.QuickBooks
             {
                 // The underlying response is disposed after the notifier and the callback have
                 // run, even if either throws.
-                if (webResponse.Response != null)
+                if (webResponse != null && webResponse.Response != null)
                 {
                     ((IDisposable) webResponse.Response).Dispose();
                 }

@@ -28,7 +28,7 @@ namespace MellaLor.QuickBooks.ADC
         /// </summary>
         private void HandleResponseCallback(WebServiceCallResponse response)
         {
-            if (!response.IsSuccessful)
+            if (response == null || !response.IsSuccessful)
             {
                 PaMessageBox.ShowError("Sorry, could not retrieve the audit report at this time.");
                 return;

@@ -105,7 +105,7 @@ namespace MellaLor.QuickBooks.Workflow
                         // send it to adc
 
 
-                        var response = request.SendObject(container, Key);
+                        var response = request.SendObject(container, Key) ?? new WebServiceCallResponse(null);
                         if (response.IsSuccessful)
                         {
                             currentPage.ForEach(_outboundItems.Enqueue);

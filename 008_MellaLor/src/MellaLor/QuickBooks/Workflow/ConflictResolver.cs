@@ -208,7 +208,7 @@ namespace MellaLor.QuickBooks.Workflow
         static Auditable<T> SetLinkStatus<T>(Auditable<T> item, ItemLinkStatusRequest linkObj, IADCRequestFactory factory)
         {
             var linkRequest = factory.CreateGetLinkStatusRequest();
-            var request = linkRequest.SendObject<ItemLinkStatusRequest>(linkObj, null);
+            var request = linkRequest.SendObject<ItemLinkStatusRequest>(linkObj, null) ?? new WebServiceCallResponse(null);
             
             // NotFound means the service knows no link, so the item keeps its current status.
             if (request.StatusCode == System.Net.HttpStatusCode.NotFound) return item;
