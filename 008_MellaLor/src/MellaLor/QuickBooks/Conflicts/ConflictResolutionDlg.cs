@@ -1799,7 +1799,7 @@ namespace MellaLor.QuickBooks.Conflicts {
             labelCharsRemaining.Text = string.Format("{0} Characters remaining", Job.FieldLimit);
             label12.Text = fieldName;
             // The prefill is always the job Name, whichever field FieldName reports.
-            textBoxLongField.Text = Job.Context.Name.ToString().Substring(0, Job.FieldLimit);
+            textBoxLongField.Text = Job.Context.Name.ToString().Substring(0, Math.Min(Job.FieldLimit, Job.Context.Name.ToString().Length));
             labelLimitFirstName.Text = Job.Context.ClientName;
             labelLimitMiddleName.Text = labelLimitLastName.Text = labelLimitEmail.Text = string.Empty;
             labelLimitStreet.Text = labelLimitCity.Text = string.Empty;
