@@ -51,15 +51,16 @@ namespace MellaLor.QuickBooks
         #endregion
 
         /// <summary>
-        /// The process must not be null. The return value of OpenProcessToken is not checked, so a
-        /// failed open leaves tokenHandle zero when the identity is built.
+        /// The process must not be null. If its token cannot be opened, the process is reported as
+        /// not running as administrator.
         /// </summary>
         public static bool IsRunningAsAdmin(Process proc)
         {
             // No such process, or no Windows token to ask (Mono on Linux): not elevated.
             if (proc == null || Environment.OSVersion.Platform != PlatformID.Win32NT) return false;
             IntPtr tokenHandle = IntPtr.Zero;
-            OpenProcessToken(proc.Handle, TOKEN_ALL_ACCESS, out tokenHandle);
+            if (!OpenProcessToken(proc.Handle, TOKEN_ALL_ACCESS, out tokenHandle))
+                return false;
 
             WindowsIdentity procId = new WindowsIdentity(tokenHandle);
             WindowsPrincipal procPr = new WindowsPrincipal(procId);
