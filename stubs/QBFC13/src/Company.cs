@@ -642,8 +642,8 @@ namespace QuickBooksStandIn
         private IResponse PaymentMethodQuery(PaymentMethodQueryRq rq)
         {
             const ENResponseType type = ENResponseType.rtPaymentMethodQueryRs;
-            var count = _c.PaymentMethods.Count(m => rq.Filter.Matches(m.Name));
-            return count == 0 ? NoMatch(type) : Ok(type, new PaymentMethodRetList(count));
+            var found = _c.PaymentMethods.Where(m => rq.Filter.Matches(m.Name)).ToList();
+            return found.Count == 0 ? NoMatch(type) : Ok(type, new PaymentMethodRetList(found.Select(m => (IPaymentMethodRet)new PaymentMethodRet(m))));
         }
 
         private IResponse PaymentMethodAdd(PaymentMethodAddRq rq)
@@ -662,7 +662,7 @@ namespace QuickBooksStandIn
             const ENResponseType type = ENResponseType.rtItemServiceQueryRs;
             var found = _c.ServiceItems.Where(i => rq.Filter.Matches(i.Name)).ToList();
             if (found.Count == 0) return NoMatch(type);
-            return Ok(type, new ItemServiceRetList(found.Select(i => (IItemServiceRet)new ItemServiceRet(i.ListID))));
+            return Ok(type, new ItemServiceRetList(found.Select(i => (IItemServiceRet)new ItemServiceRet(i))));
         }
 
         private IResponse ItemServiceAdd(ItemServiceAddRq rq)
@@ -676,7 +676,7 @@ namespace QuickBooksStandIn
             var item = new ListRecord { ListID = _c.NewListID(), Name = name, Desc = rq.DescField.GetValue(), Price = rq.PriceField.GetValue(), AccountListID = account.ListID };
             _c.ServiceItems.Add(item);
             Changed = true;
-            return Ok(type, new ItemServiceRet(item.ListID));
+            return Ok(type, new ItemServiceRet(item));
         }
 
         #endregion

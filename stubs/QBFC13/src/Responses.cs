@@ -206,24 +206,39 @@ namespace QBFC13Lib
         public int Count { get { return _items.Count; } }
     }
 
-    internal sealed class PaymentMethodRetList : IPaymentMethodRetList
+    internal sealed class PaymentMethodRet : IPaymentMethodRet
     {
-        public PaymentMethodRetList(int count)
+        public PaymentMethodRet(QuickBooksStandIn.ListRecord r)
         {
-            Count = count;
+            Name = QBString.Of(r.Name);
         }
 
-        public int Count { get; private set; }
+        public IQBStringType Name { get; private set; }
+    }
+
+    internal sealed class PaymentMethodRetList : IPaymentMethodRetList
+    {
+        private readonly List<IPaymentMethodRet> _items;
+
+        public PaymentMethodRetList(IEnumerable<IPaymentMethodRet> items)
+        {
+            _items = items.ToList();
+        }
+
+        public IPaymentMethodRet GetAt(int index) { return _items[index]; }
+        public int Count { get { return _items.Count; } }
     }
 
     internal sealed class ItemServiceRet : IItemServiceRet
     {
-        public ItemServiceRet(string listId)
+        public ItemServiceRet(QuickBooksStandIn.ListRecord r)
         {
-            ListID = QBId.Of(listId);
+            ListID = QBId.Of(r.ListID);
+            FullName = QBString.Of(r.Name);
         }
 
         public IQBIDType ListID { get; private set; }
+        public IQBStringType FullName { get; private set; }
     }
 
     internal sealed class ItemServiceRetList : IItemServiceRetList
@@ -236,5 +251,6 @@ namespace QBFC13Lib
         }
 
         public IItemServiceRet GetAt(int index) { return _items[index]; }
+        public int Count { get { return _items.Count; } }
     }
 }

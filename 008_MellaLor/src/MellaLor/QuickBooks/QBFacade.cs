@@ -1036,8 +1036,7 @@ namespace MellaLor.QuickBooks
 
             IPaymentMethodQuery paymentQuery = requestMsgSet.AppendPaymentMethodQueryRq();
             paymentQuery.ORPaymentMethodListQuery.PaymentMethodListFilter.ORNameFilter.NameFilter.Name.SetValue(paymentType);
-            // Matching is by prefix. Example: "Check" is reported as existing when only "Checking"
-            // is defined.
+            // The query matches by prefix, so each returned name is compared in full below.
             paymentQuery.ORPaymentMethodListQuery.PaymentMethodListFilter.ORNameFilter.NameFilter.MatchCriterion.SetValue(ENMatchCriterion.mcStartsWith);
 
             IMsgSetResponse responseMsgSet = sessionManager.DoRequests(requestMsgSet);
@@ -1047,15 +1046,18 @@ namespace MellaLor.QuickBooks
             }
             IResponse response = responseMsgSet.ResponseList.GetAt(0);
 
-            // The status code is not checked. Only the presence of query detail with at least one
-            // row counts as existing.
+            // The status code is not checked. Only query detail with a row whose name matches
+            // counts as existing.
             if (response.Detail != null
                 && response.Type.GetValue() == (short)ENResponseType.rtPaymentMethodQueryRs)
             {
                 var paymentMethodRetList = (IPaymentMethodRetList)response.Detail;
-                if (paymentMethodRetList.Count > 0)
+                for (var i = 0; i < paymentMethodRetList.Count; i++)
                 {
-                    return true;
+                    if (string.Equals(paymentMethodRetList.GetAt(i).Name.SafeGetValue(), paymentType, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return true;
+                    }
                 }
             }
 
@@ -1090,8 +1092,7 @@ namespace MellaLor.QuickBooks
 
             IItemServiceQuery itemQuery = requestMsgSet.AppendItemServiceQueryRq();
             itemQuery.ORListQueryWithOwnerIDAndClass.ListWithClassFilter.ORNameFilter.NameFilter.Name.SetValue(itemType.Name);
-            // Matching is by prefix, and the first returned item is taken. Example: "Fee" can
-            // resolve to an item named "Fees".
+            // The query matches by prefix, so each returned item's name is compared in full below.
             itemQuery.ORListQueryWithOwnerIDAndClass.ListWithClassFilter.ORNameFilter.NameFilter.MatchCriterion.SetValue(ENMatchCriterion.mcStartsWith);
 
             IMsgSetResponse responseMsgSet = sessionManager.DoRequests(requestMsgSet);
@@ -1100,9 +1101,15 @@ namespace MellaLor.QuickBooks
             if (response.StatusCode == (int)StatusCode.StatusOK)
             {
                 var itemRetList = (IItemServiceRetList)response.Detail;
-                var itemret = itemRetList.GetAt(0);
-                itemId = itemret.ListID.GetValue();
-                return true;
+                for (var i = 0; i < itemRetList.Count; i++)
+                {
+                    var itemret = itemRetList.GetAt(i);
+                    if (string.Equals(itemret.FullName.SafeGetValue(), itemType.Name, StringComparison.OrdinalIgnoreCase))
+                    {
+                        itemId = itemret.ListID.GetValue();
+                        return true;
+                    }
+                }
             }
 
             return false;

@@ -10,6 +10,12 @@ namespace QBFC13Lib
 	public interface IPaymentMethodRetList : IQBBase
 	{
 		/// <summary>
+		/// Indexes run from 0 to Count - 1.
+		/// </summary>
+		[global::System.Runtime.InteropServices.DispId(4)]
+		[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
+		IPaymentMethodRet GetAt(int index);
+		/// <summary>
 		/// Zero when nothing matched the query.
 		/// </summary>
 		int Count

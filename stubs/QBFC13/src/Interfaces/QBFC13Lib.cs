@@ -808,6 +808,15 @@ namespace QBFC13Lib {
             [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
+        /// <summary>
+        /// FullName includes the parent path separated by colons; for a top-level item it equals
+        /// the name.
+        /// </summary>
+        IQBStringType FullName {
+            [System.Runtime.InteropServices.DispId(9)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
+            get;
+        }
     }
     
     /// <remarks/>
@@ -820,6 +829,10 @@ namespace QBFC13Lib {
         [System.Runtime.InteropServices.DispId(4)]
         [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
         IItemServiceRet GetAt(int index);
+        int Count {
+            [System.Runtime.InteropServices.DispId(5)]
+            get;
+        }
     }
     
     /// <remarks/>
