@@ -222,11 +222,13 @@ namespace MellaLor.QuickBooks
                 if (sessionBegun)
                 {
                     sessionManager.EndSession();
+                    sessionBegun = false;
                 }
 
                 if (connectionOpen)
                 {
                     sessionManager.CloseConnection();
+                    connectionOpen = false;
                 }
 
                 throw;
