@@ -140,8 +140,7 @@ namespace MellaLor.QuickBooks
 
         /// <summary>
         /// Order matters: the Office step reads ProcessorArchitecture, which the Windows step sets
-        /// first. An unknown processor architecture throws NotSupportedException from here, which
-        /// makes the type unusable.
+        /// first. An unknown processor architecture falls back to the operating system bitness.
         /// </summary>
         static VersionInfo()
         {
@@ -473,7 +472,8 @@ namespace MellaLor.QuickBooks
                     ProcessorArchitecture = "32bit";
                     break;
                 default:
-                    throw new NotSupportedException();
+                    ProcessorArchitecture = (Environment.Is64BitOperatingSystem ? "64bit" : "32bit");
+                    break;
             }
         }
 
