@@ -192,14 +192,14 @@ namespace MellaLor.QuickBooks.Workflow
             WorkflowContext = workflowContext;
             try
             {
-                // In reversal mode invoices are voided rather than added, and this branch does not
-                // decrement RemainingItems.
+                // In reversal mode invoices are voided rather than added.
                 if (workflowContext.ReverseInvoices)
                 {
                     if (string.IsNullOrEmpty(item.Context.QuickBooksInvoiceId))
                         throw new System.Exception(string.Format("Cannot void invoce.  No QuickBooks ID provided.  Reversal ID: {0}", item.Context.Id));
 
                     facade.VoidInvoice(item.Context);
+                    workflowContext.RemainingItems--;
                 }
                 else
                 {
