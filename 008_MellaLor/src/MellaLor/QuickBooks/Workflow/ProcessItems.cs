@@ -31,6 +31,8 @@ namespace MellaLor.QuickBooks.Workflow
         /// </summary>
         List<Auditable<TI>> _conflicts = new List<Auditable<TI>>();
 
+        private static readonly ILog Log = LogManager.GetLogger(typeof(ProcessItems<TI>));
+
         #endregion
 
         #region Properties
@@ -73,8 +75,9 @@ namespace MellaLor.QuickBooks.Workflow
 						}
 						this.Resolver.Invoke(Session.QbFacade, this.WorkflowContext, item);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                    	Log.Error("Processing of an item failed; the item was skipped.", ex);
                     	continue;
                     }
 
