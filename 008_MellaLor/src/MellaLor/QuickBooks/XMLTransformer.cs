@@ -19,6 +19,7 @@ namespace MellaLor.QuickBooks
 		internal static void Transform(Stream s, Stream outstream, String resource, Object helper)
 		{
 			var resolver = new XMLResourceResolver();
+			XslCompiledTransform transformer;
 			// The lock keeps two threads from compiling and adding the same resource at once,
 			// which would make Add throw on the duplicate key.
 			lock (_transformers)
@@ -32,9 +33,9 @@ namespace MellaLor.QuickBooks
 					compiled.Load(XmlReader.Create(source), null, resolver);
 					_transformers.Add(resource, compiled);
 				}
+				// Read inside the lock too, since a Dictionary read is not safe during an Add.
+				transformer = _transformers[resource];
 			}
-			// Read outside the lock; entries are only ever added, never removed.
-			var transformer = _transformers[resource];
 			var args = new XsltArgumentList();
 			if (helper != null)
 			{
