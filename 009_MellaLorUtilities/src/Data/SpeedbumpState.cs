@@ -68,9 +68,9 @@ namespace MellaLor.Utilities.Data
             int rv = 0;
             using (IDbCommand cmd = conn.CreateCommand())
             {
-                // SQLite date('now') is UTC while Insert stores local time, so near midnight the
-                // count can cover a shifted day.
-                cmd.CommandText = string.Format("select count(*) from {0} cs1 where date(cs1.EventTime)=date('now')", TableName);
+                // SQLite date('now') is UTC while Insert stores local time, so the current date
+                // is taken with the 'localtime' modifier.
+                cmd.CommandText = string.Format("select count(*) from {0} cs1 where date(cs1.EventTime)=date('now','localtime')", TableName);
                 rv = Convert.ToInt32(cmd.ExecuteScalar());
             }
 
