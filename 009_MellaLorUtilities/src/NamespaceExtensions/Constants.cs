@@ -19,8 +19,8 @@ namespace MellaLor.Utilities.NamespaceExtensions
         public static class JunctionPoints
         {
             public const string AdministrativeTools = "::{D20EA4E1-3957-11d2-A40B-0C5020524153}";
-            public const string Briefcase = "::{85BBD92O-42A0-1O69-A2E4-08002B30309D}";
-            public const string ControlPanel = "::{21EC2O2O-3AEA-1O69-A2DD-08002b30309d}";
+            public const string Briefcase = "::{85BBD920-42A0-1069-A2E4-08002B30309D}";
+            public const string ControlPanel = "::{21EC2020-3AEA-1069-A2DD-08002b30309d}";
             public const string Fonts = "::{D20EA4E1-3957-11d2-A40B-0C5020524152}";
             public const string History = @"::{FF393560-C2A7-11CF-BFF4-444553540000}";
             public const string Inbox = "::{00020D75-0000-0000-C000-000000000046}";
