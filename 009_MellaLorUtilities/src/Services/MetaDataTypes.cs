@@ -152,7 +152,7 @@ namespace MellaLor.Utilities.Services
 
                         Receiver = res.Properties.PropOrNull("emailto"),
 
-                        Guid = new System.Guid().ToString(),
+                        Guid = System.Guid.NewGuid().ToString(),
 
                         To = res.Properties.PropOrNull("emailto"),
 
