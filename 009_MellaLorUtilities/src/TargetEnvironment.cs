@@ -32,17 +32,21 @@ namespace MellaLor.Utilities
                             {
                                 if (url != null)
                                 {
-                                    // Throws if the environment key exists but lacks this value,
-                                    // because GetValue then returns null; only a missing key
-                                    // reaches the log-and-null path below.
-                                    return url.GetValue(value).ToString();
+                                    // If the environment key exists but lacks this value, GetValue
+                                    // returns null and the log-and-null path below is taken, as for
+                                    // a missing key.
+                                    object found = url.GetValue(value);
+                                    if (found != null)
+                                    {
+                                        return found.ToString();
+                                    }
                                 }
                             }
                         }
                     }
                 }
             }
-            // Reached when any key along the path is absent; callers get null and must handle it.
+            // Reached when any key along the path, or the value, is absent; callers get null and must handle it.
             Context.Current.Logger.Error("Error reading Product Url from registry.");
             return null;
         }
