@@ -6,10 +6,10 @@ namespace MellaLor.Utilities.UI
 	public class PaMessageBox
 	{
 		/// <summary>
-		/// MessageBoxOptions has no named member for this flag, so the raw value is cast; every
-		/// dialog shown here passes it so the box stays above other windows.
+		/// No extra MessageBoxOptions flags are set; every dialog shown here passes this value,
+		/// so any option change applies to all of them.
 		/// </summary>
-		private const MessageBoxOptions TopMostOption = (MessageBoxOptions)0x40000;
+		private const MessageBoxOptions DialogOptions = 0;
 
 		/// <summary>
 		/// These captions are resolved once, when the class is first touched, so a later change of
@@ -79,7 +79,7 @@ namespace MellaLor.Utilities.UI
 				form.Text = text;
 				form.Controls.Add(new Label { Text = caption, Dock = DockStyle.Fill });
 				// The call blocks until the user answers and returns the button that was pressed.
-				return MessageBox.Show(form, text, caption, buttons, icon, defaultButton, TopMostOption);
+				return MessageBox.Show(form, text, caption, buttons, icon, defaultButton, DialogOptions);
 			}
 		}
 	}
