@@ -9,6 +9,8 @@ namespace MellaLor.SysTray.BusinessLogic.QBServiceAccessor
     public class QBServiceAccessor
     {
         public readonly string sQBServiceName = "MellaLor.QuickBooksApp";
+
+        private bool _startedHelper;
         // The copy started here: under Mono it runs as mono, which the name lookup does not find.
         private Process _startedProcess;
 
@@ -17,12 +19,20 @@ namespace MellaLor.SysTray.BusinessLogic.QBServiceAccessor
         }
 
         /// <summary>
-        /// Runs on the finalizer thread when the accessor is collected, so the helper does not
-        /// outlive it.
+        /// Runs on the finalizer thread when the accessor is collected, so a helper started by
+        /// this accessor does not outlive it.
         /// </summary>
         ~QBServiceAccessor()
         {
-            KillMonitoredProcess();
+            if (!_startedHelper)
+            {
+                return;
+            }
+            try
+            {
+                KillMonitoredProcess();
+            }
+            catch (Exception) { }
         }
         /// <summary>
         /// Loads the QB Service.
@@ -61,6 +71,7 @@ namespace MellaLor.SysTray.BusinessLogic.QBServiceAccessor
 
             if (lastStartedProcess != null)
             {
+                _startedHelper = true;
                 Program.Logger.InfoFormat("Starting Process {0}, ID: {1}.",
                     lastStartedProcess.ProcessName, lastStartedProcess.Id);
             }
