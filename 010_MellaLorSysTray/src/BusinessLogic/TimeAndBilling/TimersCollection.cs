@@ -89,7 +89,7 @@ namespace MellaLor.SysTray.BusinessLogic.TimeAndBilling
                 else
                 {
                     String sMessage = !string.IsNullOrWhiteSpace(result.FirstOrDefault().Message) ? result.FirstOrDefault().Message : String.Empty;
-                    callback(timer, true);
+                    callback(timer, false);
                     MessageBox.Show("An error occurred while submitting the timer : " + sMessage);
                 }
             }
