@@ -213,8 +213,11 @@ namespace MellaLor.SysTray.UI
 					collapsibleSectionUpload.RemoveItem(upBox);
 
 					upBox.ItemFailed(message);
-					_failedList.Add(uid, upBox);
-					collapsibleSectionFail.AddItem(upBox);
+					if (!_failedList.ContainsKey(uid))
+					{
+						_failedList.Add(uid, upBox);
+						collapsibleSectionFail.AddItem(upBox);
+					}
 				}
 				else if(progressType == ProgressInformation.ProgressType.InitProgress)
 				{
