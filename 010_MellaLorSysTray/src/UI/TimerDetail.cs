@@ -709,6 +709,10 @@ namespace MellaLor.SysTray.UI
 
         private void OnTimerSubmitted(BL.TRTimer timer)
         {
+            if (timer != _timer)
+            {
+                return;
+            }
             Close();
         }
 
@@ -1178,11 +1182,11 @@ namespace MellaLor.SysTray.UI
                 else
                 {
                     var results = comboBoxMatter.Items.OfType<KeyValuePair<string, string>>().Select((item, index) => new { item, index });
-                    // The matter is selected by _timer.MatterId, not by the name passed in. First
-                    // throws if that ID is not in the current items.
+                    // The matter is selected by _timer.MatterId, not by the name passed in. If
+                    // that ID is not in the current items, no item is selected.
                     var index = (from x in results
                                  where x.item.Key.Equals(_timer.MatterId, StringComparison.InvariantCultureIgnoreCase)
-                                 select x.index).First();
+                                 select x.index).DefaultIfEmpty(-1).First();
                     comboBoxMatter.SelectedIndex = index;
                     if (comboBoxMatter.Text.Equals(value) == false) { comboBoxMatter.Text = U.Helpers.WindowsOSHelper.CleanName(value); }
                 }
@@ -1415,13 +1419,13 @@ namespace MellaLor.SysTray.UI
 
         private void SetSelectedTask()
         {
-            // This runs only when the text matches no item. The first code set whose Display
+            // This runs only when the text matches no item. The first task whose Display
             // contains the text is used; no match falls back to the blank row.
             if (panelTask.Visible && comboBoxTask.SelectedItem == null) // Autocomplete
             {
                 try
                 {
-                    var phaseTaskList = (List<DA.PhaseTask>)comboBoxCodeSet.DataSource;
+                    var phaseTaskList = comboBoxTask.Items.OfType<DA.PhaseTaskInfo>().ToList();
                     var resultTask = phaseTaskList.Where(e => e.Display.IndexOf(comboBoxTask.Text, StringComparison.OrdinalIgnoreCase) >= 0);
 
                     if (resultTask.Count() > 0)
