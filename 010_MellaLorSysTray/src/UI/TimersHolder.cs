@@ -373,8 +373,9 @@ namespace MellaLor.SysTray.UI
         /// </summary>
         private void FinishTimerSetup(TimerDataList list)
         {
-            //if they dont have any timers then create new timer.
-            if (list == null || list.Count() == 0)
+            //if they dont have any timers then create new timer. A null list means the load
+            //failed, so no timer is created for it.
+            if (list != null && list.Count() == 0)
             {
                 try
                 {
