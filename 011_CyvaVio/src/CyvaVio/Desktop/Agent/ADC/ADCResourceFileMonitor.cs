@@ -199,7 +199,10 @@ namespace CyvaVio.Desktop.Agent.ADC
         {
           try
           {
-            FileHistory.SaveFileEvent(localPath, DateTime.Now, FileHistoryType.Uploaded, lastModifiedDate);
+            if (r.Data)
+            {
+              FileHistory.SaveFileEvent(localPath, DateTime.Now, FileHistoryType.Uploaded, lastModifiedDate);
+            }
           }
           catch (Exception ex)
           {
