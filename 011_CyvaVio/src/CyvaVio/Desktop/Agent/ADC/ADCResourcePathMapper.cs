@@ -306,9 +306,9 @@ namespace CyvaVio.Desktop.Agent.ADC
             var fileName = System.IO.Path.GetFileName(destinationHttpPath);
             if (noPathMappingNeeded)
             {
-                // In the unmapped branch the file name is added to the destination path a second
-                // time.
-                return Provider.CopyFile(sourceHttpPath, destinationHttpPath + fileName, duplicateOption, keepAnnotations, noPathMappingNeeded, destinationUrlPath + "/" + Uri.EscapeDataString(fileName), sourceURL, newFileName);
+                // In the unmapped branch the destination path already holds the file name and is
+                // passed on as it is.
+                return Provider.CopyFile(sourceHttpPath, destinationHttpPath, duplicateOption, keepAnnotations, noPathMappingNeeded, destinationUrlPath + "/" + Uri.EscapeDataString(fileName), sourceURL, newFileName);
             }
             else
             {
@@ -677,7 +677,7 @@ namespace CyvaVio.Desktop.Agent.ADC
                     if (resource.Uri == tparent.Item.Resource)
                     {
                         // One of our children is actually ourself. Update display name if necessary
-                        if (resource.DisplayName != tparent.Name)
+                        if (resource.DisplayName != tparent.Name && tparent.Parent != null)
                         {
                             PathMap model = GetNewTreeItemFromResource(resource);
                             TreeItem<PathMap> newTparent = _tree.Add(tparent.Parent, model);
