@@ -292,7 +292,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Cache
                 // so there is no second folder to update.
                 if (result.Data.IsSuccess)
                 {
-                    RefreshCacheItem(request.SourceFile, FolderMetaDataRequest.CacheUsageOptions.UpdateOnly);
+                    RefreshCacheItem(request.SourceFile, FolderMetaDataRequest.CacheUsageOptions.RefreshCache);
                 }
                 return result;
             });
@@ -353,7 +353,12 @@ namespace CyvaVio.Desktop.Agent.ADC.Cache
 
             // Go through metadata cache, locate parent item(s) and refresh those according to the correct
             // cacheUsage option
-            List<FolderMetaDataRequest> possibles = MetaDataCache.Keys.Where(
+            ExpiringDeferredCache cache = MetaDataCache;
+            if (cache == null)
+            {
+                return;
+            }
+            List<FolderMetaDataRequest> possibles = cache.Keys.Where(
                 dataRequest => dataRequest.Path.TrimEnd(@"\").Equals(parent))
                                                                       .ToList();
 
@@ -365,7 +370,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Cache
                 // because the comparer ignores CacheUsage, so the key's equality and hash stay the
                 // same.
                 request.CacheUsage = cacheUsage;
-                MetaDataCache.RefreshItem(request);
+                cache.RefreshItem(request);
             }
         }
 
