@@ -58,8 +58,8 @@ namespace CyvaVio.Desktop.Agent.ADC.Cache
                 {
                     // See if directory exists; if not create it
                     string cacheFileDirectory = Path.GetDirectoryName(TempFile);
-                    // The directory-creation failure is rethrown here, but the outer catch logs it
-                    // and the method still goes on to publish.
+                    // The directory-creation failure is rethrown here; the outer catch logs it
+                    // and the method returns without publishing.
                     try
                     {
                         if (!Directory.Exists(cacheFileDirectory))
@@ -83,15 +83,17 @@ namespace CyvaVio.Desktop.Agent.ADC.Cache
                         }
                         catch (System.Runtime.Serialization.SerializationException exception)
                         {
-                            // A serialization failure is only logged. The partly written temp file
-                            // is still published below.
+                            // A serialization failure is logged and rethrown, so the partly written
+                            // temp file is not published.
                             Context.Current.Logger.WarnFormat("Failed to serialize. Reason: {0}", exception.Message);
+                            throw;
                         }
                     }
                 }
                 catch (Exception exception)
                 {
                     Context.Current.Logger.ErrorFormat("Unable to write serialized data. Reason: {0}", exception.Message);
+                    return;
                 }
 
                 // The data-file lock is taken inside the temp-file lock. Load takes only the
