@@ -137,7 +137,6 @@ namespace CyvaVio.Desktop.Agent.ADC.Cache
                 {
                     deferred = new Deferred<ResourceSet>();
                     useImmediateCallback = true;
-                    deferred.DoCallbacks(container.Data);
                     Context.Current.Logger.DebugFormat("ExpiringDeferredCache:GetDeferred returning cache: {0}", key);
                 }
                 else
@@ -149,8 +148,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Cache
             // do this outside the lock because it could cause a webservice call to happen, and we want other queries to continue
             if (useImmediateCallback)
             {
-                // The deferred has already been called back inside the lock, so this makes a
-                // second DoCallbacks on it.
+                // The deferred is called back here once with the cached data.
                 deferred.DoCallbacks(container.Data);
             }
 
@@ -195,126 +193,134 @@ namespace CyvaVio.Desktop.Agent.ADC.Cache
                 _inProcessDeferreds.TryAdd(key, deferreds);
                 deferred.AddCallback(result =>
                 {
-                    var expiringResource = result.Data;
-                    TimeSpan? expiresIn = expiringResource != null ? expiringResource.ExpiresIn : null;
-
-                    // Result.Data is dereferenced here even though the line above allows it to be
-                    // null.
-                    foreach (var resource in result.Data.Resources)
+                    lock (_lockObject)
                     {
-                        if (resource.Uri != key.Path)
+                        var expiringResource = result.Data;
+                        TimeSpan? expiresIn = expiringResource != null ? expiringResource.ExpiresIn : null;
+
+                        // Result.Data may be null, in which case there are no resources to compare.
+                        foreach (var resource in expiringResource != null ? expiringResource.Resources : Enumerable.Empty<Resource>())
                         {
-                            // for infinite scrolling when uri of the folder has been changed (displayName property has been changed)
-                            // remove from the meta data cache corresponding FolderMetaDataRequest so next time we need to request new resoruce set
-                            ICollection<FolderMetaDataRequest> request = _cacheDictionary.Keys;
-                            var folderMetaDataRequest = request.FirstOrDefault(r => r.Path == resource.Uri);
-                            if (null != folderMetaDataRequest)
+                            if (resource.Uri != key.Path)
                             {
-                                ExpiringContainer<ResourceSet> ec;
-                                if (_cacheDictionary.TryGetValue(folderMetaDataRequest, out ec))
+                                // for infinite scrolling when uri of the folder has been changed (displayName property has been changed)
+                                // remove from the meta data cache corresponding FolderMetaDataRequest so next time we need to request new resoruce set
+                                ICollection<FolderMetaDataRequest> request = _cacheDictionary.Keys;
+                                var folderMetaDataRequest = request.FirstOrDefault(r => r.Path == resource.Uri);
+                                if (null != folderMetaDataRequest)
                                 {
-                                    var oldResource = ec.Data.Resources.FirstOrDefault(resource1 => resource1.Uri == resource.Uri);
-                                    if (null != oldResource && oldResource.DisplayName != resource.DisplayName)
+                                    ExpiringContainer<ResourceSet> ec;
+                                    if (_cacheDictionary.TryGetValue(folderMetaDataRequest, out ec))
                                     {
-                                        _cacheDictionary.TryRemove(folderMetaDataRequest, out ec);
+                                        var oldResource = ec.Data.Resources.FirstOrDefault(resource1 => resource1.Uri == resource.Uri);
+                                        if (null != oldResource && oldResource.DisplayName != resource.DisplayName)
+                                        {
+                                            _cacheDictionary.TryRemove(folderMetaDataRequest, out ec);
+                                        }
                                     }
                                 }
                             }
                         }
-                    }
 
-                    // only if returned resource set is Delta we need to check if we already have resource set in the cache
-                    // because we need to insert Delta-resource if it is not contained in the cached record.
-                    // If resource is deleted, new resource set does not contain it, and we need to remove from the cache
-                    if (result.Data.IsDelta)
-                    {
-                        // A delta assumes the key is still cached. The indexer throws
-                        // KeyNotFoundException if the entry was removed meanwhile.
-                        var latestResourceSet = _cacheDictionary[key].Data;
-                        // clone resource set to operate with it, because otherwise right in the middle of enumerating it from the cache,
-                        // we can delete them or insert new ones
-                        var res = new List<Resource>(latestResourceSet.Resources);
-
-                        // Delta entries replace cached ones with the same Uri or are appended.
-                        // Cached entries absent from the delta are kept.
-                        foreach (var resource in result.Data.Resources)
+                        // only if returned resource set is Delta we need to check if we already have resource set in the cache
+                        // because we need to insert Delta-resource if it is not contained in the cached record.
+                        // If resource is deleted, new resource set does not contain it, and we need to remove from the cache
+                        if (expiringResource != null && expiringResource.IsDelta)
                         {
-                            var rsc = res.FirstOrDefault(r => r.Uri == resource.Uri);
-                            if (null != rsc)
+                            // A delta assumes the key is still cached. The indexer throws
+                            // KeyNotFoundException if the entry was removed meanwhile.
+                            var latestResourceSet = _cacheDictionary[key].Data;
+                            // clone resource set to operate with it, because otherwise right in the middle of enumerating it from the cache,
+                            // we can delete them or insert new ones
+                            var res = new List<Resource>(latestResourceSet.Resources);
+
+                            // Delta entries replace cached ones with the same Uri or are appended.
+                            // Cached entries absent from the delta are kept.
+                            foreach (var resource in result.Data.Resources)
                             {
-                                res.Remove(rsc);
+                                var rsc = res.FirstOrDefault(r => r.Uri == resource.Uri);
+                                if (null != rsc)
+                                {
+                                    res.Remove(rsc);
+                                }
+                                res.Add(resource);
                             }
-                            res.Add(resource);
+
+                            // assign new set to the result set
+                            result.Data.Resources = res.ToArray();
+
+                            // for Delta-request we don't get updated FullRefreshDate but we show view with it so it would be nice to keep FullRefreshDate from the cached resource set
+                            result.Data.LatestFullRequestDate = latestResourceSet.LatestFullRequestDate;
                         }
 
-                        // assign new set to the result set
-                        result.Data.Resources = res.ToArray();
-
-                        // for Delta-request we don't get updated FullRefreshDate but we show view with it so it would be nice to keep FullRefreshDate from the cached resource set
-                        result.Data.LatestFullRequestDate = latestResourceSet.LatestFullRequestDate;
-                    }
-
-                    // replace old resource set
-                    _cacheDictionary[key] = new ExpiringContainer<ResourceSet>(result.Data, expiresIn);
-                    if (_persistCache)
-                    {
-                        _serializer.Save(_cacheDictionary);
-                    }
-
-                    List<Deferred<ResourceSet>> inProcessDeferreds;
-                    if (_inProcessDeferreds.TryRemove(key, out inProcessDeferreds))
-                    {
-                        // Starts at 1 because entry 0 is the deferred whose callback is running;
-                        // each joiner gets its own clone so callers cannot share mutations.
-                        for (int i = 1; i < inProcessDeferreds.Count; i++)
+                        // replace old resource set
+                        if (expiringResource != null)
                         {
-                            var inProcessDeferred = inProcessDeferreds[i];
-                            var inProcessResourceSet = (ResourceSet)result.Data.Clone();
-                            inProcessDeferred.DoCallbacks(inProcessResourceSet);
+                            _cacheDictionary[key] = new ExpiringContainer<ResourceSet>(result.Data, expiresIn);
                         }
-                    }
+                        if (_persistCache)
+                        {
+                            _serializer.Save(_cacheDictionary);
+                        }
 
-                    List<Deferred<ResourceSet>> pendingDeferreds;
-                    if (_pendingDeferreds.TryRemove(key, out pendingDeferreds))
-                    {
-                        // The queued refresh becomes the new in-process load, with its factory
-                        // deferred placed at index 0 to keep the list rule.
-                        pendingDeferreds.Insert(0, InternalGetDeferred(key, container));
-                        _inProcessDeferreds[key] = pendingDeferreds;
+                        List<Deferred<ResourceSet>> inProcessDeferreds;
+                        if (_inProcessDeferreds.TryRemove(key, out inProcessDeferreds))
+                        {
+                            // Starts at 1 because entry 0 is the deferred whose callback is running;
+                            // each joiner gets its own clone so callers cannot share mutations.
+                            for (int i = 1; i < inProcessDeferreds.Count; i++)
+                            {
+                                var inProcessDeferred = inProcessDeferreds[i];
+                                var inProcessResourceSet = result.Data != null ? (ResourceSet)result.Data.Clone() : null;
+                                inProcessDeferred.DoCallbacks(inProcessResourceSet);
+                            }
+                        }
+
+                        List<Deferred<ResourceSet>> pendingDeferreds;
+                        if (_pendingDeferreds.TryRemove(key, out pendingDeferreds))
+                        {
+                            // The queued refresh becomes the new in-process load, with its factory
+                            // deferred placed at index 0 to keep the list rule.
+                            pendingDeferreds.Insert(0, InternalGetDeferred(key, container));
+                            _inProcessDeferreds[key] = pendingDeferreds;
+                        }
+                        return result;
                     }
-                    return result;
                 }, result =>
                 {
-                    ExpiringContainer<ResourceSet> expiringContainer;
-                    // On failure the cached entry is dropped so the next request goes to the
-                    // factory instead of serving stale data.
-                    _cacheDictionary.TryRemove(key, out expiringContainer);
-
-                    List<Deferred<ResourceSet>> inProcessDeferreds;
-                    if (_inProcessDeferreds.TryRemove(key, out inProcessDeferreds))
+                    lock (_lockObject)
                     {
-                        // Joiners are notified through callbacks, not errbacks, with a clone of
-                        // the error data or null.
-                        for (int i = 1; i < inProcessDeferreds.Count; i++)
+                        ExpiringContainer<ResourceSet> expiringContainer;
+                        // On failure the cached entry is dropped so the next request goes to the
+                        // factory instead of serving stale data.
+                        _cacheDictionary.TryRemove(key, out expiringContainer);
+
+                        List<Deferred<ResourceSet>> inProcessDeferreds;
+                        if (_inProcessDeferreds.TryRemove(key, out inProcessDeferreds))
                         {
-                            var inProcessDeferred = inProcessDeferreds[i];
-                            ResourceSet inProcessResourceSet = null;
-                            if (result.Data != null)
+                            // Joiners are notified through callbacks, not errbacks, with a clone of
+                            // the error data or null.
+                            for (int i = 1; i < inProcessDeferreds.Count; i++)
                             {
-                                inProcessResourceSet = (ResourceSet)result.Data.Clone();
+                                var inProcessDeferred = inProcessDeferreds[i];
+                                ResourceSet inProcessResourceSet = null;
+                                if (result.Data != null)
+                                {
+                                    inProcessResourceSet = (ResourceSet)result.Data.Clone();
+                                }
+                                inProcessDeferred.DoCallbacks(inProcessResourceSet);
                             }
-                            inProcessDeferred.DoCallbacks(inProcessResourceSet);
                         }
-                    }
 
-                    List<Deferred<ResourceSet>> pendingDeferreds;
-                    if (_pendingDeferreds.TryRemove(key, out pendingDeferreds))
-                    {
-                        pendingDeferreds.Insert(0, InternalGetDeferred(key));
-                        _inProcessDeferreds[key] = pendingDeferreds;
-                    }
+                        List<Deferred<ResourceSet>> pendingDeferreds;
+                        if (_pendingDeferreds.TryRemove(key, out pendingDeferreds))
+                        {
+                            pendingDeferreds.Insert(0, InternalGetDeferred(key));
+                            _inProcessDeferreds[key] = pendingDeferreds;
+                        }
 
-                    return result;
+                        return result;
+                    }
                 });
             }
 
