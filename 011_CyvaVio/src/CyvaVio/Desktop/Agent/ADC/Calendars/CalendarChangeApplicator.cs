@@ -48,7 +48,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Calendars
                 }
 
                 deleted = true;
-                return new List<string> { keys.First().Properties["X-UID"] };
+                return keys.Select(item => item.Properties["X-UID"]).ToList();
             }
 
             if (dbValues.ContainsKey("X-PARENTISDELETED")
