@@ -31,9 +31,15 @@ namespace CyvaVio.Desktop.Agent.ADC.Contacts
             // then throw on contactsBody.Path.
             var contactsBody = InfoQueryBody as MellaLor.Utilities.Jabber.Messages.Contacts;
             // SingleOrDefault throws if more than one provider claims the path; a null provider
-            // here is not checked before use.
+            // here is answered with an error response.
             var provider = Signon.Providers.SingleOrDefault(
                 prov => prov.WillProvideResource(contactsBody.Path));
+            if (provider == null)
+            {
+                ErrorCallback(new DeferredError<ContactList>(
+                    new InvalidOperationException("No provider for contacts path " + contactsBody.Path)));
+                return;
+            }
 
             // Defaults to DateTime.MinValue, which is what gets sent when no last-synced date is
             // present.
