@@ -36,9 +36,12 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
 
             var req = Payload.Get<DeleteOrphanedFilesRequest>(InfoQuery);
 
-            // An empty file list returns without sending any reply to the query.
+            // An empty file list is answered with true at once.
             if (req.Files.Count == 0)
             {
+                var emptyResponse = GetResponse();
+                Payload.Set<bool>(true, emptyResponse);
+                RespondToQuery(emptyResponse);
                 return;
             }
             
