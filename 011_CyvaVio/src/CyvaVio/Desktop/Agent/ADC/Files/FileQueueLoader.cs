@@ -120,9 +120,9 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
             if (item.RefreshFolder)
             {
                 // Inside this branch RefreshFolder is always true, so the request always uses
-                // CacheOnly.
+                // DoNotCheckCache.
                 var folderRequest = new FolderMetaDataRequest(item.ParentWebPath,
-                     (item.RefreshFolder ? FolderMetaDataRequest.CacheUsageOptions.CacheOnly : FolderMetaDataRequest.CacheUsageOptions.DoNotCheckCache),
+                     (item.RefreshFolder ? FolderMetaDataRequest.CacheUsageOptions.DoNotCheckCache : FolderMetaDataRequest.CacheUsageOptions.CacheOnly),
                     FolderMetaDataRequest.DepthTypes.SingleLevel);
                 var processor = new FolderInfoRequestProcessor();
                 var deferred = processor.Process(folderRequest, provider);
