@@ -352,6 +352,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                 catch (System.Data.Entity.Infrastructure.DbUpdateException ex)
                 {
                     _logger.Error("EnQueue exception.", ex);
+                    return;
                 }
 
                 // Wakes the worker at once instead of leaving it to wait out its 3 second timeout.
@@ -383,7 +384,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                     // without case, so two jobs never target the same path at once.
                     var pathsOfUploadsInProgress = _db.FolderQueue
                         .Where(r => (int)r.ProgressStatus == (int)ProgressInformation.ProgressType.Creating)
-                        .Select(uf => uf.WebPath)
+                        .Select(uf => uf.WebPath.ToLower())
                         .ToList();
 
                     // Among rows still AvailableToUpload, the one with the lowest Counter is taken
@@ -392,9 +393,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                         _db.FolderQueue.OrderBy(r => r.Counter).FirstOrDefault(
                             r =>
                                 ((int)r.ProgressStatus == (int)ProgressInformation.ProgressType.AvailableToUpload) &&
-                                !pathsOfUploadsInProgress.Any(
-                                    uploadPathInProgress =>
-                                        uploadPathInProgress.Equals(r.WebPath, StringComparison.InvariantCultureIgnoreCase)));
+                                !pathsOfUploadsInProgress.Contains(r.WebPath.ToLower()));
 
                     if (queueItem != null)
                     {
