@@ -142,7 +142,11 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
 
         private void DoWork()
         {
-            while (_running)
+            // The event and semaphore of this run are held locally, so that a later Start does not
+            // hand this worker the next run's objects.
+            AutoResetEvent ev = _event;
+            SemaphoreSlim sem = _sem;
+            while (_running && _worker == Thread.CurrentThread)
             {
                 try
                 {
@@ -154,7 +158,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                         // gives the permit back. This means at most three items are being
                         // validated or transferred at once, and the loop blocks here while all
                         // three are busy.
-                        _sem.Wait();
+                        sem.Wait();
 
                         // This just gives some time for the user to cancel immediate file uploads.
                         // Only for immediate file uploads.
@@ -166,14 +170,14 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                         }
                         catch (Exception ex)
                         {
-                            _sem.Release();
+                            sem.Release();
                             _logger.Error("Unhandled error in ProcessItem in Agent Upload thread.", ex);
                         }
                     }
                     // Woken early by EnQueue, RemoveItemsFromQueue or an item finishing; otherwise
                     // the queue is polled every 3 s. Polling also picks work up again after a
                     // reconnect, since DeQueue returns nothing while disconnected.
-                    _event.WaitOne(3000);
+                    ev.WaitOne(3000);
                 }
                 catch (Exception ex)
                 {
@@ -181,9 +185,10 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                 }
             }
 
-            // Reached only after Stop clears _running and signals the event.
-            _event.Dispose();
-            _event = null;
+            // Reached after Stop clears _running and signals the event, or once a later Start has
+            // replaced this worker.
+            ev.Dispose();
+            Interlocked.CompareExchange(ref _event, null, ev);
         }
 	
     
@@ -281,8 +286,8 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                 }
                 catch (Exception ex)
                 {
-                    // A failed insert leaves the item in Error. RaiseUploadStatusChanged below
-                    // then treats that as final.
+                    // A failed insert leaves the item in Error. It never took a worker permit, so
+                    // listeners are only notified below.
                     item.ErrorMessage = ex is DbUpdateException ? "EnQueue exception." : "Unexpected EnQueue exception." ;
                     item.ProgressType = ProgressInformation.ProgressType.Error;
                     _currentQueue._logger.Error(item.ErrorMessage, ex);
@@ -294,7 +299,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
      
 
             // Listeners are notified outside the lock.
-            _currentQueue.RaiseUploadStatusChanged(item);
+            FileUploadStatusChanged(item);
         }
 
         private static void DoFakeFileUploadForDuplicateAheadInQ(FileUploadItem item)
@@ -321,7 +326,10 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
             WindowsOSHelper.TryDeleteFile(item.UploadTempFilePath, out exceptionIfFileDeleteFail);
 
             item.ProgressType = ProgressInformation.ProgressType.Success;
-            _currentQueue.RaiseUploadStatusChanged(new FileUploadItem(item));
+            // A queued item never took a worker permit, so only its row is removed.
+            var uploadItem = new FileUploadItem(item);
+            _currentQueue.DeleteItemFromQueue(uploadItem);
+            FileUploadStatusChanged(uploadItem);
         }
 
         private static void TakeUploadableSnapshot(FileUploadItem item)
@@ -363,8 +371,16 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                 // Success and Error end an item's life. The worker permit is returned, the worker
                 // is woken to look for the next item, and the row is removed from the database.
                 // InProgress and Cancelled do none of this; they only notify listeners.
-                _sem.Release();
-                _event.Set();
+                SemaphoreSlim sem = _sem;
+                if (sem != null)
+                {
+                    sem.Release();
+                }
+                AutoResetEvent ev = _event;
+                if (ev != null)
+                {
+                    ev.Set();
+                }
                 DeleteItemFromQueue(uploadItem);
             }
             FileUploadStatusChanged(uploadItem);
@@ -800,7 +816,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
             List<UploadFileInfo> records; 
             lock (_lock)
             {
-                records = _currentQueue._db.UploadFiles.Where(x=>x.WebPath.Equals(webPath,StringComparison.InvariantCultureIgnoreCase)).ToList();
+                records = _currentQueue._db.UploadFiles.Where(x=>x.WebPath.ToLower() == webPath.ToLower()).ToList();
             }
             if (records != null)
             {
@@ -812,18 +828,25 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
         }
 
         /// <summary>
-        /// Move the upload snapshot into the upload failure directory, or delete it if the original was moved.
+        /// Move the upload snapshot into the upload failure directory, or back to the original path if the original was moved.
         /// </summary>
         /// <param name="forceDeleteOriginal">Overrides everything else and causes the local file to be deleted. Use this e.g. when validation error means you can't possibly try again</param>
         private void RestoreFileAfterUploadFailure(FileUploadItem item, bool forceDeleteOriginal)
         {
             try
             {
-                // With a Move snapshot the temp file is simply deleted, and forceDeleteOriginal
-                // has no effect.
+                // With a Move snapshot the temp file is the only copy. It goes back to LocalPath,
+                // unless forceDeleteOriginal is set, in which case it is deleted.
                 if (item.UploadSnapshotAction == UploadSnapshotAction.Move)
                 {
-                    File.Delete(item.UploadTempFilePath);
+                    if (forceDeleteOriginal)
+                    {
+                        File.Delete(item.UploadTempFilePath);
+                    }
+                    else
+                    {
+                        File.Move(item.UploadTempFilePath, item.LocalPath);
+                    }
                 }
                 else
                 {
