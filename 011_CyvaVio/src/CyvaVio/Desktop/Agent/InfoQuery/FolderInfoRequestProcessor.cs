@@ -81,16 +81,18 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
 
             foreach (var resource in result.Data.Resources.Where(resource => resource.Uri != rootUri))
             {
-                // A parent that is not yet known gets an entry on first sight, but that entry
-                // takes the child's own Uri and Path, not the parent's.
+                // A parent that is not yet known gets an entry on first sight, labelled with the
+                // parent's Uri and, when the parent is in the result set, its Path.
                 if (!htResources.ContainsKey(resource.ParentUri))
                 {
+                    var parentUri = resource.ParentUri;
+                    var parentInResult = result.Data.Resources.FirstOrDefault(r => r.Uri == parentUri);
                     htResources.Add(
                         resource.ParentUri, 
                         new FolderContentMetaData
                             {
-                                ResourceUri = resource.Uri,
-                                ResourcePath = resource.Path
+                                ResourceUri = parentUri,
+                                ResourcePath = parentInResult == null ? parentUri : parentInResult.Path
                             }
                         );
                 }
