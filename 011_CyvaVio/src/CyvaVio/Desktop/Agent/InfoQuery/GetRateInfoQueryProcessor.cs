@@ -15,7 +15,7 @@ using CyvaVio.Desktop.Agent.Providers;
 namespace CyvaVio.Desktop.Agent.InfoQuery
 {
     /// <summary>
-    /// Answers a rate query by routing it to the single provider that owns the resource path.
+    /// Answers a rate query by routing it to the first provider that owns the resource path.
     /// </summary>
     public class GetRateInfoQueryProcessor : InfoQueryProcessor
     {
@@ -35,7 +35,7 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
             var deferredList = new DeferredList<RateGetResponse>();
             var request = Payload.Get<RateGetRequest>(InfoQuery);
 
-            var provider = Signon.Providers.SingleOrDefault(
+            var provider = Signon.Providers.FirstOrDefault(
                                     prov => prov.WillProvideResource(request.ResourcePath));
             // Without a matching provider the query is answered with an error immediately instead
             // of being left unanswered.
