@@ -47,8 +47,8 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
 
     private DeferredError<TransferTokenResponse> Failure(DeferredError<TransferTokenResponse> failure)
     {
-      // Reads Exception.Message before the null check below, so a null Exception fails here first.
-      string format = string.Format(failure.Exception.Message);
+      // Reads Exception.Message, or an empty message when there is no exception object.
+      string format = failure.Exception != null ? failure.Exception.Message : string.Empty;
       IQ errorResponse = GetErrorResponse("internal-server-error");
       // With an inner exception the error payload is built from it; otherwise an unexpected-error
       // payload carries the outer message.
