@@ -36,6 +36,7 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
         /// callback, not by the loop.
         /// </summary>
         private readonly SemaphoreSlim _sem = new SemaphoreSlim(3);
+        private bool _responded;
         private readonly TResponseType _response;
         private MultiStepRequest<TRequestType> _requests;
 
@@ -91,18 +92,36 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
                     catch (Exception e)
                     {
                         // A throw from ProcessRequest, such as a missing provider, never reaches
-                        // AddCallback, so this records the failure and finalizes; the semaphore
-                        // slot taken above is not released here.
+                        // AddCallback, so this frees the semaphore slot taken above, then records
+                        // the failure and finalizes.
+                        _sem.Release();
                         ErrorCallback(new DeferredError<bool>(e), request);
                     }
                 });
 
             // Covers the case where every request finished synchronously, or the list is empty (0
             // == 0), so no callback is left to send the reply.
-            if (RequestsAreCompleted())
+            if (RequestsAreCompleted() && TryMarkResponded())
             {
                 _sem.Dispose();
                 DoIQResponse(_response);
+            }
+        }
+
+        /// <summary>
+        /// Returns true only for the first caller, so the reply is sent once.
+        /// </summary>
+        private bool TryMarkResponded()
+        {
+            lock (_lockObject)
+            {
+                if (_responded)
+                {
+                    return false;
+                }
+
+                _responded = true;
+                return true;
             }
         }
 
@@ -210,8 +229,8 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
             }
 
             // The reply goes out once the failed and successful counts reach the request count;
-            // the check takes the lock, but a Process call and a late callback can both see true.
-            if (processingIsFinished)
+            // only the first caller that sees completion sends it.
+            if (processingIsFinished && TryMarkResponded())
             {
                 _sem.Dispose();
                 DoIQResponse(_response);
