@@ -40,7 +40,7 @@ namespace CyvaVio.Desktop.Agent.InfoQuery
 
             var request = Payload.Get<TaskCodesRequest>(InfoQuery);
 
-            IADCResourceProvider provider = Signon.Providers.SingleOrDefault(prov => prov.WillProvideResource(request.ResourcePath));
+            IADCResourceProvider provider = Signon.Providers.FirstOrDefault(prov => prov.WillProvideResource(request.ResourcePath));
 
             if (provider == null)
             {
