@@ -55,12 +55,13 @@ namespace CyvaVio.Desktop.Agent
                     cmd.CommandText = "SELECT name FROM sqlite_master WHERE type='table' AND name='SchemaVersion'";
                     object val = cmd.ExecuteScalar();
 
-                    // A database without SchemaVersion is stamped with the current version, so
-                    // tables created further down are taken to be up to date.
+                    // A database without SchemaVersion is stamped with the current version when it has
+                    // no UploadFileInfoes table yet, otherwise with version 1 so the upgrade steps run.
                     if (val == null)
                     {
                         CreateSchemaVersion(con);
-                        InitializeSchemaVersion(con, CurrentSchemaVersion);
+                        cmd.CommandText = "SELECT name FROM sqlite_master WHERE type='table' AND name='UploadFileInfoes'";
+                        InitializeSchemaVersion(con, cmd.ExecuteScalar() == null ? CurrentSchemaVersion : 1);
                     }
 
                     cmd.CommandText = "SELECT name FROM sqlite_master WHERE type='table' AND name='FileHistories'";
