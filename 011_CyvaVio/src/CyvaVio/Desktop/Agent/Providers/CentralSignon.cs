@@ -493,7 +493,7 @@ namespace CyvaVio.Desktop.Agent.Providers
                 },
                 fail =>
                     {
-                        Context.Current.Logger.WarnFormat("Error GetMultiSignonData: {0}", fail.Exception.InnerException.Message);
+                        Context.Current.Logger.WarnFormat("Error GetMultiSignonData: {0}", fail.Exception.InnerException != null ? fail.Exception.InnerException.Message : fail.Exception.Message);
                         FireOnConnectionChanged(ConnectionStatus.Disconnected);
 
                         multiSignOnDeferral.DoErrbacks(new DeferredError<SignonToken>(
