@@ -238,6 +238,18 @@ namespace CyvaVio.Desktop.Agent
             }
         }
 
+        private void HandleWebResponseAndLog(ReceiveResponse callback, WebServiceCallResponse webResponse)
+        {
+            try
+            {
+                HandleWebResponse(callback, webResponse);
+            }
+            catch (Exception e)
+            {
+                Agent.Logger.Error("Exception while handling web response.", e);
+            }
+        }
+
         private void RetryWithAuthentication(HttpWebRequest request, HttpWebResponse response)
         {
             if (response.StatusCode == HttpStatusCode.Unauthorized && UserName != null && Password != null)
@@ -471,19 +483,19 @@ namespace CyvaVio.Desktop.Agent
                     {
                         var response = SendSyncInternal(request);
                         var webResponse = new WebServiceCallResponse(response);
-                        HandleWebResponse(callback, webResponse);
+                        HandleWebResponseAndLog(callback, webResponse);
                     }
                     catch (WebException ex)
                     {
                         Agent.Logger.ErrorFormat("WebException: Message: {0} Status: {1}. Method: {2} RequestUri: {3}", 
                             ex.Message, ex.Status, request.Method, request.RequestUri);
                         WebServiceCallResponse webResponse = new WebServiceCallResponse(ex);
-                        HandleWebResponse(callback, webResponse);
+                        HandleWebResponseAndLog(callback, webResponse);
                     }
                     catch (Exception ex)
                     {
                         Agent.Logger.Error("Exception in WebServiceRequest.Send", ex);
-                        HandleWebResponse(callback, null);
+                        HandleWebResponseAndLog(callback, null);
                     }
                 }
                 else
@@ -509,12 +521,12 @@ namespace CyvaVio.Desktop.Agent
                                     Agent.Logger.ErrorFormat("WebException: Message: {0} Status: {1}. Method: {2} RequestUri: {3}",
                                         ex.Message, ex.Status, request.Method, request.RequestUri);
                                     WebServiceCallResponse webResponse = new WebServiceCallResponse(ex);
-                                    HandleWebResponse(callback, webResponse);
+                                    HandleWebResponseAndLog(callback, webResponse);
                                 }
                                 catch (Exception ex)
                                 {
                                     Agent.Logger.Error("Exception in WebServiceRequest.Send", ex);
-                                    HandleWebResponse(callback, null);
+                                    HandleWebResponseAndLog(callback, null);
                                 }
                             }
                       , this);
