@@ -3,6 +3,7 @@ namespace CyvaVio.Desktop.Agent
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Text;
     using System.Xml;
 
     /// <summary>
@@ -64,9 +65,36 @@ namespace CyvaVio.Desktop.Agent
             if (_value != null)
             {
                 writer.Write("\"");
-                writer.Write(_value);
+                writer.Write(EscapeJSON(_value));
                 writer.WriteLine("\"");
             }
+        }
+
+        private static string EscapeJSON(string value)
+        {
+            StringBuilder builder = new StringBuilder(value.Length);
+            foreach (char c in value)
+            {
+                switch (c)
+                {
+                    case '"': builder.Append("\\\""); break;
+                    case '\\': builder.Append("\\\\"); break;
+                    case '\n': builder.Append("\\n"); break;
+                    case '\r': builder.Append("\\r"); break;
+                    case '\t': builder.Append("\\t"); break;
+                    default:
+                        if (c < ' ')
+                        {
+                            builder.Append("\\u").Append(((int)c).ToString("x4"));
+                        }
+                        else
+                        {
+                            builder.Append(c);
+                        }
+                        break;
+                }
+            }
+            return builder.ToString();
         }
 
         /// <summary>
