@@ -29,11 +29,11 @@ namespace MellaLor.JabberAgentService.ADC
             // An explicit DestinationUrl takes precedence; the web path is mapped to a URI only
             // when it is null or empty.
             var destinationPath = !String.IsNullOrEmpty(item.DestinationUrl) ? item.DestinationUrl : ResourceToUri(item.AdcCWebPath).AbsoluteUri;
-            // The deferred is created outside the retried delegate, so a retry after an
-            // authorisation failure completes the same deferred instead of a new one.
-            var implDeferred = new Deferred<ResourceSet>();
             return Deferred<ResourceSet>.DoAndRetryAfterFixError(() =>
             {
+                // The deferred is created inside the retried delegate, so a retry after an
+                // authorisation failure completes a new deferred instead of the fired one.
+                var implDeferred = new Deferred<ResourceSet>();
                 const String PARTIAL_CONTENT_TYPE = "application/xml,charset=utf-8";
 
                 var parameters = new List<WebServiceRequestParameter>();
@@ -114,10 +114,9 @@ namespace MellaLor.JabberAgentService.ADC
                                             implDeferred.DoErrbacks(new DeferredError<ResourceSet>(new FolderCreateFailureException<String>(FolderCreateFailure.FolderCreateFailureType.Unknown, Context.ResourceManager.GetResourceTranslation("ExceptionServer.FolderCreate.FolderNameExists"), error)));
                                             return;
                                         default:
-                                            // Any other rejected property returns without a
-                                            // callback or errback, so the deferred stays
-                                            // unresolved.
-                                            return;
+                                            // Any other rejected property is skipped, so the
+                                            // deferred still completes with the partial result.
+                                            break;
                                     }
 
                                 }
@@ -267,11 +266,12 @@ namespace MellaLor.JabberAgentService.ADC
                         // Connectivity Failure
                         if (webresponse.ConnectivityFailure != ConnectivityFailure.None)
                         {
-                            // There is no return here, so a connectivity failure also falls
-                            // through to the request-failure errback below and errbacks run twice.
+                            // The return stops a connectivity failure from also reaching the
+                            // request-failure errback below.
                             dfrdResult.DoErrbacks(
                                 new WebServiceCallException(
                                     Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.GetContacts.ExceptionConnectivity"), webresponse));
+                            return;
                         }
 
                         // Request Failure
@@ -361,7 +361,7 @@ namespace MellaLor.JabberAgentService.ADC
             return Deferred<Boolean>.DoAndRetryAfterFixError(() =>
             {
                 var implDeferred = new Deferred<Boolean>();
-                // The file is opened inside the retried delegate, because the source is deleted
+                // The file is opened inside the retried delegate, because the stream is closed
                 // after each response and a retry has to reopen it.
                 var fileStream = System.IO.File.OpenRead(request.Source);
                 var call = CreateWebServiceCall();
@@ -380,7 +380,8 @@ namespace MellaLor.JabberAgentService.ADC
                             // does not fail the upload.
                             fileStream.Close();
                         }
-                        System.IO.File.Delete(request.Source);
+                        if (response.StatusCode != HttpStatusCode.Unauthorized)
+                            System.IO.File.Delete(request.Source);
                     }
                     catch
                     {
@@ -404,6 +405,7 @@ namespace MellaLor.JabberAgentService.ADC
                                 implDeferred.DoErrbacks(
                                     new WebServiceCallException(
                                         Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.UploadContact.ExceptionConnectivity"), response));
+                                return;
                             }
 
                             var exceptionMessage = new StringBuilder(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.UploadContact.ExceptionGeneral"));
