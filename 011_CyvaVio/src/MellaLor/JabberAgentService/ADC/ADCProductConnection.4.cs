@@ -605,12 +605,18 @@ namespace MellaLor.JabberAgentService.ADC
                                 return;
                             }
 
-                            // The service's error text is passed back on the timer. Failure to
-                            // read the body throws inside the callback and leaves the deferred
-                            // unresolved.
-                            var data = response.GetResponse<CreateNewTimerData>();
-                            TimerData timer = new TimerData(response.StatusCode)
-                            { ErrorMessage = data.Message };
+                            // The service's error text is passed back on the timer when the body
+                            // can be read; otherwise the timer carries no error text.
+                            TimerData timer = new TimerData(response.StatusCode);
+                            try
+                            {
+                                var data = response.GetResponse<CreateNewTimerData>();
+                                timer.ErrorMessage = data.Message;
+                            }
+                            catch (Exception e)
+                            {
+                                Agent.Logger.Error("Error reading new timer error response.", e);
+                            }
                             deferred.DoCallbacks(
                             new DeferredResult<CreateNewTimerResponse>(new CreateNewTimerResponse { Timer = timer,  StatusCode = response.StatusCode }));
                             return;
