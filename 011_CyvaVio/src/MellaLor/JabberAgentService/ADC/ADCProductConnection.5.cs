@@ -307,8 +307,9 @@ namespace MellaLor.JabberAgentService.ADC
         }
 
         /// <summary>
-        /// The result is null if reading the body throws before it is created, and partial if an
-        /// exception occurs mid-loop. Both cases are swallowed here.
+        /// An exception while reading the body is passed on to the caller, which logs it and
+        /// resolves with an empty list that carries the status code; the list is partial if an
+        /// exception occurs mid-loop, and that one is swallowed here.
         /// </summary>
         private TaskCodesResponse TaskCodesProcessing(WebServiceCallResponse response)
         {
@@ -342,7 +343,11 @@ namespace MellaLor.JabberAgentService.ADC
             }
             catch
             {
-                //Do nothing
+                //Without a list, let the caller log it and return an empty list
+                if (res == null)
+                {
+                    throw;
+                }
             }
 
             return res;
