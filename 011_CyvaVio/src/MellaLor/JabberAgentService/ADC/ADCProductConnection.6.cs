@@ -258,7 +258,19 @@ namespace MellaLor.JabberAgentService.ADC
 		            response_stream.BeginRead(buffer, 0, buffer.Length,
 		                ar =>
 		                    {
-		                        var num = response_stream.EndRead(ar);
+		                        int num;
+		                        try
+		                        {
+		                            num = response_stream.EndRead(ar);
+		                        }
+		                        catch (Exception e)
+		                        {
+		                            Agent.Logger.Error("Error getting calendar events.", e);
+		                            response_stream.Close();
+		                            ((IDisposable)response.Response).Dispose();
+		                            deferred.DoErrbacks(new DeferredError<CalDavGetResponse>(e));
+		                            return;
+		                        }
 		                        if (num == 0)
 		                        {
 		                            // Flushes the decoder so a multi-byte UTF-8 sequence left over
