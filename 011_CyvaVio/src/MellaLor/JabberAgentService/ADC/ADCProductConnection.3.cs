@@ -419,10 +419,15 @@ namespace MellaLor.JabberAgentService.ADC
                                 if (!string.IsNullOrEmpty(message) && message.ToLower().Contains("validation"))
                                 {
 
-                                    var result = Newtonsoft.Json.Linq.JObject.Parse(message);
+                                    Newtonsoft.Json.Linq.JObject result = null;
+                                    try
+                                    {
+                                        result = Newtonsoft.Json.Linq.JObject.Parse(message);
+                                    }
+                                    catch (Newtonsoft.Json.JsonReaderException) { }
                                     Newtonsoft.Json.Linq.JToken messageval;
 
-                                    if (result.TryGetValue("Message", out messageval))
+                                    if (result != null && result.TryGetValue("Message", out messageval))
                                     {
                                         // For example "name=Email;message=Invalid" adds the field
                                         // name through the translation template and then the raw

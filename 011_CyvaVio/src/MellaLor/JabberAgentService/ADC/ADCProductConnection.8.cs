@@ -152,11 +152,12 @@ namespace MellaLor.JabberAgentService.ADC
                 }
                 else
                 {
-                    // No return follows this errback, so a connectivity failure also gets the
-                    // "request failed" errback below.
+                    // A connectivity failure returns after this errback, so it does not also get
+                    // the "request failed" errback below.
                     if (webresponse.ConnectivityFailure != ConnectivityCheckResults.NoFailure)
                     {
                         deferred.DoErrbacks(new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.GetContacts.ExceptionConnectivity"), webresponse));
+                        return;
                     }
 
                     string message = string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.GetContacts.ExceptionRequestFailed"),
@@ -211,11 +212,12 @@ namespace MellaLor.JabberAgentService.ADC
                     }
                     else
                     {
-                        // No return follows this errback, so a connectivity failure also gets the
-                        // general errback below.
+                        // A connectivity failure returns after this errback, so it does not also
+                        // get the general errback below.
                         if (response.ConnectivityFailure != ConnectivityCheckResults.NoFailure)
                         {
                             deferred.DoErrbacks(new WebServiceCallException(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnection.UploadContact.ExceptionConnectivity"), response));
+                            return;
                         }
                         // The general message comes first; field names and server messages are
                         // appended to it.
@@ -227,9 +229,14 @@ namespace MellaLor.JabberAgentService.ADC
                             // case; any other 403 body leaves just the general message.
                             if (!string.IsNullOrEmpty(responseBody) && responseBody.ToLower().Contains("validation"))
                             {
-                                var contactError = JObject.Parse(responseBody);
+                                JObject contactError = null;
+                                try
+                                {
+                                    contactError = JObject.Parse(responseBody);
+                                }
+                                catch (JsonReaderException) { }
                                 JToken message;
-                                if (contactError.TryGetValue("Message", out message))
+                                if (contactError != null && contactError.TryGetValue("Message", out message))
                                 {
                                     // The server sends a list of key=value fields separated by
                                     // semicolons; splitting on commas too also breaks up field
