@@ -21,15 +21,14 @@ namespace MellaLor.JabberAgentService.ADC
             // Instantiate the concrete EventList to contain the parsed calendar events.
             Events = new EventList();
 
-            // Singleline lets "." cross line breaks, so the pattern can match the whole body at
-            // once rather than per event.
-            var eventRegex = new Regex(@"(?<!BEGIN:VCALENDAR)((.*))(?<!END:VCALENDAR)", RegexOptions.Singleline);
+            // Singleline lets "." cross line breaks; the lazy quantifier keeps each match to a
+            // single event rather than the whole body.
+            var eventRegex = new Regex(@"BEGIN:VCALENDAR.*?END:VCALENDAR", RegexOptions.Singleline);
 
-            // With this pattern, zero-length matches occur, so empty ones must be skipped below.
+            // Any empty matches are skipped below.
             foreach (Match match in eventRegex.Matches(response.GetResponseBodyString()))
             {
-                // Regex.Matches yields an empty match at the end of the input; without this check
-                // an Event would be built from an empty string.
+                // Without this check an Event could be built from an empty string.
                 if (String.IsNullOrEmpty(match.Value))
                 {
                     // Skip matches that do not contain any data.
