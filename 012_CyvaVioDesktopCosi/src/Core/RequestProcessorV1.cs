@@ -236,6 +236,7 @@ namespace CyvaVio.DesktopCosi.Core
             do
             {
                 retry = false;
+                returnProducts.Clear();
                 AuthenticateResponse authenticateResponse = null;
                 // Check if we need to get a product specific token
                 int maxErrorCount, errorCount;
@@ -497,11 +498,11 @@ namespace CyvaVio.DesktopCosi.Core
             {
                 RegisteredProduct registeredProduct = productCode != null
                                                           ? profile.RegisteredProducts.SingleOrDefault(x => x.ProductCode == productCode)
-                                                          :profile.RegisteredProducts.First();
+                                                          :profile.RegisteredProducts.FirstOrDefault();
 
                 // registeredProduct is null when no product code matches, or when the profile
                 // lists no products.
-                if (registeredProduct.RegistrationKeys != null)
+                if (registeredProduct != null && registeredProduct.RegistrationKeys != null)
                 {
                     return registeredProduct.RegistrationKeys.Count > 1;
                 }
