@@ -33,9 +33,9 @@ namespace CyvaVio.DesktopCosi.Helpers
         public static TResponse Deserialize<TResponse>(string jsonString) where TResponse : class
         {
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(TResponse));
-            // Encoding.Default is the system ANSI code page, so non-ASCII text can decode
-            // differently than it does from a UTF-8 stream.
-            using (MemoryStream stream = new MemoryStream(Encoding.Default.GetBytes(jsonString)))
+            // The string is encoded as UTF-8, so non-ASCII text decodes the same way
+            // as it does from a UTF-8 stream.
+            using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(jsonString)))
             {
                 return serializer.ReadObject(stream) as TResponse;
             }
