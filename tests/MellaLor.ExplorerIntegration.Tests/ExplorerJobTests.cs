@@ -258,6 +258,22 @@ namespace MellaLor.ExplorerIntegration.Tests
         }
 
         [Fact]
+        public void RefreshOnAFolderAndAFileRefreshesTheFolder()
+        {
+            var matter = _x.Folder("Client A", "Matter 1");
+            var items = _x.Explorer.Browse(matter);
+            var sub = (NSEFolder)items.Single(i => i.GetDisplayName() == "Sub");
+            var file = items.Single(i => i.GetDisplayName() == "report10.txt");
+            _x.Explorer.Browse(sub);
+
+            var menu = _x.Explorer.ContextMenu(matter, file, sub);
+            var refresh = menu.Items.Single(i => i.Verb == "RefreshFolderItem");
+            matter.OnExecuteMenuItem(new ExecuteMenuitemsEventArgs(refresh, new[] { file, sub }));
+
+            Assert.True(_x.Explorer.WaitForRefresh(sub, Wait), "the selected folder was not refreshed");
+        }
+
+        [Fact]
         public void WhileTheAgentIsAwayTheRootShowsTheErrorOverlayAndFoldersListNothing()
         {
             var client = _x.Folder("Client A");

@@ -139,6 +139,50 @@ namespace MellaLor.ExtendedMapi.Tests
         }
 
         [Fact]
+        public void AMovedOccurrenceWithAnAccentedSubjectAndLocationKeepsThemInTheRecurrenceBlob()
+        {
+            var first = new DateTime(2030, 7, 1, 9, 0, 0, DateTimeKind.Utc);
+            var series = StoreFixture.Event("Weekly review", first, first.AddMinutes(30), "RRULE:FREQ=DAILY;COUNT=3", "LOCATION:Room 1");
+            var moved = StoreFixture.Event("Revue d\u00e9plac\u00e9e", first.AddDays(1).AddHours(1), first.AddDays(1).AddHours(1).AddMinutes(30),
+                                           "RECURRENCE-ID:" + StoreFixture.Utc(first.AddDays(1)), "LOCATION:Salle \u00e9t\u00e9").Replace("SEQUENCE:0", "SEQUENCE:1");
+            var uid = series.Split(new[] { "\r\n" }, StringSplitOptions.None)[1];
+            moved = moved.Replace(moved.Split(new[] { "\r\n" }, StringSplitOptions.None)[1], uid);
+            _f.AddOnServer("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//MellaLor tests//EN\r\n" + series + moved + "END:VCALENDAR\r\n");
+
+            var properties = _f.Provider.Properties((byte[]) _f.Row("Weekly review")[Tags.PR_ENTRYID]);
+            var parser = new RecurrenceParser((byte[]) properties[_f.Named.Recur], "UTC");
+            var parent = new Ical.Net.Event { Start = new CalDateTime(first), End = new CalDateTime(first.AddMinutes(30)), Summary = "Weekly review", Location = "Room 1" };
+
+            var exception = Assert.Single(parser.GetExceptionOccurrences(parent));
+            Assert.Equal("Revue d\u00e9plac\u00e9e", exception.Summary);
+            Assert.Equal("Salle \u00e9t\u00e9", exception.Location);
+        }
+
+        [Fact]
+        public void AMonthlyLastMondayIsWrittenAsOutlooksLastAndReadBackAsTheLast()
+        {
+            var first = new DateTime(2030, 9, 30, 9, 0, 0, DateTimeKind.Utc);
+            _f.AddOnServer(StoreFixture.Ics("Month-end review", first, first.AddHours(1), "RRULE:FREQ=MONTHLY;BYDAY=MO;BYSETPOS=-1;COUNT=4"));
+            var blob = (byte[]) _f.Provider.Properties((byte[]) _f.Row("Month-end review")[Tags.PR_ENTRYID])[_f.Named.Recur];
+
+            // MS-OXOCAL: the Nth-weekday pattern's N follows the weekday mask at offset 22; 5 means the last.
+            Assert.Equal(5, BitConverter.ToInt32(blob, 26));
+            var rule = new RecurrenceParser(blob, "UTC").GetRecurrencePattern();
+            Assert.Equal(new[] { -1 }, rule.BySetPosition.ToArray());
+        }
+
+        [Fact]
+        public void AnEventWithALinkAttachmentListsIt()
+        {
+            var start = new DateTime(2030, 8, 5, 8, 0, 0, DateTimeKind.Utc);
+            _f.AddOnServer(StoreFixture.Ics("With a link", start, start.AddHours(1), "ATTACH:https://files.example/agenda.pdf"));
+            var entryId = (byte[]) _f.Row("With a link")[Tags.PR_ENTRYID];
+
+            Assert.Equal(true, _f.Provider.Properties(entryId)[Tags.PR_HAS_ATTACH]);
+            Assert.Single(NativeProvider.Rows(_f.Store.GetItemAttachmentTable(entryId, uint.MaxValue)));
+        }
+
+        [Fact]
         public void AReminderShowsInTheReminderFolderAndASnoozeIsSentInTheBackground()
         {
             var start = new DateTime(2030, 5, 6, 10, 0, 0, DateTimeKind.Utc);
