@@ -1,10 +1,14 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using MellaLor.QuickBooks.ADC;
 using MellaLor.QuickBooks.Conflicts;
 using MellaLor.QuickBooks.Exceptions;
 using MellaLor.QuickBooks.Models;
+using MellaLor.QuickBooks.Workflow;
 using Xunit;
 using static MellaLor.QuickBooks.Tests.SyncWorkflowTests;
 
@@ -147,6 +151,59 @@ namespace MellaLor.QuickBooks.Tests
                 // Nothing is linked to the invoice any more.
                 Assert.Equal(string.Empty, run.Session.QbFacade.CheckForDupPaymentIfOver(paid));
             }
+        }
+
+        [Fact]
+        public void PaymentMethodThatOnlyBeginsAnotherName_IsAdded_AndThePaymentTakesIt()
+        {
+            using (var run = _fixture.NewRun())
+            {
+                // The company file has "WireTransfers", but no "WireTransfer".
+                run.Session.QbFacade.CreatePaymentType("WireTransfers");
+                run.Seed("clients", Person("c1", "Ivy", "Kim"));
+                run.Seed("matters", Matter("m1", "c1", "Trust"));
+                run.Seed("invoices", Invoice("i1", "c1", "m1", "INV-5", new QBLineItem { ItemType = "Fees", Description = "Work", Amount = 30 }));
+                run.Seed("payments", Payment("p1", "c1", "m1", "i1", "WireTransfer", 30m));
+
+                var payment = Assert.Single(run.Sync().Payments);
+
+                Assert.Equal("Complete", payment.SyncStatus);
+            }
+        }
+
+        [Fact]
+        public void LineItemTypeThatOnlyBeginsAnItemsName_GetsAnItemOfItsOwn()
+        {
+            using (var run = _fixture.NewRun())
+            {
+                // The company file has a service item "Fees Flat", but no "Fees".
+                var facade = run.Session.QbFacade;
+                facade.CreateAccount(new AccountType { AccountTypeName = "Income", Name = "Services" });
+                var flatFees = facade.CreateLineItem(new ADCItemType { Name = "Fees Flat" });
+                run.Seed("clients", Person("c1", "Jo", "Lin"));
+                run.Seed("matters", Matter("m1", "c1", "Will"));
+                run.Seed("invoices", Invoice("i1", "c1", "m1", "INV-6", new QBLineItem { ItemType = "Fees", Description = "Work", Amount = 80 }));
+
+                Assert.Equal("Complete", run.Sync().Invoices.Single().SyncStatus);
+
+                var fees = run.Context.LineItemTypes.First(t => t.Name == "Fees");
+                Assert.False(string.IsNullOrEmpty(fees.ItemId));
+                Assert.NotEqual(flatFees, fees.ItemId);
+            }
+        }
+
+        [Fact]
+        public void WebServiceNotReachable_StartGivesTheSessionError()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var adc = new ADCAdminSession("http://127.0.0.1:" + port, _fixture.Logger);
+
+            var error = Assert.Throws<ADCAdminException>(() => adc.Start("token-unreachable"));
+
+            Assert.StartsWith("Unable to communicate", error.Message);
         }
 
         [Fact]
