@@ -49,5 +49,22 @@ namespace MellaLor.Utilities.Tests
             Assert.Equal("http://127.0.0.1:8080/ORION1", new TargetEnvironment(orion.ID).AdcUrl);
             Assert.Equal("de", PaProducts.GetLocale(true));
         }
+
+        /// <summary>A product whose URLs give no web service version has none, and the version sync passes over it.</summary>
+        [Fact]
+        public void AProductWithoutAVersion_HasNone_AndTheVersionSyncPassesOverIt()
+        {
+            using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            using (var key = hklm.CreateSubKey(Installed + "PRISM1"))
+            {
+                key.SetValue("DisplayName", "Minerex Calleria PRISM1");
+                key.SetValue("ProductFamily", "Prism");
+                using (var urls = key.CreateSubKey(@"ProductURLs\PROD"))
+                    urls.SetValue("ADCURL", "http://127.0.0.1:8080/PRISM1");
+            }
+
+            Assert.Null(new TargetEnvironment("PRISM1").AdcVersion);
+            PaProducts.SyncLatestVersion();
+        }
     }
 }
