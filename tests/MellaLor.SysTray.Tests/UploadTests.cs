@@ -125,5 +125,17 @@ namespace MellaLor.SysTray.Tests
             Assert.True(Called("CancelUpload u2"));
             Assert.Equal(DisconnectedIcon, TrayIconColor());
         }
+
+        [Fact]
+        public void ASecondFailureOfTheSameUpload_KeepsOneEntryAndTheListGoesOn()
+        {
+            Form.ShowProgress(PT.Error, "b.txt", "u2", "The disk is full.");
+            Form.ShowProgress(PT.Error, "b.txt", "u2", "The disk is still full.");
+            Form.ShowProgress(PT.Queued, "c.txt", "u3", null);
+
+            Assert.Single(FailedUploads);
+            Assert.Equal("The disk is still full.", FailedUploads["u2"].ErrorMessage);
+            Assert.True(Uploading.ContainsKey("u3"));
+        }
     }
 }
