@@ -1,5 +1,6 @@
 using System.Linq;
 using jabber.protocol.client;
+using MellaLor.Utilities.ElvoLix.Files;
 using MellaLor.Utilities.ElvoLix.Notifications;
 using MellaLor.Utilities.ElvoLix.Resources;
 using MellaLor.Utilities.Jabber.Messages;
@@ -87,6 +88,21 @@ namespace CyvaVio.Desktop.Agent.Tests
 
             var metadata = ErrorOf(_bus.Ask(SyncInfo, new ProviderMetadataRequest { ProductFamily = PaProductFamily.Orion }));
             Assert.Equal(ErrorInformation.ErrorTypes.NoProvider, metadata.Code);
+        }
+
+        [Fact]
+        public void FileDelete_OfMoreFilesThanItsThrottleWithoutAProviderIsAnsweredWithEachFailed()
+        {
+            // Each path throws for want of a provider; the throttle lets three requests run at once.
+            var paths = Enumerable.Range(1, 4).Select(i => new FilePaths(@"\\Nowhere\file" + i + ".txt", "/tmp/file" + i + ".txt")).ToList();
+
+            var answer = _bus.Ask(Files, new FileDeleteRequest(paths));
+
+            Assert.NotNull(answer);
+            Assert.Equal(IQType.result, answer.Type);
+            var response = Payload.Get<FileDeleteResponse>(answer);
+            Assert.Equal(4, response.FailedRequests.Count);
+            Assert.Empty(response.SuccessfulRequests);
         }
 
         [Fact]

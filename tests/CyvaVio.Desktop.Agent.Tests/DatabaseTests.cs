@@ -108,6 +108,34 @@ namespace CyvaVio.Desktop.Agent.Tests
         }
 
         [Fact]
+        public void InitDb_UpgradesAnUploadTableFromBeforeTheSchemaVersionTable()
+        {
+            Directory.CreateDirectory(DataDirectory);
+            using (var con = new SQLiteConnection("Data Source=" + DatabaseFile))
+            {
+                con.Open();
+                using (var cmd = new SQLiteCommand("create table UploadFileInfoes ([Counter] Integer primary key autoincrement, [Guid] TEXT, [LocalPath] TEXT, [WebPath] TEXT, [EndPointPath] TEXT, [EmailMoveSource] TEXT, [EmailDestination] TEXT, [Action] int not null, [OverwriteActionImpl] int not null, [Status] int not null, [UploadSnapshot_Action] int not null, [UploadFailureDirectory] TEXT, [UploadTempFilePath] TEXT, [CreationDate] DateTime, [QueuedTime] DateTime)", con))
+                {
+                    cmd.ExecuteNonQuery();
+                }
+            }
+
+            PaDatabase.InitDb(_profile);
+
+            using (var con = new SQLiteConnection("Data Source=" + DatabaseFile))
+            {
+                con.Open();
+                var columns = Columns(con, "UploadFileInfoes");
+                foreach (var added in new[] { "KeepAnnotations", "DestinationUrlPath", "NoMappingNeeded", "SourceURL", "NewFileName", "UnreadMsg" })
+                {
+                    Assert.Contains(added, columns);
+                }
+
+                Assert.Equal(4L, Convert.ToInt64(Scalar(con, "SELECT max(SchemaVersionNumber) FROM SchemaVersion")));
+            }
+        }
+
+        [Fact]
         public void FileHistory_TheLastEventIsTheLatestInTimeAndOnlyRowsWithAServerDateCountForLastModified()
         {
             PaDatabase.InitDb(_profile);

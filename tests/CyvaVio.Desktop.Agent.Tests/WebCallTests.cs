@@ -50,5 +50,22 @@ namespace CyvaVio.Desktop.Agent.Tests
             Assert.Equal(ConnectivityFailure.Retry, received.ConnectivityFailure);
             Assert.Equal("64bit", VersionInfo.ProcessorArchitecture);
         }
+
+        [Fact]
+        public void ACallbackThatThrowsIsCalledOnceWithTheResponse()
+        {
+            AgentFixture.EnsureLogger();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var received = new System.Collections.Generic.List<WebServiceCallResponse>();
+            new WebServiceCall { Url = "http://127.0.0.1:" + port + "/Remote/Session/v1/Start", Async = false }
+                .Send(response => { received.Add(response); throw new System.InvalidOperationException("the caller's own failure"); });
+
+            Assert.Single(received);
+            Assert.NotNull(received[0]);
+        }
     }
 }
