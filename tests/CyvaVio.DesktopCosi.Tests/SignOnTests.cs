@@ -165,6 +165,23 @@ namespace CyvaVio.DesktopCosi.Tests
         }
 
         [Fact]
+        public void GetMultipleSignons_ForFirmCentral_WhenTheKeyDialogIsClosed_SignsOnAgainAndReturnsEachProductOnce()
+        {
+            var user = _f.NewUser("P1:RK-1a", "P2:RK-2a,RK-2b");
+            var store = SignOnFixture.NewStore();
+            var cosi = _f.NewCosi(store);
+
+            var call = SignOnFixture.Start(() => cosi.GetMultipleSignons(MultipleRequest("FC", "P1", "P2")));
+            AtTheScreen.SignOn(user.UserName, SignOnFixture.Password);
+            AtTheScreen.Close(AtTheScreen.WaitForDialog("FrmSelectKey"));
+            AtTheScreen.SignOn(user.UserName, SignOnFixture.Password);
+            AtTheScreen.SelectKey("RK-2b");
+            var response = SignOnFixture.Finish(call);
+
+            Assert.Equal(new[] { "P1/RK-1a", "P2/RK-2b" }, response.Products.Select(p => p.ProductCode + "/" + p.RegistrationKey).OrderBy(p => p));
+        }
+
+        [Fact]
         public void GetMultipleSignons_ForAnUnregisteredProduct_RegistersAtTheRegistrationPage()
         {
             var user = _f.NewUser("P1:RK-1a");
