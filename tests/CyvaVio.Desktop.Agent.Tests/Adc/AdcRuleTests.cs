@@ -178,11 +178,12 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
         {
             var profile = NewProfile();
             const string webPath = @"\ADCTEST-folders\Client\Matter\queued.txt";
+            var queued = Guid.NewGuid().ToString();
             using (var db = new PaDatabase())
             {
                 db.UploadFiles.Add(new UploadFileInfo
                 {
-                    Guid = Guid.NewGuid().ToString(), LocalPath = "/tmp/queued.txt", WebPath = webPath, EndPointPath = webPath,
+                    Guid = queued, LocalPath = "/tmp/queued.txt", WebPath = webPath, EndPointPath = webPath,
                     Status = (int)ProgressInformation.ProgressType.Queued
                 });
                 db.SaveChanges();
@@ -199,6 +200,12 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
             }
             finally
             {
+                // The queue keeps its database context for the process: the row is cancelled through
+                // it, so the agent of a later test does not find it tracked under a reused key.
+                FileUploadProgressHandler cancelled = item => { };
+                PersistentQueue.FileUploadStatusChanged += cancelled;
+                PersistentQueue.RemoveItemsFromQueue(new List<string> { queued });
+                PersistentQueue.FileUploadStatusChanged -= cancelled;
                 PersistentQueue.Stop();
                 SQLiteConnection.ClearAllPools();
                 try { Directory.Delete(Path.Combine(FolderLocations.AppDataFolder, profile), true); } catch (IOException) { }
