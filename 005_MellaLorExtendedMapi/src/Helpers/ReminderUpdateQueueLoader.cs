@@ -44,9 +44,9 @@ namespace MellaLor.ExtendedMapi.Helpers
             {
                 // The value is read as a FILETIME tick count through its string form; a
                 // non-numeric value throws here.
-                DateTime signalTime1 = DateTime.FromFileTimeUtc(Convert.ToInt64(signaltime.Value.ToString()));
+                DateTime signalTime = DateTime.FromFileTimeUtc(Convert.ToInt64(signaltime.Value.ToString()));
                 ProductConnection.Logger.Info("REM: UpdateItem Reminder props:");
-                ProductConnection.Logger.InfoFormat("REM: SIGNALTIME: {0}", signalTime1.ToLocalTime().ToString());
+                ProductConnection.Logger.InfoFormat("REM: SIGNALTIME: {0}", signalTime.ToLocalTime().ToString());
                 // Logs an empty value if a signal time is present but the reminder-set property is missing.
                 ProductConnection.Logger.InfoFormat("REM: REMINDERSET: {0}",
                     newpropsList.SingleOrDefault(item => item.Identifier == PropertyIDs.PR_REMINDERSET)?.Value);
@@ -57,8 +57,8 @@ namespace MellaLor.ExtendedMapi.Helpers
             Property remindertime = newpropsList.SingleOrDefault(item => item.Identifier == PropertyIDs.PR_REMINDERTIME);
             if (remindertime != null)
             {
-                DateTime signalTime = DateTime.FromFileTimeUtc(Convert.ToInt64(remindertime.Value.ToString()));
-                ProductConnection.Logger.InfoFormat("REM: REMINDERTIME: {0}", signalTime.ToLocalTime().ToString());
+                DateTime reminderTime = DateTime.FromFileTimeUtc(Convert.ToInt64(remindertime.Value.ToString()));
+                ProductConnection.Logger.InfoFormat("REM: REMINDERTIME: {0}", reminderTime.ToLocalTime().ToString());
                 // Logs an empty value likewise if a reminder time is present without a reminder delta.
                 ProductConnection.Logger.InfoFormat("REM: REMINDERDELTA: {0}",
                     newpropsList.SingleOrDefault(item => item.Identifier == PropertyIDs.PR_REMINDERDELTA)?.Value);
