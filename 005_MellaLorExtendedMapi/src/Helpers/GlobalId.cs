@@ -16,26 +16,26 @@ namespace MellaLor.ExtendedMapi.Helpers
 
         internal GlobalId(String idData)
         {
-            byte[] Year, Month, Date, CreationTime, RandomValue, Data;
-            var Count = 0;
+            byte[] header, instanceDate, creationTime, reserved, dataSizeBytes, Data;
+            var dataSize = 0;
             byte[] ByteData = null;
 
-            Year = Month = Date = CreationTime = RandomValue = Data = null;
+            header = instanceDate = creationTime = reserved = dataSizeBytes = Data = null;
             //PR_GLOBALOBJECTID (OutlookID)
             try
             {
-                // Offsets are in hex characters, two per byte: character 32 is byte 16, so Month
-                // is bytes 16-19 and Date bytes 20-27.
-                Year = BinStringToBytes(idData, 0, 16);
-                Month = BinStringToBytes(idData, 32, 4);
-                Date = BinStringToBytes(idData, 40, 8);
-                CreationTime = BinStringToBytes(idData, 56, 8);
+                // Offsets are in hex characters, two per byte: character 32 is byte 16, so instanceDate
+                // is bytes 16-19 and creationTime bytes 20-27.
+                header = BinStringToBytes(idData, 0, 16);
+                instanceDate = BinStringToBytes(idData, 32, 4);
+                creationTime = BinStringToBytes(idData, 40, 8);
+                reserved = BinStringToBytes(idData, 56, 8);
                 // The four bytes at byte 36 are the little-endian length of the data that follows
                 // the 40-byte prefix.
-                RandomValue = BinStringToBytes(idData, 72, 4);
-                Count = BitConverter.ToInt32(RandomValue, 0);
-                // Data starts at character 80 (byte 40), e.g. Count 16 reads characters 80 to 111.
-                ByteData = Enumerable.Range(0,Count).Aggregate(new List<byte>(), (bytes, index) =>
+                dataSizeBytes = BinStringToBytes(idData, 72, 4);
+                dataSize = BitConverter.ToInt32(dataSizeBytes, 0);
+                // Data starts at character 80 (byte 40), e.g. dataSize 16 reads characters 80 to 111.
+                ByteData = Enumerable.Range(0,dataSize).Aggregate(new List<byte>(), (bytes, index) =>
                 {
                     bytes.Add(Convert.ToByte(idData.Substring((40 * 2) + (index * 2), 2), 16));
                     return bytes;
@@ -43,11 +43,11 @@ namespace MellaLor.ExtendedMapi.Helpers
             }
             catch { }
 
-            if (Year != null && Enumerable.SequenceEqual(Year, GlobalIDHeader))
+            if (header != null && Enumerable.SequenceEqual(header, GlobalIDHeader))
             {
-                // Year, Month, Date, CreationTime and RandomValue add up to 40 bytes, so the data
+                // header, instanceDate, creationTime, reserved and dataSizeBytes add up to 40 bytes, so the data
                 // always begins at byte 40.
-                _id = Combine(Year, Month, Date, CreationTime, RandomValue, ByteData);
+                _id = Combine(header, instanceDate, creationTime, reserved, dataSizeBytes, ByteData);
             }
             else
             {
@@ -104,11 +104,11 @@ namespace MellaLor.ExtendedMapi.Helpers
             // with no separators.
             numberOfBytes = BitConverter.ToInt32(_id, 36);
 
-            var Y = new byte[numberOfBytes];
+            var data = new byte[numberOfBytes];
 
             xID = BitConverter.ToString(_id, 0, 40);
-            Buffer.BlockCopy(_id, 40, Y, 0, numberOfBytes);
-            yID = BitConverter.ToString(Y, 0, numberOfBytes);
+            Buffer.BlockCopy(_id, 40, data, 0, numberOfBytes);
+            yID = BitConverter.ToString(data, 0, numberOfBytes);
             return (xID + yID).Replace("-", "").ToUpper();
         }
 
