@@ -178,9 +178,9 @@ namespace MellaLor.ExtendedMapi
                         Stopwatch watch = Stopwatch.StartNew();  // keep track of how long this takes so events are in-sync between users
                         var newFolders = CreateCalendarFolders();
                         watch.Stop();
-                        int cnt = (int)watch.ElapsedMilliseconds;
-                        if (delay && (cnt < _waitTimeInMs))   // give some time for the clients before we send out notifications (ie. fieldwork updates, etc)
-                            Thread.Sleep(_waitTimeInMs - cnt);
+                        int elapsedMs = (int)watch.ElapsedMilliseconds;
+                        if (delay && (elapsedMs < _waitTimeInMs))   // give some time for the clients before we send out notifications (ie. fieldwork updates, etc)
+                            Thread.Sleep(_waitTimeInMs - elapsedMs);
 
                         // Checked after the sleep so a disconnect that happened meanwhile does not
                         // bring stale folders back.
