@@ -60,8 +60,8 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                 // TotalMinutes gives minutes since 1601; for example 1601-01-02 00:00 UTC becomes
                 // 1440.
                 long time = date.ToFileTimeUtc();
-                int time2 = (int)TimeSpan.FromTicks(time).TotalMinutes;
-                byte[] converted = BitConverter.GetBytes(time2);
+                int minutes = (int)TimeSpan.FromTicks(time).TotalMinutes;
+                byte[] converted = BitConverter.GetBytes(minutes);
                 deletedDatesList.AddRange(converted);
             }
             #endregion
@@ -111,8 +111,8 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             foreach (DateTime date in dates)
             {
                 long time = date.ToFileTimeUtc();
-                int time2 = (int)TimeSpan.FromTicks(time).TotalMinutes;
-                byte[] converted = BitConverter.GetBytes(time2);
+                int minutes = (int)TimeSpan.FromTicks(time).TotalMinutes;
+                byte[] converted = BitConverter.GetBytes(minutes);
                 modifiedInstanceDates.AddRange(converted);
             }
 
@@ -382,7 +382,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         {
             // Each child is written at the offset returned by the previous one, so children are
             // packed back to back with no padding.
-            _children.Aggregate(offset, (current1, child) => current1 + child.Get(buffer, current1));
+            _children.Aggregate(offset, (position, child) => position + child.Get(buffer, position));
             return Size;
         }
     }
@@ -753,7 +753,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
 
         internal override uint Get(byte[] buffer, uint offset)
         {
-            _children.Aggregate(offset, (current1, child) => current1 + child.Get(buffer, current1));
+            _children.Aggregate(offset, (position, child) => position + child.Get(buffer, position));
             return Size;
         }
     }
@@ -875,7 +875,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
 
         internal override uint Get(byte[] buffer, uint offset)
         {
-            _children.Aggregate(offset, (current1, child) => current1 + child.Get(buffer, current1));
+            _children.Aggregate(offset, (position, child) => position + child.Get(buffer, position));
             return Size;
         }
     }

@@ -278,8 +278,8 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                     var rule = adjustmentRules[i];
                     // Only the last rule carries the caller's tzRule flag. Every earlier rule gets
                     // 0.
-                    var rule2 = (i == adjustmentRules.Length - 1) ? (short)tzRule : (short)0;
-                    var rule2Bytes = BitConverter.GetBytes(rule2);
+                    var ruleFlag = (i == adjustmentRules.Length - 1) ? (short)tzRule : (short)0;
+                    var ruleFlagBytes = BitConverter.GetBytes(ruleFlag);
 
                     var year = rule.DateStart.Year;
                     var yearBytes = BitConverter.GetBytes((short)year);
@@ -294,7 +294,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                     tzDefinitionBytes = Combine(tzDefinitionBytes,
                                    tag,
                                    cbHeaderSize,
-                                   rule2Bytes,
+                                   ruleFlagBytes,
                                    yearBytes,
                                    abFixedLenPad,
                                    biasBytes,
@@ -474,7 +474,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             // Children are written back to back in array order, so their order is the binary
             // layout. The total is returned so the caller's running offset moves past the whole
             // pattern.
-            _children.Aggregate(offset, (current1, child) => current1 + child.Get(buffer, current1));
+            _children.Aggregate(offset, (position, child) => position + child.Get(buffer, position));
             return Size;
         }
 
@@ -581,12 +581,12 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                 case FrequencyType.Monthly:
                 case FrequencyType.Yearly:
                     var delta = 1 - date.Day;
-                    var newStart2 = date.AddDays(delta);
+                    var firstOfMonth = date.AddDays(delta);
                     var minDate = new DateTime(1601, 1, 1);
                     // Counts whole months since January 1601. For a start of March 2024 with
                     // period 12, that is 423 × 12 + 2 = 5078 months, 5078 % 12 = 2, so the first
                     // date becomes 1 March 1601.
-                    var months = (newStart2.Year - minDate.Year) * 12 + (newStart2.Month - minDate.Month);
+                    var months = (firstOfMonth.Year - minDate.Year) * 12 + (firstOfMonth.Month - minDate.Month);
                     var mod = months % period;
                     var adjusted = mod + 1;
 
@@ -723,7 +723,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
     class PatternTypeSpecificMonthNth : RecurPart
     {
         private readonly int _dayTotal;
-        private readonly int _n;
+        private readonly int _setPosition;
         internal PatternTypeSpecificMonthNth(CalendarOccurrence occurrence)
         {
             Size = 8;
@@ -732,15 +732,15 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             _dayTotal = rule.Sum(x => RecurUtilities.GetDayValue(x.DayOfWeek));
             // Only the first BySetPosition entry is used, and at least one entry must exist. The
             // last one (-1) is written as 5, the blob's value for "last".
-            _n = occurrence.Event.RecurrenceRules[0].BySetPosition[0];
-            if (_n == -1)
-                _n = 5;
+            _setPosition = occurrence.Event.RecurrenceRules[0].BySetPosition[0];
+            if (_setPosition == -1)
+                _setPosition = 5;
         }
 
         internal override uint Get(byte[] buffer, uint offset)
         {
             BitConverter.GetBytes(_dayTotal).CopyTo(buffer, offset);
-            BitConverter.GetBytes(_n).CopyTo(buffer, offset + 4);
+            BitConverter.GetBytes(_setPosition).CopyTo(buffer, offset + 4);
             return Size;
         }
     }
