@@ -108,18 +108,18 @@ namespace MellaLor.ExtendedMapi.Helpers
         /// <returns></returns>
         public static int GetIdType(byte[] entryId)
         {
-            int sf = 0;
+            int idType = 0;
             if (entryId.Any())
             {
-                byte[] sBuff = SubArray(entryId, 24, 4);
+                byte[] typeBytes = SubArray(entryId, 24, 4);
                 // Reversed to undo the big-endian write of the folder type.
                 if (BitConverter.IsLittleEndian)
-                    Array.Reverse(sBuff);
+                    Array.Reverse(typeBytes);
                 // An empty array gives 0.
-                sf = BitConverter.ToInt32(sBuff, 0);
+                idType = BitConverter.ToInt32(typeBytes, 0);
             }
 
-            return sf;
+            return idType;
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace MellaLor.ExtendedMapi.Helpers
             // Every row is sized for the longest item plus commonProps plus the added
             // PR_INSTANCE_KEY; shorter rows keep empty trailing slots.
             var mapiProps = new Object[props.Count(), props.Max(item => 1 + item.Count + (commonProps == null ? 0 : commonProps.Count)), 3];
-            var x = 0;
+            var row = 0;
             foreach (var item in props)
             {
                 var properties = new List<Property>(item);
@@ -57,14 +57,14 @@ namespace MellaLor.ExtendedMapi.Helpers
 
                 // Each row's instance key is its row index as four little-endian bytes, e.g. row 1
                 // gives 01 00 00 00.
-                properties.Add(new Property(PropertyIDs.PR_INSTANCE_KEY).Clone(BitConverter.GetBytes(x)));
+                properties.Add(new Property(PropertyIDs.PR_INSTANCE_KEY).Clone(BitConverter.GetBytes(row)));
                 properties.Aggregate(0, (i, property) =>
                 {
                     if(property != null)
-                        property.AddToPropertyArray(mapiProps, x, i);
+                        property.AddToPropertyArray(mapiProps, row, i);
                     return i + 1;
                 });
-                x++;
+                row++;
             }
             return mapiProps;
         }

@@ -78,11 +78,11 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         public override Property[] GeneratePropertyList(CalendarOccurrence occurrence, List<uint> propsToDelete, PersistentNamedPropertyManager propManager, bool getCall , byte[] folderClientId)
         {
             var propertyList = new List<Property>();
-            var event1 = occurrence.Event;
-            var summary = event1.Summary;
+            var calendarEvent = occurrence.Event;
+            var summary = calendarEvent.Summary;
             // The new entry id is stored on the occurrence before any property is built, so the
             // caller sees it even if later steps throw.
-            var newEventEntryId = EntryIdBuilder(event1, folderClientId);
+            var newEventEntryId = EntryIdBuilder(calendarEvent, folderClientId);
             occurrence.MsgEntryId = newEventEntryId;
             var parentEntryId = ProductConnection.FolderTypeAndIdToEntryId(SpecialFolderType.Calendar, folderClientId);
 
@@ -90,15 +90,15 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             {
                 // If any mapped property fails to convert, the whole mapped list is dropped and
                 // only the properties added below are returned.
-                propertyList = PropertyMap.Select(kv => propManager.Find(kv.Key).Clone(ConvertToType(GetValue(event1, kv.Value), kv.Key))).ToList();
+                propertyList = PropertyMap.Select(kv => propManager.Find(kv.Key).Clone(ConvertToType(GetValue(calendarEvent, kv.Value), kv.Key))).ToList();
             }
             catch { }
 
             propertyList.AddRange(new List<Property>
           {
              propManager.Find(PropertyIDs.PA_ITEM_IDENTIFIER).Clone(summary),
-             propManager.Find(PropertyIDs.PR_INSTANCE_KEY).Clone(System.Text.Encoding.UTF8.GetBytes(event1.Properties["UID"]?.Value as string ?? string.Empty)),
-  	         propManager.Find(PropertyIDs.PR_RECORD_KEY).Clone(System.Text.Encoding.UTF8.GetBytes(event1.Properties["UID"]?.Value as string ?? string.Empty)),
+             propManager.Find(PropertyIDs.PR_INSTANCE_KEY).Clone(System.Text.Encoding.UTF8.GetBytes(calendarEvent.Properties["UID"]?.Value as string ?? string.Empty)),
+  	         propManager.Find(PropertyIDs.PR_RECORD_KEY).Clone(System.Text.Encoding.UTF8.GetBytes(calendarEvent.Properties["UID"]?.Value as string ?? string.Empty)),
              propManager.Find(PropertyIDs.PR_DISPLAY_NAME).Clone(summary)
           });
 
@@ -118,9 +118,9 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
 
             propertyList.AddRange(GeneratorUtilities.GetBodyContent(occurrence));
 
-            if (event1.Uid != null)
+            if (calendarEvent.Uid != null)
             {
-                var g = new GlobalId(event1.Uid);
+                var g = new GlobalId(calendarEvent.Uid);
                 propertyList.Add(propManager.Find(PropertyIDs.PR_GLOBALOBJECTID).Clone(g.ID));
                 propertyList.Add(propManager.Find(PropertyIDs.PR_CLEANGLOBALOBJECTID).Clone(g.CleanID));
             }

@@ -212,9 +212,9 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
         {
             // The 4501-01-01 signal time goes with PR_REMINDERSET false and is the same date
             // GetAlarmProps tests for.
-            DateTime co = new DateTime(4501, 1, 1, 0, 0, 0);
+            DateTime noReminderTime = new DateTime(4501, 1, 1, 0, 0, 0);
             props.Add(propManager.Find(PropertyIDs.PR_REMINDERSET).Clone(false));
-            props.Add(propManager.Find(PropertyIDs.PR_REMINDERSIGNALTIME).Clone(co.ToFileTimeUtc()));
+            props.Add(propManager.Find(PropertyIDs.PR_REMINDERSIGNALTIME).Clone(noReminderTime.ToFileTimeUtc()));
             return props;
         }
 
