@@ -28,21 +28,21 @@ namespace MellaLor.ExplorerIntegration.Presenters
             {
                 if (stream != null && stream.Length > 0)
                 {
-                    var str = new StreamReader(stream);
+                    var reader = new StreamReader(stream);
                     // Entries are separated by a double null; single nulls left inside an entry
                     // are stripped next.
-                    var data = str.ReadToEnd().Split(new[] { "\0\0" }, StringSplitOptions.None);
-                    var test = data.Select(s => s.Replace("\0", "")).ToList();
+                    var data = reader.ReadToEnd().Split(new[] { "\0\0" }, StringSplitOptions.None);
+                    var names = data.Select(s => s.Replace("\0", "")).ToList();
                     // Reversing, trimming from the front and reversing back removes only trailing
                     // blank entries, so inner positions still line up with the path list.
-                    test.Reverse();
+                    names.Reverse();
 
-                    while (test.Count > 0 && string.IsNullOrWhiteSpace(test[0]))
+                    while (names.Count > 0 && string.IsNullOrWhiteSpace(names[0]))
                     {
-                        test.RemoveAt(0);
+                        names.RemoveAt(0);
                     }
-                    test.Reverse();
-                    return test;
+                    names.Reverse();
+                    return names;
                 }
             }
             return new List<string>();
