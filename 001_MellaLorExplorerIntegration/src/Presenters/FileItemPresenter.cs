@@ -181,9 +181,9 @@ namespace MellaLor.ExplorerIntegration.Presenters
         public static int NameCompare(string name1, string name2)
         {
             const string alphanumeric = @"(\d+)|(\D+)";
-            var rg = new Regex(alphanumeric);
-            var split1 = rg.Matches(name1);
-            var split2 = rg.Matches(name2);
+            var runPattern = new Regex(alphanumeric);
+            var split1 = runPattern.Matches(name1);
+            var split2 = runPattern.Matches(name2);
             var listSplit1 = new List<string>();
 
             for (int i = 0; i < split1.Count; i++)
@@ -207,25 +207,25 @@ namespace MellaLor.ExplorerIntegration.Presenters
                 }
             }
 
-            var asplit1 = listSplit1.ToArray();
-            var asplit2 = listSplit2.ToArray();
+            var runs1 = listSplit1.ToArray();
+            var runs2 = listSplit2.ToArray();
 
             // Runs are paired only when both names have the same number of runs, so "a1b" against
             // "a1" falls through to the plain comparison.
-            if (asplit1.Length == asplit2.Length)
+            if (runs1.Length == runs2.Length)
             {
                 int i = 0;
                 int j = 0;
-                while (i < asplit1.Length)
+                while (i < runs1.Length)
                 {
                     double n1;
                     double n2;
                     // Digit runs always parse. A pair is compared as text whenever either side
                     // fails to parse.
-                    bool result1 = double.TryParse(asplit1[i], out n1);
-                    bool result2 = double.TryParse(asplit2[j], out n2);
+                    bool isNumber1 = double.TryParse(runs1[i], out n1);
+                    bool isNumber2 = double.TryParse(runs2[j], out n2);
 
-                    if (result1 && result2)
+                    if (isNumber1 && isNumber2)
                     {
                         if (n1 > n2)
                             return 1;
@@ -235,18 +235,18 @@ namespace MellaLor.ExplorerIntegration.Presenters
                     }
                     else
                     {
-                        var result = string.Compare(asplit1[i], asplit2[j], StringComparison.InvariantCultureIgnoreCase);
+                        var result = string.Compare(runs1[i], runs2[j], StringComparison.InvariantCultureIgnoreCase);
                         if (result != 0)
                             return result;
                     }
 
-                    if (i + 1 > asplit1.Length && j + 1 <= asplit2.Length)
+                    if (i + 1 > runs1.Length && j + 1 <= runs2.Length)
                         return -1;
 
-                    if (i + 1 <= asplit1.Length && j + 1 > asplit2.Length)
+                    if (i + 1 <= runs1.Length && j + 1 > runs2.Length)
                         return 1;
 
-                    if (i == asplit1.Length && j == asplit2.Length)
+                    if (i == runs1.Length && j == runs2.Length)
                         return 0;
 
                     i++;

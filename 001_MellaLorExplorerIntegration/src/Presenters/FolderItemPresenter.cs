@@ -1883,11 +1883,11 @@ namespace MellaLor.ExplorerIntegration.Presenters
                 {
                     // Digital Sort & Strings Sort
                     double part1, part2;
-                    bool re = Double.TryParse(valueList1[i], out part1);
-                    bool re2 = Double.TryParse(valueList2[j], out part2);
+                    bool isNumber1 = Double.TryParse(valueList1[i], out part1);
+                    bool isNumber2 = Double.TryParse(valueList2[j], out part2);
                     // Two equal numbers (such as "01" and "1") do not decide the order. The loop
                     // continues to the next token.
-                    if (re && re2)
+                    if (isNumber1 && isNumber2)
                     {
                         if (part1 > part2)
                         {
