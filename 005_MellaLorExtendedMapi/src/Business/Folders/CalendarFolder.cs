@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Ical.Net;
@@ -371,7 +372,7 @@ namespace MellaLor.ExtendedMapi.Business.Folders
 
                 if (response == null || !response.Success)
                 {
-                    if (response != null && response.FailedRequests.Any(f => (int) f.StatusCode == 403))
+                    if (response != null && response.FailedRequests.Any(f => f.StatusCode == HttpStatusCode.Forbidden))
                         ErrorHandling.ThrowComException(ErrorHandling.Errors.ForbiddenDelete);
                     return false;
                 }

@@ -200,7 +200,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
 
         internal override uint Get(byte[] buffer, uint offset)
         {
-            BitConverter.GetBytes((int)0x3006).CopyTo(buffer, (int)offset);
+            BitConverter.GetBytes(0x3006).CopyTo(buffer, (int)offset);
             return Size;
         }
     }
@@ -214,7 +214,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
 
         internal override uint Get(byte[] buffer, uint offset)
         {
-            BitConverter.GetBytes((int)0x3009).CopyTo(buffer, (int)offset);
+            BitConverter.GetBytes(0x3009).CopyTo(buffer, (int)offset);
             return Size;
         }
     }
@@ -889,7 +889,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
 
         internal override uint Get(byte[] buffer, uint offset)
         {
-            BitConverter.GetBytes((int)4).CopyTo(buffer, (int)offset);
+            BitConverter.GetBytes(4).CopyTo(buffer, (int)offset);
             return Size;
         }
     }
