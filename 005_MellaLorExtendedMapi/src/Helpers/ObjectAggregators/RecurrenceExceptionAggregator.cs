@@ -55,11 +55,10 @@ namespace MellaLor.ExtendedMapi.Helpers.ObjectAggregators
                 // or under a fresh number if none matched.
                 foreach (var exception in occurrence.ExceptionOccurrences)
                 {
-                    var all1 = existing;
                     // Matching is by replaced occurrence time in UTC. Two cached items with the
                     // same replace time would leave only the first one found.
                     var attachmentMessage =
-                        all1.FirstOrDefault(
+                        existing.FirstOrDefault(
                             msg =>
                                 msg.GetNamedExceptionReplaceTime() == exception.Event.RecurrenceId.AsUtc);
 

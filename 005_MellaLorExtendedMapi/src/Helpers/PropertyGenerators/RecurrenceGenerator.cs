@@ -593,8 +593,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                     // The offset is added as months, so it may run past December into later years.
                     var adjustedDate = new DateTime(1601, 1, 1).AddMonths(adjusted - 1);
                     var span = TimeSpan.FromTicks(adjustedDate.ToFileTimeUtc());
-                    var minutes2 = span.TotalMinutes;
-                    _minutes = (int)minutes2;
+                    _minutes = (int)span.TotalMinutes;
                     break;
             }
 

@@ -440,26 +440,22 @@ namespace MellaLor.ExtendedMapi.Helpers.Recurrence
 
         internal static int Parse2Bytes(byte[] bytes)
         {
-            var result = BitConverter.ToInt16(bytes, 0);
-            return result;
+            return BitConverter.ToInt16(bytes, 0);
         }
 
         internal static int Parse4Bytes(byte[] bytes)
         {
-            var result = BitConverter.ToInt32(bytes, 0);
-            return result;
+            return BitConverter.ToInt32(bytes, 0);
         }
 
         internal static long Parse8Bytes(byte[] bytes)
         {
-            var result = BitConverter.ToInt64(bytes, 0);
-            return result;
+            return BitConverter.ToInt64(bytes, 0);
         }
 
         internal static string ParseUtf8String(byte[] bytes)
         {
-            var result = Encoding.UTF8.GetString(bytes);
-            return result;
+            return Encoding.UTF8.GetString(bytes);
         }
 
         /// <summary>

@@ -166,8 +166,7 @@ namespace MellaLor.ExtendedMapi.Helpers.TimeZone
         private static ushort Parse2Bytes(byte[] bytes)
         {
             // Reads little-endian on little-endian hosts; expects at least two bytes.
-            ushort result = BitConverter.ToUInt16(bytes, 0);
-            return result;
+            return BitConverter.ToUInt16(bytes, 0);
         }
 
         /// <summary>
@@ -177,8 +176,7 @@ namespace MellaLor.ExtendedMapi.Helpers.TimeZone
         /// <returns></returns>
         private static string ParseUnicodeString(byte[] bytes)
         {
-            string result = Encoding.Unicode.GetString(bytes);
-            return result;
+            return Encoding.Unicode.GetString(bytes);
         }
 
         /// <summary>
