@@ -289,7 +289,7 @@ namespace MellaLor.ExtendedMapi
                 // A type-33 ID that matches no folder while connected is treated as a lost
                 // calendar folder; toggling the status drops and rebuilds the calendar folders on
                 // a background task, and the call still returns null.
-                if ((iEntryIDType == 33) && _isCurrentlyConnected)
+                if ((iEntryIDType == (int)SpecialFolderType.Calendar) && _isCurrentlyConnected)
                 {
                     Logger.Error("The calendar folder cannot be found.");
                     OnConnectionStatusChanged(false, true);

@@ -44,7 +44,7 @@ namespace MellaLor.ExtendedMapi
       // folders cannot be updated
       int folderType = EntryIdHelper.GetIdType(itemId);
       // Types 0 and 3 are folder IDs; they are refused here.
-      if ((folderType == 0) || (folderType == 3))
+      if ((folderType == (int)SpecialFolderType.None) || (folderType == (int)SpecialFolderType.Root))
         return null;
 
       MessageStoreFolder folder = GetFolderByEntryId(folderType, itemId);
@@ -66,7 +66,7 @@ namespace MellaLor.ExtendedMapi
     public bool DeleteItem(byte[] itemId)
     {
       int folderType = EntryIdHelper.GetIdType(itemId);
-      if ((folderType == 0) || (folderType == 3))
+      if ((folderType == (int)SpecialFolderType.None) || (folderType == (int)SpecialFolderType.Root))
         return false;
 
       MessageStoreFolder folder = GetFolderByEntryId(folderType, itemId);

@@ -181,7 +181,7 @@ namespace MellaLor.ExtendedMapi.Helpers
         {
             // Keeps the property id in the high 16 bits and sets the type to 0x000A. Example:
             // 0x10130102 becomes 0x1013000A.
-            a[row, index, 0] = ((Identifier >> 16) << 16) + 0x000A;
+            a[row, index, 0] = ((Identifier >> 16) << 16) + PropertyIDs.PT_ERROR;
             // The value is an error code in place of the data, so readers of the row see the
             // property as too big rather than missing.
             a[row, index, 1] = 0x8007000E;
