@@ -989,8 +989,7 @@ namespace MellaLor.ExplorerIntegration.Presenters
                                 || HostType == CommonDialogType.OpenDialog
                                 || HostType == CommonDialogType.UnknownCommonDialog)
                             {
-                                // TFS 50284 (Remove the None CommonDialogType to prevent duplicated popup).
-                                // Or you can also take a look at the fix of TFS 44848.
+                                // Remove the None CommonDialogType to prevent duplicated popup.
                                 PaMessageBox.ShowInfo(UserMessages.InvalidFileSystemCharacters(invalids));
                             }
 
@@ -2284,7 +2283,7 @@ namespace MellaLor.ExplorerIntegration.Presenters
 
         /// <summary>
         /// This page is needed to deal with a shallow structure like how the file system looks when you first attach(only the root),
-        /// and then go into the root directory and then after that you have a full tree up to that point(bug TFS #9615).
+        /// and then go into the root directory and then after that you have a full tree up to that point.
         /// I don't know a better way to deal with this, but we need to be able to create a FolderItemPresenter for our root folders that was
         /// not previously serialized and to return the actual file for the children that are FileItems that was an update from a previous run.
         /// </summary>

@@ -40,7 +40,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
                 // The alarm properties below look up PR_APPTRECUR in this list, so the pattern
                 // must be added before them.
                 list.Add(CreateAppointmentRecurrencePattern(occurrence));
-                // OLA-3699: Add reminder/alarm properties
+                // Add reminder/alarm properties
                 list.AddRange(GeneratorUtilities.GetAlarmProps(occurrence, propManager, getCall, list.FirstOrDefault(p => p.Identifier.Equals(PropertyIDs.PR_APPTRECUR))));
             }
             return list.ToArray();

@@ -171,7 +171,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyMerge
 
                 TimeSpan startTimeOfDay = start.TimeOfDay;
 
-                //  288836: Outlook exhibits a bug where even though the AppointmentSubType is not zero,
+                //  Outlook exhibits a bug where even though the AppointmentSubType is not zero,
                 //  it creates an event with a time portion of 00:00:00. 
                 //  This also happens in the Outlook UI.
 
@@ -515,7 +515,7 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyMerge
                 // snooze check below is not made for it.
                 if (prRecurValue != null)
                 {
-                    //  3676 PC6 Process a dismissed reminder date.
+                    //  Process a dismissed reminder date.
                     long lastDismissedReminderDay = RecurUtilities.LastDismissedReminderDayUTC(properties, evt);
 
                     if (lastDismissedReminderDay != 0)
