@@ -23,16 +23,16 @@ namespace CyvaVio.Desktop.Agent.Tests
     [Collection("AgentWeb")]
     public class AgentWebFileTests
     {
-        private readonly AgentWebFixture _f;
+        private readonly AgentWebFixture _fixture;
 
         public AgentWebFileTests(AgentWebFixture fixture)
         {
-            _f = fixture;
+            _fixture = fixture;
         }
 
         private string Stored(string relative)
         {
-            var stored = _f.Seed.Send("GET", DavUrl(relative), (string)null);
+            var stored = _fixture.Seed.Send("GET", DavUrl(relative), (string)null);
             return stored.Item1 == 200 ? stored.Item2 : null;
         }
 
@@ -48,11 +48,11 @@ namespace CyvaVio.Desktop.Agent.Tests
         [Fact]
         public void Browse_ListsTheFolderTreeDownToTheMattersFoldersAndFiles()
         {
-            var matter = _f.NewMatter("Browse");
-            _f.Seed.Send("MKCOL", DavUrl(matter + "/Letters"), (string)null);
-            _f.Seed.Send("PUT", DavUrl(matter + "/brief.txt"), "hello", "application/octet-stream");
+            var matter = _fixture.NewMatter("Browse");
+            _fixture.Seed.Send("MKCOL", DavUrl(matter + "/Letters"), (string)null);
+            _fixture.Seed.Send("PUT", DavUrl(matter + "/brief.txt"), "hello", "application/octet-stream");
 
-            var listing = _f.Browse(matter);
+            var listing = _fixture.Browse(matter);
 
             Assert.Equal(new[] { "Letters" }, listing.Folders.Select(f => f.Name));
             Assert.Equal(new[] { "brief.txt" }, listing.Files.Select(f => f.Name));
@@ -62,26 +62,26 @@ namespace CyvaVio.Desktop.Agent.Tests
         [Fact]
         public void Upload_GoesThroughThePersistentQueueAndTheFileIsListed()
         {
-            var matter = _f.NewMatter("Upload");
-            var destination = _f.ResourcePath(matter + "/memo.txt");
-            _f.Browse(matter);
+            var matter = _fixture.NewMatter("Upload");
+            var destination = _fixture.ResourcePath(matter + "/memo.txt");
+            _fixture.Browse(matter);
 
-            _f.Service.SendFiles(new List<FileMoveRequest> { Request(FileAction.Upload, _f.LocalFile("memo.txt", "memo body"), destination) }, false);
+            _fixture.Service.SendFiles(new List<FileMoveRequest> { Request(FileAction.Upload, _fixture.LocalFile("memo.txt", "memo body"), destination) }, false);
 
-            Assert.Equal(ProgressInformation.ProgressType.Success, _f.UploadOutcome(destination));
+            Assert.Equal(ProgressInformation.ProgressType.Success, _fixture.UploadOutcome(destination));
             Assert.Equal("memo body", Stored(matter + "/memo.txt"));
-            Assert.Contains("memo.txt", _f.Browse(matter).Files.Select(f => f.Name));
+            Assert.Contains("memo.txt", _fixture.Browse(matter).Files.Select(f => f.Name));
         }
 
         [Fact]
         public void Download_WritesTheServicesFile()
         {
-            var matter = _f.NewMatter("Download");
-            _f.Seed.Send("PUT", DavUrl(matter + "/deed.txt"), "the deed", "application/octet-stream");
-            var destination = Path.Combine(_f.DataDirectory, Guid.NewGuid().ToString("N"), "deed.txt");
-            _f.Browse(matter);
+            var matter = _fixture.NewMatter("Download");
+            _fixture.Seed.Send("PUT", DavUrl(matter + "/deed.txt"), "the deed", "application/octet-stream");
+            var destination = Path.Combine(_fixture.DataDirectory, Guid.NewGuid().ToString("N"), "deed.txt");
+            _fixture.Browse(matter);
 
-            _f.Service.GetFileFromServer(new FileDownloadRequest { Source = _f.ResourcePath(matter + "/deed.txt"), Destination = destination });
+            _fixture.Service.GetFileFromServer(new FileDownloadRequest { Source = _fixture.ResourcePath(matter + "/deed.txt"), Destination = destination });
 
             Assert.Equal("the deed", File.ReadAllText(destination));
         }
@@ -90,23 +90,23 @@ namespace CyvaVio.Desktop.Agent.Tests
         public void Download_IntoTheProductsFolder_IsNotTakenForALocalChangeAndUploaded()
         {
             var client = "Client Local " + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Assert.Equal(201, _f.Seed.Send("MKCOL", DavUrl(client), (string)null).Item1);
-            Assert.Equal(201, _f.Seed.Send("MKCOL", DavUrl(client + "/Matter"), (string)null).Item1);
-            _f.Seed.Send("PUT", DavUrl(client + "/Matter/deed.txt"), "the deed", "application/octet-stream");
-            _f.Browse(client + "/Matter");
+            Assert.Equal(201, _fixture.Seed.Send("MKCOL", DavUrl(client), (string)null).Item1);
+            Assert.Equal(201, _fixture.Seed.Send("MKCOL", DavUrl(client + "/Matter"), (string)null).Item1);
+            _fixture.Seed.Send("PUT", DavUrl(client + "/Matter/deed.txt"), "the deed", "application/octet-stream");
+            _fixture.Browse(client + "/Matter");
             // The folder the agent's file system monitor watches: the product's local folder.
             var local = Path.Combine(MellaLor.Utilities.NamespaceExtensions.Constants.RootPathBase,
-                _f.Service.FolderResourceMappers.Single(m => m.ProductFamily == PaProductFamily.Orion).LocalDisplayName, client);
+                _fixture.Service.FolderResourceMappers.Single(m => m.ProductFamily == PaProductFamily.Orion).LocalDisplayName, client);
             var destination = Path.Combine(local, "Matter", "deed.txt");
             try
             {
-                _f.Service.GetFileFromServer(new FileDownloadRequest { Source = _f.ResourcePath(client + "/Matter/deed.txt"), Destination = destination });
+                _fixture.Service.GetFileFromServer(new FileDownloadRequest { Source = _fixture.ResourcePath(client + "/Matter/deed.txt"), Destination = destination });
                 Assert.Equal("the deed", File.ReadAllText(destination));
 
                 // The monitor takes up a changed file 5 s after its last event.
                 var until = DateTime.Now.AddSeconds(15);
-                while (DateTime.Now < until && !_f.Uploads.Any(u => u.Item1 == destination)) System.Threading.Thread.Sleep(200);
-                Assert.DoesNotContain(_f.Uploads, u => u.Item1 == destination);
+                while (DateTime.Now < until && !_fixture.Uploads.Any(u => u.Item1 == destination)) System.Threading.Thread.Sleep(200);
+                Assert.DoesNotContain(_fixture.Uploads, u => u.Item1 == destination);
             }
             finally
             {
@@ -117,11 +117,11 @@ namespace CyvaVio.Desktop.Agent.Tests
         [Fact]
         public void Rename_GivesTheFileItsNewName()
         {
-            var matter = _f.NewMatter("Rename");
-            _f.Seed.Send("PUT", DavUrl(matter + "/draft.txt"), "v1", "application/octet-stream");
-            _f.Browse(matter);
+            var matter = _fixture.NewMatter("Rename");
+            _fixture.Seed.Send("PUT", DavUrl(matter + "/draft.txt"), "v1", "application/octet-stream");
+            _fixture.Browse(matter);
 
-            Assert.True(_f.Service.RenameFile(new FilePaths(_f.ResourcePath(matter + "/draft.txt"), Path.Combine(_f.DataDirectory, "draft.txt")), "final.txt", false));
+            Assert.True(_fixture.Service.RenameFile(new FilePaths(_fixture.ResourcePath(matter + "/draft.txt"), Path.Combine(_fixture.DataDirectory, "draft.txt")), "final.txt", false));
 
             Assert.Null(Stored(matter + "/draft.txt"));
             Assert.Equal("v1", Stored(matter + "/final.txt"));
@@ -130,15 +130,15 @@ namespace CyvaVio.Desktop.Agent.Tests
         [Fact]
         public void Move_TakesTheFileToAnotherFolderThroughTheQueue()
         {
-            var matter = _f.NewMatter("Move");
-            _f.Seed.Send("MKCOL", DavUrl(matter + "/Archive"), (string)null);
-            _f.Seed.Send("PUT", DavUrl(matter + "/note.txt"), "note", "application/octet-stream");
-            _f.Browse(matter + "/Archive");
-            var destination = _f.ResourcePath(matter + "/Archive/note.txt");
+            var matter = _fixture.NewMatter("Move");
+            _fixture.Seed.Send("MKCOL", DavUrl(matter + "/Archive"), (string)null);
+            _fixture.Seed.Send("PUT", DavUrl(matter + "/note.txt"), "note", "application/octet-stream");
+            _fixture.Browse(matter + "/Archive");
+            var destination = _fixture.ResourcePath(matter + "/Archive/note.txt");
 
-            _f.Service.SendFiles(new List<FileMoveRequest> { Request(FileAction.Move, _f.ResourcePath(matter + "/note.txt"), destination) }, false);
+            _fixture.Service.SendFiles(new List<FileMoveRequest> { Request(FileAction.Move, _fixture.ResourcePath(matter + "/note.txt"), destination) }, false);
 
-            Assert.Equal(ProgressInformation.ProgressType.Success, _f.UploadOutcome(destination));
+            Assert.Equal(ProgressInformation.ProgressType.Success, _fixture.UploadOutcome(destination));
             Assert.Null(Stored(matter + "/note.txt"));
             Assert.Equal("note", Stored(matter + "/Archive/note.txt"));
         }
@@ -146,27 +146,27 @@ namespace CyvaVio.Desktop.Agent.Tests
         [Fact]
         public void Delete_RemovesTheFileFromTheService()
         {
-            var matter = _f.NewMatter("Delete");
-            _f.Seed.Send("PUT", DavUrl(matter + "/old.txt"), "old", "application/octet-stream");
-            _f.Browse(matter);
+            var matter = _fixture.NewMatter("Delete");
+            _fixture.Seed.Send("PUT", DavUrl(matter + "/old.txt"), "old", "application/octet-stream");
+            _fixture.Browse(matter);
 
-            var response = _f.Service.DeleteFiles(new List<FilePaths> { new FilePaths(_f.ResourcePath(matter + "/old.txt"), Path.Combine(_f.DataDirectory, "old.txt")) });
+            var response = _fixture.Service.DeleteFiles(new List<FilePaths> { new FilePaths(_fixture.ResourcePath(matter + "/old.txt"), Path.Combine(_fixture.DataDirectory, "old.txt")) });
 
             Assert.NotNull(response);
             Assert.Null(Stored(matter + "/old.txt"));
-            Assert.DoesNotContain("old.txt", _f.Browse(matter).Files.Select(f => f.Name));
+            Assert.DoesNotContain("old.txt", _fixture.Browse(matter).Files.Select(f => f.Name));
         }
 
         [Fact]
         public void AnUploadOverAnExistingFile_IsAConflictAndTheQueuedUploadFails()
         {
-            var matter = _f.NewMatter("Conflict");
-            _f.Seed.Send("PUT", DavUrl(matter + "/taken.txt"), "first", "application/octet-stream");
-            var destination = _f.ResourcePath(matter + "/taken.txt");
-            var local = _f.LocalFile("taken.txt", "second");
-            _f.Browse(matter);
+            var matter = _fixture.NewMatter("Conflict");
+            _fixture.Seed.Send("PUT", DavUrl(matter + "/taken.txt"), "first", "application/octet-stream");
+            var destination = _fixture.ResourcePath(matter + "/taken.txt");
+            var local = _fixture.LocalFile("taken.txt", "second");
+            _fixture.Browse(matter);
 
-            var answer = _f.Ask(ContentManagerService.FilesNamespace, new UploadValidationRequest(local, destination, DuplicacteFileOption.None,
+            var answer = _fixture.Ask(ContentManagerService.FilesNamespace, new UploadValidationRequest(local, destination, DuplicacteFileOption.None,
                 KeepAnnotationsType.Unspecified, false, FileAction.Upload, false, false, "", "", ""));
             Assert.Equal(jabber.protocol.client.IQType.result, answer.Type);
             var validation = Payload.Get<UploadValidationResponse>(answer);
@@ -174,33 +174,33 @@ namespace CyvaVio.Desktop.Agent.Tests
             Assert.Equal(FileValidationFailure.ValidationFailureReason.ConflictingResult, validation.ValidateFailure.ValidationFailureCode);
             Assert.Equal(409, validation.ValidateFailure.HttpStatusCode);
 
-            _f.Service.SendFiles(new List<FileMoveRequest> { Request(FileAction.Upload, local, destination) }, false);
-            Assert.Equal(ProgressInformation.ProgressType.Error, _f.UploadOutcome(destination));
+            _fixture.Service.SendFiles(new List<FileMoveRequest> { Request(FileAction.Upload, local, destination) }, false);
+            Assert.Equal(ProgressInformation.ProgressType.Error, _fixture.UploadOutcome(destination));
             Assert.Equal("first", Stored(matter + "/taken.txt"));
         }
 
         [Fact]
         public void AnEndedSession_IsStartedAgainWithNewSignOnDataAndTheQueryAnswered()
         {
-            var matter = _f.NewMatter("Reauth");
-            var requestsBefore = _f.SignonRequests;
+            var matter = _fixture.NewMatter("Reauth");
+            var requestsBefore = _fixture.SignonRequests;
             ConnectionStatus ignored;
-            while (_f.Statuses.TryTake(out ignored)) { }
-            _f.Seed.Send("POST", "/Stub/Sessions/End", (string)null);
+            while (_fixture.Statuses.TryTake(out ignored)) { }
+            _fixture.Seed.Send("POST", "/Stub/Sessions/End", (string)null);
             try
             {
-                var listing = _f.Browse(matter.Split('/')[0]);
+                var listing = _fixture.Browse(matter.Split('/')[0]);
 
                 Assert.Contains("Matter", listing.Folders.Select(f => f.Name));
-                Assert.True(_f.SignonRequests > requestsBefore, "the agent did not ask for sign-on data again");
+                Assert.True(_fixture.SignonRequests > requestsBefore, "the agent did not ask for sign-on data again");
                 // Its clients hear it connecting while it asks for sign-on data, then connected again.
-                AgentFixture.WaitFor(() => _f.Statuses.Contains(ConnectionStatus.Connecting) && _f.Statuses.Last() == ConnectionStatus.Connected, 10);
-                var state = Payload.Get<IsSignedOnResponse>(_f.Ask(ContentManagerService.NotificationNamespace, new IsSignedOnRequest()));
+                AgentFixture.WaitFor(() => _fixture.Statuses.Contains(ConnectionStatus.Connecting) && _fixture.Statuses.Last() == ConnectionStatus.Connected, 10);
+                var state = Payload.Get<IsSignedOnResponse>(_fixture.Ask(ContentManagerService.NotificationNamespace, new IsSignedOnRequest()));
                 Assert.True(state.IsSignedOn);
             }
             finally
             {
-                _f.Seed.StartSession(AgentWebFixture.SeedToken);
+                _fixture.Seed.StartSession(AgentWebFixture.SeedToken);
             }
         }
     }
@@ -209,64 +209,64 @@ namespace CyvaVio.Desktop.Agent.Tests
     [Collection("AgentWeb")]
     public class AgentWebItemTests
     {
-        private readonly AgentWebFixture _f;
+        private readonly AgentWebFixture _fixture;
 
         public AgentWebItemTests(AgentWebFixture fixture)
         {
-            _f = fixture;
+            _fixture = fixture;
         }
 
         private string[] Cards()
         {
             DateTime timestamp;
-            return _f.Service.GetContactsData(null, ContactTypes.Both, out timestamp).Select(c => c.Data).ToArray();
+            return _fixture.Service.GetContactsData(null, ContactTypes.Both, out timestamp).Select(c => c.Data).ToArray();
         }
 
         [Fact]
         public void Contacts_AreUploadedGotAndDeleted()
         {
-            var contacts = _f.Service.ContactResourceMappers.Single().UID;
+            var contacts = _fixture.Service.ContactResourceMappers.Single().UID;
             var card = "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Jane Roe\r\nEMAIL:jane.roe@example.com\r\nEND:VCARD\r\n";
             var destination = contacts + @"\jane.vcf";
 
-            var sent = _f.Service.SendContactToServer(new List<ContactSendRequest> { new ContactSendRequest { Source = _f.LocalFile("jane.vcf", card), Destination = destination } });
+            var sent = _fixture.Service.SendContactToServer(new List<ContactSendRequest> { new ContactSendRequest { Source = _fixture.LocalFile("jane.vcf", card), Destination = destination } });
 
             Assert.Contains("\"Id\"", sent.Single().ResponseData);
             Assert.Contains(Cards(), c => c.Contains("FN:Jane Roe"));
 
-            _f.Service.DeleteContacts(new List<string> { destination });
+            _fixture.Service.DeleteContacts(new List<string> { destination });
             Assert.DoesNotContain(Cards(), c => c.Contains("FN:Jane Roe"));
         }
 
         [Fact]
         public void Timers_AreCreatedListedAndDeleted()
         {
-            var created = _f.Service.CreateNewTimer(PaProductFamily.Orion);
+            var created = _fixture.Service.CreateNewTimer(PaProductFamily.Orion);
             Assert.False(string.IsNullOrEmpty(created.TimerId));
 
-            Assert.Contains(_f.Service.GetAllTimers().List, t => t.TimerId == created.TimerId);
+            Assert.Contains(_fixture.Service.GetAllTimers().List, t => t.TimerId == created.TimerId);
 
-            _f.Service.DeleteTimer(created.TimerId, PaProductFamily.Orion);
-            Assert.DoesNotContain(_f.Service.GetAllTimers().List, t => t.TimerId == created.TimerId);
+            _fixture.Service.DeleteTimer(created.TimerId, PaProductFamily.Orion);
+            Assert.DoesNotContain(_fixture.Service.GetAllTimers().List, t => t.TimerId == created.TimerId);
         }
 
         [Fact]
         public void Calendar_HoldsTheRangeLoadedAtSignOnAndTheChangesAfterAnEventIsCreated()
         {
-            var caldav = _f.Service.CalDavResourceMappers.First(m => m.ProductFamily == PaProductFamily.Orion).UID;
+            var caldav = _fixture.Service.CalDavResourceMappers.First(m => m.ProductFamily == PaProductFamily.Orion).UID;
             var start = DateTime.UtcNow.Date.AddDays(3).AddHours(9);
 
             // Loaded by the range requests the agent starts when it signs on.
             AgentFixture.WaitFor(() => Calendar(caldav).Contains("SUMMARY:" + AgentWebFixture.KickOff), 20);
 
             // Made on the web meanwhile: the agent learns of it from the changes it asks for after an upload.
-            _f.Seed.Send("POST", "/remote/dav/v1/caldav", AgentWebFixture.Event("Made on the web", start.AddDays(1)), "text/calendar");
+            _fixture.Seed.Send("POST", "/remote/dav/v1/caldav", AgentWebFixture.Event("Made on the web", start.AddDays(1)), "text/calendar");
             var changed = new System.Collections.Concurrent.BlockingCollection<CalendarDataChange>();
             CalendarDataChangedEventHandler onChange = change => changed.Add(change);
-            _f.Service.CalendarDataChanged += onChange;
+            _fixture.Service.CalendarDataChanged += onChange;
             try
             {
-                var sent = _f.Service.SendCalDavItem(caldav, AgentWebFixture.Event("Hearing", start), false, AgentWebFixture.ClientGuid);
+                var sent = _fixture.Service.SendCalDavItem(caldav, AgentWebFixture.Event("Hearing", start), false, AgentWebFixture.ClientGuid);
                 Assert.False(string.IsNullOrEmpty(sent.XUid));
 
                 CalendarDataChange change;
@@ -279,16 +279,16 @@ namespace CyvaVio.Desktop.Agent.Tests
             }
             finally
             {
-                _f.Service.CalendarDataChanged -= onChange;
+                _fixture.Service.CalendarDataChanged -= onChange;
             }
         }
 
         [Fact]
         public void RecentMatters_ComeFromTheRecentsCollection()
         {
-            var matter = _f.NewMatter("Recent");
+            var matter = _fixture.NewMatter("Recent");
 
-            var recent = _f.Service.GetRecentMatters(PaProductFamily.Orion, 100);
+            var recent = _fixture.Service.GetRecentMatters(PaProductFamily.Orion, 100);
 
             Assert.Contains(recent, m => m.MatterURL.EndsWith(DavUrl(matter)));
         }
@@ -299,10 +299,10 @@ namespace CyvaVio.Desktop.Agent.Tests
             // .txt stays allowed: the other tests upload .txt files to this account.
             foreach (var extension in new[] { "txt", "pdf" })
             {
-                Assert.Equal(201, _f.Seed.Send("POST", "/remote/dav/v1/fileTypes", "<FileType><Extension>" + extension + "</Extension></FileType>", "application/xml").Item1);
+                Assert.Equal(201, _fixture.Seed.Send("POST", "/remote/dav/v1/fileTypes", "<FileType><Extension>" + extension + "</Extension></FileType>", "application/xml").Item1);
             }
 
-            var types = _f.Service.GetSupportedFileTypes(PaProductFamily.Orion, AgentWebFixture.ClientGuid);
+            var types = _fixture.Service.GetSupportedFileTypes(PaProductFamily.Orion, AgentWebFixture.ClientGuid);
 
             Assert.Contains(types, t => t.FileExtension == ".pdf");
         }
@@ -310,17 +310,17 @@ namespace CyvaVio.Desktop.Agent.Tests
         [Fact]
         public void Categories_ComeFromTheCategoriesCollection()
         {
-            Assert.Equal(201, _f.Seed.Send("POST", "/remote/dav/v1/categories", "<Category><Name>Court date</Name><Color>Red</Color></Category>", "application/xml").Item1);
+            Assert.Equal(201, _fixture.Seed.Send("POST", "/remote/dav/v1/categories", "<Category><Name>Court date</Name><Color>Red</Color></Category>", "application/xml").Item1);
 
             // Asked of ORION, whose aggregator merges its accounts' categories.
-            var categories = _f.Service.GetCategories(PaProductFamily.Orion);
+            var categories = _fixture.Service.GetCategories(PaProductFamily.Orion);
 
             Assert.Contains(categories, c => c.Name == "Court date");
         }
 
         private string Calendar(string caldav)
         {
-            var response = _f.Service.GetCalendarItems(caldav, false, AgentWebFixture.ClientGuid, new string[0]);
+            var response = _fixture.Service.GetCalendarItems(caldav, false, AgentWebFixture.ClientGuid, new string[0]);
             Assert.Equal(200, response.StatusCode);
             return response.ResponseString;
         }

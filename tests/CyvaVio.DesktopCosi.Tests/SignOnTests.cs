@@ -18,18 +18,18 @@ namespace CyvaVio.DesktopCosi.Tests
     {
         private const string Product = "PRODA";
         private const string Unique = "unique-key";
-        private readonly SignOnFixture _f;
+        private readonly SignOnFixture _fixture;
 
         public SignOnTests(SignOnFixture fixture)
         {
-            _f = fixture;
+            _fixture = fixture;
         }
 
         private System.Threading.Tasks.Task<string> StartGetSignonToken(StoreProvider store)
         {
             var apiKey = TestKeys.Encrypted(TestKeys.ProductApiKey);
             var apiKeySecret = TestKeys.Encrypted(TestKeys.ProductApiKeySecret);
-            var cosi = _f.NewCosi(store);
+            var cosi = _fixture.NewCosi(store);
             return SignOnFixture.Start(() => cosi.GetSignonToken(Product, "DSKADC", SignOnFixture.ProductKey, apiKey, apiKeySecret, "1", Unique));
         }
 
@@ -61,84 +61,84 @@ namespace CyvaVio.DesktopCosi.Tests
         [Fact]
         public void GetSignonToken_WithNoStoredToken_SignsOnAtTheLoginPageAndStoresTheToken()
         {
-            var user = _f.NewUser(Product + ":RK-A1");
+            var user = _fixture.NewUser(Product + ":RK-A1");
             var store = SignOnFixture.NewStore();
-            var shown = _f.Parent.CosiFormsShown;
+            var shown = _fixture.Parent.CosiFormsShown;
 
             var signonToken = SignOnOnce(user, store);
 
-            Assert.Equal(shown + 1, _f.Parent.CosiFormsShown);
-            Assert.Equal(user.EmailAddress, _f.SignonTokenOwner(signonToken, Product));
+            Assert.Equal(shown + 1, _fixture.Parent.CosiFormsShown);
+            Assert.Equal(user.EmailAddress, _fixture.SignonTokenOwner(signonToken, Product));
             var stored = store.GetToken(Product, OnePassEnvironment.QA, Unique);
             Assert.NotNull(stored);
             Assert.Equal(Unique, stored.ProductKey);
-            Assert.Equal(user.EmailAddress, _f.AccessTokenOwner(stored.AccessToken, Product));
+            Assert.Equal(user.EmailAddress, _fixture.AccessTokenOwner(stored.AccessToken, Product));
         }
 
         [Fact]
         public void GetSignonToken_WithAValidStoredToken_ReusesItWithoutTheLoginPage()
         {
-            var user = _f.NewUser(Product + ":RK-A1");
+            var user = _fixture.NewUser(Product + ":RK-A1");
             var store = SignOnFixture.NewStore();
             var first = SignOnOnce(user, store);
             var accessToken = store.GetToken(Product, OnePassEnvironment.QA, Unique).AccessToken;
-            var shown = _f.Parent.CosiFormsShown;
+            var shown = _fixture.Parent.CosiFormsShown;
 
             var second = SignOnFixture.Finish(StartGetSignonToken(store));
 
-            Assert.Equal(shown, _f.Parent.CosiFormsShown);
+            Assert.Equal(shown, _fixture.Parent.CosiFormsShown);
             Assert.NotEqual(first, second);
-            Assert.Equal(user.EmailAddress, _f.SignonTokenOwner(second, Product));
+            Assert.Equal(user.EmailAddress, _fixture.SignonTokenOwner(second, Product));
             Assert.Equal(accessToken, store.GetToken(Product, OnePassEnvironment.QA, Unique).AccessToken);
         }
 
         [Fact]
         public void GetSignonToken_WithARevokedStoredToken_SignsOnAgain()
         {
-            var user = _f.NewUser(Product + ":RK-A1");
+            var user = _fixture.NewUser(Product + ":RK-A1");
             var store = SignOnFixture.NewStore();
             SignOnOnce(user, store);
             var revoked = store.GetToken(Product, OnePassEnvironment.QA, Unique).AccessToken;
-            Assert.True(_f.Revoke(revoked));
-            var shown = _f.Parent.CosiFormsShown;
+            Assert.True(_fixture.Revoke(revoked));
+            var shown = _fixture.Parent.CosiFormsShown;
 
             var signonToken = SignOnOnce(user, store);
 
-            Assert.Equal(shown + 1, _f.Parent.CosiFormsShown);
-            Assert.Equal(user.EmailAddress, _f.SignonTokenOwner(signonToken, Product));
+            Assert.Equal(shown + 1, _fixture.Parent.CosiFormsShown);
+            Assert.Equal(user.EmailAddress, _fixture.SignonTokenOwner(signonToken, Product));
             var stored = store.GetToken(Product, OnePassEnvironment.QA, Unique).AccessToken;
             Assert.NotEqual(revoked, stored);
-            Assert.Equal(user.EmailAddress, _f.AccessTokenOwner(stored, Product));
+            Assert.Equal(user.EmailAddress, _fixture.AccessTokenOwner(stored, Product));
         }
 
         [Fact]
         public void DeleteToken_ForgetsTheStoredToken_SoTheNextSignOnShowsTheLoginPage()
         {
-            var user = _f.NewUser(Product + ":RK-A1");
+            var user = _fixture.NewUser(Product + ":RK-A1");
             var store = SignOnFixture.NewStore();
             SignOnOnce(user, store);
 
-            _f.NewCosi(store).DeleteToken(Product, Unique);
+            _fixture.NewCosi(store).DeleteToken(Product, Unique);
 
             Assert.Null(store.GetToken(Product, OnePassEnvironment.QA, Unique));
-            var shown = _f.Parent.CosiFormsShown;
+            var shown = _fixture.Parent.CosiFormsShown;
             SignOnOnce(user, store);
-            Assert.Equal(shown + 1, _f.Parent.CosiFormsShown);
+            Assert.Equal(shown + 1, _fixture.Parent.CosiFormsShown);
         }
 
         [Fact]
         public void GetMultipleSignons_ReturnsOneSignonTokenPerRegistrationKey()
         {
-            var user = _f.NewUser("P1:RK-1a,RK-1b", "P2:RK-2a");
+            var user = _fixture.NewUser("P1:RK-1a,RK-1b", "P2:RK-2a");
             var store = SignOnFixture.NewStore();
-            var cosi = _f.NewCosi(store, _f.Server.BaseUrl + "/status");
+            var cosi = _fixture.NewCosi(store, _fixture.Server.BaseUrl + "/status");
 
             var call = SignOnFixture.Start(() => cosi.GetMultipleSignons(MultipleRequest("DSKADC", "P1", "P2")));
             AtTheScreen.SignOn(user.UserName, SignOnFixture.Password);
             var response = SignOnFixture.Finish(call);
 
             Assert.Equal(new[] { "P1/RK-1a", "P1/RK-1b", "P2/RK-2a" }, response.Products.Select(p => p.ProductCode + "/" + p.RegistrationKey).OrderBy(p => p));
-            Assert.All(response.Products, p => Assert.Equal(user.EmailAddress, _f.SignonTokenOwner(p.SignonToken, p.ProductCode)));
+            Assert.All(response.Products, p => Assert.Equal(user.EmailAddress, _fixture.SignonTokenOwner(p.SignonToken, p.ProductCode)));
             var withGuid = response.Products.Single(p => p.RegistrationKey == "RK-2a");
             Assert.Equal("PrismGuid", withGuid.PrismGuidKey);
             Assert.Equal(SignOnFixture.PrismGuid + "-RK-2a", withGuid.PrismGuid);
@@ -149,9 +149,9 @@ namespace CyvaVio.DesktopCosi.Tests
         [Fact]
         public void GetMultipleSignons_ForFirmCentralWithSeveralKeys_AsksForOneKeyAndSignsOnWithIt()
         {
-            var user = _f.NewUser("P1:RK-1a,RK-1b");
+            var user = _fixture.NewUser("P1:RK-1a,RK-1b");
             var store = SignOnFixture.NewStore();
-            var cosi = _f.NewCosi(store);
+            var cosi = _fixture.NewCosi(store);
 
             var call = SignOnFixture.Start(() => cosi.GetMultipleSignons(MultipleRequest("FC", "P1")));
             AtTheScreen.SignOn(user.UserName, SignOnFixture.Password);
@@ -160,16 +160,16 @@ namespace CyvaVio.DesktopCosi.Tests
 
             var product = Assert.Single(response.Products);
             Assert.Equal("RK-1b", product.RegistrationKey);
-            Assert.Equal(user.EmailAddress, _f.SignonTokenOwner(product.SignonToken, "P1"));
+            Assert.Equal(user.EmailAddress, _fixture.SignonTokenOwner(product.SignonToken, "P1"));
             Assert.Equal("RK-1b", store.GetToken("DSKADC", OnePassEnvironment.QA, Unique).RegistrationKey);
         }
 
         [Fact]
         public void GetMultipleSignons_ForFirmCentral_WhenTheKeyDialogIsClosed_SignsOnAgainAndReturnsEachProductOnce()
         {
-            var user = _f.NewUser("P1:RK-1a", "P2:RK-2a,RK-2b");
+            var user = _fixture.NewUser("P1:RK-1a", "P2:RK-2a,RK-2b");
             var store = SignOnFixture.NewStore();
-            var cosi = _f.NewCosi(store);
+            var cosi = _fixture.NewCosi(store);
 
             var call = SignOnFixture.Start(() => cosi.GetMultipleSignons(MultipleRequest("FC", "P1", "P2")));
             AtTheScreen.SignOn(user.UserName, SignOnFixture.Password);
@@ -184,9 +184,9 @@ namespace CyvaVio.DesktopCosi.Tests
         [Fact]
         public void GetMultipleSignons_ForAnUnregisteredProduct_RegistersAtTheRegistrationPage()
         {
-            var user = _f.NewUser("P1:RK-1a");
+            var user = _fixture.NewUser("P1:RK-1a");
             var store = SignOnFixture.NewStore();
-            var cosi = _f.NewCosi(store);
+            var cosi = _fixture.NewCosi(store);
 
             var call = SignOnFixture.Start(() => cosi.GetMultipleSignons(MultipleRequest("DSKADC", "P3")));
             AtTheScreen.SignOn(user.UserName, SignOnFixture.Password);
@@ -198,15 +198,15 @@ namespace CyvaVio.DesktopCosi.Tests
             var product = Assert.Single(response.Products);
             Assert.Equal("P3", product.ProductCode);
             Assert.StartsWith("RK-P3-", product.RegistrationKey);
-            Assert.Equal(user.EmailAddress, _f.SignonTokenOwner(product.SignonToken, "P3"));
+            Assert.Equal(user.EmailAddress, _fixture.SignonTokenOwner(product.SignonToken, "P3"));
         }
 
         [Fact]
         public void GetMultipleSignons_WhenTheUserClosesTheRegistrationPage_CancelsAndForgetsTheToken()
         {
-            var user = _f.NewUser("P1:RK-1a");
+            var user = _fixture.NewUser("P1:RK-1a");
             var store = SignOnFixture.NewStore();
-            var cosi = _f.NewCosi(store);
+            var cosi = _fixture.NewCosi(store);
 
             var call = SignOnFixture.Start(() => cosi.GetMultipleSignons(MultipleRequest("DSKADC", "P3")));
             AtTheScreen.SignOn(user.UserName, SignOnFixture.Password);
@@ -219,7 +219,7 @@ namespace CyvaVio.DesktopCosi.Tests
         [Fact]
         public void LoginPage_WithAWrongPassword_ShowsThePagesErrorAndStaysOpen()
         {
-            var user = _f.NewUser(Product + ":RK-A1");
+            var user = _fixture.NewUser(Product + ":RK-A1");
             var store = SignOnFixture.NewStore();
             var call = StartGetSignonToken(store);
 
@@ -232,7 +232,7 @@ namespace CyvaVio.DesktopCosi.Tests
 
             AtTheScreen.Type(login, "Password", SignOnFixture.Password);
             AtTheScreen.Press(login, "SignOn");
-            Assert.Equal(user.EmailAddress, _f.SignonTokenOwner(SignOnFixture.Finish(call), Product));
+            Assert.Equal(user.EmailAddress, _fixture.SignonTokenOwner(SignOnFixture.Finish(call), Product));
         }
 
         [Fact]
@@ -251,12 +251,12 @@ namespace CyvaVio.DesktopCosi.Tests
         public void GetMultipleSignons_WhenTheStatusPageIsNotOk_FailsBeforeTheLoginPage()
         {
             var store = SignOnFixture.NewStore();
-            var cosi = _f.NewCosi(store, _f.Server.BaseUrl + "/no-status-here");
-            var shown = _f.Parent.CosiFormsShown;
+            var cosi = _fixture.NewCosi(store, _fixture.Server.BaseUrl + "/no-status-here");
+            var shown = _fixture.Parent.CosiFormsShown;
 
             Assert.Throws<PingException>(() => cosi.GetMultipleSignons(MultipleRequest("DSKADC", "P1")));
 
-            Assert.Equal(shown, _f.Parent.CosiFormsShown);
+            Assert.Equal(shown, _fixture.Parent.CosiFormsShown);
         }
 
         [Fact]
@@ -264,17 +264,17 @@ namespace CyvaVio.DesktopCosi.Tests
         {
             var store = SignOnFixture.NewStore();
             var apiKey = TestKeys.Encrypted(TestKeys.ProductApiKey);
-            var shown = _f.Parent.CosiFormsShown;
+            var shown = _fixture.Parent.CosiFormsShown;
             TestKeys.UseShippedResources();
             try
             {
-                Assert.Throws<ArgumentNullException>(() => _f.NewCosi(store).GetSignonToken(Product, "DSKADC", SignOnFixture.ProductKey, apiKey, apiKey, "1", Unique));
+                Assert.Throws<ArgumentNullException>(() => _fixture.NewCosi(store).GetSignonToken(Product, "DSKADC", SignOnFixture.ProductKey, apiKey, apiKey, "1", Unique));
             }
             finally
             {
                 TestKeys.UseTestKeys();
             }
-            Assert.Equal(shown, _f.Parent.CosiFormsShown);
+            Assert.Equal(shown, _fixture.Parent.CosiFormsShown);
         }
     }
 }

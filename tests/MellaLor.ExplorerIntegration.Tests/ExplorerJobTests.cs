@@ -23,11 +23,11 @@ namespace MellaLor.ExplorerIntegration.Tests
     public class ExplorerJobTests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
-        private readonly ExplorerFixture _x;
+        private readonly ExplorerFixture _fixture;
 
         public ExplorerJobTests(ExplorerFixture fixture)
         {
-            _x = fixture;
+            _fixture = fixture;
         }
 
         private static List<string> Names(IEnumerable<NSEItem> items)
@@ -60,22 +60,22 @@ namespace MellaLor.ExplorerIntegration.Tests
         [Fact]
         public void TheRootListsTheServersFolders()
         {
-            var children = _x.Explorer.Browse(_x.Root);
+            var children = _fixture.Explorer.Browse(_fixture.Root);
 
             Assert.Equal(new[] { "Client A", "Client B" }, Names(children));
             Assert.All(children, c => Assert.IsType<Orion.OrionFolderItemPresenter>(c));
             // The root shows only Name and Type, and no error overlay while the agent is connected.
-            Assert.Equal(new[] { "Name", "Type" }, _x.Root.GetColumns().Select(c => c.Name));
+            Assert.Equal(new[] { "Name", "Type" }, _fixture.Root.GetColumns().Select(c => c.Name));
             var overlay = new GetOverlayIconEventArgs();
-            _x.Root.GetOverlayIcon(overlay);
+            _fixture.Root.GetOverlayIcon(overlay);
             Assert.Equal(OverlayIconType.None, overlay.OverlayIconType);
         }
 
         [Fact]
         public void AFolderListsFoldersFirstAndNamesInNaturalOrder()
         {
-            var matter = _x.Folder("Client A", "Matter 1");
-            var items = _x.Explorer.Browse(matter);
+            var matter = _fixture.Folder("Client A", "Matter 1");
+            var items = _fixture.Explorer.Browse(matter);
 
             Assert.Equal(new[] { "Sub", "report2.txt", "report10.txt" }, Names(items));
             // Size as text when the view asks for text, as a number otherwise.
@@ -91,16 +91,16 @@ namespace MellaLor.ExplorerIntegration.Tests
         [Fact]
         public void OpeningAFileDownloadsItAndHandsItToTheDesktopsOpener()
         {
-            var opened = Path.Combine(_x.Temp, "opened.log");
-            var bin = Directory.CreateDirectory(Path.Combine(_x.Temp, "bin")).FullName;
+            var opened = Path.Combine(_fixture.Temp, "opened.log");
+            var bin = Directory.CreateDirectory(Path.Combine(_fixture.Temp, "bin")).FullName;
             File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" >> '" + opened + "'\n");
             Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             System.Diagnostics.Process.Start("chmod", "755 '" + Path.Combine(bin, "xdg-open") + "'").WaitForExit();
 
-            var matter = _x.Folder("Client A", "Matter 1");
-            var report = Names(_x.Explorer.Browse(matter)).IndexOf("report2.txt");
-            var file = (FileItemPresenter)_x.Explorer.Browse(matter)[report];
-            _x.Explorer.Open(matter, file);
+            var matter = _fixture.Folder("Client A", "Matter 1");
+            var report = Names(_fixture.Explorer.Browse(matter)).IndexOf("report2.txt");
+            var file = (FileItemPresenter)_fixture.Explorer.Browse(matter)[report];
+            _fixture.Explorer.Open(matter, file);
 
             Assert.Equal(100, new FileInfo(file.Model.FullPath).Length);
             var until = DateTime.Now + Wait;
@@ -115,51 +115,51 @@ namespace MellaLor.ExplorerIntegration.Tests
         [Fact]
         public void ADroppedFileIsUploadedAndAppearsOnceTheAgentIsDone()
         {
-            var sub = _x.Folder("Client A", "Matter 1", "Sub");
-            Assert.Empty(_x.Explorer.Browse(sub));
-            var dropped = _x.LocalFile("dropped.txt", "new content");
+            var sub = _fixture.Folder("Client A", "Matter 1", "Sub");
+            Assert.Empty(_fixture.Explorer.Browse(sub));
+            var dropped = _fixture.LocalFile("dropped.txt", "new content");
 
-            var effect = _x.Explorer.Drop(sub, dropped);
+            var effect = _fixture.Explorer.Drop(sub, dropped);
 
             Assert.Equal(DragDropEffects.Copy, effect);
-            var request = _x.Service.Sent.Single(r => r.Source == dropped);
+            var request = _fixture.Service.Sent.Single(r => r.Source == dropped);
             Assert.Equal(FileAction.Upload, request.Action);
-            Assert.Equal(_x.Product + "/Client A/Matter 1/Sub/dropped.txt", request.Destination.Replace('\\', '/'));
+            Assert.Equal(_fixture.Product + "/Client A/Matter 1/Sub/dropped.txt", request.Destination.Replace('\\', '/'));
             Assert.Equal(UploadSnapshotAction.NoAction, request.UploadSnapshotAction);
-            Assert.True(_x.Explorer.WaitForRefresh(sub, Wait), "the folder did not ask for a refresh");
-            Assert.Equal(new[] { "dropped.txt" }, Names(_x.Explorer.Browse(sub)));
+            Assert.True(_fixture.Explorer.WaitForRefresh(sub, Wait), "the folder did not ask for a refresh");
+            Assert.Equal(new[] { "dropped.txt" }, Names(_fixture.Explorer.Browse(sub)));
         }
 
         [Fact]
         public void DropsAreRefusedOnTheRootAndOnAClientFolder()
         {
-            var file = _x.LocalFile("refused.txt", "x");
-            var client = _x.Folder("Client B");
+            var file = _fixture.LocalFile("refused.txt", "x");
+            var client = _fixture.Folder("Client B");
 
-            Assert.Equal(DragDropEffects.None, _x.Explorer.Drop(_x.Root, file));
-            Assert.Equal(DragDropEffects.None, _x.Explorer.Drop(client, file));
-            Assert.DoesNotContain(_x.Service.Sent, r => r.Source == file);
+            Assert.Equal(DragDropEffects.None, _fixture.Explorer.Drop(_fixture.Root, file));
+            Assert.Equal(DragDropEffects.None, _fixture.Explorer.Drop(client, file));
+            Assert.DoesNotContain(_fixture.Service.Sent, r => r.Source == file);
         }
 
         [Fact]
         public void DeleteRemovesTheFileOnlyWhenConfirmed()
         {
-            var matter = _x.Folder("Client A", "Matter 2");
-            var items = _x.Explorer.Browse(matter);
-            using (var user = new User(_x.Output))
+            var matter = _fixture.Folder("Client A", "Matter 2");
+            var items = _fixture.Explorer.Browse(matter);
+            using (var user = new User(_fixture.Output))
             {
                 user.MessageBoxAnswer = "No";
-                _x.Explorer.Delete(matter, items.Single(i => i.GetDisplayName() == "keep.txt"));
+                _fixture.Explorer.Delete(matter, items.Single(i => i.GetDisplayName() == "keep.txt"));
                 user.MessageBoxAnswer = "Yes";
-                _x.Explorer.Delete(matter, items.Single(i => i.GetDisplayName() == "to-delete.txt"));
+                _fixture.Explorer.Delete(matter, items.Single(i => i.GetDisplayName() == "to-delete.txt"));
 
                 Assert.Equal(2, user.Dialogs.Count);
             }
 
-            Assert.Equal(new[] { _x.Product + "/Client A/Matter 2/to-delete.txt" },
-                         _x.Service.Deleted.Where(d => d.ResourcePath.EndsWith("delete.txt") || d.ResourcePath.EndsWith("keep.txt"))
+            Assert.Equal(new[] { _fixture.Product + "/Client A/Matter 2/to-delete.txt" },
+                         _fixture.Service.Deleted.Where(d => d.ResourcePath.EndsWith("delete.txt") || d.ResourcePath.EndsWith("keep.txt"))
                                            .Select(d => d.ResourcePath.Replace('\\', '/')));
-            var left = Names(_x.Explorer.Browse(matter));
+            var left = Names(_fixture.Explorer.Browse(matter));
             Assert.DoesNotContain("to-delete.txt", left);
             Assert.Contains("keep.txt", left);
         }
@@ -167,13 +167,13 @@ namespace MellaLor.ExplorerIntegration.Tests
         [Fact]
         public void RenameIsRefusedWithThePermissionMessage()
         {
-            var matter = _x.Folder("Client A", "Matter 1");
-            var file = _x.Explorer.Browse(matter).OfType<FileItemPresenter>().First();
-            using (var user = new User(_x.Output))
+            var matter = _fixture.Folder("Client A", "Matter 1");
+            var file = _fixture.Explorer.Browse(matter).OfType<FileItemPresenter>().First();
+            using (var user = new User(_fixture.Output))
             {
                 user.MessageBoxAnswer = "OK";
 
-                Assert.False(_x.Explorer.Rename(matter, file, "other.txt"));
+                Assert.False(_fixture.Explorer.Rename(matter, file, "other.txt"));
                 Assert.StartsWith("Permission denied: You do not have permission to do this.", user.Dialogs.Single());
             }
         }
@@ -181,53 +181,53 @@ namespace MellaLor.ExplorerIntegration.Tests
         [Fact]
         public void SendToUploadsItsFilesIntoThePickedFolder()
         {
-            var matter = _x.Folder("Client A", "Matter 3");
-            _x.Explorer.Browse(matter);
-            var one = _x.LocalFile("sent-one.txt", "1");
-            var two = _x.LocalFile("sent-two.txt", "2");
-            using (var user = new User(_x.Output))
+            var matter = _fixture.Folder("Client A", "Matter 3");
+            _fixture.Explorer.Browse(matter);
+            var one = _fixture.LocalFile("sent-one.txt", "1");
+            var two = _fixture.LocalFile("sent-two.txt", "2");
+            using (var user = new User(_fixture.Output))
             {
-                Assert.Equal(_x.Product, _x.Explorer.SendToCaption(typeof(OrionSendTo)));
-                user.FolderToPick = _x.Product + @"\Client A\Matter 3";
+                Assert.Equal(_fixture.Product, _fixture.Explorer.SendToCaption(typeof(OrionSendTo)));
+                user.FolderToPick = _fixture.Product + @"\Client A\Matter 3";
 
-                Assert.Equal(DragDropEffects.None, _x.Explorer.SendTo(typeof(OrionSendTo), one, two));
+                Assert.Equal(DragDropEffects.None, _fixture.Explorer.SendTo(typeof(OrionSendTo), one, two));
             }
 
-            var sent = _x.Service.Sent.Where(r => r.Source == one || r.Source == two).ToList();
+            var sent = _fixture.Service.Sent.Where(r => r.Source == one || r.Source == two).ToList();
             Assert.Equal(2, sent.Count);
             Assert.All(sent, r => Assert.Equal(UploadSnapshotAction.Ignore, r.UploadSnapshotAction));
-            Assert.True(_x.Explorer.WaitForRefresh(matter, Wait), "the folder did not ask for a refresh");
-            Assert.Equal(new[] { "sent-one.txt", "sent-two.txt" }, Names(_x.Explorer.Browse(matter)));
+            Assert.True(_fixture.Explorer.WaitForRefresh(matter, Wait), "the folder did not ask for a refresh");
+            Assert.Equal(new[] { "sent-one.txt", "sent-two.txt" }, Names(_fixture.Explorer.Browse(matter)));
         }
 
         [Fact]
         public void SendToWhileOfflineSendsNothing()
         {
-            var file = _x.LocalFile("offline.txt", "x");
-            _x.Service.Connected = false;
+            var file = _fixture.LocalFile("offline.txt", "x");
+            _fixture.Service.Connected = false;
             try
             {
-                using (var user = new User(_x.Output))
+                using (var user = new User(_fixture.Output))
                 {
                     user.MessageBoxAnswer = "OK";
-                    _x.Explorer.SendTo(typeof(OrionSendTo), file);
+                    _fixture.Explorer.SendTo(typeof(OrionSendTo), file);
 
                     Assert.Contains("You are offline", user.Dialogs.Single());
                 }
             }
             finally
             {
-                _x.Service.Connected = true;
+                _fixture.Service.Connected = true;
             }
 
-            Assert.DoesNotContain(_x.Service.Sent, r => r.Source == file);
+            Assert.DoesNotContain(_fixture.Service.Sent, r => r.Source == file);
         }
 
         [Fact]
         public void AFileDraggedOutIsPulledAsAVirtualFileAndAMoveDeletesIt()
         {
-            var matter = _x.Folder("Client A", "Matter 2");
-            var file = _x.Explorer.Browse(matter).Single(i => i.GetDisplayName() == "drag-out.txt");
+            var matter = _fixture.Folder("Client A", "Matter 2");
+            var file = _fixture.Explorer.Browse(matter).Single(i => i.GetDisplayName() == "drag-out.txt");
 
             var data = matter.CreateDataObject(new[] { file });
 
@@ -239,18 +239,18 @@ namespace MellaLor.ExplorerIntegration.Tests
             // The target moved the file: the source folder deletes it on the server.
             data.PerformedDropEffect = DragDropEffects.Move;
             matter.OnExternalDrop(new NSEDragEventArgs(data, 0, DragDropEffects.Move));
-            Assert.Contains(_x.Service.Deleted, d => d.ResourcePath.EndsWith("drag-out.txt"));
+            Assert.Contains(_fixture.Service.Deleted, d => d.ResourcePath.EndsWith("drag-out.txt"));
         }
 
         [Fact]
         public void TheFolderMenusDefaultVerbBrowsesIntoTheFolder()
         {
-            var client = _x.Folder("Client A");
-            var matter = _x.Explorer.Browse(client).OfType<NSEFolder>().First();
+            var client = _fixture.Folder("Client A");
+            var matter = _fixture.Explorer.Browse(client).OfType<NSEFolder>().First();
             NSEFolder browsedTo = null;
             client.BrowseRequested += (f, child) => browsedTo = child;
 
-            var menu = _x.Explorer.ContextMenu(client, matter);
+            var menu = _fixture.Explorer.ContextMenu(client, matter);
             client.OnExecuteMenuItem(new ExecuteMenuitemsEventArgs(menu.DefaultItem, new NSEItem[] { matter }));
 
             Assert.Equal("openfolder", menu.DefaultItem.Verb);
@@ -260,36 +260,36 @@ namespace MellaLor.ExplorerIntegration.Tests
         [Fact]
         public void RefreshOnAFolderAndAFileRefreshesTheFolder()
         {
-            var matter = _x.Folder("Client A", "Matter 1");
-            var items = _x.Explorer.Browse(matter);
+            var matter = _fixture.Folder("Client A", "Matter 1");
+            var items = _fixture.Explorer.Browse(matter);
             var sub = (NSEFolder)items.Single(i => i.GetDisplayName() == "Sub");
             var file = items.Single(i => i.GetDisplayName() == "report10.txt");
-            _x.Explorer.Browse(sub);
+            _fixture.Explorer.Browse(sub);
 
-            var menu = _x.Explorer.ContextMenu(matter, file, sub);
+            var menu = _fixture.Explorer.ContextMenu(matter, file, sub);
             var refresh = menu.Items.Single(i => i.Verb == "RefreshFolderItem");
             matter.OnExecuteMenuItem(new ExecuteMenuitemsEventArgs(refresh, new[] { file, sub }));
 
-            Assert.True(_x.Explorer.WaitForRefresh(sub, Wait), "the selected folder was not refreshed");
+            Assert.True(_fixture.Explorer.WaitForRefresh(sub, Wait), "the selected folder was not refreshed");
         }
 
         [Fact]
         public void WhileTheAgentIsAwayTheRootShowsTheErrorOverlayAndFoldersListNothing()
         {
-            var client = _x.Folder("Client A");
-            _x.Service.Connected = false;
+            var client = _fixture.Folder("Client A");
+            _fixture.Service.Connected = false;
             try
             {
                 var overlay = new GetOverlayIconEventArgs();
-                _x.Root.GetOverlayIcon(overlay);
+                _fixture.Root.GetOverlayIcon(overlay);
 
                 Assert.Equal(OverlayIconType.Error, overlay.OverlayIconType);
                 Assert.Equal(-103, overlay.IconIndex);
-                Assert.Empty(_x.Explorer.Browse(client));
+                Assert.Empty(_fixture.Explorer.Browse(client));
             }
             finally
             {
-                _x.Service.Connected = true;
+                _fixture.Service.Connected = true;
             }
         }
 
@@ -305,11 +305,11 @@ namespace MellaLor.ExplorerIntegration.Tests
                 }
             }
 
-            var answers = _x.Explorer.Overlays(typeof(MellaLorOffline), "C:\\", "C:\\", _x.LocalRoot);
+            var answers = _fixture.Explorer.Overlays(typeof(MellaLorOffline), "C:\\", "C:\\", _fixture.LocalRoot);
 
             Assert.Equal(new[] { true, false, false }, answers);
-            Assert.Contains("icon MellaLor.ExplorerIntegration.Icons.dll,-103", _x.Output.ToString());
-            Assert.Contains("priority 99", _x.Output.ToString());
+            Assert.Contains("icon MellaLor.ExplorerIntegration.Icons.dll,-103", _fixture.Output.ToString());
+            Assert.Contains("priority 99", _fixture.Output.ToString());
         }
     }
 }

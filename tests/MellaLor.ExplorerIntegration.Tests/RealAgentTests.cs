@@ -151,11 +151,11 @@ namespace MellaLor.ExplorerIntegration.Tests
     public class RealAgentTests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
-        private readonly RealAgentFixture _x;
+        private readonly RealAgentFixture _fixture;
 
         public RealAgentTests(RealAgentFixture fixture, ITestOutputHelper output)
         {
-            _x = fixture;
+            _fixture = fixture;
         }
 
         private static List<string> Names(IEnumerable<NSEItem> items)
@@ -166,53 +166,53 @@ namespace MellaLor.ExplorerIntegration.Tests
         [Fact]
         public void TheRootListsTheServersFolders()
         {
-            Assert.Equal(new[] { "Client A", "Client B" }, Names(_x.Explorer.Browse(_x.Root)));
+            Assert.Equal(new[] { "Client A", "Client B" }, Names(_fixture.Explorer.Browse(_fixture.Root)));
         }
 
         [Fact]
         public void ADroppedFileIsUploadedAndAppears()
         {
-            var matter = _x.Folder("Client A", "Matter 1");
-            var dropped = _x.LocalFile("dropped.txt", "new content");
+            var matter = _fixture.Folder("Client A", "Matter 1");
+            var dropped = _fixture.LocalFile("dropped.txt", "new content");
 
-            using (var user = new User(_x.Output))
+            using (var user = new User(_fixture.Output))
             {
-                Assert.Equal(DragDropEffects.Copy, _x.Explorer.Drop(matter, dropped));
+                Assert.Equal(DragDropEffects.Copy, _fixture.Explorer.Drop(matter, dropped));
                 Assert.Empty(user.Dialogs);
             }
 
-            Assert.True(_x.Explorer.WaitForRefresh(matter, Wait), "the folder did not ask for a refresh");
-            Assert.Contains("dropped.txt", Names(_x.Explorer.Browse(matter)));
-            Assert.Equal("new content", _x.ServerFile("Client A/Matter 1/dropped.txt"));
+            Assert.True(_fixture.Explorer.WaitForRefresh(matter, Wait), "the folder did not ask for a refresh");
+            Assert.Contains("dropped.txt", Names(_fixture.Explorer.Browse(matter)));
+            Assert.Equal("new content", _fixture.ServerFile("Client A/Matter 1/dropped.txt"));
         }
 
         [Fact]
         public void DeleteRemovesTheFileFromTheService()
         {
-            var matter = _x.Folder("Client A", "Matter 2");
-            var file = _x.Explorer.Browse(matter).Single(i => i.GetDisplayName() == "to-delete.txt");
-            using (var user = new User(_x.Output))
+            var matter = _fixture.Folder("Client A", "Matter 2");
+            var file = _fixture.Explorer.Browse(matter).Single(i => i.GetDisplayName() == "to-delete.txt");
+            using (var user = new User(_fixture.Output))
             {
                 user.MessageBoxAnswer = "Yes";
-                _x.Explorer.Delete(matter, file);
+                _fixture.Explorer.Delete(matter, file);
             }
 
-            Assert.Null(_x.ServerFile("Client A/Matter 2/to-delete.txt"));
-            Assert.DoesNotContain("to-delete.txt", Names(_x.Explorer.Browse(matter)));
+            Assert.Null(_fixture.ServerFile("Client A/Matter 2/to-delete.txt"));
+            Assert.DoesNotContain("to-delete.txt", Names(_fixture.Explorer.Browse(matter)));
         }
 
         [Fact]
         public void AFileOpensAfterItsDownload()
         {
-            var opened = Path.Combine(_x.Temp, "opened.log");
-            var bin = Directory.CreateDirectory(Path.Combine(_x.Temp, "bin")).FullName;
+            var opened = Path.Combine(_fixture.Temp, "opened.log");
+            var bin = Directory.CreateDirectory(Path.Combine(_fixture.Temp, "bin")).FullName;
             File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" >> '" + opened + "'\n");
             System.Diagnostics.Process.Start("chmod", "755 '" + Path.Combine(bin, "xdg-open") + "'").WaitForExit();
             Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 
-            var matter = _x.Folder("Client A", "Matter 1");
-            var file = (FileItemPresenter)_x.Explorer.Browse(matter).Single(i => i.GetDisplayName() == "report.txt");
-            _x.Explorer.Open(matter, file);
+            var matter = _fixture.Folder("Client A", "Matter 1");
+            var file = (FileItemPresenter)_fixture.Explorer.Browse(matter).Single(i => i.GetDisplayName() == "report.txt");
+            _fixture.Explorer.Open(matter, file);
 
             Assert.Equal("the report", File.ReadAllText(file.Model.FullPath));
             LocalBus.WaitFor(() => File.Exists(opened), 20, "the desktop's opener");
@@ -224,40 +224,40 @@ namespace MellaLor.ExplorerIntegration.Tests
         [InlineData("cut", "to-move.txt", "moved", "Move")]
         public void APastedFileIsCopiedOrMovedIntoTheOtherMatter(string verb, string name, string content, string answer)
         {
-            var from = _x.Folder("Client A", "Matter 1");
-            var file = _x.Explorer.Browse(from).Single(i => i.GetDisplayName() == name);
-            var to = _x.Folder("Client A", "Matter 2");
-            _x.Explorer.Browse(to);
-            using (var user = new User(_x.Output))
+            var from = _fixture.Folder("Client A", "Matter 1");
+            var file = _fixture.Explorer.Browse(from).Single(i => i.GetDisplayName() == name);
+            var to = _fixture.Folder("Client A", "Matter 2");
+            _fixture.Explorer.Browse(to);
+            using (var user = new User(_fixture.Output))
             {
                 user.MoveOrCopyAnswer = answer;
-                _x.Explorer.Command(from, verb, file);
-                _x.Explorer.Command(to, "paste");
+                _fixture.Explorer.Command(from, verb, file);
+                _fixture.Explorer.Command(to, "paste");
             }
 
-            LocalBus.WaitFor(() => _x.ServerFile("Client A/Matter 2/" + name) != null, 60, "the pasted file on the service");
-            Assert.Equal(content, _x.ServerFile("Client A/Matter 2/" + name));
-            Assert.Equal(verb == "copy" ? content : null, _x.ServerFile("Client A/Matter 1/" + name));
+            LocalBus.WaitFor(() => _fixture.ServerFile("Client A/Matter 2/" + name) != null, 60, "the pasted file on the service");
+            Assert.Equal(content, _fixture.ServerFile("Client A/Matter 2/" + name));
+            Assert.Equal(verb == "copy" ? content : null, _fixture.ServerFile("Client A/Matter 1/" + name));
             if (verb == "cut")
             {
-                Assert.True(_x.Explorer.WaitForRefresh(from, Wait), "the folder the file left did not ask for a refresh");
-                Assert.DoesNotContain(name, Names(_x.Explorer.Browse(from)));
+                Assert.True(_fixture.Explorer.WaitForRefresh(from, Wait), "the folder the file left did not ask for a refresh");
+                Assert.DoesNotContain(name, Names(_fixture.Explorer.Browse(from)));
             }
         }
 
         [Fact]
         public void ADroppedFolderIsCreatedWithItsFiles()
         {
-            var matter = _x.Folder("Client A", "Matter 2");
-            var folder = Path.GetDirectoryName(_x.LocalFile("one.txt", "1"));
+            var matter = _fixture.Folder("Client A", "Matter 2");
+            var folder = Path.GetDirectoryName(_fixture.LocalFile("one.txt", "1"));
             File.WriteAllText(Path.Combine(folder, "two.txt"), "2");
-            using (new User(_x.Output))
+            using (new User(_fixture.Output))
             {
-                Assert.Equal(DragDropEffects.Copy, _x.Explorer.Drop(matter, folder));
+                Assert.Equal(DragDropEffects.Copy, _fixture.Explorer.Drop(matter, folder));
             }
 
             var name = "Client A/Matter 2/" + Path.GetFileName(folder) + "/";
-            LocalBus.WaitFor(() => _x.ServerFile(name + "one.txt") == "1" && _x.ServerFile(name + "two.txt") == "2", 60, "the dropped folder's files on the service");
+            LocalBus.WaitFor(() => _fixture.ServerFile(name + "one.txt") == "1" && _fixture.ServerFile(name + "two.txt") == "2", 60, "the dropped folder's files on the service");
         }
 
         [Fact]
@@ -265,13 +265,13 @@ namespace MellaLor.ExplorerIntegration.Tests
         {
             var messages = new List<string>();
             NotificationProgressHandler progress = (type, name, uid, message) => { if (type == ProgressInformation.ProgressType.Error) lock (messages) messages.Add(message); };
-            _x.Tray.OnProgressNotification += progress;
+            _fixture.Tray.OnProgressNotification += progress;
             try
             {
-                var folder = Path.GetDirectoryName(_x.LocalFile("refused.txt", "r"));
-                using (new User(_x.Output))
+                var folder = Path.GetDirectoryName(_fixture.LocalFile("refused.txt", "r"));
+                using (new User(_fixture.Output))
                 {
-                    _x.Explorer.Drop(_x.Folder("Client A", "Closed"), folder);
+                    _fixture.Explorer.Drop(_fixture.Folder("Client A", "Closed"), folder);
                 }
 
                 LocalBus.WaitFor(() => { lock (messages) return messages.Count > 0; }, 60, "the failed folder's row");
@@ -279,7 +279,7 @@ namespace MellaLor.ExplorerIntegration.Tests
             }
             finally
             {
-                _x.Tray.OnProgressNotification -= progress;
+                _fixture.Tray.OnProgressNotification -= progress;
             }
         }
 
@@ -288,21 +288,21 @@ namespace MellaLor.ExplorerIntegration.Tests
         {
             // A new Explorer process loads the Send To entry after the agent recorded its products.
             typeof(OrionSendTo).TypeInitializer.Invoke(null, null);
-            Assert.Equal(_x.Product, OrionSendTo.DisplayName);
+            Assert.Equal(_fixture.Product, OrionSendTo.DisplayName);
         }
 
         [Fact]
         public void SendToUploadsIntoThePickedFolder()
         {
-            var file = _x.LocalFile("sent.txt", "sent content");
-            using (var user = new User(_x.Output))
+            var file = _fixture.LocalFile("sent.txt", "sent content");
+            using (var user = new User(_fixture.Output))
             {
-                user.FolderToPick = _x.Product + @"\Client A\Matter 2";
-                _x.Explorer.SendTo(typeof(OrionSendTo), file);
+                user.FolderToPick = _fixture.Product + @"\Client A\Matter 2";
+                _fixture.Explorer.SendTo(typeof(OrionSendTo), file);
             }
 
-            LocalBus.WaitFor(() => _x.ServerFile("Client A/Matter 2/sent.txt") != null, 60, "the sent file on the service");
-            Assert.Equal("sent content", _x.ServerFile("Client A/Matter 2/sent.txt"));
+            LocalBus.WaitFor(() => _fixture.ServerFile("Client A/Matter 2/sent.txt") != null, 60, "the sent file on the service");
+            Assert.Equal("sent content", _fixture.ServerFile("Client A/Matter 2/sent.txt"));
         }
     }
 }

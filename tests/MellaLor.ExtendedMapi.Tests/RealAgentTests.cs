@@ -183,31 +183,31 @@ namespace MellaLor.ExtendedMapi.Tests
     [Collection("RealAgent")]
     public class RealAgentTests
     {
-        private readonly RealAgentFixture _f;
+        private readonly RealAgentFixture _fixture;
 
         public RealAgentTests(RealAgentFixture fixture)
         {
-            _f = fixture;
+            _fixture = fixture;
         }
 
         [Fact]
         public void TheServicesEventShowsInTheCalendarTableAndAnEventMadeInTheStoreReachesTheService()
         {
-            LocalBus.WaitFor(() => _f.Row("Lease hearing") != null, 30, "the service's event in the calendar table");
-            var row = _f.Row("Lease hearing");
-            var properties = _f.Provider.Properties((byte[]) row[Tags.PR_ENTRYID]);
-            Assert.Equal(RealAgentFixture.HearingStart, NativeProvider.FromFileTime(properties[_f.Provider.Named.StartWhole]));
-            Assert.Equal(RealAgentFixture.HearingStart.AddHours(2), NativeProvider.FromFileTime(properties[_f.Provider.Named.EndWhole]));
-            Assert.Equal("Court 3", properties[_f.Provider.Named.Location]);
+            LocalBus.WaitFor(() => _fixture.Row("Lease hearing") != null, 30, "the service's event in the calendar table");
+            var row = _fixture.Row("Lease hearing");
+            var properties = _fixture.Provider.Properties((byte[]) row[Tags.PR_ENTRYID]);
+            Assert.Equal(RealAgentFixture.HearingStart, NativeProvider.FromFileTime(properties[_fixture.Provider.Named.StartWhole]));
+            Assert.Equal(RealAgentFixture.HearingStart.AddHours(2), NativeProvider.FromFileTime(properties[_fixture.Provider.Named.EndWhole]));
+            Assert.Equal("Court 3", properties[_fixture.Provider.Named.Location]);
 
             var start = RealAgentFixture.HearingStart.AddDays(1).AddHours(-5);
-            var entryId = Program.NewAppointment(_f.Provider, _f.FolderId, "Lease signing", start, start.AddMinutes(45), -1);
+            var entryId = Program.NewAppointment(_fixture.Provider, _fixture.FolderId, "Lease signing", start, start.AddMinutes(45), -1);
 
             Assert.NotNull(entryId);
-            var sent = FakeAgent.Load(_f.ServerCalendar()).SelectMany(c => c.Events).Single(e => e.Summary == "Lease signing");
+            var sent = FakeAgent.Load(_fixture.ServerCalendar()).SelectMany(c => c.Events).Single(e => e.Summary == "Lease signing");
             Assert.Equal(start, sent.Start.AsUtc);
             Assert.Equal(start.AddMinutes(45), sent.End.AsUtc);
-            Assert.NotNull(_f.Row("Lease signing"));
+            Assert.NotNull(_fixture.Row("Lease signing"));
         }
 
         [Fact]
@@ -218,31 +218,31 @@ namespace MellaLor.ExtendedMapi.Tests
             var start = RealAgentFixture.HearingStart.AddDays(2);
             var since = DateTime.UtcNow;
             var ics = StoreFixture.Ics("Mediation", start, start.AddHours(3), "LOCATION:Room 9");
-            var xuid = _f.CreateOnServer(ics);
-            _f.PollNow();
+            var xuid = _fixture.CreateOnServer(ics);
+            _fixture.PollNow();
             Assert.NotNull(WaitForContentsChange(since));
-            LocalBus.WaitFor(() => _f.Row("Mediation") != null, 20, "the service's new event in the calendar table");
-            var entryId = (byte[]) _f.Row("Mediation")[Tags.PR_ENTRYID];
-            Assert.Equal("Room 9", _f.Provider.Properties(entryId)[_f.Provider.Named.Location]);
+            LocalBus.WaitFor(() => _fixture.Row("Mediation") != null, 20, "the service's new event in the calendar table");
+            var entryId = (byte[]) _fixture.Row("Mediation")[Tags.PR_ENTRYID];
+            Assert.Equal("Room 9", _fixture.Provider.Properties(entryId)[_fixture.Provider.Named.Location]);
 
             // Changed there: the same event, moved and renamed.
             since = DateTime.UtcNow;
             var moved = Regex.Replace(StoreFixture.Ics("Mediation (moved)", start.AddHours(1), start.AddHours(4), "LOCATION:Room 9", "X-UID:" + xuid),
                                       "(?m)^UID:.*$", Regex.Match(ics, "(?m)^UID:.*$").Value);
-            Assert.Equal(200, _f.ChangeOnServer(moved));
-            _f.PollNow();
+            Assert.Equal(200, _fixture.ChangeOnServer(moved));
+            _fixture.PollNow();
             Assert.NotNull(WaitForContentsChange(since));
-            LocalBus.WaitFor(() => _f.Row("Mediation (moved)") != null, 20, "the service's change in the calendar table");
-            Assert.Null(_f.Row("Mediation"));
-            var properties = _f.Provider.Properties((byte[]) _f.Row("Mediation (moved)")[Tags.PR_ENTRYID]);
-            Assert.Equal(start.AddHours(1), NativeProvider.FromFileTime(properties[_f.Provider.Named.StartWhole]));
+            LocalBus.WaitFor(() => _fixture.Row("Mediation (moved)") != null, 20, "the service's change in the calendar table");
+            Assert.Null(_fixture.Row("Mediation"));
+            var properties = _fixture.Provider.Properties((byte[]) _fixture.Row("Mediation (moved)")[Tags.PR_ENTRYID]);
+            Assert.Equal(start.AddHours(1), NativeProvider.FromFileTime(properties[_fixture.Provider.Named.StartWhole]));
 
             // Deleted there: the row goes.
             since = DateTime.UtcNow;
-            Assert.Equal(204, _f.DeleteOnServer(xuid));
-            _f.PollNow();
-            Assert.NotNull(_f.Provider.WaitForNotification(n => n.Type == NotificationType.ItemDeleted, since, TimeSpan.FromSeconds(20)));
-            LocalBus.WaitFor(() => _f.Row("Mediation (moved)") == null, 20, "the service's deletion in the calendar table");
+            Assert.Equal(204, _fixture.DeleteOnServer(xuid));
+            _fixture.PollNow();
+            Assert.NotNull(_fixture.Provider.WaitForNotification(n => n.Type == NotificationType.ItemDeleted, since, TimeSpan.FromSeconds(20)));
+            LocalBus.WaitFor(() => _fixture.Row("Mediation (moved)") == null, 20, "the service's deletion in the calendar table");
         }
 
         [Fact]
@@ -250,22 +250,22 @@ namespace MellaLor.ExtendedMapi.Tests
         {
             // The host's jobs, one right after the other: a new appointment with a reminder, changed, deleted.
             var start = RealAgentFixture.HearingStart.AddDays(3);
-            var created = Program.NewAppointment(_f.Provider, _f.FolderId, "Quick call", start, start.AddMinutes(30), 15);
+            var created = Program.NewAppointment(_fixture.Provider, _fixture.FolderId, "Quick call", start, start.AddMinutes(30), 15);
             Assert.NotNull(created);
-            var changed = _f.Provider.Store.UpdateItem(created, NativeProvider.ToPropertyArray(new Dictionary<uint, object>
+            var changed = _fixture.Provider.Store.UpdateItem(created, NativeProvider.ToPropertyArray(new Dictionary<uint, object>
             {
                 { Tags.PR_SUBJECT_W, "Quick call (changed)" },
-                { _f.Provider.Named.Location, "Room 2" },
+                { _fixture.Provider.Named.Location, "Room 2" },
                 { Tags.PR_LAST_MODIFICATION_TIME, NativeProvider.FileTime(DateTime.UtcNow) }
             }));
             Assert.NotNull(changed);
-            Assert.True(_f.Provider.Store.DeleteItem(changed));
-            Assert.DoesNotContain("Quick call", _f.ServerCalendar());
+            Assert.True(_fixture.Provider.Store.DeleteItem(changed));
+            Assert.DoesNotContain("Quick call", _fixture.ServerCalendar());
 
             // The agent's next poll brings the service's deletion; the cache the next session reads has no trace of it.
-            _f.PollNow();
-            LocalBus.WaitFor(() => !_f.AgentCalendar().Contains("Quick call"), 20, "the deleted event gone from the agent's calendar cache");
-            Assert.Null(_f.Row("Quick call (changed)"));
+            _fixture.PollNow();
+            LocalBus.WaitFor(() => !_fixture.AgentCalendar().Contains("Quick call"), 20, "the deleted event gone from the agent's calendar cache");
+            Assert.Null(_fixture.Row("Quick call (changed)"));
         }
 
         [Fact]
@@ -277,19 +277,19 @@ namespace MellaLor.ExtendedMapi.Tests
             var uid = Regex.Match(series, "(?m)^UID:.*$").Value.Trim();
             var moved = Regex.Replace(StoreFixture.Event("Review moved", first.AddDays(3).AddHours(2), first.AddDays(3).AddHours(3),
                                                          "RECURRENCE-ID:" + StoreFixture.Utc(first.AddDays(3))), "(?m)^UID:.*$", uid);
-            _f.CreateOnServer("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//MellaLor tests//EN\r\n" + series + moved + "END:VCALENDAR\r\n");
-            var entryId = Program.NewAppointment(_f.Provider, _f.FolderId, "With the agenda", first, first.AddMinutes(30), -1);
+            _fixture.CreateOnServer("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//MellaLor tests//EN\r\n" + series + moved + "END:VCALENDAR\r\n");
+            var entryId = Program.NewAppointment(_fixture.Provider, _fixture.FolderId, "With the agenda", first, first.AddMinutes(30), -1);
             var file = Path.Combine(TestEnv.Root, "agenda.txt");
             File.WriteAllText(file, "1. Budget");
             var attachment = new Dictionary<uint, object> { { Tags.PR_ATTACH_METHOD, 1 }, { Tags.PR_ATTACH_LONG_FILENAME_W, "agenda.txt" }, { Tags.PR_ATTACH_EXTENSION_W, ".txt" } };
-            _f.Provider.Store.CreateOrUpdateAttachment(entryId, NativeProvider.ToPropertyArray(attachment), _f.Provider.Store.GetNextAttachmentIndex(), file, uint.MaxValue);
-            Assert.NotNull(_f.Provider.Store.UpdateItem(entryId, NativeProvider.ToPropertyArray(new Dictionary<uint, object>())));
+            _fixture.Provider.Store.CreateOrUpdateAttachment(entryId, NativeProvider.ToPropertyArray(attachment), _fixture.Provider.Store.GetNextAttachmentIndex(), file, uint.MaxValue);
+            Assert.NotNull(_fixture.Provider.Store.UpdateItem(entryId, NativeProvider.ToPropertyArray(new Dictionary<uint, object>())));
 
             // What the service answers is what the agent keeps for a new session of the store: the
             // moved day as its own event, the file with its name, the event with its modification time.
-            _f.PollNow();
-            LocalBus.WaitFor(() => new[] { "Weekly review", "Review moved", "/attachments/" }.All(_f.AgentCalendar().Contains), 20, "the service's answer in the agent's calendar cache");
-            var events = FakeAgent.Load(_f.AgentCalendar()).SelectMany(c => c.Events).ToList();
+            _fixture.PollNow();
+            LocalBus.WaitFor(() => new[] { "Weekly review", "Review moved", "/attachments/" }.All(_fixture.AgentCalendar().Contains), 20, "the service's answer in the agent's calendar cache");
+            var events = FakeAgent.Load(_fixture.AgentCalendar()).SelectMany(c => c.Events).ToList();
             Assert.Equal(first.AddDays(3), events.Single(e => e.Summary == "Review moved").RecurrenceId.AsUtc);
             var agenda = events.Single(e => e.Summary == "With the agenda");
             Assert.Equal("agenda.txt", agenda.Attachments.Single().Parameters.Single(p => p.Name == "X-FILENAME").Value);
@@ -298,8 +298,8 @@ namespace MellaLor.ExtendedMapi.Tests
 
         private Notification WaitForContentsChange(DateTime since)
         {
-            return _f.Provider.WaitForNotification(n => n.Type == NotificationType.TableModified && n.Table == TableNotificationType.ContentsTable &&
-                                                        n.ItemId.SequenceEqual(_f.FolderId), since, TimeSpan.FromSeconds(20));
+            return _fixture.Provider.WaitForNotification(n => n.Type == NotificationType.TableModified && n.Table == TableNotificationType.ContentsTable &&
+                                                        n.ItemId.SequenceEqual(_fixture.FolderId), since, TimeSpan.FromSeconds(20));
         }
     }
 }

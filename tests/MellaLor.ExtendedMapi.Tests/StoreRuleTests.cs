@@ -21,12 +21,12 @@ namespace MellaLor.ExtendedMapi.Tests
     {
         private static readonly long NoReminder = new DateTime(4501, 1, 1, 0, 0, 0).ToFileTimeUtc();
 
-        private readonly StoreFixture _f;
+        private readonly StoreFixture _fixture;
         private readonly PersistentNamedPropertyManager _manager = new PersistentNamedPropertyManager();
 
         public StoreRuleTests(StoreFixture fixture)
         {
-            _f = fixture;
+            _fixture = fixture;
         }
 
         #region Connection
@@ -34,25 +34,25 @@ namespace MellaLor.ExtendedMapi.Tests
         [Fact]
         public void ALostConnectionRemovesTheCalendarAndAReconnectBringsItBackWithItsEvents()
         {
-            var ipmRoot = _f.Store.GetSpecialFolderID(SpecialFolderType.IpmRoot).GetID();
+            var ipmRoot = _fixture.Store.GetSpecialFolderID(SpecialFolderType.IpmRoot).GetID();
             var since = DateTime.UtcNow;
             try
             {
-                _f.Agent.SetSignedOn(false);
+                _fixture.Agent.SetSignedOn(false);
 
-                LocalBus.WaitFor(() => _f.Provider.CalendarFolders().Length == 0, 20, "the calendar folder to go");
-                Assert.NotNull(_f.Provider.WaitForNotification(n => n.Table == TableNotificationType.HeirarchyTable && n.ItemId.SequenceEqual(ipmRoot),
+                LocalBus.WaitFor(() => _fixture.Provider.CalendarFolders().Length == 0, 20, "the calendar folder to go");
+                Assert.NotNull(_fixture.Provider.WaitForNotification(n => n.Table == TableNotificationType.HeirarchyTable && n.ItemId.SequenceEqual(ipmRoot),
                                                                since, TimeSpan.FromSeconds(5)));
             }
             finally
             {
-                _f.Agent.SetSignedOn(true);
+                _fixture.Agent.SetSignedOn(true);
             }
 
-            var folder = _f.Provider.WaitForCalendarFolder(TimeSpan.FromSeconds(30));
+            var folder = _fixture.Provider.WaitForCalendarFolder(TimeSpan.FromSeconds(30));
             Assert.NotNull(folder);
-            Assert.Equal(_f.FolderId, folder.GetID());
-            Assert.NotNull(_f.Row("Kick-off meeting"));
+            Assert.Equal(_fixture.FolderId, folder.GetID());
+            Assert.NotNull(_fixture.Row("Kick-off meeting"));
         }
 
         #endregion
@@ -63,58 +63,58 @@ namespace MellaLor.ExtendedMapi.Tests
         public void ADeadlineTakesReminderChangesOnlyAndCannotBeDeleted()
         {
             var start = new DateTime(2030, 7, 1, 9, 0, 0, DateTimeKind.Utc);
-            _f.AddOnServer(StoreFixture.Ics("Filing deadline", start, start.AddHours(1), "X-TREVENTTYPE:DeadlineCalculator"));
-            var entryId = (byte[]) _f.Row("Filing deadline")[Tags.PR_ENTRYID];
+            _fixture.AddOnServer(StoreFixture.Ics("Filing deadline", start, start.AddHours(1), "X-TREVENTTYPE:DeadlineCalculator"));
+            var entryId = (byte[]) _fixture.Row("Filing deadline")[Tags.PR_ENTRYID];
 
             var rename = new Dictionary<uint, object> { { Tags.PR_SUBJECT_W, "Moved deadline" } };
-            var error = Assert.Throws<COMException>(() => _f.Store.UpdateItem(entryId, NativeProvider.ToPropertyArray(rename)));
+            var error = Assert.Throws<COMException>(() => _fixture.Store.UpdateItem(entryId, NativeProvider.ToPropertyArray(rename)));
             Assert.Equal(0x80040E01u, (uint) error.ErrorCode);
             Assert.Equal("Deadlines cannot be changed here.", ErrorText(0x80040E01));
 
             var remind = new Dictionary<uint, object>
             {
-                { _f.Named.ReminderSet, true },
-                { _f.Named.ReminderSignalTime, NativeProvider.FileTime(start.AddHours(-1)) }
+                { _fixture.Named.ReminderSet, true },
+                { _fixture.Named.ReminderSignalTime, NativeProvider.FileTime(start.AddHours(-1)) }
             };
-            Assert.Equal(entryId, _f.Store.UpdateItem(entryId, NativeProvider.ToPropertyArray(remind)));
+            Assert.Equal(entryId, _fixture.Store.UpdateItem(entryId, NativeProvider.ToPropertyArray(remind)));
 
-            error = Assert.Throws<COMException>(() => _f.Store.DeleteItem(entryId));
+            error = Assert.Throws<COMException>(() => _fixture.Store.DeleteItem(entryId));
             Assert.Equal(0x80040E02u, (uint) error.ErrorCode);
-            Assert.NotNull(_f.Row("Filing deadline"));
+            Assert.NotNull(_fixture.Row("Filing deadline"));
         }
 
         [Fact]
         public void AnEventTheServiceForbidsIsRefusedWithThePermissionError()
         {
             var start = new DateTime(2030, 7, 2, 9, 0, 0, DateTimeKind.Utc);
-            _f.Agent.RefuseUploadsWith = "forbidden";
+            _fixture.Agent.RefuseUploadsWith = "forbidden";
             try
             {
-                var error = Assert.Throws<COMException>(() => Program.NewAppointment(_f.Provider, _f.FolderId, "Not allowed", start, start.AddHours(1), -1));
+                var error = Assert.Throws<COMException>(() => Program.NewAppointment(_fixture.Provider, _fixture.FolderId, "Not allowed", start, start.AddHours(1), -1));
                 Assert.Equal(0x80040E14u, (uint) error.ErrorCode);
                 Assert.Equal("You do not have permission to create items in this calendar.", ErrorText(0x80040E14));
             }
             finally
             {
-                _f.Agent.RefuseUploadsWith = null;
+                _fixture.Agent.RefuseUploadsWith = null;
             }
-            Assert.Null(_f.Row("Not allowed"));
+            Assert.Null(_fixture.Row("Not allowed"));
         }
 
         [Fact]
         public void FoldersAreNotUpdatedAndEventsOfAnotherCalendarAreNotFound()
         {
-            var root = _f.Store.GetSpecialFolderID(SpecialFolderType.Root).GetID();
+            var root = _fixture.Store.GetSpecialFolderID(SpecialFolderType.Root).GetID();
             var changes = NativeProvider.ToPropertyArray(new Dictionary<uint, object> { { Tags.PR_SUBJECT_W, "x" } });
-            Assert.Null(_f.Store.UpdateItem(root, changes));
-            Assert.False(_f.Store.DeleteItem(root));
+            Assert.Null(_fixture.Store.UpdateItem(root, changes));
+            Assert.False(_fixture.Store.DeleteItem(root));
 
-            var kickOff = (byte[]) _f.Row("Kick-off meeting")[Tags.PR_ENTRYID];
+            var kickOff = (byte[]) _fixture.Row("Kick-off meeting")[Tags.PR_ENTRYID];
             Assert.Equal(FakeAgent.FolderId, EntryIdHelper.GetExtraInformation(kickOff));
             var elsewhere = EntryIdHelper.BuildEntryId_V2(NativeProvider.ProviderUid, SpecialFolderType.Event,
                                                           Encoding.UTF8.GetBytes(EntryIdHelper.GetUid(kickOff)), Encoding.UTF8.GetBytes("another-calendar"));
-            Assert.Null(_f.Store.GetItemProperties(elsewhere));
-            Assert.Null(_f.Store.UpdateItem(elsewhere, changes));
+            Assert.Null(_fixture.Store.GetItemProperties(elsewhere));
+            Assert.Null(_fixture.Store.UpdateItem(elsewhere, changes));
         }
 
         #endregion
@@ -234,7 +234,7 @@ namespace MellaLor.ExtendedMapi.Tests
         {
             string message, component;
             uint context;
-            _f.Store.GetErrorInfo(code, out message, out component, out context);
+            _fixture.Store.GetErrorInfo(code, out message, out component, out context);
             return message;
         }
     }

@@ -22,16 +22,16 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
     [Collection("Outlook")]
     public class OutlookJobTests
     {
-        private readonly OutlookFixture _x;
+        private readonly OutlookFixture _fixture;
 
         public OutlookJobTests(OutlookFixture fixture)
         {
-            _x = fixture;
+            _fixture = fixture;
         }
 
         private Presenter Presenter
         {
-            get { return _x.Presenter; }
+            get { return _fixture.Presenter; }
         }
 
         /// <summary>Shows each folder from the store down to the path (as a user clicks down), and gives the last.</summary>
@@ -40,9 +40,9 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             MAPIFolder folder;
             var names = path.Substring(OutlookFixture.Store.Length).Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
             var current = OutlookFixture.Store;
-            folder = _x.Outlook.ShowFolder(current);
+            folder = _fixture.Outlook.ShowFolder(current);
             foreach (var name in names)
-                folder = _x.Outlook.ShowFolder(current += @"\" + name);
+                folder = _fixture.Outlook.ShowFolder(current += @"\" + name);
             return folder;
         }
 
@@ -54,7 +54,7 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
         [Fact]
         public void Start_GivesTheProductItsStoreWithContactsFolders_NamedOnlineOnceConnected()
         {
-            var store = _x.Outlook.Folder(OutlookFixture.Store);
+            var store = _fixture.Outlook.Folder(OutlookFixture.Store);
 
             Assert.NotNull(store);
             Assert.Contains("Contacts - Public", Names(store));
@@ -74,8 +74,8 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
         {
             var matter = Open(OutlookFixture.Matter);
 
-            Assert.Contains("Client A", Names(_x.Outlook.Folder(OutlookFixture.Store)));
-            Assert.Contains("Client B", Names(_x.Outlook.Folder(OutlookFixture.Store)));
+            Assert.Contains("Client A", Names(_fixture.Outlook.Folder(OutlookFixture.Store)));
+            Assert.Contains("Client B", Names(_fixture.Outlook.Folder(OutlookFixture.Store)));
 
             Assert.DoesNotContain("Backup", Names(matter));
             var letter = matter.Items.OfType<MailItem>().Single(m => m.Subject == "Engagement letter");
@@ -99,17 +99,17 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             Presenter.OnUploadStatusChanged += onUpload;
             try
             {
-                var mail = _x.Outlook.ReceiveMail("Fees for March", "A Client", "Please find the fees attached.");
+                var mail = _fixture.Outlook.ReceiveMail("Fees for March", "A Client", "Please find the fees attached.");
                 var fileName = Presenter.CreateFileName("Fees for March", mail.ReceivedTime);
-                var filed = _x.Outlook.DropMail(mail, OutlookFixture.Matter);
+                var filed = _fixture.Outlook.DropMail(mail, OutlookFixture.Matter);
 
                 var destination = OutlookFixture.ProductName + @"\Client A\Matter 1\" + fileName;
                 Assert.Equal(fileName, filed.UserProperties.Find(Presenter.PA_FILENAME).Value);
                 Assert.Equal(OutlookFixture.Matter, filed.UserProperties.Find(Presenter.PA_SOURCE_LOCATION).Value);
                 // The agent is sent the resource path (the collection UID first) and names it in its upload messages.
-                destination = _x.Agent.ResourcePath(destination);
-                Assert.Contains(_x.Agent.Got<FileOrFolderUploadRequest>().SelectMany(r => r.MoveRequests), r => r.Destination == destination);
-                Assert.Contains("Subject: Fees for March", File.ReadAllText(_x.Agent.ServerPath(destination)));
+                destination = _fixture.Agent.ResourcePath(destination);
+                Assert.Contains(_fixture.Agent.Got<FileOrFolderUploadRequest>().SelectMany(r => r.MoveRequests), r => r.Destination == destination);
+                Assert.Contains("Subject: Fees for March", File.ReadAllText(_fixture.Agent.ServerPath(destination)));
                 OutlookFixture.WaitFor(() => uploads.Contains(destination + "|" + ProgressInformation.ProgressType.Success));
             }
             finally
@@ -123,12 +123,12 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
         {
             Open(OutlookFixture.Store + @"\Client A\Matter 2");
             var pleadings = OutlookFixture.Store + @"\Client A\Matter 2\Pleadings";
-            var before = _x.Agent.Got<FileOrFolderUploadRequest>().Count;
+            var before = _fixture.Agent.Got<FileOrFolderUploadRequest>().Count;
 
-            var filed = _x.Outlook.DropMail(_x.Outlook.ReceiveMail("Draft pleading", "A Client", "Draft."), pleadings);
+            var filed = _fixture.Outlook.DropMail(_fixture.Outlook.ReceiveMail("Draft pleading", "A Client", "Draft."), pleadings);
 
             Assert.Null(filed.UserProperties.Find(Presenter.PA_FILENAME));
-            Assert.Equal(before, _x.Agent.Got<FileOrFolderUploadRequest>().Count);
+            Assert.Equal(before, _fixture.Agent.Got<FileOrFolderUploadRequest>().Count);
             using (var folder = Presenter.GetFolder(pleadings))
             {
                 Assert.False(Presenter.ItemAllowedInFolder(ItemType.Mail, folder));
@@ -141,13 +141,13 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             var matter = Open(OutlookFixture.Matter);
             var letter = matter.Items.OfType<MailItem>().Single(m => m.Subject == "Engagement letter");
 
-            var shown = _x.Outlook.SelectMail(letter);
+            var shown = _fixture.Outlook.SelectMail(letter);
 
             Assert.Equal("Dear client, we are engaged.", shown.Body);
             Assert.Equal("Firm", shown.SenderName);
             Assert.Equal("Engagement letter.msg", shown.UserProperties.Find(Presenter.PA_FILENAME).Value);
             Assert.Single(matter.Items.OfType<MailItem>(), m => m.Subject == "Engagement letter");
-            Assert.Contains(_x.Agent.Got<FileDownloadRequest>(), r => r.Source == @"\WB-folders\Client A\Matter 1\Engagement letter.msg");
+            Assert.Contains(_fixture.Agent.Got<FileDownloadRequest>(), r => r.Source == @"\WB-folders\Client A\Matter 1\Engagement letter.msg");
         }
 
         [Fact]
@@ -155,53 +155,53 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
         {
             var matter = Open(OutlookFixture.Store + @"\Client A\Matter 2");
             var report = matter.Items.OfType<MailItem>().Single(m => m.Subject == "Status report");
-            var version = _x.Outlook.Application.Version;
-            _x.Outlook.Application.Version = "14.0.7268.5000";
+            var version = _fixture.Outlook.Application.Version;
+            _fixture.Outlook.Application.Version = "14.0.7268.5000";
             try
             {
-                var shown = _x.Outlook.SelectMail(report);
+                var shown = _fixture.Outlook.SelectMail(report);
 
                 Assert.Equal("The matter is on track.", shown.Body);
                 Assert.NotSame(report, shown);
                 Assert.Equal("Status report.msg", shown.UserProperties.Find(Presenter.PA_FILENAME).Value);
                 Assert.Single(matter.Items.OfType<MailItem>(), m => m.Subject == "Status report");
-                Assert.Contains(_x.Outlook.Folder(OutlookFixture.Store + @"\Deleted Items").Items.OfType<MailItem>(), m => m == report);
+                Assert.Contains(_fixture.Outlook.Folder(OutlookFixture.Store + @"\Deleted Items").Items.OfType<MailItem>(), m => m == report);
             }
             finally
             {
-                _x.Outlook.Application.Version = version;
+                _fixture.Outlook.Application.Version = version;
             }
         }
 
         [Fact]
         public void Contacts_OfTheServiceComeIntoTheContactsFolders_AndANewOrChangedOneIsSent()
         {
-            var publicContacts = _x.Outlook.Folder(OutlookFixture.Store + @"\Contacts - Public");
-            var privateContacts = _x.Outlook.Folder(OutlookFixture.Store + @"\Contacts - Private");
+            var publicContacts = _fixture.Outlook.Folder(OutlookFixture.Store + @"\Contacts - Public");
+            var privateContacts = _fixture.Outlook.Folder(OutlookFixture.Store + @"\Contacts - Private");
             var john = publicContacts.Items.OfType<ContactItem>().Single(c => c.FullName == "John Doe");
             Assert.Equal("john@doe.example", john.Email1Address);
             Assert.Equal("srv-1", john.UserProperties.Find(Presenter.PA_UID).Value);
             Assert.Contains(privateContacts.Items.OfType<ContactItem>(), c => c.FullName == "Pat Private");
 
-            var jane = _x.Outlook.AddContact(OutlookFixture.Store + @"\Contacts - Public", "Jane Roe", "jane.roe@example.com", "Roe & Co");
+            var jane = _fixture.Outlook.AddContact(OutlookFixture.Store + @"\Contacts - Public", "Jane Roe", "jane.roe@example.com", "Roe & Co");
             // The add-in sends the resource path: the contacts collection's UID (the fake agent's "/contacts/"), then the card.
-            Assert.Contains(_x.Agent.Got<ContactSendRequest>(), r => r.Destination == @"/contacts/\Jane Roe.vcf");
-            Assert.Contains("X-TRISPUBLIC:True", _x.Agent.Contacts["Jane Roe.vcf"]);
+            Assert.Contains(_fixture.Agent.Got<ContactSendRequest>(), r => r.Destination == @"/contacts/\Jane Roe.vcf");
+            Assert.Contains("X-TRISPUBLIC:True", _fixture.Agent.Contacts["Jane Roe.vcf"]);
             var uid = (string)jane.UserProperties.Find(Presenter.PA_UID).Value;
             Assert.False(string.IsNullOrEmpty(uid));
 
-            _x.Outlook.ChangeContact(jane, "Partner");
-            Assert.Contains("TITLE:Partner", _x.Agent.Contacts["Jane Roe.vcf"]);
-            Assert.Contains("X-UID:" + uid, _x.Agent.Contacts["Jane Roe.vcf"]);
+            _fixture.Outlook.ChangeContact(jane, "Partner");
+            Assert.Contains("TITLE:Partner", _fixture.Agent.Contacts["Jane Roe.vcf"]);
+            Assert.Contains("X-UID:" + uid, _fixture.Agent.Contacts["Jane Roe.vcf"]);
         }
 
         [Fact]
         public void ForwardingAFiledMail_SendsItWithoutTheProductsProperties()
         {
             Open(OutlookFixture.Matter);
-            var filed = _x.Outlook.DropMail(_x.Outlook.ReceiveMail("Invoice 7", "A Client", "Invoice."), OutlookFixture.Matter);
+            var filed = _fixture.Outlook.DropMail(_fixture.Outlook.ReceiveMail("Invoice 7", "A Client", "Invoice."), OutlookFixture.Matter);
 
-            var sent = _x.Outlook.Forward(filed, "colleague@example.com");
+            var sent = _fixture.Outlook.Forward(filed, "colleague@example.com");
 
             Assert.True(sent.Sent);
             Assert.Equal(@"\\Personal Folders\Sent Items", ((MAPIFolder)sent.Parent).FolderPath);
@@ -259,7 +259,7 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
         [Fact]
         public void OnlyTheProductStoresSearchRoot_IsTheProductsSearchFolder()
         {
-            var session = _x.Outlook.Application.Session;
+            var session = _fixture.Outlook.Application.Session;
             Func<string, IFolder> searchRoot = store =>
             {
                 var root = session.Folders[store];
@@ -279,10 +279,10 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
         [Fact]
         public void ADisconnect_RenamesTheStoreOffline_AndTheReconnectBack()
         {
-            var store = _x.Outlook.Folder(OutlookFixture.Store);
+            var store = _fixture.Outlook.Folder(OutlookFixture.Store);
             try
             {
-                _x.Agent.Announce(ConnectionStatus.Disconnected);
+                _fixture.Agent.Announce(ConnectionStatus.Disconnected);
                 OutlookFixture.WaitFor(() => store.Name == "Firm Central (Offline)");
                 Assert.False(Presenter.IsConnected);
                 Assert.Equal("Firm Central (Offline)", Presenter.SLWRootFolderName);
@@ -290,10 +290,10 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
             finally
             {
                 // Once reconnected the add-in takes the service's contacts again, the private ones last.
-                var pat = _x.ContactEntryId(OutlookFixture.Store + @"\Contacts - Private", "Pat Private");
-                _x.Agent.Announce(ConnectionStatus.Connected);
+                var pat = _fixture.ContactEntryId(OutlookFixture.Store + @"\Contacts - Private", "Pat Private");
+                _fixture.Agent.Announce(ConnectionStatus.Connected);
                 OutlookFixture.WaitFor(() => store.Name == "Firm Central" && Presenter.IsConnected);
-                OutlookFixture.WaitFor(() => _x.ContactEntryId(OutlookFixture.Store + @"\Contacts - Private", "Pat Private") is string id && id != pat);
+                OutlookFixture.WaitFor(() => _fixture.ContactEntryId(OutlookFixture.Store + @"\Contacts - Private", "Pat Private") is string id && id != pat);
             }
         }
     }

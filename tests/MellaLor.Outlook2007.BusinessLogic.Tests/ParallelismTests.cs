@@ -13,11 +13,11 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
     [Collection("Outlook")]
     public class ParallelismTests
     {
-        private readonly OutlookFixture _x;
+        private readonly OutlookFixture _fixture;
 
         public ParallelismTests(OutlookFixture fixture)
         {
-            _x = fixture;
+            _fixture = fixture;
         }
 
         private static List<FolderTreeRequest> Requests(int count)
@@ -62,7 +62,7 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
         [Fact]
         public void TheOutlookService_FetchesTheMattersTreesOverTheBus_WithoutBackupFolders()
         {
-            var service = (OutlookContentManagerService)_x.Outlook.AddIn.ContentManagerService;
+            var service = (OutlookContentManagerService)_fixture.Outlook.AddIn.ContentManagerService;
             var matters = new List<FolderTreeRequest>
             {
                 new FolderTreeRequest { Path = OutlookFixture.ProductName + @"\Client A\Matter 1", MatterId = "m1" },

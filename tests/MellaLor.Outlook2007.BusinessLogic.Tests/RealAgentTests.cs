@@ -139,54 +139,54 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
     [Collection("RealAgent")]
     public class RealAgentTests
     {
-        private readonly RealAgentFixture _f;
+        private readonly RealAgentFixture _fixture;
 
         public RealAgentTests(RealAgentFixture fixture)
         {
-            _f = fixture;
+            _fixture = fixture;
         }
 
         [Fact]
         public void AMailFiledToAMatter_IsUploadedToTheService()
         {
-            _f.Outlook.ShowFolder(RealAgentFixture.Store);
-            _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme");
-            _f.Outlook.ShowFolder(RealAgentFixture.Matter);
-            var mail = _f.Outlook.ReceiveMail("Lease terms", "A Client", "The lease runs five years.");
-            var fileName = _f.Outlook.AddIn.Presenter.CreateFileName("Lease terms", mail.ReceivedTime);
+            _fixture.Outlook.ShowFolder(RealAgentFixture.Store);
+            _fixture.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme");
+            _fixture.Outlook.ShowFolder(RealAgentFixture.Matter);
+            var mail = _fixture.Outlook.ReceiveMail("Lease terms", "A Client", "The lease runs five years.");
+            var fileName = _fixture.Outlook.AddIn.Presenter.CreateFileName("Lease terms", mail.ReceivedTime);
 
-            _f.Outlook.DropMail(mail, RealAgentFixture.Matter);
+            _fixture.Outlook.DropMail(mail, RealAgentFixture.Matter);
 
-            var onServer = _f.Server.Store.DiskPath(_f.Account, "Acme/Lease/" + fileName);
-            LocalBus.WaitFor(() => File.Exists(onServer), 60, "the mail on the service: " + _f.Output);
+            var onServer = _fixture.Server.Store.DiskPath(_fixture.Account, "Acme/Lease/" + fileName);
+            LocalBus.WaitFor(() => File.Exists(onServer), 60, "the mail on the service: " + _fixture.Output);
             LocalBus.WaitFor(() => File.ReadAllText(onServer).Contains("Subject: Lease terms"), 10, "the mail's content on the service");
         }
 
         [Fact]
         public void AServiceMailSelected_IsShownOnceAndDownloaded()
         {
-            Assert.Equal(201, _f.Send("PUT", "/remote/dav/v1/folders/Acme/Purchase/Deed.msg", "Subject: Deed\r\nFrom: Seller\r\n\r\nThe deed is signed."));
-            _f.Outlook.ShowFolder(RealAgentFixture.Store);
-            _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme");
-            var matter = _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme\Purchase");
+            Assert.Equal(201, _fixture.Send("PUT", "/remote/dav/v1/folders/Acme/Purchase/Deed.msg", "Subject: Deed\r\nFrom: Seller\r\n\r\nThe deed is signed."));
+            _fixture.Outlook.ShowFolder(RealAgentFixture.Store);
+            _fixture.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme");
+            var matter = _fixture.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme\Purchase");
 
             var shown = matter.Items.OfType<MailItem>().Where(m => m.Subject == "Deed").ToList();
             Assert.Single(shown);
-            Assert.Equal("The deed is signed.", _f.Outlook.SelectMail(shown[0]).Body);
+            Assert.Equal("The deed is signed.", _fixture.Outlook.SelectMail(shown[0]).Body);
         }
 
         /// <summary>Files a new mail in the matter (shown from the store down) and waits for it on the service.</summary>
         private MailItem FiledOnService(string subject, string matter, out string onServer)
         {
-            _f.Outlook.ShowFolder(RealAgentFixture.Store);
-            _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme");
-            _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme\" + matter);
-            var mail = _f.Outlook.ReceiveMail(subject, "A Client", "About " + subject);
-            var name = _f.Outlook.AddIn.Presenter.CreateFileName(subject, mail.ReceivedTime);
-            var path = _f.Server.Store.DiskPath(_f.Account, "Acme/" + matter + "/" + name);
-            var filed = _f.Outlook.DropMail(mail, RealAgentFixture.Store + @"\Acme\" + matter);
+            _fixture.Outlook.ShowFolder(RealAgentFixture.Store);
+            _fixture.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme");
+            _fixture.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme\" + matter);
+            var mail = _fixture.Outlook.ReceiveMail(subject, "A Client", "About " + subject);
+            var name = _fixture.Outlook.AddIn.Presenter.CreateFileName(subject, mail.ReceivedTime);
+            var path = _fixture.Server.Store.DiskPath(_fixture.Account, "Acme/" + matter + "/" + name);
+            var filed = _fixture.Outlook.DropMail(mail, RealAgentFixture.Store + @"\Acme\" + matter);
             // Uploaded: on the service, and the agent's upload has ended.
-            LocalBus.WaitFor(() => File.Exists(path) && _f.Output.ToString().Split('\n').Any(l => l.Contains("[upload] " + name) && l.Contains(": Success")), 60, "the mail on the service: " + _f.Output);
+            LocalBus.WaitFor(() => File.Exists(path) && _fixture.Output.ToString().Split('\n').Any(l => l.Contains("[upload] " + name) && l.Contains(": Success")), 60, "the mail on the service: " + _fixture.Output);
             onServer = path;
             return filed;
         }
@@ -196,12 +196,12 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
         {
             string inLease;
             var filed = FiledOnService("Survey", "Lease", out inLease);
-            _f.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme\Purchase");
+            _fixture.Outlook.ShowFolder(RealAgentFixture.Store + @"\Acme\Purchase");
 
-            _f.Outlook.DropMail(filed, RealAgentFixture.Store + @"\Acme\Purchase");
+            _fixture.Outlook.DropMail(filed, RealAgentFixture.Store + @"\Acme\Purchase");
 
             var inPurchase = inLease.Replace("Lease", "Purchase");
-            LocalBus.WaitFor(() => File.Exists(inPurchase) && !File.Exists(inLease), 60, "the mail moved on the service: " + _f.Output);
+            LocalBus.WaitFor(() => File.Exists(inPurchase) && !File.Exists(inLease), 60, "the mail moved on the service: " + _fixture.Output);
         }
 
         [Fact]
@@ -212,47 +212,47 @@ namespace MellaLor.Outlook2007.BusinessLogic.Tests
 
             filed.Delete();
 
-            LocalBus.WaitFor(() => !File.Exists(onServer), 60, "the mail deleted on the service: " + _f.Output);
+            LocalBus.WaitFor(() => !File.Exists(onServer), 60, "the mail deleted on the service: " + _fixture.Output);
         }
 
         [Fact]
         public void AContactAddedInPrivate_IsPrivateOnTheService_AndDeletedInOutlook_IsDeletedThere()
         {
-            var contact = _f.Outlook.AddContact(RealAgentFixture.ContactsStore + @"\" + Presenter.SlwPrivateContactsFolderName, "Pat Lowe", "pat.lowe@example.com", "Lowe Ltd");
+            var contact = _fixture.Outlook.AddContact(RealAgentFixture.ContactsStore + @"\" + Presenter.SlwPrivateContactsFolderName, "Pat Lowe", "pat.lowe@example.com", "Lowe Ltd");
             DateTime synced;
-            Assert.Contains(_f.Outlook.AddIn.ContentManagerService.GetContactsData(null, ContactTypes.Private, out synced), c => c.Data.Contains("Pat Lowe"));
+            Assert.Contains(_fixture.Outlook.AddIn.ContentManagerService.GetContactsData(null, ContactTypes.Private, out synced), c => c.Data.Contains("Pat Lowe"));
 
             contact.Delete();
 
-            lock (_f.Server.Store.Lock) Assert.DoesNotContain(_f.Account.Contacts, c => c.VCard.Contains("Pat Lowe"));
+            lock (_fixture.Server.Store.Lock) Assert.DoesNotContain(_fixture.Account.Contacts, c => c.VCard.Contains("Pat Lowe"));
         }
 
         [Fact]
         public void AContactOfTheService_DeletedInOutlook_IsDeletedThere()
         {
-            var folder = _f.Outlook.ShowFolder(RealAgentFixture.ContactsStore + @"\" + Presenter.SlwContactsFolderName);
+            var folder = _fixture.Outlook.ShowFolder(RealAgentFixture.ContactsStore + @"\" + Presenter.SlwContactsFolderName);
 
             folder.Items.OfType<ContactItem>().Single(c => c.FullName == "John Doe").Delete();
 
-            lock (_f.Server.Store.Lock) Assert.DoesNotContain(_f.Account.Contacts, c => c.VCard.Contains("John Doe"));
+            lock (_fixture.Server.Store.Lock) Assert.DoesNotContain(_fixture.Account.Contacts, c => c.VCard.Contains("John Doe"));
         }
 
         [Fact]
         public void TheFolderPathPresenter_NamesTheProductsFolders()
         {
             // The root the add-in lists on connecting holds the products' folders.
-            Assert.Contains(RealAgentFixture.ProductName, _f.Outlook.AddIn.Presenter.ProductFolderPathPresenter.Products);
+            Assert.Contains(RealAgentFixture.ProductName, _fixture.Outlook.AddIn.Presenter.ProductFolderPathPresenter.Products);
         }
 
         [Fact]
         public void AContactAddedInOutlook_ReachesTheServicesContacts()
         {
-            _f.Outlook.AddContact(RealAgentFixture.ContactsStore + @"\" + Presenter.SlwContactsFolderName, "Jane Roe", "jane.roe@example.com", "Roe & Co");
+            _fixture.Outlook.AddContact(RealAgentFixture.ContactsStore + @"\" + Presenter.SlwContactsFolderName, "Jane Roe", "jane.roe@example.com", "Roe & Co");
 
             LocalBus.WaitFor(() =>
             {
-                lock (_f.Server.Store.Lock) return _f.Account.Contacts.Any(c => c.VCard.Contains("Jane Roe") && c.VCard.Contains("jane.roe@example.com"));
-            }, 60, "the contact on the service: " + _f.Output);
+                lock (_fixture.Server.Store.Lock) return _fixture.Account.Contacts.Any(c => c.VCard.Contains("Jane Roe") && c.VCard.Contains("jane.roe@example.com"));
+            }, 60, "the contact on the service: " + _fixture.Output);
         }
     }
 }

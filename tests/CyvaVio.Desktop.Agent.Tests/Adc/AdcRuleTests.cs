@@ -28,11 +28,11 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
     [Collection("Adc")]
     public class AdcRuleTests
     {
-        private readonly AdcFixture _f;
+        private readonly AdcFixture _fixture;
 
         public AdcRuleTests(AdcFixture fixture)
         {
-            _f = fixture;
+            _fixture = fixture;
         }
 
         private static WebServiceCallException CallException(Exception e)
@@ -82,50 +82,50 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
         [Fact]
         public void AnEndedSessionIsStartedAgainAndTheCallRetried()
         {
-            var matter = _f.NewMatter();
-            var requestsBefore = _f.TokenProvider.SignonRequests;
-            _f.Seed.Send("POST", "/Stub/Sessions/End", (string)null);
+            var matter = _fixture.NewMatter();
+            var requestsBefore = _fixture.TokenProvider.SignonRequests;
+            _fixture.Seed.Send("POST", "/Stub/Sessions/End", (string)null);
             try
             {
-                var response = AdcFixture.Wait(_f.Provider.GetMatters(new MattersRequest(@"\ADCTEST-caldavmatternames", false, false)));
+                var response = AdcFixture.Wait(_fixture.Provider.GetMatters(new MattersRequest(@"\ADCTEST-caldavmatternames", false, false)));
 
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Contains(response.Matters, m => m.ClientDisplayName == matter.Split('/')[0]);
-                Assert.Equal(requestsBefore + 1, _f.TokenProvider.SignonRequests);
-                Assert.True(_f.Provider.IsConnected);
+                Assert.Equal(requestsBefore + 1, _fixture.TokenProvider.SignonRequests);
+                Assert.True(_fixture.Provider.IsConnected);
             }
             finally
             {
-                _f.Seed.StartSession(AdcFixture.SeedToken);
+                _fixture.Seed.StartSession(AdcFixture.SeedToken);
             }
         }
 
         [Fact]
         public void AnUploadOverAnExistingFileIsRefusedWithAConflict()
         {
-            var matter = _f.NewMatter();
-            _f.Seed.Send("PUT", AdcFixture.DavUrl(matter + "/taken.txt"), "first", "application/octet-stream");
-            var local = Path.Combine(_f.DataDirectory, Guid.NewGuid().ToString("N") + ".txt");
+            var matter = _fixture.NewMatter();
+            _fixture.Seed.Send("PUT", AdcFixture.DavUrl(matter + "/taken.txt"), "first", "application/octet-stream");
+            var local = Path.Combine(_fixture.DataDirectory, Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllText(local, "second");
-            var target = _f.ResourcePath(matter + "/taken.txt");
+            var target = _fixture.ResourcePath(matter + "/taken.txt");
 
-            _f.Browse(matter);
-            var validation = AdcFixture.WaitForError(_f.Provider.ValidateFileUpload(target, local, 6, FileAction.Upload, DuplicacteFileOption.None, KeepAnnotationsType.Unspecified));
+            _fixture.Browse(matter);
+            var validation = AdcFixture.WaitForError(_fixture.Provider.ValidateFileUpload(target, local, 6, FileAction.Upload, DuplicacteFileOption.None, KeepAnnotationsType.Unspecified));
             var failure = (DeferredValidationException)validation;
             Assert.Equal(FileValidationFailure.ValidationFailureReason.ConflictingResult, failure.Failure.ValidationFailureCode);
             Assert.Equal(409, failure.Failure.HttpStatusCode);
 
-            var upload = AdcFixture.WaitForError(_f.Provider.UploadFile(local, local, target, null, DateTime.UtcNow, DateTime.UtcNow, DuplicacteFileOption.None));
+            var upload = AdcFixture.WaitForError(_fixture.Provider.UploadFile(local, local, target, null, DateTime.UtcNow, DateTime.UtcNow, DuplicacteFileOption.None));
             Assert.Equal(HttpStatusCode.Conflict, CallException(upload).Response.StatusCode);
-            Assert.Equal("first", _f.Seed.Send("GET", AdcFixture.DavUrl(matter + "/taken.txt"), (string)null).Item2);
+            Assert.Equal("first", _fixture.Seed.Send("GET", AdcFixture.DavUrl(matter + "/taken.txt"), (string)null).Item2);
 
-            Assert.True(AdcFixture.Wait(_f.Provider.UploadFile(local, local, target, null, DateTime.UtcNow, DateTime.UtcNow, DuplicacteFileOption.Replace)));
-            Assert.Equal("second", _f.Seed.Send("GET", AdcFixture.DavUrl(matter + "/taken.txt"), (string)null).Item2);
+            Assert.True(AdcFixture.Wait(_fixture.Provider.UploadFile(local, local, target, null, DateTime.UtcNow, DateTime.UtcNow, DuplicacteFileOption.Replace)));
+            Assert.Equal("second", _fixture.Seed.Send("GET", AdcFixture.DavUrl(matter + "/taken.txt"), (string)null).Item2);
         }
 
         private MellaLor.Utilities.ElvoLix.Contacts.ContactSendRequest Contact(string name, string email, string destination)
         {
-            var source = Path.Combine(_f.DataDirectory, Guid.NewGuid().ToString("N") + ".vcf");
+            var source = Path.Combine(_fixture.DataDirectory, Guid.NewGuid().ToString("N") + ".vcf");
             File.WriteAllText(source, "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:" + name + "\r\nEMAIL:" + email + "\r\nEND:VCARD\r\n");
             return new MellaLor.Utilities.ElvoLix.Contacts.ContactSendRequest { Source = source, Destination = destination };
         }
@@ -133,21 +133,21 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
         [Fact]
         public void AContactWithAnotherContactsAddressIsAnOverridableConflict()
         {
-            Assert.True(AdcFixture.Wait(_f.Provider.UploadContact(Contact("Ann", "ann@example.com", @"\ADCTEST-contacts\ann.vcf"))));
+            Assert.True(AdcFixture.Wait(_fixture.Provider.UploadContact(Contact("Ann", "ann@example.com", @"\ADCTEST-contacts\ann.vcf"))));
 
-            var refused = CallException(AdcFixture.WaitForError(_f.Provider.UploadContact(Contact("Ann Two", "ann@example.com", @"\ADCTEST-contacts\ann2.vcf"))));
+            var refused = CallException(AdcFixture.WaitForError(_fixture.Provider.UploadContact(Contact("Ann Two", "ann@example.com", @"\ADCTEST-contacts\ann2.vcf"))));
             Assert.Equal(HttpStatusCode.Conflict, refused.Response.StatusCode);
             Assert.Contains("\"IsOverridableConflict\":true", refused.Response.GetResponseBodyString());
 
             var overriding = Contact("Ann Two", "ann@example.com", @"\ADCTEST-contacts\ann2.vcf");
             overriding.OverrideOptionalDuplicateCheck = true;
-            Assert.True(AdcFixture.Wait(_f.Provider.UploadContact(overriding)));
+            Assert.True(AdcFixture.Wait(_fixture.Provider.UploadContact(overriding)));
         }
 
         [Fact]
         public void AContactWithAnInvalidAddressIsRefusedNamingTheField()
         {
-            var refused = CallException(AdcFixture.WaitForError(_f.Provider.UploadContact(Contact("Bob", "not-an-address", @"\ADCTEST-contacts\bob.vcf"))));
+            var refused = CallException(AdcFixture.WaitForError(_fixture.Provider.UploadContact(Contact("Bob", "not-an-address", @"\ADCTEST-contacts\bob.vcf"))));
 
             Assert.Equal(HttpStatusCode.Forbidden, refused.Response.StatusCode);
             Assert.Contains("not-an-address", refused.Message);
@@ -156,12 +156,12 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
         [Fact]
         public void TheFactoryKeepsTheClientGuidOfASignonWithoutAPropertyName()
         {
-            ADCProducts.Add(_f.Product);
+            ADCProducts.Add(_fixture.Product);
             var signon = AdcFixture.Signon(AdcFixture.AgentToken);
             signon.PrismGuidKey = string.Empty;
             var token = new SignonToken { SignonList = new SignonList { signon } };
 
-            var providers = AdcFixture.Wait(ADCResourceProviderFactory.CreateCosiResourceProviders(new DeferredResult<SignonToken>(token), _f.TokenProvider)).ToList();
+            var providers = AdcFixture.Wait(ADCResourceProviderFactory.CreateCosiResourceProviders(new DeferredResult<SignonToken>(token), _fixture.TokenProvider)).ToList();
 
             Assert.Equal(AdcFixture.PrismGuid, providers.Single().ClientGuid);
         }
@@ -194,7 +194,7 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
             {
                 var request = new UploadValidationRequest("/tmp/other.txt", webPath, DuplicacteFileOption.None, KeepAnnotationsType.Unspecified, true,
                                                           FileAction.Upload, false, false, "", "", "");
-                var result = AdcFixture.Wait(new ValidateUploadProcessor(request, _f.Provider).Process());
+                var result = AdcFixture.Wait(new ValidateUploadProcessor(request, _fixture.Provider).Process());
 
                 Assert.Equal(FileValidationFailure.ValidationFailureReason.ConflictInPersistentQueue, result.Response.ValidateFailure.ValidationFailureCode);
             }

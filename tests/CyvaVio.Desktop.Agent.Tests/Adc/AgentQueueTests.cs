@@ -16,29 +16,29 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
     [Collection("AgentWeb")]
     public class AgentQueueTests
     {
-        private readonly AgentWebFixture _f;
+        private readonly AgentWebFixture _fixture;
 
         public AgentQueueTests(AgentWebFixture fixture)
         {
-            _f = fixture;
+            _fixture = fixture;
         }
 
         private string Stored(string relative)
         {
-            var stored = _f.Seed.Send("GET", DavUrl(relative), (string)null);
+            var stored = _fixture.Seed.Send("GET", DavUrl(relative), (string)null);
             return stored.Item1 == 200 ? stored.Item2 : null;
         }
 
         [Fact]
         public void AFailedUploadThatMovedTheFile_PutsTheFileBackWhereItWas()
         {
-            var matter = _f.NewMatter("MoveBack");
-            _f.Seed.Send("PUT", DavUrl(matter + "/taken.txt"), "first", "application/octet-stream");
-            var destination = _f.ResourcePath(matter + "/taken.txt");
-            var local = _f.LocalFile("taken.txt", "second");
-            _f.Browse(matter);
+            var matter = _fixture.NewMatter("MoveBack");
+            _fixture.Seed.Send("PUT", DavUrl(matter + "/taken.txt"), "first", "application/octet-stream");
+            var destination = _fixture.ResourcePath(matter + "/taken.txt");
+            var local = _fixture.LocalFile("taken.txt", "second");
+            _fixture.Browse(matter);
 
-            _f.Service.SendFiles(new List<FileMoveRequest>
+            _fixture.Service.SendFiles(new List<FileMoveRequest>
             {
                 new FileMoveRequest
                 {
@@ -47,7 +47,7 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
                 }
             }, false);
 
-            Assert.Equal(ProgressInformation.ProgressType.Error, _f.UploadOutcome(destination));
+            Assert.Equal(ProgressInformation.ProgressType.Error, _fixture.UploadOutcome(destination));
             Assert.Equal("second", File.ReadAllText(local));
         }
     }
