@@ -182,11 +182,11 @@ namespace QuickBooksStandIn
         private const string Warn = "Warn";
         private const string Error = "Error";
 
-        private readonly CompanyFile _c;
+        private readonly CompanyFile _company;
 
         public CompanyEngine(CompanyFile company)
         {
-            _c = company;
+            _company = company;
         }
 
         /// <summary>Whether the last request changed the company (the session then writes the file).</summary>
@@ -255,20 +255,20 @@ namespace QuickBooksStandIn
             List<NameRecord> found;
             if (rq.ListIds.Count > 0)
             {
-                found = rq.ListIds.Items.Select(id => _c.Names.FirstOrDefault(n => n.Kind == "Customer" && n.ListID == id)).Where(n => n != null).ToList();
+                found = rq.ListIds.Items.Select(id => _company.Names.FirstOrDefault(n => n.Kind == "Customer" && n.ListID == id)).Where(n => n != null).ToList();
                 if (found.Count == 0) return NotFound(type, rq.ListIds.GetAt(0));
             }
             else if (rq.FullNames.Count > 0)
             {
-                found = rq.FullNames.Items.Select(_c.FindCustomerByFullName).Where(n => n != null).ToList();
+                found = rq.FullNames.Items.Select(_company.FindCustomerByFullName).Where(n => n != null).ToList();
                 if (found.Count == 0) return NotFound(type, rq.FullNames.GetAt(0));
             }
             else
             {
-                found = _c.Names.Where(n => n.Kind == "Customer").ToList();
+                found = _company.Names.Where(n => n.Kind == "Customer").ToList();
                 if (found.Count == 0) return NoMatch(type);
             }
-            return Ok(type, new CustomerRetList(found.Select(n => new CustomerRet(n, _c))));
+            return Ok(type, new CustomerRetList(found.Select(n => new CustomerRet(n, _company))));
         }
 
         private static string InvalidCharacter(string name)
@@ -281,13 +281,13 @@ namespace QuickBooksStandIn
         /// <summary>Another element of the name list with the same full name as a new or renamed one.</summary>
         private NameRecord NameInUse(string name, string parentListId, string exceptListId)
         {
-            return _c.Names.FirstOrDefault(n => n.ListID != exceptListId && n.ParentListID == parentListId && string.Equals(n.Name, name, StringComparison.OrdinalIgnoreCase));
+            return _company.Names.FirstOrDefault(n => n.ListID != exceptListId && n.ParentListID == parentListId && string.Equals(n.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
         private NameRecord FindCustomer(BaseRef reference)
         {
-            if (reference.ListIdValue != null) return _c.Names.FirstOrDefault(n => n.Kind == "Customer" && n.ListID == reference.ListIdValue);
-            return reference.FullNameValue != null ? _c.FindCustomerByFullName(reference.FullNameValue) : null;
+            if (reference.ListIdValue != null) return _company.Names.FirstOrDefault(n => n.Kind == "Customer" && n.ListID == reference.ListIdValue);
+            return reference.FullNameValue != null ? _company.FindCustomerByFullName(reference.FullNameValue) : null;
         }
 
         private static string RefText(BaseRef reference)
@@ -337,22 +337,22 @@ namespace QuickBooksStandIn
 
             var record = new NameRecord
             {
-                ListID = _c.NewListID(),
-                EditSequence = _c.NewEditSequence(),
+                ListID = _company.NewListID(),
+                EditSequence = _company.NewEditSequence(),
                 Name = name,
                 ParentListID = parentId,
                 JobStatus = parent == null ? (ENJobStatus?)null : ENJobStatus.jsNone
             };
             ApplyFields(rq, record);
-            _c.Names.Add(record);
+            _company.Names.Add(record);
             Changed = true;
-            return Ok(type, new CustomerRet(record, _c));
+            return Ok(type, new CustomerRet(record, _company));
         }
 
         private IResponse CustomerMod(CustomerModRq rq)
         {
             const ENResponseType type = ENResponseType.rtCustomerModRs;
-            var record = _c.Names.FirstOrDefault(n => n.Kind == "Customer" && n.ListID == rq.ListIdField.GetValue());
+            var record = _company.Names.FirstOrDefault(n => n.Kind == "Customer" && n.ListID == rq.ListIdField.GetValue());
             if (record == null) return Fail(type, 3120, string.Format("Object \"{0}\" specified in the request cannot be found.", rq.ListIdField.GetValue()));
             if (rq.EditSequenceField.GetValue() != record.EditSequence) return Fail(type, 3200, string.Format("The provided edit sequence \"{0}\" is out-of-date.", rq.EditSequenceField.GetValue()));
 
@@ -378,9 +378,9 @@ namespace QuickBooksStandIn
             record.Name = name;
             record.ParentListID = parentId;
             ApplyFields(rq, record);
-            record.EditSequence = _c.NewEditSequence();
+            record.EditSequence = _company.NewEditSequence();
             Changed = true;
-            return Ok(type, new CustomerRet(record, _c));
+            return Ok(type, new CustomerRet(record, _company));
         }
 
         #endregion
@@ -389,16 +389,16 @@ namespace QuickBooksStandIn
 
         private ListRecord FindItem(BaseRef reference)
         {
-            return _c.ServiceItems.FirstOrDefault(i => i.ListID == reference.ListIdValue || (reference.ListIdValue == null && string.Equals(i.Name, reference.FullNameValue, StringComparison.OrdinalIgnoreCase)));
+            return _company.ServiceItems.FirstOrDefault(i => i.ListID == reference.ListIdValue || (reference.ListIdValue == null && string.Equals(i.Name, reference.FullNameValue, StringComparison.OrdinalIgnoreCase)));
         }
 
         private ListRecord DefaultReceivables()
         {
-            var ar = _c.Accounts.FirstOrDefault(a => a.AccountType == ENAccountType.atAccountsReceivable);
+            var ar = _company.Accounts.FirstOrDefault(a => a.AccountType == ENAccountType.atAccountsReceivable);
             if (ar == null)
             {
-                ar = new ListRecord { ListID = _c.NewListID(), Name = "Accounts Receivable", AccountType = ENAccountType.atAccountsReceivable };
-                _c.Accounts.Add(ar);
+                ar = new ListRecord { ListID = _company.NewListID(), Name = "Accounts Receivable", AccountType = ENAccountType.atAccountsReceivable };
+                _company.Accounts.Add(ar);
             }
             return ar;
         }
@@ -425,7 +425,7 @@ namespace QuickBooksStandIn
             if (rq.Lines.Count == 0) return Fail(type, 3180, "There is a missing element: \"InvoiceLineAdd\". The invoice cannot be added.");
             var invoice = new TxnRecord
             {
-                TxnID = _c.NewTxnID(),
+                TxnID = _company.NewTxnID(),
                 CustomerListID = customer.ListID,
                 ARAccountListID = DefaultReceivables().ListID,
                 RefNumber = rq.RefNumberField.IsSet ? rq.RefNumberField.GetValue() : null,
@@ -438,9 +438,9 @@ namespace QuickBooksStandIn
                 invoice.Lines.Add(new LineRecord { ItemListID = item.ListID, Desc = line.DescField.GetValue(), Amount = line.AmountField.GetValue() });
             }
             invoice.Total = invoice.Balance = Math.Round(invoice.Lines.Sum(l => l.Amount), 2);
-            _c.Invoices.Add(invoice);
+            _company.Invoices.Add(invoice);
             Changed = true;
-            return Ok(type, InvoiceRet(invoice, false, _c));
+            return Ok(type, InvoiceRet(invoice, false, _company));
         }
 
         private IResponse InvoiceQuery(InvoiceQueryRq rq)
@@ -450,21 +450,21 @@ namespace QuickBooksStandIn
             List<TxnRecord> found;
             if (rq.TxnIds.Count > 0)
             {
-                found = rq.TxnIds.Items.Select(id => _c.Invoices.FirstOrDefault(i => i.TxnID == id)).Where(i => i != null).ToList();
+                found = rq.TxnIds.Items.Select(id => _company.Invoices.FirstOrDefault(i => i.TxnID == id)).Where(i => i != null).ToList();
                 if (found.Count == 0) return NotFound(type, rq.TxnIds.GetAt(0));
             }
             else
             {
-                found = _c.Invoices.ToList();
+                found = _company.Invoices.ToList();
                 if (found.Count == 0) return NoMatch(type);
             }
-            return Ok(type, new InvoiceRetList(found.Select(i => (IInvoiceRet)InvoiceRet(i, withLinks, _c))));
+            return Ok(type, new InvoiceRetList(found.Select(i => (IInvoiceRet)InvoiceRet(i, withLinks, _company))));
         }
 
         private IResponse TxnVoid(TxnVoidRq rq)
         {
             const ENResponseType type = ENResponseType.rtTxnVoidRs;
-            var invoice = rq.Type.Value == ENTxnVoidType.tvtInvoice ? _c.Invoices.FirstOrDefault(i => i.TxnID == rq.TxnIdField.GetValue()) : null;
+            var invoice = rq.Type.Value == ENTxnVoidType.tvtInvoice ? _company.Invoices.FirstOrDefault(i => i.TxnID == rq.TxnIdField.GetValue()) : null;
             if (invoice == null) return Fail(type, 3120, string.Format("Object \"{0}\" specified in the request cannot be found.", rq.TxnIdField.GetValue()));
             if (invoice.Links.Count > 0) return Fail(type, 3170, string.Format("The invoice \"{0}\" has payments applied and cannot be voided.", invoice.TxnID));
             invoice.Voided = true;
@@ -482,21 +482,21 @@ namespace QuickBooksStandIn
             ListRecord method = null;
             if (rq.PaymentMethod.IsSet)
             {
-                method = _c.PaymentMethods.FirstOrDefault(m => m.ListID == rq.PaymentMethod.ListIdValue || string.Equals(m.Name, rq.PaymentMethod.FullNameValue, StringComparison.OrdinalIgnoreCase));
+                method = _company.PaymentMethods.FirstOrDefault(m => m.ListID == rq.PaymentMethod.ListIdValue || string.Equals(m.Name, rq.PaymentMethod.FullNameValue, StringComparison.OrdinalIgnoreCase));
                 if (method == null) return Fail(type, 3140, string.Format("There is an invalid reference to QuickBooks PaymentMethod \"{0}\" in the ReceivePayment.", RefText(rq.PaymentMethod)));
             }
 
             // Check every application before changing anything.
             foreach (var applied in rq.Applied)
             {
-                var invoice = _c.Invoices.FirstOrDefault(i => i.TxnID == applied.TxnIdField.GetValue());
+                var invoice = _company.Invoices.FirstOrDefault(i => i.TxnID == applied.TxnIdField.GetValue());
                 if (invoice == null || invoice.CustomerListID != customer.ListID) return Fail(type, 3140, string.Format("There is an invalid reference to QuickBooks Invoice \"{0}\" in the ReceivePayment.", applied.TxnIdField.GetValue()));
                 var credit = applied.Credits.Sum(cr => cr.AppliedAmountField.GetValue());
                 var cash = applied.PaymentAmountField.IsSet ? applied.PaymentAmountField.GetValue() : 0;
                 if (Math.Round(cash + credit, 2) > invoice.Balance) return Fail(type, 3210, string.Format("The amount applied to the transaction \"{0}\" exceeds its open balance of {1}.", invoice.TxnID, invoice.Balance.ToString("0.00", CultureInfo.InvariantCulture)));
                 foreach (var cr in applied.Credits)
                 {
-                    var memo = _c.CreditMemos.FirstOrDefault(m => m.TxnID == cr.CreditTxnIdField.GetValue());
+                    var memo = _company.CreditMemos.FirstOrDefault(m => m.TxnID == cr.CreditTxnIdField.GetValue());
                     if (memo == null) return Fail(type, 3140, string.Format("There is an invalid reference to QuickBooks CreditMemo \"{0}\" in the ReceivePayment.", cr.CreditTxnIdField.GetValue()));
                     if (cr.AppliedAmountField.GetValue() > memo.Balance) return Fail(type, 3210, string.Format("The credit applied from \"{0}\" exceeds its remaining credit.", memo.TxnID));
                 }
@@ -504,7 +504,7 @@ namespace QuickBooksStandIn
 
             var payment = new TxnRecord
             {
-                TxnID = _c.NewTxnID(),
+                TxnID = _company.NewTxnID(),
                 CustomerListID = customer.ListID,
                 PaymentMethodListID = method == null ? null : method.ListID,
                 TxnDate = rq.Date.IsSet ? rq.Date.Value : DateTime.Today,
@@ -512,7 +512,7 @@ namespace QuickBooksStandIn
             };
             foreach (var applied in rq.Applied)
             {
-                var invoice = _c.Invoices.First(i => i.TxnID == applied.TxnIdField.GetValue());
+                var invoice = _company.Invoices.First(i => i.TxnID == applied.TxnIdField.GetValue());
                 if (applied.PaymentAmountField.IsSet && applied.PaymentAmountField.GetValue() != 0)
                 {
                     var cash = applied.PaymentAmountField.GetValue();
@@ -522,7 +522,7 @@ namespace QuickBooksStandIn
                 }
                 foreach (var cr in applied.Credits)
                 {
-                    var memo = _c.CreditMemos.First(m => m.TxnID == cr.CreditTxnIdField.GetValue());
+                    var memo = _company.CreditMemos.First(m => m.TxnID == cr.CreditTxnIdField.GetValue());
                     var amount = cr.AppliedAmountField.GetValue();
                     memo.Balance = Math.Round(memo.Balance - amount, 2);
                     invoice.Balance = Math.Round(invoice.Balance - amount, 2);
@@ -530,7 +530,7 @@ namespace QuickBooksStandIn
                     payment.Links.Add(new LinkRecord { TxnID = invoice.TxnID, CreditTxnID = memo.TxnID, CreditAmount = amount });
                 }
             }
-            _c.Payments.Add(payment);
+            _company.Payments.Add(payment);
             Changed = true;
             return Ok(type, new TxnRet(payment.TxnID));
         }
@@ -540,9 +540,9 @@ namespace QuickBooksStandIn
             const ENResponseType type = ENResponseType.rtCreditMemoAddRs;
             var customer = FindCustomer(rq.Customer);
             if (customer == null) return Fail(type, 3140, string.Format("There is an invalid reference to QuickBooks Customer \"{0}\" in the CreditMemo.", RefText(rq.Customer)));
-            var ar = rq.ARAccount.IsSet ? _c.Accounts.FirstOrDefault(a => a.ListID == rq.ARAccount.ListIdValue || string.Equals(a.Name, rq.ARAccount.FullNameValue, StringComparison.OrdinalIgnoreCase)) : DefaultReceivables();
+            var ar = rq.ARAccount.IsSet ? _company.Accounts.FirstOrDefault(a => a.ListID == rq.ARAccount.ListIdValue || string.Equals(a.Name, rq.ARAccount.FullNameValue, StringComparison.OrdinalIgnoreCase)) : DefaultReceivables();
             if (ar == null) return Fail(type, 3140, string.Format("There is an invalid reference to QuickBooks Account \"{0}\" in the CreditMemo.", RefText(rq.ARAccount)));
-            var memo = new TxnRecord { TxnID = _c.NewTxnID(), CustomerListID = customer.ListID, ARAccountListID = ar.ListID, TxnDate = DateTime.Today };
+            var memo = new TxnRecord { TxnID = _company.NewTxnID(), CustomerListID = customer.ListID, ARAccountListID = ar.ListID, TxnDate = DateTime.Today };
             foreach (var line in rq.Lines)
             {
                 var item = FindItem(line.Item);
@@ -550,7 +550,7 @@ namespace QuickBooksStandIn
                 memo.Lines.Add(new LineRecord { ItemListID = item.ListID, Desc = line.DescField.GetValue(), Amount = line.AmountField.GetValue() });
             }
             memo.Total = memo.Balance = Math.Round(memo.Lines.Sum(l => l.Amount), 2);
-            _c.CreditMemos.Add(memo);
+            _company.CreditMemos.Add(memo);
             Changed = true;
             return Ok(type, new TxnRet(memo.TxnID));
         }
@@ -558,7 +558,7 @@ namespace QuickBooksStandIn
         /// <summary>Takes a payment's or credit memo's amounts off the invoices it was applied to.</summary>
         private void Unapply(string txnId)
         {
-            foreach (var invoice in _c.Invoices)
+            foreach (var invoice in _company.Invoices)
             {
                 foreach (var link in invoice.Links.Where(l => l.TxnID == txnId).ToList())
                 {
@@ -574,33 +574,33 @@ namespace QuickBooksStandIn
             var txnId = rq.TxnIdField.GetValue();
             if (rq.Type.Value == ENTxnDelType.tdtReceivePayment)
             {
-                var payment = _c.Payments.FirstOrDefault(p => p.TxnID == txnId);
+                var payment = _company.Payments.FirstOrDefault(p => p.TxnID == txnId);
                 if (payment == null) return Fail(type, 3120, string.Format("Object \"{0}\" specified in the request cannot be found.", txnId));
                 Unapply(payment.TxnID);
                 foreach (var link in payment.Links.Where(l => l.CreditTxnID != null))
                 {
-                    var memo = _c.CreditMemos.FirstOrDefault(m => m.TxnID == link.CreditTxnID);
+                    var memo = _company.CreditMemos.FirstOrDefault(m => m.TxnID == link.CreditTxnID);
                     if (memo != null) memo.Balance = Math.Round(memo.Balance + link.CreditAmount, 2);
-                    var invoice = _c.Invoices.FirstOrDefault(i => i.TxnID == link.TxnID);
+                    var invoice = _company.Invoices.FirstOrDefault(i => i.TxnID == link.TxnID);
                     if (invoice != null)
                     {
                         invoice.Balance = Math.Round(invoice.Balance + link.CreditAmount, 2);
                         invoice.Links.RemoveAll(l => l.TxnID == link.CreditTxnID);
                     }
                 }
-                _c.Payments.Remove(payment);
+                _company.Payments.Remove(payment);
             }
             else if (rq.Type.Value == ENTxnDelType.tdtCreditMemo)
             {
-                var memo = _c.CreditMemos.FirstOrDefault(m => m.TxnID == txnId);
+                var memo = _company.CreditMemos.FirstOrDefault(m => m.TxnID == txnId);
                 if (memo == null) return Fail(type, 3120, string.Format("Object \"{0}\" specified in the request cannot be found.", txnId));
                 Unapply(memo.TxnID);
-                foreach (var payment in _c.Payments.ToList())
+                foreach (var payment in _company.Payments.ToList())
                 {
                     payment.Links.RemoveAll(l => l.CreditTxnID == memo.TxnID);
-                    if (payment.Links.Count == 0 && payment.Total == 0) _c.Payments.Remove(payment);
+                    if (payment.Links.Count == 0 && payment.Total == 0) _company.Payments.Remove(payment);
                 }
-                _c.CreditMemos.Remove(memo);
+                _company.CreditMemos.Remove(memo);
             }
             else
             {
@@ -617,7 +617,7 @@ namespace QuickBooksStandIn
         private IResponse AccountQuery(AccountQueryRq rq)
         {
             const ENResponseType type = ENResponseType.rtAccountQueryRs;
-            var found = _c.Accounts.Where(a => rq.Types.Items.Count == 0 || rq.Types.Items.Contains(a.AccountType)).ToList();
+            var found = _company.Accounts.Where(a => rq.Types.Items.Count == 0 || rq.Types.Items.Contains(a.AccountType)).ToList();
             if (found.Count == 0) return NoMatch(type);
             return Ok(type, new AccountRetList(found.Select(a => (IAccountRet)new AccountRet(a))));
         }
@@ -632,9 +632,9 @@ namespace QuickBooksStandIn
             const ENResponseType type = ENResponseType.rtAccountAddRs;
             if (NameMissing(rq.NameField) || !rq.Type.IsSet) return Fail(type, 3180, "There is a missing element: \"Name\" or \"AccountType\". The account cannot be added.");
             var name = rq.NameField.GetValue();
-            if (_c.Accounts.Any(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase))) return Fail(type, 3100, string.Format("The name \"{0}\" of the list element is already in use.", name));
-            var account = new ListRecord { ListID = _c.NewListID(), Name = name, AccountType = rq.Type.Value };
-            _c.Accounts.Add(account);
+            if (_company.Accounts.Any(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase))) return Fail(type, 3100, string.Format("The name \"{0}\" of the list element is already in use.", name));
+            var account = new ListRecord { ListID = _company.NewListID(), Name = name, AccountType = rq.Type.Value };
+            _company.Accounts.Add(account);
             Changed = true;
             return Ok(type, new AccountRet(account));
         }
@@ -642,7 +642,7 @@ namespace QuickBooksStandIn
         private IResponse PaymentMethodQuery(PaymentMethodQueryRq rq)
         {
             const ENResponseType type = ENResponseType.rtPaymentMethodQueryRs;
-            var found = _c.PaymentMethods.Where(m => rq.Filter.Matches(m.Name)).ToList();
+            var found = _company.PaymentMethods.Where(m => rq.Filter.Matches(m.Name)).ToList();
             return found.Count == 0 ? NoMatch(type) : Ok(type, new PaymentMethodRetList(found.Select(m => (IPaymentMethodRet)new PaymentMethodRet(m))));
         }
 
@@ -651,8 +651,8 @@ namespace QuickBooksStandIn
             const ENResponseType type = ENResponseType.rtPaymentMethodAddRs;
             if (NameMissing(rq.NameField)) return Fail(type, 3180, "There is a missing element: \"Name\". The payment method cannot be added.");
             var name = rq.NameField.GetValue();
-            if (_c.PaymentMethods.Any(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase))) return Fail(type, 3100, string.Format("The name \"{0}\" of the list element is already in use.", name));
-            _c.PaymentMethods.Add(new ListRecord { ListID = _c.NewListID(), Name = name });
+            if (_company.PaymentMethods.Any(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase))) return Fail(type, 3100, string.Format("The name \"{0}\" of the list element is already in use.", name));
+            _company.PaymentMethods.Add(new ListRecord { ListID = _company.NewListID(), Name = name });
             Changed = true;
             return Ok(type, null);
         }
@@ -660,7 +660,7 @@ namespace QuickBooksStandIn
         private IResponse ItemServiceQuery(ItemServiceQueryRq rq)
         {
             const ENResponseType type = ENResponseType.rtItemServiceQueryRs;
-            var found = _c.ServiceItems.Where(i => rq.Filter.Matches(i.Name)).ToList();
+            var found = _company.ServiceItems.Where(i => rq.Filter.Matches(i.Name)).ToList();
             if (found.Count == 0) return NoMatch(type);
             return Ok(type, new ItemServiceRetList(found.Select(i => (IItemServiceRet)new ItemServiceRet(i))));
         }
@@ -670,11 +670,11 @@ namespace QuickBooksStandIn
             const ENResponseType type = ENResponseType.rtItemServiceAddRs;
             if (NameMissing(rq.NameField)) return Fail(type, 3180, "There is a missing element: \"Name\". The item cannot be added.");
             var name = rq.NameField.GetValue();
-            if (_c.ServiceItems.Any(i => string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase))) return Fail(type, 3100, string.Format("The name \"{0}\" of the list element is already in use.", name));
-            var account = _c.Accounts.FirstOrDefault(a => a.ListID == rq.Account.ListIdValue || string.Equals(a.Name, rq.Account.FullNameValue, StringComparison.OrdinalIgnoreCase));
+            if (_company.ServiceItems.Any(i => string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase))) return Fail(type, 3100, string.Format("The name \"{0}\" of the list element is already in use.", name));
+            var account = _company.Accounts.FirstOrDefault(a => a.ListID == rq.Account.ListIdValue || string.Equals(a.Name, rq.Account.FullNameValue, StringComparison.OrdinalIgnoreCase));
             if (account == null) return Fail(type, 3140, string.Format("There is an invalid reference to QuickBooks Account \"{0}\" in the ItemService.", RefText(rq.Account)));
-            var item = new ListRecord { ListID = _c.NewListID(), Name = name, Desc = rq.DescField.GetValue(), Price = rq.PriceField.GetValue(), AccountListID = account.ListID };
-            _c.ServiceItems.Add(item);
+            var item = new ListRecord { ListID = _company.NewListID(), Name = name, Desc = rq.DescField.GetValue(), Price = rq.PriceField.GetValue(), AccountListID = account.ListID };
+            _company.ServiceItems.Add(item);
             Changed = true;
             return Ok(type, new ItemServiceRet(item));
         }
