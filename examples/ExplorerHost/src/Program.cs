@@ -64,14 +64,14 @@ namespace ExplorerHost
 
             using (var user = new User(output))
             {
-                // J1: what the installer's regasm does (for the product tried: the other one need not be installed).
+                // What the installer's regasm does (for the product tried: the other one need not be installed).
                 explorer.Register(workbench ? typeof(WorkbenchFolderItemPresenter).Assembly : typeof(OrionFolderItemPresenter).Assembly, typeof(MellaLorOffline).Assembly);
                 var clsid = new Guid(workbench ? Constants.WorkbenchRootFolderGuid : Constants.OrionRootFolderGuid);
                 var roots = explorer.RootsUnderMyComputer();
                 output.WriteLine("my computer lists {0}", string.Join(", ", roots.Select(g => g.ToString("B"))));
                 Result("register", roots.Contains(clsid));
 
-                // J2: Explorer creates the root by its class id and shows it; the root carries the
+                // Explorer creates the root by its class id and shows it; the root carries the
                 // error overlay until the agent is there.
                 var root = explorer.CreateRoot(clsid);
                 var until = DateTime.Now + wait;
@@ -84,7 +84,7 @@ namespace ExplorerHost
                 explorer.ShowRoot(root);
                 Result("show root", Overlay(root) != OverlayIconType.Error);
 
-                // J3: browse the root and down to a folder that takes files.
+                // Browse the root and down to a folder that takes files.
                 var names = new List<string>();
                 var work = options.ContainsKey("folder")
                                ? Walk(explorer, root, options["folder"].Split('/', '\\').Where(n => n.Length > 0), names)
@@ -98,7 +98,7 @@ namespace ExplorerHost
 
                 var items = explorer.Browse(work);
 
-                // J4: open a file (download, then the desktop's opener).
+                // Open a file (download, then the desktop's opener).
                 var file = items.OfType<FileItemPresenter>().FirstOrDefault();
                 if (file != null)
                 {
@@ -106,7 +106,7 @@ namespace ExplorerHost
                     Result("open", File.Exists(file.Model.FullPath));
                 }
 
-                // J6: drop a local file onto the folder; the agent uploads it and the folder asks
+                // Drop a local file onto the folder; the agent uploads it and the folder asks
                 // for its view to be refreshed.
                 var stamp = DateTime.Now.ToString("yyyyMMdd-HHmmss");
                 var scratch = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ExplorerHost", stamp)).FullName;
@@ -117,7 +117,7 @@ namespace ExplorerHost
                 var uploaded = Find(explorer.Browse(work), Path.GetFileName(dropped));
                 Result("drop upload", effect != DragDropEffects.None && uploaded != null);
 
-                // J8: rename is refused with a message.
+                // Rename is refused with a message.
                 if (uploaded != null || file != null)
                 {
                     user.MessageBoxAnswer = "OK";
@@ -125,7 +125,7 @@ namespace ExplorerHost
                     Result("rename refused", !renamed);
                 }
 
-                // J7: delete the uploaded file (the confirmation is answered Yes).
+                // Delete the uploaded file (the confirmation is answered Yes).
                 if (uploaded != null)
                 {
                     user.MessageBoxAnswer = "Yes";
@@ -133,7 +133,7 @@ namespace ExplorerHost
                     Result("delete", Find(explorer.Browse(work), uploaded.GetDisplayName()) == null);
                 }
 
-                // J14: Send To the product, picking the folder in the dialog.
+                // Send To the product, picking the folder in the dialog.
                 var sendToType = workbench ? typeof(WorkbenchSendTo) : typeof(OrionSendTo);
                 var caption = explorer.SendToCaption(sendToType);
                 user.FolderToPick = string.Join("\\", new[] { caption }.Concat(names));
@@ -143,7 +143,7 @@ namespace ExplorerHost
                 explorer.WaitForRefresh(work, wait);
                 Result("send to", Find(explorer.Browse(work), Path.GetFileName(sent)) != null);
 
-                // J15: the overlay handler, asked for the system drive and the folders shown.
+                // The overlay handler, asked for the system drive and the folders shown.
                 explorer.Overlays(typeof(MellaLorOffline), "C:\\", ((FolderItemPresenter)root).Model.FullPath, ((FolderItemPresenter)work).Model.FullPath);
 
                 explorer.CloseView(work);

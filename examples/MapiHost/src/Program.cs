@@ -56,19 +56,19 @@ namespace MapiHost
                 Output.WriteLine("answering the agent's sign-on request");
             }
 
-            // J1: Outlook loads the provider, which creates the loader through COM and opens the product.
+            // Outlook loads the provider, which creates the loader through COM and opens the product.
             provider.Open(product);
             Output.WriteLine("opened the store of {0}", product);
             var store = provider.Store;
             var named = provider.Named;
             Result("open", store != null);
 
-            // J11: the named properties of an appointment, resolved as Outlook resolves them.
+            // The named properties of an appointment, resolved as Outlook resolves them.
             Output.WriteLine("named properties: start 0x{0:X8}, end 0x{1:X8}, recur 0x{2:X8}, reminder set 0x{3:X8}, matter 0x{4:X8}",
                              named.StartWhole, named.EndWhole, named.Recur, named.ReminderSet, named.MatterId);
             Result("named properties", named.StartWhole != 0 && named.ReminderSet != 0 && named.MatterId != 0);
 
-            // J2: the folders of the store.
+            // The folders of the store.
             foreach (var folder in store.GetAllSpecialFolderIDs())
             {
                 var properties = provider.Properties(folder.GetID());
@@ -79,7 +79,7 @@ namespace MapiHost
             Output.WriteLine("the root holds: {0}", string.Join(", ", rootRows.Select(r => Text(r, Tags.PR_DISPLAY_NAME_W))));
             Result("walk", rootRows.Count > 0);
 
-            // J3: the calendar folders come with the agent's connection.
+            // The calendar folders come with the agent's connection.
             Output.WriteLine("waiting for the calendar folder (the agent must be signed on)");
             var calendar = provider.WaitForCalendarFolder(wait);
             Result("calendar folder", calendar != null);
@@ -96,7 +96,7 @@ namespace MapiHost
             var ipmRows = NativeProvider.Rows(store.GetItemHeirarchyTable(ipmRoot.GetID()));
             Output.WriteLine("the IPM root holds: {0}", string.Join(", ", ipmRows.Select(r => Text(r, Tags.PR_DISPLAY_NAME_W))));
 
-            // J4: the contents table and an event's properties.
+            // The contents table and an event's properties.
             var rows = provider.Contents(folderId);
             foreach (var row in rows)
             {
@@ -119,7 +119,7 @@ namespace MapiHost
                 Result("event properties", properties.Count > 0 && Equals(properties[Tags.PR_ENTRYID] as byte[], id));
             }
 
-            // J5: a new appointment with a reminder, saved as Outlook saves it.
+            // A new appointment with a reminder, saved as Outlook saves it.
             var stamp = DateTime.Now.ToString("yyyyMMdd-HHmmss");
             var subject = "MapiHost appointment " + stamp;
             var start = DateTime.Today.AddDays(1).AddHours(10);
@@ -140,14 +140,14 @@ namespace MapiHost
                 return Finish(provider);
             }
 
-            // J4 (reminders): the reminder folder lists events with a reminder.
+            // The reminder folder lists events with a reminder.
             var reminders = store.GetSpecialFolderID(SpecialFolderType.Reminder);
             var reminderRows = provider.Contents(reminders.GetID());
             Output.WriteLine("the reminder folder lists {0} events", reminderRows.Count);
             Result("reminder", reminderRows.Any(r => Equals(r[Tags.PR_ENTRYID] as byte[], created)) &&
                                Equals(createdProperties[named.ReminderSet], true));
 
-            // J5: change the subject and the place.
+            // Change the subject and the place.
             var changedSubject = subject + " (changed)";
             var changes = new Dictionary<uint, object>
             {
@@ -165,12 +165,12 @@ namespace MapiHost
             Result("change", changedProperties != null && Text(changedProperties, Tags.PR_SUBJECT_W) == changedSubject &&
                              Text(changedProperties, named.Location) == "Room 2");
 
-            // J5: delete it.
+            // Delete it.
             var deleted = store.DeleteItem(changed ?? created);
             Output.WriteLine("DeleteItem gave {0}", deleted);
             Result("delete", deleted && !provider.Contents(folderId).Any(r => Equals(r[Tags.PR_ENTRYID] as byte[], changed ?? created)));
 
-            // J10: what the store told the provider meanwhile (sent in batches a second apart).
+            // What the store told the provider meanwhile (sent in batches a second apart).
             provider.WaitForNotification(n => n.Type == NotificationType.ItemDeleted, since, TimeSpan.FromSeconds(5));
             var notifications = provider.Notifications.Where(n => n.Received >= since).ToList();
             foreach (var notification in notifications)
