@@ -120,16 +120,16 @@ namespace QuickBooksStandIn
         /// <summary>What a new company file holds: a chart of accounts without an income account, two payment methods, a sample customer with a job and a vendor.</summary>
         public static CompanyFile CreateSample()
         {
-            var c = new CompanyFile();
-            c.Accounts.Add(new ListRecord { ListID = c.NewListID(), Name = "Accounts Receivable", AccountType = ENAccountType.atAccountsReceivable });
-            c.Accounts.Add(new ListRecord { ListID = c.NewListID(), Name = "Checking", AccountType = ENAccountType.atBank });
-            c.PaymentMethods.Add(new ListRecord { ListID = c.NewListID(), Name = "Cash" });
-            c.PaymentMethods.Add(new ListRecord { ListID = c.NewListID(), Name = "Check" });
-            var sample = new NameRecord { ListID = c.NewListID(), EditSequence = c.NewEditSequence(), Name = "Sample Client", CompanyName = "Sample Client" };
-            c.Names.Add(sample);
-            c.Names.Add(new NameRecord { ListID = c.NewListID(), EditSequence = c.NewEditSequence(), Name = "Lease", ParentListID = sample.ListID, JobStatus = ENJobStatus.jsInProgress });
-            c.Names.Add(new NameRecord { ListID = c.NewListID(), EditSequence = c.NewEditSequence(), Name = "Paper Supplies", Kind = "Vendor", CompanyName = "Paper Supplies" });
-            return c;
+            var company = new CompanyFile();
+            company.Accounts.Add(new ListRecord { ListID = company.NewListID(), Name = "Accounts Receivable", AccountType = ENAccountType.atAccountsReceivable });
+            company.Accounts.Add(new ListRecord { ListID = company.NewListID(), Name = "Checking", AccountType = ENAccountType.atBank });
+            company.PaymentMethods.Add(new ListRecord { ListID = company.NewListID(), Name = "Cash" });
+            company.PaymentMethods.Add(new ListRecord { ListID = company.NewListID(), Name = "Check" });
+            var sample = new NameRecord { ListID = company.NewListID(), EditSequence = company.NewEditSequence(), Name = "Sample Client", CompanyName = "Sample Client" };
+            company.Names.Add(sample);
+            company.Names.Add(new NameRecord { ListID = company.NewListID(), EditSequence = company.NewEditSequence(), Name = "Lease", ParentListID = sample.ListID, JobStatus = ENJobStatus.jsInProgress });
+            company.Names.Add(new NameRecord { ListID = company.NewListID(), EditSequence = company.NewEditSequence(), Name = "Paper Supplies", Kind = "Vendor", CompanyName = "Paper Supplies" });
+            return company;
         }
 
         public static CompanyFile Load(string path)
@@ -403,9 +403,9 @@ namespace QuickBooksStandIn
             return ar;
         }
 
-        private static InvoiceRet InvoiceRet(TxnRecord invoice, bool withLinks, CompanyFile c)
+        private static InvoiceRet InvoiceRet(TxnRecord invoice, bool withLinks, CompanyFile company)
         {
-            var ar = c.Accounts.FirstOrDefault(a => a.ListID == invoice.ARAccountListID);
+            var ar = company.Accounts.FirstOrDefault(a => a.ListID == invoice.ARAccountListID);
             return new InvoiceRet
             {
                 TxnID = QBId.Of(invoice.TxnID),
