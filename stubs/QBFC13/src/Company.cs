@@ -300,22 +300,22 @@ namespace QuickBooksStandIn
             if (field.IsSet) set(field.GetValue().Length == 0 ? null : field.GetValue());
         }
 
-        private static void ApplyFields(CustomerFieldsRq rq, NameRecord r)
+        private static void ApplyFields(CustomerFieldsRq rq, NameRecord customer)
         {
-            Apply(rq.Company, v => r.CompanyName = v);
-            Apply(rq.Salutation_, v => r.Salutation = v);
-            Apply(rq.First, v => r.FirstName = v);
-            Apply(rq.Middle, v => r.MiddleName = v);
-            Apply(rq.Last, v => r.LastName = v);
-            Apply((QBString)rq.Bill.Addr1, v => r.Addr1 = v);
-            Apply((QBString)rq.Bill.Addr2, v => r.Addr2 = v);
-            Apply((QBString)rq.Bill.Addr3, v => r.Addr3 = v);
-            Apply((QBString)rq.Bill.City, v => r.City = v);
-            Apply((QBString)rq.Bill.State, v => r.State = v);
-            Apply((QBString)rq.Bill.PostalCode, v => r.PostalCode = v);
-            Apply((QBString)rq.Bill.Country, v => r.Country = v);
-            Apply(rq.PhoneField, v => r.Phone = v);
-            Apply(rq.EmailField, v => r.Email = v);
+            Apply(rq.Company, v => customer.CompanyName = v);
+            Apply(rq.Salutation_, v => customer.Salutation = v);
+            Apply(rq.First, v => customer.FirstName = v);
+            Apply(rq.Middle, v => customer.MiddleName = v);
+            Apply(rq.Last, v => customer.LastName = v);
+            Apply((QBString)rq.Bill.Addr1, v => customer.Addr1 = v);
+            Apply((QBString)rq.Bill.Addr2, v => customer.Addr2 = v);
+            Apply((QBString)rq.Bill.Addr3, v => customer.Addr3 = v);
+            Apply((QBString)rq.Bill.City, v => customer.City = v);
+            Apply((QBString)rq.Bill.State, v => customer.State = v);
+            Apply((QBString)rq.Bill.PostalCode, v => customer.PostalCode = v);
+            Apply((QBString)rq.Bill.Country, v => customer.Country = v);
+            Apply(rq.PhoneField, v => customer.Phone = v);
+            Apply(rq.EmailField, v => customer.Email = v);
         }
 
         private IResponse CustomerAdd(CustomerAddRq rq)

@@ -79,26 +79,26 @@ namespace QBFC13Lib
 
     internal sealed class CustomerRet : ICustomerRet
     {
-        public CustomerRet(QuickBooksStandIn.NameRecord r, QuickBooksStandIn.CompanyFile company)
+        public CustomerRet(QuickBooksStandIn.NameRecord customer, QuickBooksStandIn.CompanyFile company)
         {
-            ListID = QBId.Of(r.ListID);
-            EditSequence = QBString.Of(r.EditSequence);
-            Name = QBString.Of(r.Name);
-            var parent = company.FindName(r.ParentListID);
+            ListID = QBId.Of(customer.ListID);
+            EditSequence = QBString.Of(customer.EditSequence);
+            Name = QBString.Of(customer.Name);
+            var parent = company.FindName(customer.ParentListID);
             ParentRef = parent == null ? null : new BaseRef(parent.ListID, company.FullName(parent));
-            CompanyName = QBString.Of(r.CompanyName);
-            Salutation = QBString.Of(r.Salutation);
-            FirstName = QBString.Of(r.FirstName);
-            MiddleName = QBString.Of(r.MiddleName);
-            LastName = QBString.Of(r.LastName);
-            Suffix = QBString.Of(r.Suffix);
-            if (new[] { r.Addr1, r.Addr2, r.Addr3, r.City, r.State, r.PostalCode, r.Country }.Any(v => v != null))
+            CompanyName = QBString.Of(customer.CompanyName);
+            Salutation = QBString.Of(customer.Salutation);
+            FirstName = QBString.Of(customer.FirstName);
+            MiddleName = QBString.Of(customer.MiddleName);
+            LastName = QBString.Of(customer.LastName);
+            Suffix = QBString.Of(customer.Suffix);
+            if (new[] { customer.Addr1, customer.Addr2, customer.Addr3, customer.City, customer.State, customer.PostalCode, customer.Country }.Any(v => v != null))
             {
-                BillAddress = new Address(r.Addr1, r.Addr2, r.Addr3, r.City, r.State, r.PostalCode, r.Country);
+                BillAddress = new Address(customer.Addr1, customer.Addr2, customer.Addr3, customer.City, customer.State, customer.PostalCode, customer.Country);
             }
-            Phone = QBString.Of(r.Phone);
-            Email = QBString.Of(r.Email);
-            JobStatus = r.JobStatus.HasValue ? new QBJobStatusField(r.JobStatus.Value) : null;
+            Phone = QBString.Of(customer.Phone);
+            Email = QBString.Of(customer.Email);
+            JobStatus = customer.JobStatus.HasValue ? new QBJobStatusField(customer.JobStatus.Value) : null;
         }
 
         public IQBIDType ListID { get; private set; }
