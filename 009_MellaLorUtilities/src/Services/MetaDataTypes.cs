@@ -1,341 +1,83 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Xml.Serialization;
+using MellaLor.Utilities.ElvoLix;
+using MellaLor.Utilities.ElvoLix.Calendar;
+using MellaLor.Utilities.ElvoLix.Files;
+using MellaLor.Utilities.ElvoLix.Notifications;
+using MellaLor.Utilities.ElvoLix.Resources;
+using MellaLor.Utilities.ElvoLix.TimeAndBilling;
+using MellaLor.Utilities.Jabber.Messages;
+using MellaLor.Utilities.ElvoLix.ResourceMapping;
 
 namespace MellaLor.Utilities.Services
 {
-    public class ContentAttributes
-    {
-        public DateTime LastWriteTime;
-    }
-
-    /// <summary>
-    /// This class contains information related to 
-    /// the metadata of all the folders and files
-    /// in either an ADC or a SOL institution. The
-    /// class provides a generic implementation that
-    /// would suite the requirements of both either.
-    /// </summary>
+    // Do not use numbers above 0x80000000
     [Serializable]
-    public class FolderContentMetaData
+    [Flags]
+    public enum MetaDataTypes
     {
+        Folder = 0x01,
+        File = 0x02,
+        AllowDrop = 0x04,
         /// <summary>
-        /// A list of all the files that were present in the 
-        /// the folder being inspected
+        /// Composite values carry the Folder bit, and some carry AllowDrop as well. For example,
+        /// Matter is 0x10 | 0x01 | 0x04 = 0x15, so a Folder bit test matches it.
         /// </summary>
-        public List<AdcFile> Files { get; set; }
-
+        Client = 0x8 | Folder,
+        Matter = 0x10 | Folder | AllowDrop,
+        Subfolder = 0x20 | Folder | AllowDrop,
+        ContactFolder = 0x40 | Folder | AllowDrop,
+        MatterDocuments = 0x80 | Folder,
         /// <summary>
-        /// A list of all the folders that were present in the 
-        /// the folder being inspected
+        /// An alias with the same value as MatterDocuments, 0x81, so the two cannot be told apart.
         /// </summary>
-        public List<AdcFolder> Folders { get; set; }
+        AllMatterDocuments = MatterDocuments,
+        Library = 0x100 | Folder | AllowDrop,
+        Closed = 0x200 | Folder,
+        MatterStatus = 0x400 | Folder,
+        MyDocuments = 0x800 | Folder | AllowDrop,
+        StdFile = 0x1000 | File,
+        Email = File | 0x02000,
+        MatterAlphabetGroup = 0x4001,
+        RecentMatters = 0xA711,
+        Matter_Client_Title = 0x8001,
 
+        CalendarFolder = 0x10001,
+
+        None = 0,
         /// <summary>
-        /// A list of all the emails that were present in the 
-        /// the folder being inspected
+        /// A flag bit: files in a folder whose type carries it are synchronised with the service.
         /// </summary>
-        public List<AdcEmail> Emails { get; set; }
-
-        public String ResourceUri { get; set; }
-
-        public String ResourcePath { get; set; }
-
-        public FolderContentMetaData()
-        {
-            Files = new List<AdcFile>();
-            Folders = new List<AdcFolder>();
-            Emails = new List<AdcEmail>();
-        }
-    }
-
-    /// <summary>
-    /// Contains details related to an ADC item. An 
-    /// item would adhere to the format of the ADC 
-    /// resource item from the resource tree that
-    /// would've been returned by the sender.
-    /// </summary>
-    [Serializable]
-    public class AdcItem
-    {
-        public String Name { get; set; }
-
-        public DateTime LastModifiedTime { get; set; }
-
-        public DateTime CreateTime { get; set; }
-
-        public String Permissions { get; set; }
-
-        public MetaDataTypes Type { get; set; }
-
-        public FileAttributes Attributes { get; set; }
-
-        public String ResourceRawURI { get; set; }
-
-        public String ResourceURI { get; set; }
-
-        public string SuppressedParent { get; set; }
-
-        public AdcItem()
-        {
-            SuppressedParent = string.Empty;
-        }
+        Sync = 0x20000,
+        Recent = 0x40000 | Folder | AllowDrop | Sync,
+        Document = StdFile,
 
         /// <summary>
-        /// Returns null for non-collections without building an item.
+        /// Further folder kinds are numbered in bits 22 and up (kind &lt;&lt; 22), so they never
+        /// collide with the flag bits below them.
         /// </summary>
-        public static AdcFolder CreateAdcFolder(Resource res)
-        {
-            if (!res.IsCollection)
-            {
-                return null;
-            }
-            return CreateAdcItem(res) as AdcFolder;
-        }
+        Backup = (1 << 22) | Folder,
+        VersionHistory = (2 << 22) | Folder,
+        MetaData = (3 << 22) | Folder,
+        CaseFolder = (4 << 22) | Folder | AllowDrop,
+        CaseBackupFolder = (5 << 22) | Folder,
+        IndividualTaxFolder = (6 << 22) | Folder | AllowDrop,
+        IndividualTaxBackupFolder = (7 << 22) | Folder,
+        BusinessTaxFolder = (8 << 22) | Folder | AllowDrop,
+        BusinessTaxBackupFolder = (9 << 22) | Folder,
+        ExchangeFolder = (10 << 22) | Folder | AllowDrop,
+        CaseAndTaxFolder = (11 << 22) | Folder | AllowDrop,
+        ApplicationFolder = (12 << 22) | Folder,
+        DAVOrionCaseFolder = (13 << 22) | Folder | AllowDrop,
+        DAVOrionDefaultFolder = (14 << 22) | Folder | AllowDrop,
+        DAVSafeBoxDefaultFolder = (15 << 22) | Folder | AllowDrop,
+        DAVOrionWorkSpaceFolder = (16 << 22) | Folder | AllowDrop,
+        DAVExpertExpertFolder = (17 << 22) | Folder | AllowDrop,
+        DAVOrionSafeBoxCategory = (18 << 22) | Folder,
+        DAVOrionGenericCaseFolder = (19 << 22) | Folder | AllowDrop,
+        DAVLitigationCaseFolder = (20 << 22) | Folder | AllowDrop,
+        DAVLitigationDefaultFolder = (21 << 22) | Folder | AllowDrop,
+        DAVOrionCaseDisabled = (22 << 22) | Folder,
+        DAVOrionCaseRoot = (23 << 22) | Folder,
 
-        /// <summary>
-        /// Returns null for any non-collection whose type is neither Email nor StdFile, so callers
-        /// must expect null.
-        /// </summary>
-        public static AdcItem CreateAdcItem(Resource res)
-        {
-            // Converting the properties from the resource item to return class' value
-            string createDate = res.Properties.PropOrNull("originalcreationdate");
-            if (string.IsNullOrWhiteSpace(createDate))
-            {
-                createDate = res.Properties.PropOrNull("creationdate");
-            }
-
-            DateTime CreateTime = Helpers.ADCConversions.ParseDateTime(createDate);
-
-            string modifiedDate = res.Properties.PropOrNull("originalmodificationdate");
-            if (string.IsNullOrWhiteSpace(modifiedDate))
-            {
-                modifiedDate = res.Properties.PropOrNull("getlastmodified");
-            }
-            DateTime LastModifiedTime = Helpers.ADCConversions.ParseDateTime(modifiedDate);
-            if (res.IsCollection)
-            {
-                // Folders always get the permission string "rwmd"; a folder counts as connected
-                // unless its ClientDisconnected property is exactly "true".
-                return new AdcFolder
-                {
-                    CreateTime = CreateTime,
-
-                    LastModifiedTime = LastModifiedTime,
-
-                    Name = res.DisplayName,
-
-                    Permissions = "rwmd",
-
-                    Type = res.MetaDataType,
-
-                    ResourceRawURI = res.RawUrl,
-
-                    ResourceURI =  res.Uri,
-
-                    IsConnected = res.Properties.PropOrNull("ClientDisconnected") != "true",
-                    SuppressedParent = res.SuppressedParent
-                };
-            }
-            else
-            {
-                if (res.MetaDataType == MetaDataTypes.Email)
-                {
-                    return new AdcEmail
-                    {
-                        Subject = res.Properties.PropOrNull("emailsubject"),
-
-                        Sender = res.Properties.PropOrNull("emailfrom"),
-
-                        Receiver = res.Properties.PropOrNull("emailto"),
-
-                        Guid = System.Guid.NewGuid().ToString(),
-
-                        To = res.Properties.PropOrNull("emailto"),
-
-                        From = res.Properties.PropOrNull("emailfrom"),
-
-                        Text = res.Properties.PropOrNull("displayname"),
-
-                        Description = res.Properties.PropOrNull("documenttype"),
-
-                        Unread = res.Properties.PropOrNull("emailunread"),
-
-                        CreateTime = CreateTime,
-
-                        LastModifiedTime = LastModifiedTime,
-
-                        Name = res.DisplayName,
-
-                        Size = long.Parse(res.Properties.PropOrNull("getcontentlength")),
-
-                        Permissions = "rwmd",
-
-                        Type = MetaDataTypes.Email,
-
-                        ResourceURI = res.Uri,
-
-                        ResourceRawURI = res.RawUrl,
-                        SuppressedParent = res.SuppressedParent,
-                        VersionHistoryUri = res.Properties.PropOrNull("versionHistoryUri")
-                    };
-                }
-                else if (res.MetaDataType == MetaDataTypes.StdFile)
-                {
-                    // Plain files get "rwm" while emails and folders get "rwmd".
-                    return new AdcFile
-                    {
-                        CreateTime = CreateTime,
-
-                        LastModifiedTime = LastModifiedTime,
-
-                        Name = res.DisplayName,
-
-                        Size = long.Parse(res.Properties.PropOrNull("getcontentlength")),
-
-                        Permissions = "rwm",
-
-                        Type = MetaDataTypes.StdFile,
-
-                        ResourceURI = res.Uri,
-
-                        ResourceRawURI = res.RawUrl,
-                        SuppressedParent = res.SuppressedParent,
-                        VersionHistoryUri = res.Properties.PropOrNull("versionHistoryUri")
-                    };
-                }
-            }
-            return null;
-        }
-    }
-
-    /// <summary>
-    /// A Class to encapsulate the ADC File item. It 
-    /// would've preferably been to make a direct to instance
-    /// of the <see cref="Resource"/> class, but this 
-    /// implementation is more effective in the sense that 
-    /// it also has additional XML serialization.
-    /// 
-    /// <remarks>
-    /// Do be aware that the xml Serializer class
-    /// might fail to serialize/deserialize the member 
-    /// datatpe <see cref="DateTime"/> hence expect
-    /// XML serialization exceptions.
-    /// </remarks>
-    /// </summary>
-    [XmlInclude(typeof(AdcEmail))]
-    public class AdcFile : AdcItem
-    {
-        #region Constructor
-
-        /// <summary>
-        /// Default Constructor.
-        /// </summary>
-        public AdcFile()
-        {
-            // Attributes is set here so XML-deserialized files also report Normal without the
-            // value being stored.
-            Attributes = FileAttributes.Normal;
-        }
-
-        #endregion Constructor
-
-        #region Properties
-
-        /// <summary>
-        /// Gets or Sets the Size of ADC File.
-        /// </summary>
-        public Int64 Size { get; set; }
-
-        /// <summary>
-        /// Gets or Sets the data of ADC File.
-        /// </summary>
-        public String Data { get; set; }
-
-        public string VersionHistoryUri { get; set; }
-
-        #endregion Properties
-    }
-
-    /// <summary>
-    /// Class version of File Base Class that encapsulates the ADC email 
-    /// file item.
-    /// 
-    /// <remarks>
-    /// Do be aware that the xml Serializer class
-    /// might fail to serialize/deserialize the member 
-    /// datatpe <see cref="DateTime"/> hence expect
-    /// XML serialization exceptions.
-    /// </remarks>
-    /// </summary>
-    [Serializable]
-    public class AdcEmail : AdcFile
-    {
-        #region Properties
-
-        /// <summary>
-        /// Gets or sets the value of an Email's Subject Line.
-        /// </summary>
-        public string Subject { get; set; }
-
-        /// <summary>
-        /// Gets or sets sender of an email.
-        /// </summary>
-        public string Sender { get; set; }
-
-        /// <summary>
-        /// Gets or Sets the list of all the recievers of the email.
-        /// </summary>
-        public string Receiver { get; set; }
-
-        /// <summary>
-        /// Gets or Sets the Email Guid
-        /// </summary>
-        public string Guid { get; set; }
-
-        public string To { get; set; }
-
-        public string From { get; set; }
-
-        public string Text { get; set; }
-
-        public string Description { get; set; }
-
-        public string Unread { get; set; }
-
-        #endregion Properties
-    }
-
-    /// <summary>
-    /// A Class that encapsulates the ADC Folder item. It
-    /// would've preferably been to make a direct to instance
-    /// of the <see cref="Resource"/> class, but this 
-    /// implementation is more effective in the sense that 
-    /// it also has additional XML serialization.
-    /// </summary>
-    [Serializable]
-    public class AdcFolder : AdcItem
-    {
-        #region Constructor
-
-        /// <summary>
-        /// Default Constructor.
-        /// </summary>
-        public AdcFolder()
-        {
-            // Folders carry both Directory and Normal, which is how they differ from files by
-            // attributes alone.
-            Attributes = System.IO.FileAttributes.Directory | System.IO.FileAttributes.Normal;
-        }
-
-        /// <summary>
-        /// Gets or Sets folder connection status to replictor.
-        /// </summary>
-        public bool IsConnected { get; set; }
-
-        #endregion Constructor
     }
 }
