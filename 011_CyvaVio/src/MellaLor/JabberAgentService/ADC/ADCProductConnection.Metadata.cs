@@ -475,15 +475,15 @@ namespace MellaLor.JabberAgentService.ADC {
                     try
                     {
                         // transform from server structure to client structure
-                        var cndl = response.GetResponse<ActivityList>();
+                        var activityList = response.GetResponse<ActivityList>();
                         // convert to a datum we can communicate outside of Jabber
-                        var act = new ActivitiesGetResponse
+                        var activitiesResponse = new ActivitiesGetResponse
                         {
-                            List = cndl.Activities
+                            List = activityList.Activities
                         };
                         
                         // send back good news
-                        deferred.DoCallbacks(new DeferredResult<ActivitiesGetResponse>(act));
+                        deferred.DoCallbacks(new DeferredResult<ActivitiesGetResponse>(activitiesResponse));
                     }
                     catch (Exception ex)
                     {
@@ -545,24 +545,24 @@ namespace MellaLor.JabberAgentService.ADC {
                     try
                     {
                         // transform from server structure to client structure
-                        var cndl = response.GetResponse<CreateNewTimerDataList>();
+                        var timerDataList = response.GetResponse<CreateNewTimerDataList>();
                         // convert to a datum we can communicate outside of Jabber
-                        var cnd = new TimerDataList(response.StatusCode);
+                        var timers = new TimerDataList(response.StatusCode);
                         // Every timer is built through CreateNewTimer and given the response
                         // status code. If any one item fails, the whole list is replaced by an
                         // empty response in the catch below.
-                        foreach (var item in cndl.CreateNewTimerData)
+                        foreach (var item in timerDataList.CreateNewTimerData)
                         {
-                            cnd.Add(CreateNewTimer(item, new TimerData(response.StatusCode)));
+                            timers.Add(CreateNewTimer(item, new TimerData(response.StatusCode)));
                         }
 
-                        var act = new TimersGetResponse
+                        var timersResponse = new TimersGetResponse
                         {
-                            List = cnd
+                            List = timers
                         };
 
                         // send back good news
-                        deferred.DoCallbacks(new DeferredResult<TimersGetResponse>(act));
+                        deferred.DoCallbacks(new DeferredResult<TimersGetResponse>(timersResponse));
                     }
                     catch (Exception ex)
                     {
