@@ -609,11 +609,11 @@ namespace CyvaVio.Desktop.Agent.ADC
         public Deferred<ADCCollection[]> GetCollections(ADCCollection.ADCCollectionType type)
         {
             // Returns at most one collection, the aggregator-level one created for this type.
-            var reults = _collections.FirstOrDefault(item => item.CollectionType == type);
+            var collection = _collections.FirstOrDefault(item => item.CollectionType == type);
 
-            var newResutl = reults == null ? new ADCCollection[0] : new[] { reults };
+            var collections = collection == null ? new ADCCollection[0] : new[] { collection };
 
-            return Deferred<ADCCollection[]>.Success(newResutl);
+            return Deferred<ADCCollection[]>.Success(collections);
         }
 
         public Deferred<MattersResponse> GetMatters(MattersRequest request)
