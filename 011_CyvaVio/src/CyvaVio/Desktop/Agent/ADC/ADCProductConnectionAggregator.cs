@@ -1042,16 +1042,16 @@ namespace CyvaVio.Desktop.Agent.ADC
             // Splitting on backslash puts the account segment at index 2. For example,
             // "\Docs\Smith\a.pdf" splits into "", "Docs", "Smith", "a.pdf". Removing "Smith" gives
             // "\Docs\a.pdf".
-            List<string> pathslipt = uri.Split(new char[]{'\\'}).ToList();
+            List<string> segments = uri.Split(new char[]{'\\'}).ToList();
 
             // The match ignores case, and only index 2 is checked. A name found deeper in the path
             // is left alone.
-            if (pathslipt.Count() > 2 && pathslipt[2].Equals(providerName,StringComparison.InvariantCultureIgnoreCase))
+            if (segments.Count() > 2 && segments[2].Equals(providerName,StringComparison.InvariantCultureIgnoreCase))
             {
-                pathslipt.RemoveAt(2);
+                segments.RemoveAt(2);
             }
 
-            string lastURI = String.Join("\\", pathslipt);
+            string lastURI = String.Join("\\", segments);
 
             return lastURI;
         }
@@ -1104,18 +1104,18 @@ namespace CyvaVio.Desktop.Agent.ADC
                 return uri;
             }
 
-            List<string> pathslipt = uri.Split(new char[] { '\\' }).ToList();
+            List<string> segments = uri.Split(new char[] { '\\' }).ToList();
 
             // Inserts at index 2 unless the name is already there, so calling it twice does not
             // double the segment. For example, "\Docs\a.pdf" becomes "\Docs\Smith\a.pdf". A path
             // with fewer than three segments also gets the name at index 2. This is the reverse of
             // RemoveProviderName.
-            if (pathslipt.Count() < 3 || !pathslipt[2].Equals(providerName, StringComparison.InvariantCultureIgnoreCase))
+            if (segments.Count() < 3 || !segments[2].Equals(providerName, StringComparison.InvariantCultureIgnoreCase))
             {
-                pathslipt.Insert(2, providerName);
+                segments.Insert(2, providerName);
             }
 
-            string lastURI = String.Join("\\", pathslipt);
+            string lastURI = String.Join("\\", segments);
 
             return lastURI;
         }
