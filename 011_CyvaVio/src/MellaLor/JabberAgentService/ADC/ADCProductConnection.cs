@@ -214,8 +214,7 @@ namespace MellaLor.JabberAgentService.ADC
         /// <returns>The WebServiceCall object</returns>
         public WebServiceCall CreateWebServiceCall()
         {
-            WebServiceCall result = new WebServiceCall(this._cookies, new CookieUpdate(this.CookieUpdater));
-            return result;
+            return new WebServiceCall(this._cookies, new CookieUpdate(this.CookieUpdater));
         }
 
         /// <summary>

@@ -1051,9 +1051,7 @@ namespace CyvaVio.Desktop.Agent.ADC
                 segments.RemoveAt(2);
             }
 
-            string lastURI = String.Join("\\", segments);
-
-            return lastURI;
+            return String.Join("\\", segments);
         }
 
         /// <summary>
@@ -1115,9 +1113,7 @@ namespace CyvaVio.Desktop.Agent.ADC
                 segments.Insert(2, providerName);
             }
 
-            string lastURI = String.Join("\\", segments);
-
-            return lastURI;
+            return String.Join("\\", segments);
         }
 
         public Deferred<CalDavEventsByDateResponse> GetCalendarEventsByDate(CalDavEventsByDateRequest request)
