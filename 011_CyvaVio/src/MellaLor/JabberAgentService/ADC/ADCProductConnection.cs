@@ -92,32 +92,32 @@ namespace MellaLor.JabberAgentService.ADC
             // with the value it saw.
             add
             {
-                ConnectionChanged connectionChanged = this._connectionChanged;
-                ConnectionChanged connectionChanged2;
+                ConnectionChanged current = this._connectionChanged;
+                ConnectionChanged snapshot;
                 do
                 {
-                    connectionChanged2 = connectionChanged;
-                    ConnectionChanged value2 = (ConnectionChanged)Delegate.Combine(connectionChanged2, value);
+                    snapshot = current;
+                    ConnectionChanged updated = (ConnectionChanged)Delegate.Combine(snapshot, value);
                     // CompareExchange returns the value the field held before the call; when that
                     // differs from the snapshot, another subscriber won the race and the combine
                     // is redone on the newer list.
-                    connectionChanged = Interlocked.CompareExchange(ref this._connectionChanged, value2, connectionChanged2);
+                    current = Interlocked.CompareExchange(ref this._connectionChanged, updated, snapshot);
                 }
-                while (connectionChanged != connectionChanged2);
+                while (current != snapshot);
             }
             // Same compare-and-swap loop as add, so a concurrent add and remove cannot lose each
             // other's change.
             remove
             {
-                ConnectionChanged connectionChanged = this._connectionChanged;
-                ConnectionChanged connectionChanged2;
+                ConnectionChanged current = this._connectionChanged;
+                ConnectionChanged snapshot;
                 do
                 {
-                    connectionChanged2 = connectionChanged;
-                    ConnectionChanged value2 = (ConnectionChanged)Delegate.Remove(connectionChanged2, value);
-                    connectionChanged = Interlocked.CompareExchange(ref this._connectionChanged, value2, connectionChanged2);
+                    snapshot = current;
+                    ConnectionChanged updated = (ConnectionChanged)Delegate.Remove(snapshot, value);
+                    current = Interlocked.CompareExchange(ref this._connectionChanged, updated, snapshot);
                 }
-                while (connectionChanged != connectionChanged2);
+                while (current != snapshot);
             }
         }
 
