@@ -258,10 +258,10 @@ namespace MellaLor.JabberAgentService.ADC
 		            response_stream.BeginRead(buffer, 0, buffer.Length,
 		                ar =>
 		                    {
-		                        int num;
+		                        int bytesRead;
 		                        try
 		                        {
-		                            num = response_stream.EndRead(ar);
+		                            bytesRead = response_stream.EndRead(ar);
 		                        }
 		                        catch (Exception e)
 		                        {
@@ -271,7 +271,7 @@ namespace MellaLor.JabberAgentService.ADC
 		                            deferred.DoErrbacks(new DeferredError<CalDavGetResponse>(e));
 		                            return;
 		                        }
-		                        if (num == 0)
+		                        if (bytesRead == 0)
 		                        {
 		                            // Flushes the decoder so a multi-byte UTF-8 sequence left over
 		                            // from the last chunk is written out before the text is built.
@@ -285,7 +285,7 @@ namespace MellaLor.JabberAgentService.ADC
 		                        // The stateful decoder carries any character split across a chunk
 		                        // boundary over to the next read, so plain per-chunk decoding
 		                        // would corrupt it.
-		                        stringBuilder.Append(chars, 0, decoder.GetChars(buffer, 0, num, chars, 0));
+		                        stringBuilder.Append(chars, 0, decoder.GetChars(buffer, 0, bytesRead, chars, 0));
 		                        if (read != null)
 		                        {
 		                            read();
