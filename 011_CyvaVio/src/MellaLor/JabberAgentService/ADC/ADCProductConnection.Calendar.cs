@@ -497,7 +497,6 @@ namespace MellaLor.JabberAgentService.ADC
 
                         davRequestCall.ContentType = "application/xml";
 
-                        //For CHOD-17992
                         davRequestCall.Method = "GET";
                         string query = string.Format("{0}/range?startDate={1}&endDate={2}", this.ResourceToUri(request.ResourcePath).AbsoluteUri, request.StartDate, request.EndDate);
                         davRequestCall.Url = query;
@@ -577,7 +576,6 @@ namespace MellaLor.JabberAgentService.ADC
 
                        davRequestCall.ContentType = "application/xml";
 
-                       //For CHOD-17992
                        davRequestCall.Method = "GET";
                        string query = string.Format("{0}/changes?startDate={1}&endDate={2}&lastModifiedDateTime={3}", this.ResourceToUri(request.ResourcePath).AbsoluteUri, request.StartDate, request.EndDate, request.LastModifiedDateTime);
                        davRequestCall.Url = query;
