@@ -1087,7 +1087,7 @@ namespace MellaLor.QuickBooks
             QBErrorRecovery.CheckErrorRecovery(Logger, sessionManager, RequestType.Query);
 
             itemId = null;
-            // Step 1. Create the message set request object to hold our request
+            // Create the message set request object to hold our request
             IMsgSetRequest requestMsgSet = GetMessageSetRequest();
 
             IItemServiceQuery itemQuery = requestMsgSet.AppendItemServiceQueryRq();
@@ -1181,7 +1181,7 @@ namespace MellaLor.QuickBooks
             customerAddRq.LastName.SafeSetValue("LastName", customer.LastName);
             customerAddRq.Salutation.SafeSetValue("Salutation", customer.Prefix);
 
-            // Step 3.2 Prepare Request: build Add Request for specific type of message request object
+            // Build Add Request for specific type of message request object
             BuildAddressRq(customerAddRq.BillAddress, customer.ShippingAddress);
             // Unlike the other fields, phone and email are set directly, not through SafeSetValue.
             customerAddRq.Phone.SetValue(customer.Phone);
@@ -1329,7 +1329,7 @@ namespace MellaLor.QuickBooks
                 customerModRq.Email.SetValue("");
             }
 
-            // Step 3.2 Prepare Request: build Add Request for specific type of message request object
+            // Build Add Request for specific type of message request object
             ModifyAddressRq(customerModRq.BillAddress, customer.ShippingAddress);
         }
 
