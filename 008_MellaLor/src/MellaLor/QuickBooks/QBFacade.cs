@@ -138,10 +138,10 @@ namespace MellaLor.QuickBooks
             {
                 return null;
             }
-            var cust1 = GetCustomersByDisplayName(Name);
-            if(cust1 != null)
+            var customerRet = GetCustomersByDisplayName(Name);
+            if(customerRet != null)
             {
-                return CreateCustomer(cust1);
+                return CreateCustomer(customerRet);
             }
             else
             {
@@ -711,17 +711,17 @@ namespace MellaLor.QuickBooks
             {
                 return null;
             }
-            var qbResponse2 = responseMsg.ResponseList.GetAt(0);
-            if (qbResponse2.StatusCode != (int)StatusCode.StatusOK)
+            var response = responseMsg.ResponseList.GetAt(0);
+            if (response.StatusCode != (int)StatusCode.StatusOK)
             {
-                Logger.Warn(qbResponse2.StatusMessage);
-                throw new QBException(qbResponse2);
+                Logger.Warn(response.StatusMessage);
+                throw new QBException(response);
             }
 
-            if (qbResponse2.Detail != null
-                && qbResponse2.Type.GetValue() == (short)ENResponseType.rtInvoiceQueryRs)
+            if (response.Detail != null
+                && response.Type.GetValue() == (short)ENResponseType.rtInvoiceQueryRs)
             {
-                var qbInvoiceObj = (IInvoiceRetList)qbResponse2.Detail;
+                var qbInvoiceObj = (IInvoiceRetList)response.Detail;
                 return qbInvoiceObj.Count > 0 ? qbInvoiceObj.GetAt(0).ARAccountRef.ListID.GetValue() : null;
             }
             return null;
@@ -842,9 +842,9 @@ namespace MellaLor.QuickBooks
             }
             QBErrorRecovery.CheckErrorRecovery(Logger, sessionManager, RequestType.Data);
 
-            IMsgSetRequest requestMsgSet1 = GetMessageSetRequest();
+            IMsgSetRequest paymentRequestMsgSet = GetMessageSetRequest();
 
-            IReceivePaymentAdd receiptPaymentAdd = requestMsgSet1.AppendReceivePaymentAddRq();
+            IReceivePaymentAdd receiptPaymentAdd = paymentRequestMsgSet.AppendReceivePaymentAddRq();
             receiptPaymentAdd.CustomerRef.ListID.SetValue(payment.JobId);
             // The payment applies the credit only. No TotalAmount or PaymentAmount is set, so no
             // cash is recorded.
@@ -856,12 +856,12 @@ namespace MellaLor.QuickBooks
             // This links to the credit memo created above. creditTxnID stays null only if the
             // response type was not a credit-memo add.
             credit.CreditTxnID.SetValue(creditTxnID);
-            IMsgSetResponse responseMsgSet1 = sessionManager.DoRequests(requestMsgSet1);
-            if (responseMsgSet1.ResponseList == null)
+            IMsgSetResponse paymentResponseMsgSet = sessionManager.DoRequests(paymentRequestMsgSet);
+            if (paymentResponseMsgSet.ResponseList == null)
             {
                 return payment;
             }
-            var responseReceipt = responseMsgSet1.ResponseList.GetAt(0);
+            var responseReceipt = paymentResponseMsgSet.ResponseList.GetAt(0);
             if (responseReceipt.StatusCode != (int)StatusCode.StatusOK)
             {
                 Logger.Warn(responseReceipt.StatusMessage);
