@@ -194,13 +194,13 @@ namespace MellaLor.SysTray.UI
 			{
 				// Controls.Find matches on control Name and searches all nested controls. The box
 				// is found only if its Name equals the uid.
-				var noitfs = Controls.Find(uid, true);
-				if (noitfs.Length == 0)
+				var matches = Controls.Find(uid, true);
+				if (matches.Length == 0)
 				{
 					LockWindowUpdate(IntPtr.Zero);
 					return;
 				}
-				var upBox = noitfs[0] as UploadBox;
+				var upBox = matches[0] as UploadBox;
 				if (progressType == ProgressInformation.ProgressType.Success)
 				{
 					upBox.ItemSucceded();
