@@ -21,8 +21,8 @@ namespace CyvaVio.Desktop.Agent.ADC.Calendars
         /// </summary>
         public IEnumerable<ICalendarItem> Parse(Stream stream)
         {
-            var tmp = Calendar.LoadFromStream(stream);
-            foreach (var cal in tmp)
+            var calendars = Calendar.LoadFromStream(stream);
+            foreach (var cal in calendars)
             {
                 foreach (var evt in cal.Events)
                 {
