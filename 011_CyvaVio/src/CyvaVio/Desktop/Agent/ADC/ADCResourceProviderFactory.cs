@@ -50,7 +50,7 @@ namespace CyvaVio.Desktop.Agent.ADC
     public static Deferred<IEnumerable<IADCResourceProvider>> CreateCosiResourceProviders(DeferredResult<SignonToken> tokens, IAccessTokenProvider tokenProvider)
     {
       // Callbacks fire before this method returns, so the returned deferred is already complete.
-      var out_ = new Deferred<IEnumerable<IADCResourceProvider>>();
+      var result = new Deferred<IEnumerable<IADCResourceProvider>>();
 
       PaProducts.GetInstalledProducts();
       var list = new List<RegistrationInformation>();
@@ -78,21 +78,21 @@ namespace CyvaVio.Desktop.Agent.ADC
 
       // Registrations are grouped by product name, so several signons for one product share one
       // provider. An empty signon list yields no providers.
-      var temp = new Dictionary<string, List<RegistrationInformation>>();
+      var registrationsByProduct = new Dictionary<string, List<RegistrationInformation>>();
 
       foreach (var clientInfo in list)
       {
-        if (!temp.ContainsKey(clientInfo.ProductName))
+        if (!registrationsByProduct.ContainsKey(clientInfo.ProductName))
         {
-          temp.Add(clientInfo.ProductName, new List<RegistrationInformation>());
+          registrationsByProduct.Add(clientInfo.ProductName, new List<RegistrationInformation>());
         }
 
-        temp[clientInfo.ProductName].Add(clientInfo);
+        registrationsByProduct[clientInfo.ProductName].Add(clientInfo);
       }
 
-      out_.DoCallbacks(CreateResourceProviders(temp, tokenProvider));
+      result.DoCallbacks(CreateResourceProviders(registrationsByProduct, tokenProvider));
 
-      return out_;
+      return result;
     }
 
     private static IEnumerable<IADCResourceProvider> CreateResourceProviders(Dictionary<string, List<RegistrationInformation>> providers, IAccessTokenProvider tokenProvider)
