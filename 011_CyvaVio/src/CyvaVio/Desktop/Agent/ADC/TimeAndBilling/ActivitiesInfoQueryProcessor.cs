@@ -56,10 +56,10 @@ namespace CyvaVio.Desktop.Agent.ADC.TimeAndBilling
                 string url = string.Format("{0}\\activities", request.Path);
 
                 //Get From ADC
-                var deff = provider.GetActivities(url);
+                var deferred = provider.GetActivities(url);
                 // The provider is asked for the activities resource under the request path, e.g.
                 // "matters\\activities" for path "matters".
-                deff.AddCallback(success => SuccessCallback(success, request), ErrorCallback);
+                deferred.AddCallback(success => SuccessCallback(success, request), ErrorCallback);
             }
         }
 
