@@ -363,9 +363,9 @@ namespace MellaLor.Outlook2007.BusinessLogic
                 {
                     var subfolder = System.Uri.UnescapeDataString(pathArry[i]);
                     i++;
-                    var temp = folder.GetChildFolder(subfolder);
+                    var childFolder = folder.GetChildFolder(subfolder);
                     folder.Dispose();
-                    folder = temp;
+                    folder = childFolder;
                 }
             }
             return folder;
@@ -1287,13 +1287,13 @@ namespace MellaLor.Outlook2007.BusinessLogic
 		/// </summary>
 		public string CreateFileName(string subject, DateTime date)
 		{
-			var temp = "Untitled";
+			var title = "Untitled";
 			if (!string.IsNullOrEmpty(subject))
 			{
-				temp = subject.Length < 100 ? subject : subject.Substring(0, 100);
+				title = subject.Length < 100 ? subject : subject.Substring(0, 100);
 			}
 
-			var result = ContentManagerService.CleanFileName(string.Format("{0}_{1}.msg", temp, date.ToString()));
+			var result = ContentManagerService.CleanFileName(string.Format("{0}_{1}.msg", title, date.ToString()));
 			return result;
 		}
 
