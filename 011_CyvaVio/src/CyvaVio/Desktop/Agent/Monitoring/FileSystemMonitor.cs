@@ -346,8 +346,8 @@ namespace CyvaVio.Desktop.Agent.Monitoring
                 {
                     // Re-evaluated when dequeued, since the file may have changed or gone during
                     // the wait.
-                    var fileFileEvaluation = EvaluateFile(item.FullPath);                   
-                    switch(fileFileEvaluation.FileAction)
+                    var evaluation = EvaluateFile(item.FullPath);                   
+                    switch(evaluation.FileAction)
                     {
                         case EvaluationResult.EvaluationAction.Delete:                        
                             _deleteList.Enqueue(item.FullPath, new DeleteItem
@@ -530,13 +530,13 @@ namespace CyvaVio.Desktop.Agent.Monitoring
                 FolderINI.TryDeleteNSEDirectory(filePath);
                 return;
             }
-            var fileFileEvaluation = EvaluateFile(filePath);
+            var evaluation = EvaluateFile(filePath);
             // EvaluationAction is not a flags enum: MarkedForUpload is 3, so these masks also
             // match values that merely share its bits; Upload (1) and Delete (2) both pass the
             // second test.
-            if ((fileFileEvaluation.FileAction & EvaluationResult.EvaluationAction.MarkedForUpload) == EvaluationResult.EvaluationAction.MarkedForUpload)
+            if ((evaluation.FileAction & EvaluationResult.EvaluationAction.MarkedForUpload) == EvaluationResult.EvaluationAction.MarkedForUpload)
                 return;
-            if((fileFileEvaluation.FileAction & EvaluationResult.EvaluationAction.Upload) == EvaluationResult.EvaluationAction.Upload)
+            if((evaluation.FileAction & EvaluationResult.EvaluationAction.Upload) == EvaluationResult.EvaluationAction.Upload)
             {
                 // Upload !!! Do not remove file.
                 if(CheckFileForProceed(filePath))
@@ -545,12 +545,12 @@ namespace CyvaVio.Desktop.Agent.Monitoring
                     {
                         AddedTime = DateTime.Now,
                         FullPath = filePath,
-                        FailedAttempts = fileFileEvaluation.LastHistoryEvent != null && fileFileEvaluation.LastHistoryEvent.Type == FileHistoryType.FailedUpload ? 1 : 0
+                        FailedAttempts = evaluation.LastHistoryEvent != null && evaluation.LastHistoryEvent.Type == FileHistoryType.FailedUpload ? 1 : 0
                     });
                 }
                 return;
             }
-            if (fileFileEvaluation.FileExists && !fileFileEvaluation.IsHiddenOrSystem)
+            if (evaluation.FileExists && !evaluation.IsHiddenOrSystem)
             {
                 // Remove.
                 DateTime cTime, aTime, wTime;
