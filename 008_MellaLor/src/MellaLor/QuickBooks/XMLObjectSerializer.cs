@@ -22,22 +22,13 @@ namespace MellaLor.QuickBooks
 				if(attr == null)
 					throw new SerializationException(string.Format("Unable to Serialize stream as a {0}", type.ToString()));
 				using(var ms1 = new MemoryStream())
-				using(var ms2 = new MemoryStream())
 				{
 					new XmlSerializer(type).Serialize(ms1, obj);
 					// ms1 must be rewound because XmlSerializer leaves it positioned at the end.
 					ms1.Seek(0, SeekOrigin.Begin);
-					ms1.CopyTo(ms2);
-					ms1.Seek(0, SeekOrigin.Begin);
-					ms2.Seek(0, SeekOrigin.Begin);
-					var reader1 = new StreamReader(ms2);
-					reader1.ReadToEnd();
 					// The serialized XML is passed through the XSLT named by the attribute before
 					// it is returned.
 					XMLTransformer.Transform(ms1, result, attr.ResourceName, helper);
-					result.Seek(0, SeekOrigin.Begin);
-					var reader = new StreamReader(result);
-					reader.ReadToEnd();
 					// Rewound so that callers read the result from the start.
 					result.Seek(0, SeekOrigin.Begin);
 				}
@@ -69,9 +60,6 @@ namespace MellaLor.QuickBooks
 					XMLTransformer.Transform(data, ms, attr.ResourceName, helper);
 					// The transform output is rewound so that XmlSerializer reads it from the
 					// beginning.
-					ms.Seek(0, SeekOrigin.Begin);
-					var reader = new StreamReader(ms);
-					reader.ReadToEnd();
 					ms.Seek(0, SeekOrigin.Begin);
 					return (T)new XmlSerializer(type).Deserialize(ms);
 				}
