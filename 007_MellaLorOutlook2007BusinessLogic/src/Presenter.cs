@@ -1293,8 +1293,7 @@ namespace MellaLor.Outlook2007.BusinessLogic
 				title = subject.Length < 100 ? subject : subject.Substring(0, 100);
 			}
 
-			var result = ContentManagerService.CleanFileName(string.Format("{0}_{1}.msg", title, date.ToString()));
-			return result;
+			return ContentManagerService.CleanFileName(string.Format("{0}_{1}.msg", title, date.ToString()));
 		}
 
         /// <summary>
