@@ -3,8 +3,8 @@ namespace CyvaVio.Desktop.Agent
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using System.Text;
     using System.Xml;
+    using Newtonsoft.Json;
 
     /// <summary>
     /// A named request node that writes itself and its children as XML elements or as JSON members.
@@ -64,37 +64,8 @@ namespace CyvaVio.Desktop.Agent
         {
             if (_value != null)
             {
-                writer.Write("\"");
-                writer.Write(EscapeJSON(_value));
-                writer.WriteLine("\"");
+                writer.WriteLine(JsonConvert.ToString(_value));
             }
-        }
-
-        private static string EscapeJSON(string value)
-        {
-            StringBuilder builder = new StringBuilder(value.Length);
-            foreach (char c in value)
-            {
-                switch (c)
-                {
-                    case '"': builder.Append("\\\""); break;
-                    case '\\': builder.Append("\\\\"); break;
-                    case '\n': builder.Append("\\n"); break;
-                    case '\r': builder.Append("\\r"); break;
-                    case '\t': builder.Append("\\t"); break;
-                    default:
-                        if (c < ' ')
-                        {
-                            builder.Append("\\u").Append(((int)c).ToString("x4"));
-                        }
-                        else
-                        {
-                            builder.Append(c);
-                        }
-                        break;
-                }
-            }
-            return builder.ToString();
         }
 
         /// <summary>
