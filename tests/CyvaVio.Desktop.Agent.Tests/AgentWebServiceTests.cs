@@ -203,6 +203,23 @@ namespace CyvaVio.Desktop.Agent.Tests
                 _fixture.Seed.StartSession(AgentWebFixture.SeedToken);
             }
         }
+
+        [Fact]
+        public void AFailedUploadThatMovedTheFile_PutsTheFileBackWhereItWas()
+        {
+            var matter = _fixture.NewMatter("MoveBack");
+            _fixture.Seed.Send("PUT", DavUrl(matter + "/taken.txt"), "first", "application/octet-stream");
+            var destination = _fixture.ResourcePath(matter + "/taken.txt");
+            var local = _fixture.LocalFile("taken.txt", "second");
+            _fixture.Browse(matter);
+
+            var upload = Request(FileAction.Upload, local, destination);
+            upload.UploadSnapshotAction = UploadSnapshotAction.Move;
+            _fixture.Service.SendFiles(new List<FileMoveRequest> { upload }, false);
+
+            Assert.Equal(ProgressInformation.ProgressType.Error, _fixture.UploadOutcome(destination));
+            Assert.Equal("second", File.ReadAllText(local));
+        }
     }
 
     /// <summary>Contacts, timers and the calendar through the agent's IQ processors.</summary>

@@ -71,20 +71,19 @@ namespace CyvaVio.Desktop.Agent.Tests
             }
         }
 
-        [Fact]
-        public void InitDb_UpgradesAVersionOneUploadTableStepByStep()
+        private const string VersionOneUploadTable = "create table UploadFileInfoes ([Counter] Integer primary key autoincrement, [Guid] TEXT, [LocalPath] TEXT, [WebPath] TEXT, [EndPointPath] TEXT, [EmailMoveSource] TEXT, [EmailDestination] TEXT, [Action] int not null, [OverwriteActionImpl] int not null, [Status] int not null, [UploadSnapshot_Action] int not null, [UploadFailureDirectory] TEXT, [UploadTempFilePath] TEXT, [CreationDate] DateTime, [QueuedTime] DateTime)";
+
+        /// <summary>
+        /// Makes the profile's database with the given statements, lets InitDb upgrade it and checks
+        /// that the upload table got every later column and the schema is at version 4.
+        /// </summary>
+        private void UpgradeFrom(params string[] statements)
         {
             Directory.CreateDirectory(DataDirectory);
             using (var con = new SQLiteConnection("Data Source=" + DatabaseFile))
             {
                 con.Open();
-                foreach (var sql in new[]
-                {
-                    "create table SchemaVersion ([SchemaVersionKey] Integer primary key autoincrement, [SchemaVersionNumber] int NOT NULL)",
-                    "insert into SchemaVersion (SchemaVersionNumber) values (1)",
-                    "create table UploadFileInfoes ([Counter] Integer primary key autoincrement, [Guid] TEXT, [LocalPath] TEXT, [WebPath] TEXT, [EndPointPath] TEXT, [EmailMoveSource] TEXT, [EmailDestination] TEXT, [Action] int not null, [OverwriteActionImpl] int not null, [Status] int not null, [UploadSnapshot_Action] int not null, [UploadFailureDirectory] TEXT, [UploadTempFilePath] TEXT, [CreationDate] DateTime, [QueuedTime] DateTime)",
-                    "insert into UploadFileInfoes (Guid, LocalPath, Action, OverwriteActionImpl, Status, UploadSnapshot_Action) values ('old', '/tmp/old.txt', 1, 0, 0, 2)"
-                })
+                foreach (var sql in statements)
                 {
                     using (var cmd = new SQLiteCommand(sql, con)) { cmd.ExecuteNonQuery(); }
                 }
@@ -102,37 +101,29 @@ namespace CyvaVio.Desktop.Agent.Tests
                 }
 
                 Assert.Equal(4L, Convert.ToInt64(Scalar(con, "SELECT max(SchemaVersionNumber) FROM SchemaVersion")));
+            }
+        }
+
+        [Fact]
+        public void InitDb_UpgradesAVersionOneUploadTableStepByStep()
+        {
+            UpgradeFrom(
+                "create table SchemaVersion ([SchemaVersionKey] Integer primary key autoincrement, [SchemaVersionNumber] int NOT NULL)",
+                "insert into SchemaVersion (SchemaVersionNumber) values (1)",
+                VersionOneUploadTable,
+                "insert into UploadFileInfoes (Guid, LocalPath, Action, OverwriteActionImpl, Status, UploadSnapshot_Action) values ('old', '/tmp/old.txt', 1, 0, 0, 2)");
+
+            using (var con = new SQLiteConnection("Data Source=" + DatabaseFile))
+            {
+                con.Open();
                 Assert.Equal(0L, Convert.ToInt64(Scalar(con, "SELECT KeepAnnotations FROM UploadFileInfoes WHERE Guid = 'old'")));
             }
-
         }
 
         [Fact]
         public void InitDb_UpgradesAnUploadTableFromBeforeTheSchemaVersionTable()
         {
-            Directory.CreateDirectory(DataDirectory);
-            using (var con = new SQLiteConnection("Data Source=" + DatabaseFile))
-            {
-                con.Open();
-                using (var cmd = new SQLiteCommand("create table UploadFileInfoes ([Counter] Integer primary key autoincrement, [Guid] TEXT, [LocalPath] TEXT, [WebPath] TEXT, [EndPointPath] TEXT, [EmailMoveSource] TEXT, [EmailDestination] TEXT, [Action] int not null, [OverwriteActionImpl] int not null, [Status] int not null, [UploadSnapshot_Action] int not null, [UploadFailureDirectory] TEXT, [UploadTempFilePath] TEXT, [CreationDate] DateTime, [QueuedTime] DateTime)", con))
-                {
-                    cmd.ExecuteNonQuery();
-                }
-            }
-
-            PaDatabase.InitDb(_profile);
-
-            using (var con = new SQLiteConnection("Data Source=" + DatabaseFile))
-            {
-                con.Open();
-                var columns = Columns(con, "UploadFileInfoes");
-                foreach (var added in new[] { "KeepAnnotations", "DestinationUrlPath", "NoMappingNeeded", "SourceURL", "NewFileName", "UnreadMsg" })
-                {
-                    Assert.Contains(added, columns);
-                }
-
-                Assert.Equal(4L, Convert.ToInt64(Scalar(con, "SELECT max(SchemaVersionNumber) FROM SchemaVersion")));
-            }
+            UpgradeFrom(VersionOneUploadTable);
         }
 
         [Fact]
