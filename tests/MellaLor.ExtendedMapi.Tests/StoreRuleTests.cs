@@ -201,6 +201,8 @@ namespace MellaLor.ExtendedMapi.Tests
             Assert.Equal("MatterID", names[0, 0]);
             Assert.Null(names[1, 0]);
             Assert.Equal(0, Convert.ToInt32(names[1, 2]));
+            // The parent-deleted flag is no named property, so its id gives no name (the categories' name has an id of its own).
+            Assert.Null(_manager.GetNamesForIds(new[] { PropertyIDs.PR_TRPARENTDELETED }, null)[0, 0]);
             Assert.Equal(_manager.GetIdsForNames(null, false).Length, _manager.GetNamesForIds(null, null).GetLength(0));
         }
 

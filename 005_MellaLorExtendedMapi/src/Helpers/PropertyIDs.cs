@@ -825,10 +825,10 @@ namespace MellaLor.ExtendedMapi.Helpers
 		/// </summary>
 		public static uint PR_TRPARENTDELETED = PROP(0x8614,PT_BOOLEAN);
 		/// <summary>
-		/// Id 0x8614 with the Unicode type gives 0x8614001F. It differs from the tag above only in
-		/// the low 16 bits.
+		/// The web categories are a Unicode string under 0x8617, an id of their own: a property id
+		/// holds one type, so they cannot share 0x8614 with the Boolean above.
 		/// </summary>
-		public static uint PR_TRCATEGORIES = PROP(0x8614,PT_UNICODE);
+		public static uint PR_TRCATEGORIES = PROP(0x8617,PT_UNICODE);
 		/// <summary>
 		/// The contact and contact group ids are Unicode strings under 0x8615 and 0x8616.
 		/// </summary>
