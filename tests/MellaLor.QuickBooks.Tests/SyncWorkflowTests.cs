@@ -88,6 +88,11 @@ namespace MellaLor.QuickBooks.Tests
                 Assert.NotNull(job);
                 Assert.Equal(job.ListID.GetValue(), matter.Context.QuickBooksId);
                 Assert.Equal(customerId, matter.Context.QuickBooksClientId);
+
+                // An update that leaves the name alone still modifies the job and keeps its QuickBooks name.
+                matter.Context.Name = "Lease 2025";
+                Assert.Equal(matter.Context.QuickBooksId, run.Session.QbFacade.UpdateJobInQB(matter.Context));
+                Assert.Equal("Lease 2024", matter.Context.Name);
             }
         }
 

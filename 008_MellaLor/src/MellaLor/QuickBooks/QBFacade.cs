@@ -1405,13 +1405,6 @@ namespace MellaLor.QuickBooks
 
         private void BuildJobModifyRq(IMsgSetRequest requestMsgSet, QBJob job, bool updateName)
         {
-            // The method returns before appending anything, so with updateName false the request
-            // set stays empty when it is sent.
-            if (!updateName)
-            {
-                return;
-            }
-
             ICustomerRet savedJob;
             if (string.IsNullOrEmpty(job.QuickBooksId))
             {
