@@ -274,8 +274,10 @@ namespace MellaLor.Utilities
         private void RunCallbacks()
         {
             bool gateTaken = false;
-            // Monitor is reentrant, so a callback on the same thread that adds callbacks re-enters
-            // here and runs them inline.
+            // A callback on the same thread that adds callbacks returns here at once: the loop that
+            // runs it takes them up after it, on its result.
+            if (Monitor.IsEntered(_runGate))
+                return;
             Monitor.Enter(_runGate, ref gateTaken);
             if (!gateTaken)
                 return;

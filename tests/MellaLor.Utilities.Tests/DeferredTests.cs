@@ -36,6 +36,12 @@ namespace MellaLor.Utilities.Tests
             int late = 0;
             d.AddCallback(r => { late = r; return r; });
             Assert.Equal(-10, late);
+
+            // A callback added by a running callback runs after it, on its result.
+            var nested = new Deferred<int>();
+            nested.AddCallback(r => { nested.AddCallback(n => { late = n; return n; }); return new DeferredResult<int>(r.Data + 1); });
+            nested.DoCallbacks(1);
+            Assert.Equal(2, late);
         }
 
         [Fact]
