@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using CyvaVio.Desktop.Agent.ADC;
+using CyvaVio.Desktop.Agent.ADC.Cache;
 using CyvaVio.Desktop.Agent.ADC.Files;
 using CyvaVio.Desktop.Agent.Providers;
 using MellaLor.JabberAgentService.ADC;
@@ -210,6 +211,26 @@ namespace CyvaVio.Desktop.Agent.Tests.Adc
                 SQLiteConnection.ClearAllPools();
                 try { Directory.Delete(Path.Combine(FolderLocations.AppDataFolder, profile), true); } catch (IOException) { }
             }
+        }
+
+        [Fact]
+        public void AnAggregatorTakesAConnectedAccountOnce_AndWithoutAnAccountForARequestAnswersAFailure()
+        {
+            // Before its accounts are added, or after a sign-off cleared them.
+            var aggregator = new ADCProductConnectionAggregator(AdcFixture.ProductId);
+            AdcFixture.WaitForError(aggregator.GetFolderMetaData(new FolderMetaDataRequest(_fixture.Folders, FolderMetaDataRequest.CacheUsageOptions.Prefer, FolderMetaDataRequest.DepthTypes.One)));
+            AdcFixture.WaitForError(aggregator.RenameFile(new FileRenameRequest { SourceFile = _fixture.ResourcePath("a.txt"), NewFileName = "b.txt" }));
+            AdcFixture.WaitForError(aggregator.GetMatters(new MattersRequest(@"\ADCTEST-caldavmatternames", false, false) { ClientId = AdcFixture.PrismGuid }));
+
+            // An account of its own, as the aggregator culls the collections of the accounts it takes.
+            var account = new ADCResourcePathMapper(new ADCResourceCache(new ADCProductConnection(_fixture.Product, _fixture.Registration(AdcFixture.AgentToken), _fixture.TokenProvider)));
+            Assert.True(AdcFixture.Wait(account.Connect(_fixture.TokenProvider)));
+            AgentFixture.WaitFor(() => account.CurrentCollections != null, 10);
+            var client = _fixture.NewMatter().Split('/')[0];
+            aggregator.Add(account);
+            var matters = AdcFixture.Wait(aggregator.GetMatters(new MattersRequest(@"\ADCTEST-caldavmatternames", false, false)));
+            Assert.Single(matters.Matters, m => m.ClientDisplayName == client);
+            account.Disconnect(true);
         }
 
         [Fact]

@@ -116,7 +116,7 @@ namespace CyvaVio.Desktop.Agent.ADC
 
         /// <summary>
         /// If the account is already connected, the handler runs once before subscribing, so its
-        /// collections and name are taken in straight away.
+        /// collections and name are taken in straight away, and it registers the account.
         /// </summary>
         public void Add(IADCResourceProvider connection)
         {
@@ -125,7 +125,8 @@ namespace CyvaVio.Desktop.Agent.ADC
                 OnOnConnectionChanged(true, connection);
             }
             connection.OnConnectionChanged += OnOnConnectionChanged;
-            _connections.Add(new Provider(connection));
+            if (!_connections.Any(prov => prov.Instance == connection))
+                _connections.Add(new Provider(connection));
         }
 
         // We need to inject client names in paths for multiple clients
@@ -542,6 +543,10 @@ namespace CyvaVio.Desktop.Agent.ADC
         public Deferred<FileRenameResponse> RenameFile(FileRenameRequest request)
         {
             var connection = ProviderFromResource(request.SourceFile);
+            if (connection == null)
+            {
+                return Deferred<FileRenameResponse>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.SourceFile)));
+            }
 
             request.SourceFile = RemoveProviderName(connection.Name, request.SourceFile);
 
@@ -628,6 +633,10 @@ namespace CyvaVio.Desktop.Agent.ADC
                 // A client id limits the query to that one account, and the request's Client is
                 // set to the account's name.
                 var invokingConnection = ProviderFromFolderClientId(request.ClientId);
+                if (invokingConnection == null)
+                {
+                    return Deferred<MattersResponse>.Failure(new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.ResourcePath + " ; " + request.ClientId)));
+                }
                 request.Client = invokingConnection.Name;
                 aggregatedRequest.Add(invokingConnection.GetMatters(request));
             }
@@ -936,6 +945,12 @@ namespace CyvaVio.Desktop.Agent.ADC
                     new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.Path)));
             }
 
+            if (connection == null)
+            {
+                return Deferred<ResourceSet>.Failure(
+                    new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.Path)));
+            }
+
             var clonedRequest = request.Clone();
             clonedRequest.Path = RemoveProviderName(connection.Name, clonedRequest.Path);
             var response = connection.GetFolderMetaData(clonedRequest);
@@ -973,7 +988,7 @@ namespace CyvaVio.Desktop.Agent.ADC
                 {
                     // Only accounts holding a CalDav collection are offered as calendar folders,
                     // keyed by their ClientGuid.
-                    if (provider.Collections.Any(coll => coll.CollectionType == ADCCollection.ADCCollectionType.CalDav))
+                    if (provider.Collections != null && provider.Collections.Any(coll => coll.CollectionType == ADCCollection.ADCCollectionType.CalDav))
                     {
                         metaDataProvider.Calendar.Folders.Add(new FolderProps
                                                                   {
@@ -1005,7 +1020,7 @@ namespace CyvaVio.Desktop.Agent.ADC
                 {
                     // Only accounts holding a CalendarEvents collection are offered here, keyed by
                     // their ClientGuid.
-                    if (provider.Collections.Any(coll => coll.CollectionType == ADCCollection.ADCCollectionType.CalendarEvents))
+                    if (provider.Collections != null && provider.Collections.Any(coll => coll.CollectionType == ADCCollection.ADCCollectionType.CalendarEvents))
                     {
                         metaDataProvider.Calendar.Folders.Add(new FolderProps
                         {
