@@ -9,8 +9,8 @@ namespace CyvaVio.Desktop.Agent.ADC.Calendars
     public interface ICalendarItemCache
     {
         /// <summary>
-        /// Returns, per folder, the sorted identifiers that changed, which callers can pass to
-        /// FireCacheChange.
+        /// Returns the sorted identifiers that changed under "update" and those removed under
+        /// "delete", which callers pass to FireCacheChange and FireItemsRemoved.
         /// </summary>
         IDictionary<string, SortedSet<string>> Update(string mapperUID, IEnumerable<KeyValuePair<Stream, Dictionary<string, string>>> parse);
 
