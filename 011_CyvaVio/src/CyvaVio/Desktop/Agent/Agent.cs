@@ -42,7 +42,6 @@ namespace CyvaVio.Desktop.Agent
 
         static void Main(string[] args)
         {
-            AgentStart();
             AgentRunWindow();
         }
 
@@ -79,8 +78,6 @@ namespace CyvaVio.Desktop.Agent
             };
 
             _agent = new AgentImpl(User, Password, Resource, Logger);
-            // The agent is started before the single-instance mutex is checked, so a second
-            // process still connects before it exits.
             _agent.Init();
 
             _agent.Connect();
@@ -92,12 +89,13 @@ namespace CyvaVio.Desktop.Agent
         {
             bool mutxIsCreated;
 
-            // Only the first process in the session runs the message loop. Later ones return
-            // straight away.
+            // Only the first process in the session starts the agent and runs the message loop.
+            // Later ones return straight away, so they never sign on in its place.
             using (var mutex = new Mutex(true, @"Local\MellaLor.Agent", out mutxIsCreated))
             {
                 if (mutxIsCreated)
                 {
+                    AgentStart();
                     Application.ApplicationExit += ApplicationExit;
                     SystemEvents.PowerModeChanged += PowerModeChanged;
                     SystemEvents.SessionSwitch += SessionSwitch;
