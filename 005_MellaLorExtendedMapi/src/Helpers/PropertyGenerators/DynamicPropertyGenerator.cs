@@ -86,13 +86,16 @@ namespace MellaLor.ExtendedMapi.Helpers.PropertyGenerators
             occurrence.MsgEntryId = newEventEntryId;
             var parentEntryId = ProductConnection.FolderTypeAndIdToEntryId(SpecialFolderType.Calendar, folderClientId);
 
-            try
+            // A mapped property that fails to convert, such as a missing SEQUENCE, is left out;
+            // the others are kept.
+            foreach (var kv in PropertyMap)
             {
-                // If any mapped property fails to convert, the whole mapped list is dropped and
-                // only the properties added below are returned.
-                propertyList = PropertyMap.Select(kv => propManager.Find(kv.Key).Clone(ConvertToType(GetValue(calendarEvent, kv.Value), kv.Key))).ToList();
+                try
+                {
+                    propertyList.Add(propManager.Find(kv.Key).Clone(ConvertToType(GetValue(calendarEvent, kv.Value), kv.Key)));
+                }
+                catch { }
             }
-            catch { }
 
             propertyList.AddRange(new List<Property>
           {
