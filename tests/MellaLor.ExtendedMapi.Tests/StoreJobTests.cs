@@ -38,6 +38,11 @@ namespace MellaLor.ExtendedMapi.Tests
             Assert.Equal("Room 7", properties[_fixture.Named.Location]);
             Assert.Equal("Agenda follows.", properties[Tags.PR_BODY_W]);
             Assert.Equal(_fixture.KickOffXUid, properties[Tags.PR_INTERNET_MESSAGE_ID_W]);
+
+            // An event the web sends without SEQUENCE keeps its subject and times.
+            var start = StoreFixture.KickOffStart.AddDays(2);
+            _fixture.AddOnServer(StoreFixture.Ics("Without a sequence", start, start.AddHours(1)).Replace("SEQUENCE:0\r\n", ""));
+            Assert.NotNull(_fixture.Row("Without a sequence"));
         }
 
         [Fact]
@@ -169,6 +174,20 @@ namespace MellaLor.ExtendedMapi.Tests
             Assert.Equal(5, BitConverter.ToInt32(blob, 26));
             var rule = new RecurrenceParser(blob, "UTC").GetRecurrencePattern();
             Assert.Equal(new[] { -1 }, rule.BySetPosition.ToArray());
+        }
+
+        [Fact]
+        public void AMonthEndPatternIsReadAsTheLastDayOfEachMonth()
+        {
+            var first = new DateTime(2030, 1, 31, 9, 0, 0, DateTimeKind.Utc);
+            _fixture.AddOnServer(StoreFixture.Ics("Month-end close", first, first.AddHours(1), "RRULE:FREQ=MONTHLY;BYMONTHDAY=31;COUNT=3"));
+            var blob = (byte[]) _fixture.Provider.Properties((byte[]) _fixture.Row("Month-end close")[Tags.PR_ENTRYID])[_fixture.Named.Recur];
+
+            // MS-OXOCAL: the pattern type at offset 6; Outlook may store the same rule as month-end (4), its day following.
+            blob[6] = 4;
+            var rule = new RecurrenceParser(blob, "UTC").GetRecurrencePattern();
+            Assert.Equal(3, rule.Count);
+            Assert.Equal(new[] { 28, 29, 30, 31 }, rule.ByMonthDay.ToArray());
         }
 
         [Fact]

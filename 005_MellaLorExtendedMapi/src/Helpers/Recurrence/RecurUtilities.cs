@@ -29,7 +29,8 @@ namespace MellaLor.ExtendedMapi.Helpers.Recurrence
 			Day      = 0,
 			Week     = 1,
 			Month    = 2,
-			MonthNth = 3
+			MonthNth = 3,
+			MonthEnd = 4
 		}
 		
 		public enum EndType

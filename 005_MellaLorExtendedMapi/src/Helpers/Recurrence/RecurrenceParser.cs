@@ -75,13 +75,14 @@ namespace MellaLor.ExtendedMapi.Helpers.Recurrence
             GetAndRemoveProperty(bytes, 6);
             Period = Parse4Bytes(GetAndRemoveProperty(bytes, 4).ToArray());
             GetAndRemoveProperty(bytes, 4);
-            // Only Week and Month carry a 4-byte value and only MonthNth an 8-byte one. Any other
-            // pattern type reads no specific value, and the next field starts right after the
-            // skipped 4 bytes.
+            // Only Week, Month and MonthEnd carry a 4-byte value and only MonthNth an 8-byte one.
+            // Any other pattern type reads no specific value, and the next field starts right
+            // after the skipped 4 bytes.
             switch (PatternType)
             {
                 case RecurUtilities.PatternType.Week:
                 case RecurUtilities.PatternType.Month:
+                case RecurUtilities.PatternType.MonthEnd:
                     PatternTypeSpecific = Parse4Bytes(GetAndRemoveProperty(bytes, 4).ToArray());
                     break;
                 case RecurUtilities.PatternType.MonthNth:
@@ -227,6 +228,7 @@ namespace MellaLor.ExtendedMapi.Helpers.Recurrence
                     calRecurrencePattern.BySetPosition.Add(last4Bytes == 5 ? -1 : last4Bytes);
                     break;
                 case RecurUtilities.PatternType.Month:
+                case RecurUtilities.PatternType.MonthEnd:
                     var offsetMonthDays = new List<int> { 28, 29, 30, 31 };
                     // A day of 28 to 31 becomes the last day that exists in each month. For day 30
                     // the rule gets BYMONTHDAY=28,29,30 with BYSETPOS=-1, so February still has an
