@@ -93,7 +93,6 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
             if (_currentCreator._event != null)
                 _currentCreator._event.Set();
             _currentCreator._centralSignon = null;
-            _currentCreator._logger = null;
             if (_currentCreator._sem != null)
             {
                 _currentCreator._sem.Dispose();
@@ -240,7 +239,11 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
         /// </summary>
         private void DoWork()
         {
-            while (_running)
+            // The event and semaphore of this run are held locally, so that a later Start does not
+            // hand this worker the next run's objects.
+            AutoResetEvent ev = _event;
+            SemaphoreSlim sem = _sem;
+            while (_running && _worker == Thread.CurrentThread)
             {
                 try
                 {
@@ -252,7 +255,7 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                         // ProcessItem returns. It is returned when the item reaches Finished or
                         // Error in RaiseUploadStatusChanged, which after a successful call happens
                         // later in the provider's callback. The worker blocks here until then.
-                        _sem.Wait();
+                        sem.Wait();
                         try
                         {
                             ProcessItem(item);
@@ -262,22 +265,23 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                             // ProcessItem threw before the item reached a terminal state, so the
                             // permit taken above is returned here. Otherwise the next Wait would
                             // block for good.
-                            _sem.Release();
+                            sem.Release();
                             _logger.Error("Unhandled error in ProcessItem in Agent Upload thread.", ex0);
                         }
                     }
                     // The 3 second timeout makes the loop recheck the queue and _running even when
                     // no Set arrives, for example for rows held back behind a path in progress.
-                    _event.WaitOne(3000);
+                    ev.WaitOne(3000);
                 }
                 catch (Exception ex)
                 {
                     _logger.Error("Unhandled error in Agent Upload thread.", ex);
                 }
             }
-            // The worker disposes the event itself, only after Stop has cleared _running.
-            _event.Dispose();
-            _event = null;
+            // The worker disposes its own event, after Stop has cleared _running or a later Start has
+            // replaced this worker.
+            ev.Dispose();
+            Interlocked.CompareExchange(ref _event, null, ev);
         }
 
         /// <summary>
@@ -510,8 +514,16 @@ namespace CyvaVio.Desktop.Agent.ADC.Files
                 // Each item ends in Finished or Error once. That is what returns the worker's
                 // permit, wakes the worker for the next item and removes the row from the
                 // database.
-                _sem.Release();
-                _event.Set();
+                SemaphoreSlim sem = _sem;
+                if (sem != null)
+                {
+                    sem.Release();
+                }
+                AutoResetEvent ev = _event;
+                if (ev != null)
+                {
+                    ev.Set();
+                }
                 DeleteItemFromQueue(item);
             }
 
