@@ -23,8 +23,8 @@ namespace CyvaVio.Desktop.Agent
             XslCompiledTransform xslTransform;
             var assembly = Assembly.GetExecutingAssembly();
 
-            // Loading and adding happen under one lock so two threads cannot both add the same
-            // name.
+            // Loading, adding and reading happen under one lock so two threads cannot both add the
+            // same name, and no read meets a write.
             lock (_transformers)
             {
                 if (!_transformers.ContainsKey(resource))
@@ -41,8 +41,8 @@ namespace CyvaVio.Desktop.Agent
                     t.Load(XmlReader.Create(stream));
                     _transformers.Add(resource, t);
                 }
+                xslTransform = _transformers[resource];
             }
-            xslTransform = _transformers[resource];
             
             var args = new XsltArgumentList();
 
