@@ -147,6 +147,7 @@ namespace MellaLor.Utilities.Jabber
 				if (client._connectionTimer != null)
 				{
 					client._connectionTimer.Dispose();
+					client._connectionTimer = null;
 				}
 
 				var handler = Connected;
@@ -857,6 +858,7 @@ namespace MellaLor.Utilities.Jabber
 				var db = new Data.GlobalDb();
 				db.CommunicationStates.Insert(Data.CommunicationState.JabberConnectionStatus.Disconnected, DateTime.Now);
 				_connectionTimer.Dispose();
+				_connectionTimer = null;
 			}
 			catch (Exception ex)
 			{
