@@ -212,9 +212,9 @@ namespace CyvaVio.Desktop.Agent.Monitoring
                 if (cancelToken.IsCancellationRequested)
                     return;
                 EvaluationResult evaluation = EvaluateFile(file);
-                // EvaluateFile already returns NoAction for these, so without this skip they would
-                // each be looked up remotely below.
-                if (evaluation.IsStubFile || evaluation.IsHiddenOrSystem)
+                // EvaluateFile returns NoAction for these unless a stub has changed, which is queued
+                // below; without this skip the others would each be looked up remotely.
+                if ((evaluation.IsStubFile || evaluation.IsHiddenOrSystem) && evaluation.FileAction == EvaluationResult.EvaluationAction.NoAction)
                     continue;
                 if (evaluation.FileAction != EvaluationResult.EvaluationAction.NoAction)
                 {
