@@ -39,7 +39,7 @@ namespace MellaLor.ExtendedMapi.Tests
             Assert.Equal("Agenda follows.", properties[Tags.PR_BODY_W]);
             Assert.Equal(_fixture.KickOffXUid, properties[Tags.PR_INTERNET_MESSAGE_ID_W]);
 
-            // An event the web sends without SEQUENCE keeps its subject and times.
+            // An event the web sends without SEQUENCE keeps its subject.
             var start = StoreFixture.KickOffStart.AddDays(2);
             _fixture.AddOnServer(StoreFixture.Ics("Without a sequence", start, start.AddHours(1)).Replace("SEQUENCE:0\r\n", ""));
             Assert.NotNull(_fixture.Row("Without a sequence"));
