@@ -940,11 +940,9 @@ namespace CyvaVio.Desktop.Agent.ADC
 
                     return Deferred<ResourceSet>.Success(resourcetree);
                 }
-
-                return Deferred<ResourceSet>.Failure(
-                    new DeferredExecutionException(string.Format(Context.ResourceManager.GetResourceTranslation("DAV.Agent.ADCProductConnectionAggregator.CommonException"), request.Path)));
             }
 
+            // Any other path without an account, aggregating or not, is answered with a failure.
             if (connection == null)
             {
                 return Deferred<ResourceSet>.Failure(
